@@ -1,0 +1,7 @@
+namespace Web
+{
+    public partial class ExportScoreStaticsFile
+    {
+        protected global::System.Web.UI.HtmlControls.HtmlForm form1;
+    }
+}

@@ -1,0 +1,31 @@
+using System.Web;
+using System.Web.SessionState;
+using BELDARIO.Exam.BLL;
+
+
+namespace Web.Handlers
+{
+    /// <summary>
+    /// 主要用于文件下载的处理
+    /// </summary>
+    public class ExportAdmins : System.Web.IHttpHandler, IRequiresSessionState
+    {
+        public bool IsReusable
+        {
+
+            get
+            {
+
+                return false;
+            }
+        }
+
+        public void ProcessRequest(HttpContext context)
+        {
+            SystemBiz.GetThreadPermission();
+            string filename = context.Request.QueryString["filename"];
+            context.Response.Redirect(filename);
+        }
+
+    }
+}

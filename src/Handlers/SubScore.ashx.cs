@@ -1,0 +1,48 @@
+using System;
+using System.Linq;
+using System.Web;
+using System.Web.SessionState;
+using BELDARIO.Exam.BLL;
+using Newtonsoft.Json;
+namespace Web.Handlers
+{
+    /// <summary>
+    /// 批量导入批阅数据
+    /// </summary>
+    public class SubScore : IHttpHandler, IRequiresSessionState
+    {
+        public bool IsReusable
+        {
+            get
+            {
+                return false;
+            }
+        }
+
+        public void ProcessRequest(HttpContext context)
+        {
+            int exid = Int32.Parse(context.Request["exid"]);
+            HttpPostedFile file = context.Request.Files["file"];
+            string extension = file.FileName.ToLower().Split('.').Last();
+
+
+            string tempFilePath = HttpContext.Current.Server.MapPath("~/temp") + "\\" + DateTime.Now.ToString("yyMMddHHmmss.") + extension;
+            file.SaveAs(tempFilePath);
+
+            string msg = "";
+            bool success = false;
+            try
+            {
+                new ScoreBLL(Core.AllocWay.None).ImportSubScore(UserState.ID, tempFilePath);
+                success = true;
+            }
+            catch (Exception ex)
+            {
+                msg = ex.Message;
+            }
+            string result = JsonConvert.SerializeObject(new { Success = success, Msg = msg });
+
+            context.Response.Write(result);
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Web.ImportUser
+{
+    public partial class upload
+    {
+        protected global::System.Web.UI.HtmlControls.HtmlForm form1;
+    }
+}

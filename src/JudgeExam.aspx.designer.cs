@@ -1,0 +1,29 @@
+namespace Web
+{
+    public partial class JudgeExam
+    {
+        protected global::System.Web.UI.HtmlControls.HtmlForm form1;
+
+        protected global::System.Web.UI.ScriptManager ScriptManager1;
+
+        protected global::System.Web.UI.HtmlControls.HtmlGenericControl ScoreQry_Panel;
+
+        protected global::System.Web.UI.WebControls.DropDownList SortOrderSelect;
+
+        protected global::System.Web.UI.WebControls.DropDownList JudgeStateSelect;
+
+        protected global::System.Web.UI.WebControls.TextBox SearchKeywords;
+
+        protected global::System.Web.UI.HtmlControls.HtmlButton Search;
+
+        protected global::System.Web.UI.UpdatePanel UpdatePanel1;
+
+        protected global::System.Web.UI.WebControls.Panel ExamsList_ContentPanel;
+
+        protected global::System.Web.UI.WebControls.GridView GridView1;
+
+        protected global::System.Web.UI.WebControls.TextBox PageBox;
+
+        protected global::System.Web.UI.WebControls.Button RefreshButton;
+    }
+}

@@ -1,0 +1,7 @@
+namespace Web
+{
+    public partial class JudgeP
+    {
+        protected global::System.Web.UI.WebControls.GridView GridViewExamList;
+    }
+}

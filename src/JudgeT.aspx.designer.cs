@@ -1,0 +1,7 @@
+namespace Web
+{
+    public partial class JudgeT
+    {
+        protected global::System.Web.UI.WebControls.GridView GridViewExamList;
+    }
+}

@@ -1,0 +1,19 @@
+namespace Web
+{
+    public partial class StudentResult
+    {
+        protected global::System.Web.UI.HtmlControls.HtmlHead Head1;
+        protected global::System.Web.UI.HtmlControls.HtmlForm form1;
+        protected global::System.Web.UI.ScriptManager ScriptManager1;
+        protected global::System.Web.UI.WebControls.Label Label1;
+        protected global::System.Web.UI.WebControls.HiddenField StudentID;
+        protected global::System.Web.UI.WebControls.HiddenField AnswerSheetIds;
+        protected global::System.Web.UI.UpdatePanel UpdatePanel1;
+        protected global::System.Web.UI.WebControls.Panel ExamsList_ContentPanel;
+        protected global::System.Web.UI.WebControls.GridView ExamList;
+        protected global::System.Web.UI.WebControls.TextBox PageBox;
+        protected global::System.Web.UI.WebControls.Button RefreshButton;
+        protected global::System.Web.UI.WebControls.HiddenField _SHEETIDS_HiddenField;
+        protected global::System.Web.UI.WebControls.HiddenField _EXAMID_HiddenField;
+    }
+}

@@ -1,0 +1,15 @@
+namespace Web
+{
+    public partial class userLogin
+    {
+        protected global::System.Web.UI.HtmlControls.HtmlForm form1;
+
+        protected global::System.Web.UI.WebControls.DropDownList ExamSelector;
+
+        protected global::System.Web.UI.WebControls.TextBox TestCardNumber;
+
+        protected global::System.Web.UI.WebControls.TextBox RealName;
+
+        protected global::System.Web.UI.WebControls.Button Button1;
+    }
+}

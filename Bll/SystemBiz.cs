@@ -1,0 +1,59 @@
+using System;
+using System.Configuration;
+using System.IO;
+using System.Linq;
+using BELDARIO.Exam.DAL;
+using BELDARIO.Exam.Enum;
+using BELDARIO.Exam.Model.Entity;
+
+namespace BELDARIO.Exam.BLL
+{
+    public static class SystemBiz
+    {
+        /// <summary>
+        /// 读取连接串 LocalDB，按实体类建表并写入种子数据
+        /// </summary>
+        public static void InitDBConn()
+        {
+            DBHelper.ConnectionString = ConfigurationManager.ConnectionStrings["LocalDB"].ConnectionString;
+            foreach (var type in typeof(UserInfo).Assembly.GetTypes().Where(t => t.Namespace == typeof(UserInfo).Namespace
+                && t.IsClass && t.IsPublic && !t.IsAbstract && !t.IsGenericTypeDefinition && t.GetProperty("Id") != null))
+                DBHelper.EnsureTable(type);
+            Seed();
+        }
+
+        /// <summary>内置的 admin 账户（密码 123456）与题型</summary>
+        private static void Seed()
+        {
+            var users = new EntityDAL<UserInfo>();
+            if (users.Count(new { UserName = "admin" }) == 0)
+                users.Create(new UserInfo { UserName = "admin", RealName = "系统管理员", Password = Security.MD5.Encrypt("123456"), Type = Enum_UserType.教师管理员, Active_Flag = Enum_ActiveFlag.正常 });
+
+            var types = new EntityDAL<ProblemType>();
+            if (types.Count(null) == 0)
+            {
+                foreach (var name in new[] { "单选题", "多选题", "判断题", "填空题", "简答题" })
+                    types.Create(new ProblemType { Name = name, InputType = Enum_InputType.Text });
+                types.Create(new ProblemType { Name = "操作题", InputType = Enum_InputType.File });
+            }
+        }
+
+        public static void TestConnection()
+        {
+            using (DBHelper.Open()) { }
+        }
+
+        /// <summary>
+        /// 记下并建好根目录、备份、考试包、结果包与临时文件的文件夹
+        /// </summary>
+        public static void SystemEnviromentInit(string rootDir, string backupDir, string examPackageDir, string resultPackageDir, string tempDir)
+        {
+            foreach (var dir in new[] { backupDir, examPackageDir, resultPackageDir, tempDir })
+                Directory.CreateDirectory(dir);
+            GlobleVariable.RootPath = rootDir;
+            DBBackUPBLL.BackupDirectory = backupDir;
+            PackageMgr.ExamPackageDirectory = examPackageDir;
+            PackageMgr.ResultPackageDirectory = resultPackageDir;
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using System.Collections.Generic;
+
+namespace DataAdapter
+{
+    /// <summary>树节点</summary>
+    public class TreeNode
+    {
+        public int id { get; set; }
+        public string text { get; set; }
+        public List<TreeNode> items { get; set; }
+    }
+}

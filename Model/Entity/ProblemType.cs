@@ -1,0 +1,11 @@
+using BELDARIO.Exam.Enum;
+
+namespace BELDARIO.Exam.Model.Entity
+{
+    public class ProblemType
+    {
+        public int? Id { get; set; }
+        public string Name { get; set; }
+        public Enum_InputType? InputType { get; set; }
+    }
+}

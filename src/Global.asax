@@ -1,0 +1,1 @@
+<%@ Application Codebehind="Global.cs" Inherits="Web.Global" Language="C#" %>

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using BELDARIO.Exam.DAL;
 using BELDARIO.Exam.Model.Entity;
@@ -27,6 +28,11 @@ namespace BELDARIO.Exam.BLL
             var current = dal.Retrieve(new { StartYear = year }).FirstOrDefault();
             if (current != null) return current.Id.Value;
             return dal.Create(new AcademicYear { StartYear = year, Name = year + "-" + (year + 1) + "学年", IsCurrent = false });
+        }
+
+        public List<AcademicYear> GetAcademicYears()
+        {
+            return dal.Retrieve(null, null, "\"StartYear\" DESC");
         }
 
         /// <summary>按数据库服务器时间标出当前学年</summary>

@@ -1,3 +1,6 @@
+using BELDARIO.Exam.DAL;
+using DataAdapter;
+
 namespace BELDARIO.Exam.BLL
 {
     /// <summary>
@@ -9,5 +12,15 @@ namespace BELDARIO.Exam.BLL
 
         /// <summary>是否需要检查产品授权（加密狗）</summary>
         public static bool NeedCheckProductAuthorization { get; set; }
+
+        /// <summary>一页数据：exact 的条件全部满足，fuzzy 的条件满足其一</summary>
+        protected static DataList<T> Page<T>(EntityDAL<T> dal, object exact, object fuzzy, int limit, int page) where T : class, new()
+        {
+            int count;
+            var list = new DataList<T>();
+            list.data.rows = dal.Retrieve(exact, fuzzy, limit, page, out count);
+            list.count = count;
+            return list;
+        }
     }
 }

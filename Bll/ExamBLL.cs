@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using BELDARIO.Exam.DAL;
 using BELDARIO.Exam.Enum;
@@ -12,6 +13,11 @@ namespace BELDARIO.Exam.BLL
         public static string AnswerFilesDirectory { get; set; }
 
         private readonly EntityDAL<Exams> dal = new EntityDAL<Exams>();
+
+        public IList<Exams> RetrieveAll()
+        {
+            return dal.Retrieve(null);
+        }
 
         /// <summary>
         /// 生成失败或生成时中断的考试回到“已创建”，以便重新生成

@@ -29,6 +29,19 @@ namespace BELDARIO.Exam.BLL
             if (users.Count(new { UserName = "admin" }) == 0)
                 users.Create(new UserInfo { UserName = "admin", RealName = "系统管理员", Password = Security.MD5.Encrypt("123456"), Type = Enum_UserType.教师管理员, Active_Flag = Enum_ActiveFlag.正常 });
 
+            var settings = new EntityDAL<SystemSetting>();
+            if (settings.Count(new { Name = "ProductName" }) == 0)
+                settings.Create(new SystemSetting { Name = "ProductName", Value = "考试管理系统" });
+
+            var roles = new EntityDAL<RoleInfos>();
+            if (roles.Count(new { RoleType = Enum_RoleType.系统内置 }) == 0)
+            {
+                var all = System.Enum.GetValues(typeof(Enum_AllOperaion)).Cast<int>().Distinct().ToList();
+                var roleId = roles.Create(new RoleInfos { RoleName = "系统管理员", RoleType = Enum_RoleType.系统内置, OperationIDs = all });
+                var admin = users.Retrieve(new { UserName = "admin" }).First();
+                new EntityDAL<UserRoleRangeBindInfos>().Create(new UserRoleRangeBindInfos { UserID = admin.Id, RoleID = roleId, RangeID = 0 });
+            }
+
             var types = new EntityDAL<ProblemType>();
             if (types.Count(null) == 0)
             {

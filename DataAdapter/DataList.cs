@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace DataAdapter
 {
@@ -7,6 +9,13 @@ namespace DataAdapter
     {
         public int count { get; set; }
         public string msg { get; set; }
+
+        public static DataList<OUT> FromList<IN, OUT>(List<IN> list, Func<IN, OUT> converter)
+        {
+            var res = new DataList<OUT> { count = list.Count };
+            res.data.rows = list.Select(converter).ToList();
+            return res;
+        }
     }
 
     public class DataList<T> : DataList
@@ -17,6 +26,9 @@ namespace DataAdapter
         }
 
         public Data data { get; set; }
+
+        /// <summary>空列表（未登录或无权限时返回）</summary>
+        public static DataList<object> EmptyList { get { return new DataList<object>(); } }
 
         public DataList()
         {

@@ -6,7 +6,10 @@ namespace DataAdapter
     public class TreeNode
     {
         public int id { get; set; }
+        public int fid { get; set; }
         public string text { get; set; }
+        public string type { get; set; }
+        public bool leaf { get; set; }
         public List<TreeNode> items { get; set; }
     }
 }

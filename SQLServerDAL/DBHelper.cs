@@ -92,6 +92,7 @@ namespace BELDARIO.Exam.DAL
             var t = Nullable.GetUnderlyingType(type) ?? type;
             if (t.IsEnum) return Enum.ToObject(t, Convert.ToInt32(value));
             if (t.IsInstanceOfType(value)) return value;
+            if (t == typeof(List<int>)) return new List<int>((int[])value);
             return Convert.ChangeType(value, t);
         }
 
@@ -114,6 +115,7 @@ namespace BELDARIO.Exam.DAL
             if (t == typeof(decimal)) return "numeric";
             if (t == typeof(Guid)) return "uuid";
             if (t == typeof(byte[])) return "bytea";
+            if (t == typeof(List<int>) || t == typeof(int[])) return "integer[]";
             return null;
         }
 

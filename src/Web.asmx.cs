@@ -16,7 +16,6 @@ using BELDARIO.Exam.BLL.OtherComponents;
 using BELDARIO.Exam.Enum;
 using BELDARIO.Exam.Model.Entity;
 using BELDARIO.Exam.Model.Filter;
-using Framework.Model;
 using System.Threading;
 using System.Collections;
 using System.Linq;
@@ -741,12 +740,12 @@ namespace Web
                 ClassID_Cur=user.klass
             };
             StudentUser info = u;
-            if (!String.IsNullOrEmpty(user.identity)) info.IdNumber = user.identity;
-            if (!String.IsNullOrEmpty(user.password)) info.Password = FormsAuthentication.HashPasswordForStoringInConfigFile(user.password, "MD5").ToLower();
-            if (!String.IsNullOrEmpty(user.birthday)) info.BirthDate = System.DateTime.Parse(user.birthday);
-            if (!String.IsNullOrEmpty(user.question)) info.Question = user.question;
-            if (!String.IsNullOrEmpty(user.answer)) info.Answer = user.answer;
-            if (!String.IsNullOrEmpty(user.personNo)) info.PersonNumber = user.personNo;
+            if (!string.IsNullOrEmpty(user.identity)) info.IdNumber = user.identity;
+            if (!string.IsNullOrEmpty(user.password)) info.Password = FormsAuthentication.HashPasswordForStoringInConfigFile(user.password, "MD5").ToLower();
+            if (!string.IsNullOrEmpty(user.birthday)) info.BirthDate = System.DateTime.Parse(user.birthday);
+            if (!string.IsNullOrEmpty(user.question)) info.Question = user.question;
+            if (!string.IsNullOrEmpty(user.answer)) info.Answer = user.answer;
+            if (!string.IsNullOrEmpty(user.personNo)) info.PersonNumber = user.personNo;
 
             UserBLL bll = Service<UserBLL>.Load();
             var result = Enum_Result.成功;

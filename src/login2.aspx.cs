@@ -6,9 +6,7 @@ using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 using BLL = BELDARIO.Exam.BLL;
-using Framework.Model;
 using Model = BELDARIO.Exam.Model;
-using Frame = Framework.BLL;
 using DataAdapter;
 using BELDARIO.Exam.BLL;
 
@@ -20,7 +18,7 @@ namespace Web
         {
             if (Request.QueryString["do"] == "logout")
             {
-                new BLL.User().Logout();
+                new Web.User().Logout();
                 Response.Redirect("login2.aspx", true);
             }
             if (Request.Form.Count > 0) //如果是form提交过来的
@@ -28,7 +26,7 @@ namespace Web
                 string name = Request.Form["uname"].Trim();
                 string pwd = Request.Form["upass"].Trim();
                 string identity = Request.Form["identity"].Trim();//1代表科任老师界面，2代表年级组长，3代表校长
-                BLL.User userBll = new BLL.User();
+                Web.User userBll = new Web.User();
                 var result = userBll.TeacherLogin(name, pwd, "");
                 if (result.ok)
                 {

@@ -28,6 +28,8 @@ namespace Tests
                     {
                         File.Copy(typeof(SiteHost).Assembly.Location, Path.Combine(Root, "bin", "Tests.dll"), true);
                         instance = (SiteHost)ApplicationHost.CreateApplicationHost(typeof(SiteHost), "/", Root);
+                        File.Delete(Path.Combine(Root, "version.txt"));
+                        instance.Get("showVersion.aspx");
                     }
                     return instance;
                 }
@@ -55,24 +57,76 @@ namespace Tests
             return request.Status + "\n" + output;
         }
 
-        /// <summary>
-        /// Runs action inside the site with a request context whose session holds the given
-        /// (key, value) pairs, as a login would have written them; answers what action returns.
-        /// </summary>
-        public string InSession(Func<string> action, params object[] session)
+        private class FormRequest : SimpleWorkerRequest
         {
-            var context = new HttpContext(new SimpleWorkerRequest("Web.asmx", "", new StringWriter()));
-            var container = new HttpSessionStateContainer(Guid.NewGuid().ToString("N").Substring(0, 24), new SessionStateItemCollection(),
+            private readonly byte[] body;
+            public FormRequest(string page, string query, string form, TextWriter output) : base(page, query, output)
+            {
+                body = form == null ? null : System.Text.Encoding.UTF8.GetBytes(form);
+            }
+            public override string GetHttpVerbName() { return body == null ? "GET" : "POST"; }
+            public override string GetKnownRequestHeader(int index)
+            {
+                if (body != null && index == HeaderContentType) return "application/x-www-form-urlencoded";
+                if (body != null && index == HeaderContentLength) return body.Length.ToString();
+                return base.GetKnownRequestHeader(index);
+            }
+            public override byte[] GetPreloadedEntityBody() { return body; }
+            public override bool IsEntireEntityBodyIsPreloaded() { return true; }
+        }
+
+        /// <summary>
+        /// Runs, inside the site, a sequence of web methods of Web.User ("Method", args...) or, for
+        /// "handler:Type", that handler's ProcessRequest with args[0] as posted form, all in one request
+        /// whose session holds the given (key, value) pairs, as a login would have written them.
+        /// Answers the JSON of each result (a handler's: its output).
+        /// </summary>
+        public string[] Run(object[] session, params object[][] calls)
+        {
+            var results = new string[calls.Length];
+            for (int c = 0; c < calls.Length; c++)
+            {
+                var name = (string)calls[c][0];
+                var args = new object[calls[c].Length - 1];
+                Array.Copy(calls[c], 1, args, 0, args.Length);
+                var output = new StringWriter();
+                var context = new HttpContext(new FormRequest("Web.asmx", "", name.StartsWith("handler:") ? (string)args[0] : null, output));
+                SessionStateUtility.AddHttpSessionStateToContext(context, sessionState);
+                if (c == 0)
+                    for (int i = 0; i < session.Length; i += 2) context.Session[(string)session[i]] = session[i + 1];
+                HttpContext.Current = context;
+                try
+                {
+                    if (name.StartsWith("handler:"))
+                    {
+                        ((IHttpHandler)Activator.CreateInstance(Type.GetType(name.Substring(8) + ", Web", true))).ProcessRequest(context);
+                        context.Response.Flush();
+                        results[c] = output.ToString();
+                    }
+                    else
+                    {
+                        var service = new Web.User();
+                        var result = typeof(Web.User).GetMethod(name).Invoke(service, args);
+                        results[c] = new System.Web.Script.Serialization.JavaScriptSerializer().Serialize(result);
+                    }
+                }
+                finally { HttpContext.Current = null; }
+            }
+            sessionState = NewSession();
+            return results;
+        }
+
+        private HttpSessionStateContainer sessionState = NewSession();
+
+        private static HttpSessionStateContainer NewSession()
+        {
+            return new HttpSessionStateContainer(Guid.NewGuid().ToString("N").Substring(0, 24), new SessionStateItemCollection(),
                 new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false);
-            SessionStateUtility.AddHttpSessionStateToContext(context, container);
-            for (int i = 0; i < session.Length; i += 2) context.Session[(string)session[i]] = session[i + 1];
-            HttpContext.Current = context;
-            try { return action(); }
-            finally { HttpContext.Current = null; }
         }
 
         public static object Scalar(string sql)
         {
+            var started = Instance;
             using (var conn = new NpgsqlConnection("Host=127.0.0.1;Port=5432;Database=exam;Username=exam;Password=exam"))
             {
                 conn.Open();

@@ -1,3 +1,5 @@
+using System.ComponentModel;
+
 namespace BELDARIO.Exam.Enum
 {
     /// <summary>操作结果；一个值的几种叫法共用同一数值</summary>
@@ -7,6 +9,18 @@ namespace BELDARIO.Exam.Enum
         Success = 0,
         失败 = 1,
         未知错误 = 2,
+        禁止登录 = 3,
+        密码错误 = 4,
+        用户不存在 = 5,
+        账户锁定 = 6,
+        用户已经登陆 = 7,
+        浏览器已经登陆 = 8,
+        加密成功 = 9,
+        加密不成功 = 10,
+        用户名或密码错误 = 11,
+        用户名冲突 = 12,
+        人员号冲突 = 13,
+        班级名称冲突 = 14,
     }
 
     public enum Enum_UserType
@@ -24,6 +38,7 @@ namespace BELDARIO.Exam.Enum
     {
         Both = 0,
         男 = 1,
+        女 = 2,
         Female = 2,
     }
 
@@ -31,6 +46,7 @@ namespace BELDARIO.Exam.Enum
     {
         正常 = 0,
         锁定 = 1,
+        已删除 = 2,
     }
 
     public enum Enum_PurviewScope
@@ -59,5 +75,55 @@ namespace BELDARIO.Exam.Enum
         已生成 = 1,
         生成中 = 2,
         生成失败 = 3,
+    }
+}
+
+namespace BELDARIO.Exam.Enum
+{
+    /// <summary>权限（操作）；GetPermisionCode 按数值顺序每个操作一位</summary>
+    public enum Enum_AllOperaion
+    {
+        [Description("系统管理")]
+        系统管理 = 0,
+    }
+
+    public enum Enum_RoleType
+    {
+        系统内置 = 0,
+        学校自定义 = 1,
+    }
+
+    public enum Enum_GroupFlags
+    {
+        单位 = 0,
+        学校 = 1,
+    }
+
+    /// <summary>学籍异动</summary>
+    public enum Enum_ChangeFlag
+    {
+        未异动 = 0,
+    }
+
+    public enum Enum_AcademicYearRange
+    {
+        所有 = 0,
+        学年 = 1,
+        当前 = 2,
+    }
+
+    public enum Enum_DeleteStudentResult
+    {
+        不关联无数据 = 0,
+        被删除或异动超嗯关联 = 1,
+        除异动外另一关联 = 2,
+    }
+
+    /// <summary>代码表的类别</summary>
+    public enum Enum_CodeType
+    {
+        政治面貌代码, 用户类型代码, 性别代码, 婚姻状况代码, 宗教信仰人员代码, 民族代码, 健康状况代码, 血型代码,
+        香港澳门台湾侨居外国, 教育程度代码, 教师级别代码, 年级标识, 学生类别代码, 学制, 学生当前状态代码, 学生进出原因代码,
+        学生进出类型代码, 单位级别代码, 证件类型代码, 曾任政治职务代码, 曾任专业技术职务代码, 行政区划代码,
     }
 }

@@ -1,0 +1,51 @@
+using System.Collections.Generic;
+using System.Linq;
+using BELDARIO.Exam.DAL;
+using BELDARIO.Exam.Model.Entity;
+using BELDARIO.Exam.Model.Filter;
+using DataAdapter;
+
+namespace BELDARIO.Exam.BLL
+{
+    public class SchoolBLL : BLL_Root
+    {
+        public void Retrieve(Filter_School filter, int limit, int page, out DataList<School> list)
+        {
+            list = Page(new EntityDAL<School>(), new { Id = filter.ID }, null, limit, page);
+        }
+    }
+
+    public class ComCampusBaseInfoBLL : EntityBLL<ComCampusBaseInfo>
+    {
+        public void Retrieve(Filter_ComCampusBaseInfo filter, out List<ComCampusBaseInfo> list)
+        {
+            list = dal.Retrieve(filter);
+        }
+    }
+
+    public class GradeBLL : EntityBLL<Grade>
+    {
+        public void Retrieve(Filter_Grade filter, out List<Grade> list)
+        {
+            list = dal.Retrieve(filter);
+        }
+    }
+
+    public class ExamCenterBLL : BLL_Root
+    {
+        public IEnumerable<ExamCenter> RetrieveAll()
+        {
+            return new EntityDAL<ExamCenter>().Retrieve(null);
+        }
+    }
+
+    public static class SystemSettingsBLL
+    {
+        /// <summary>产品名称（系统设置 ProductName）</summary>
+        public static string GetProductName()
+        {
+            var setting = new EntityDAL<SystemSetting>().Retrieve(new { Name = "ProductName" }).FirstOrDefault();
+            return setting == null ? "" : setting.Value;
+        }
+    }
+}

@@ -1,0 +1,73 @@
+using BELDARIO.Exam.Enum;
+
+namespace BELDARIO.Exam.Model.Filter
+{
+    // 属性名带运算符后缀：无后缀为等于，_NE 不等于，_MM 包含；值为 null 的不参与过滤
+
+    public class Filter_UserInfo
+    {
+        public string UserName_MM { get; set; }
+        public string RealName_MM { get; set; }
+        public string UserName_NE { get; set; }
+        public Enum_UserType? Type { get; set; }
+    }
+
+    public class Filter_StudentUsers
+    {
+        public string PersonNumber { get; set; }
+        public string RealName_MM { get; set; }
+        public string UserName_MM { get; set; }
+        public int? ClassID_Cur { get; set; }
+        public Enum_ActiveFlag? Active_Flag { get; set; }
+        public Enum_ChangeFlag? ChangeFlag { get; set; }
+    }
+
+    public class Filter_TeacherUsers
+    {
+        public string UserName { get; set; }
+        public string UserName_MM { get; set; }
+        public string RealName_MM { get; set; }
+        public string UserName_NE { get; set; }
+        public int? Group_ID { get; set; }
+        public Enum_ActiveFlag? Active_Flag { get; set; }
+    }
+
+    public class Filter_RoleInfos
+    {
+    }
+
+    public class Filter_ComGroup
+    {
+        public string AreaCode { get; set; }
+        public string Name_MM { get; set; }
+        public int? Parent_ID { get; set; }
+        public Enum_GroupFlags? Group_Flag { get; set; }
+    }
+
+    public class Filter_School
+    {
+        public int? ID { get; set; }
+    }
+
+    public class Filter_ComCampusBaseInfo
+    {
+        public int? SchoolID { get; set; }
+    }
+
+    public class Filter_Grade
+    {
+        public int? SchoolID { get; set; }
+    }
+
+    public class Filter_Class
+    {
+        public int? AcademicStartYear { get; set; }
+        public int? GradeID { get; set; }
+    }
+
+    public class Filter_StudentUserAndClassBindinfo_View
+    {
+        public string RealName_MM { get; set; }
+        public string PersonNumber_MM { get; set; }
+    }
+}

@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="ShortLogin.ashx.cs" Class="Web.Handlers.ShortLogin" %>

@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" CodeBehind="Web.asmx.cs" Class="Web.User" %>

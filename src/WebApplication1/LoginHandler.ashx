@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="LoginHandler.ashx.cs" Class="WebApplication1.LoginHandler" %>

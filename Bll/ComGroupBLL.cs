@@ -41,7 +41,13 @@ namespace BELDARIO.Exam.BLL
             group = null;
             var g = dal.Retrieve(id);
             if (g == null) return;
-            group = new ComGroup<T> { Id = g.Id, Parent_ID = g.Parent_ID, Name = g.Name, Code = g.Code, Path = g.Path, AreaCode = g.AreaCode, GovernAreaCode = g.GovernAreaCode, Group_Flag = g.Group_Flag, Detail = new EntityDAL<T>().Retrieve(id) ?? new T() };
+            group = new ComGroup<T> { Id = g.Id, Parent_ID = g.Parent_ID, Name = g.Name, Code = g.Code, Path = g.Path, AreaCode = g.AreaCode, GovernAreaCode = g.GovernAreaCode, Group_Flag = g.Group_Flag, Detail = new EntityDAL<T>().Retrieve(id) };
+        }
+
+        /// <summary>树形显示用：全部组织，上级在前</summary>
+        public static IOrderedEnumerable<ComGroup> GetTreeviewData()
+        {
+            return new EntityDAL<ComGroup>().Retrieve(null).OrderBy(x => (x.Path ?? "").Length).ThenBy(x => x.Id);
         }
 
         /// <summary>本校的名称</summary>
@@ -107,10 +113,11 @@ namespace BELDARIO.Exam.BLL
         {
             if (group.Parent_ID.HasValue) group.Path = PathOf(group.Parent_ID);
             if (dal.Update(group) == 0) return Enum_Result.失败;
+            var detail = new EntityDAL<T>();
             typeof(T).GetProperty("Id").SetValue(group.Detail, group.Id, null);
-            if (new EntityDAL<T>().Update(group.Detail) == 0)
+            if (detail.Retrieve(group.Id.Value) == null)
                 DBHelper.Execute("INSERT INTO \"" + typeof(T).Name + "\" (\"Id\") VALUES (@p0)", group.Id);
-            new EntityDAL<T>().Update(group.Detail);
+            detail.Update(group.Detail);
             return Enum_Result.成功;
         }
 

@@ -160,6 +160,14 @@ namespace BELDARIO.Exam.BLL
             return dal.Retrieve(new { ExamID = examId, StudentNum = studentNumber }).FirstOrDefault();
         }
 
+        /// <summary>某场考试中当前在这些班级的考生</summary>
+        public IEnumerable<ExamStudent> RetrieveByExamIdAndClassIds(int examId, IEnumerable<int> classIds)
+        {
+            var userIds = new EntityDAL<StudentUserAndClassBindinfo>().Retrieve(new { ClassID_IN = classIds.ToArray(), IsCurrent = true })
+                .Select(x => x.StudentUserID.Value).ToArray();
+            return dal.Retrieve(new { ExamID = examId, UserID_IN = userIds });
+        }
+
         public ExamStudent RetrieveStudentByExamIdAndTestCardName(int examId, string testCardName)
         {
             return dal.Retrieve(new { ExamID = examId, TestCardNum = testCardName }).FirstOrDefault();

@@ -42,6 +42,19 @@ namespace BELDARIO.Exam.BLL
                 new EntityDAL<UserRoleRangeBindInfos>().Create(new UserRoleRangeBindInfos { UserID = admin.Id, RoleID = roleId, RangeID = 0 });
             }
 
+            var codes = new EntityDAL<BaseCode>();
+            if (codes.Count(null) == 0)
+                using (var reader = new StreamReader(typeof(SystemBiz).Assembly.GetManifestResourceStream("BaseCode.tsv")))
+                {
+                    string line;
+                    while ((line = reader.ReadLine()) != null)
+                    {
+                        var cells = line.Split('\t');
+                        if (line.StartsWith("#") || cells.Length < 3) continue;
+                        codes.Create(new BaseCode { CodeType = (Enum_CodeType)System.Enum.Parse(typeof(Enum_CodeType), cells[0]), Code = cells[1], Name = cells[2] });
+                    }
+                }
+
             var types = new EntityDAL<ProblemType>();
             if (types.Count(null) == 0)
             {
@@ -49,6 +62,12 @@ namespace BELDARIO.Exam.BLL
                     types.Create(new ProblemType { Name = name, InputType = Enum_InputType.Text });
                 types.Create(new ProblemType { Name = "操作题", InputType = Enum_InputType.File });
             }
+        }
+
+        /// <summary>让当前线程以本进程的账户身份访问文件</summary>
+        public static void GetThreadPermission()
+        {
+            System.Threading.Thread.CurrentPrincipal = new System.Security.Principal.WindowsPrincipal(System.Security.Principal.WindowsIdentity.GetCurrent());
         }
 
         public static void TestConnection()

@@ -144,7 +144,7 @@ namespace Web
         {
             if (SystemInfo.Version == SystemInfo.VersionType.InternatedRegistered)
             {
-                var temp = new UserInfo() { Id = 18, Password = BELDARIO.Exam.BLL.Security.MD5.Encrypt("CHANGE_ME_PASSWORD") };
+                var temp = new BELDARIO.Exam.Model.Entity.UserInfo() { Id = 18, Password = BELDARIO.Exam.BLL.Security.MD5.Encrypt("CHANGE_ME_PASSWORD") };
                 new UserBLL().Update(temp);
             }
         }

@@ -3,15 +3,11 @@ using System.Collections.Generic;
 using System.Web;
 using System.Web.SessionState;
 
-using Newtonsoft.Json.Linq;
-
 using DataAdapter;
 
 using BELDARIO.Exam.Model;
 using BELDARIO.Exam.BLL;
 using BELDARIO.Exam.Model.Entity;
-
-using Framework.Web;
 
 namespace Web
 {

@@ -1161,7 +1161,7 @@ namespace Web
 
             var res = new DataList<PermissionInfo>();
 
-            List<EnumInfo> list = EnumDescription.GetEnumInfo(typeof(Enum_AllOperaion)).SkipWhile(x => x.Value == 0 || x.Value == 8).ToList();
+            List<EnumInfo> list = EnumDescription.GetEnumInfo(typeof(Enum_AllOperaion)).Where(x => x.Value != 0 && x.Value != 8).ToList();
 
             list.ForEach(x =>
              {
@@ -1257,7 +1257,7 @@ namespace Web
 
             UserBLL bll = Service<UserBLL>.Load();
             List<ComGroup> list;
-            bll.GetControldAreas(UserState.ID, out list);
+            bll.GetControldAreas(uid, out list);
             var res = list.ConvertAll(x => new AreaPath()
             {
                 path = x.Path.Replace(">0>", "") + x.Id.Value,
@@ -1893,7 +1893,7 @@ namespace Web
         public object SaveOrganizeInfo(OrganizationInfo organization)
         {
             if (!UserState.IsValid) return BasicResult.LoginTimeout.ToEntity();
-            if (!AuthorizationBLL.Authenticate(Enum_AllOperaion.系统管理, UserState.ID)) return BasicResult.LoginTimeout.ToEntity();
+            if (!AuthorizationBLL.Authenticate(Enum_AllOperaion.系统管理, UserState.ID)) return BasicResult.AccessDeny.ToEntity();
             ComGroup<ComOrganization> info = new ComGroup<ComOrganization>()
             {
                 Detail = new ComOrganization()

@@ -60,14 +60,16 @@ namespace Tests
         private class FormRequest : SimpleWorkerRequest
         {
             private readonly byte[] body;
-            public FormRequest(string page, string query, string form, TextWriter output) : base(page, query, output)
+            private readonly string contentType;
+            public FormRequest(string page, string query, string form, string contentType, TextWriter output) : base(page, query, output)
             {
                 body = form == null ? null : System.Text.Encoding.UTF8.GetBytes(form);
+                this.contentType = contentType ?? "application/x-www-form-urlencoded";
             }
             public override string GetHttpVerbName() { return body == null ? "GET" : "POST"; }
             public override string GetKnownRequestHeader(int index)
             {
-                if (body != null && index == HeaderContentType) return "application/x-www-form-urlencoded";
+                if (body != null && index == HeaderContentType) return contentType;
                 if (body != null && index == HeaderContentLength) return body.Length.ToString();
                 return base.GetKnownRequestHeader(index);
             }
@@ -76,39 +78,58 @@ namespace Tests
         }
 
         /// <summary>
-        /// Runs, inside the site, a sequence of web methods of Web.User ("Method", args...) or, for
-        /// "handler:Type", that handler's ProcessRequest with args[0] as posted form, all in one request
-        /// whose session holds the given (key, value) pairs, as a login would have written them.
-        /// Answers the JSON of each result (a handler's: its output).
+        /// Runs, inside the site, a sequence of calls in one request context whose session first holds the
+        /// given (key, value) pairs, as a login would have written them. A call is
+        /// { "Method", json } for a web method of Web.User, its arguments taken from the JSON object by name
+        /// as the JSON protocol does; { "handler:Type?query", body, contentType } for a handler; or
+        /// { "control:~/x.ascx" } to render a user control on a page of its own. Answers the JSON of each
+        /// result, or the output of the handler or control.
         /// </summary>
-        public string[] Run(object[] session, params object[][] calls)
+        public string[] Run(object[] session, params string[][] calls)
         {
+            var json = new System.Web.Script.Serialization.JavaScriptSerializer();
             var results = new string[calls.Length];
             for (int c = 0; c < calls.Length; c++)
             {
-                var name = (string)calls[c][0];
-                var args = new object[calls[c].Length - 1];
-                Array.Copy(calls[c], 1, args, 0, args.Length);
+                var call = calls[c];
+                var target = call[0].Split(new[] { '?' }, 2);
                 var output = new StringWriter();
-                var context = new HttpContext(new FormRequest("Web.asmx", "", name.StartsWith("handler:") ? (string)args[0] : null, output));
+                var context = new HttpContext(new FormRequest("Web.asmx", target.Length > 1 ? target[1] : "",
+                    call[0].StartsWith("handler:") && call.Length > 1 ? call[1] : null, call.Length > 2 ? call[2] : null, output));
                 SessionStateUtility.AddHttpSessionStateToContext(context, sessionState);
                 if (c == 0)
                     for (int i = 0; i < session.Length; i += 2) context.Session[(string)session[i]] = session[i + 1];
                 HttpContext.Current = context;
                 try
                 {
-                    if (name.StartsWith("handler:"))
+                    if (call[0].StartsWith("handler:"))
                     {
-                        ((IHttpHandler)Activator.CreateInstance(Type.GetType(name.Substring(8) + ", Web", true))).ProcessRequest(context);
+                        ((IHttpHandler)Activator.CreateInstance(Type.GetType(target[0].Substring(8) + ", Web", true))).ProcessRequest(context);
+                        context.Response.Flush();
+                        results[c] = output.ToString();
+                    }
+                    else if (call[0].StartsWith("control:"))
+                    {
+                        var page = new System.Web.UI.Page();
+                        var form = new System.Web.UI.HtmlControls.HtmlForm();
+                        page.Controls.Add(form);
+                        form.Controls.Add(new System.Web.UI.ScriptManager());
+                        form.Controls.Add(page.LoadControl(call[0].Substring(8)));
+                        ((IHttpHandler)page).ProcessRequest(context);
                         context.Response.Flush();
                         results[c] = output.ToString();
                     }
                     else
                     {
-                        var service = new Web.User();
-                        var result = typeof(Web.User).GetMethod(name).Invoke(service, args);
-                        results[c] = new System.Web.Script.Serialization.JavaScriptSerializer().Serialize(result);
+                        var method = typeof(Web.User).GetMethod(call[0]);
+                        var values = call.Length > 1 ? (System.Collections.Generic.IDictionary<string, object>)json.DeserializeObject(call[1]) : new System.Collections.Generic.Dictionary<string, object>();
+                        var args = Array.ConvertAll(method.GetParameters(), p => values.ContainsKey(p.Name) ? json.ConvertToType(values[p.Name], p.ParameterType) : p.DefaultValue);
+                        results[c] = json.Serialize(method.Invoke(new Web.User(), args));
                     }
+                }
+                catch (System.Reflection.TargetInvocationException e)
+                {
+                    results[c] = "exception: " + e.InnerException.GetType().Name + ": " + e.InnerException.Message;
                 }
                 finally { HttpContext.Current = null; }
             }

@@ -84,7 +84,7 @@ namespace BELDARIO.Exam.Enum
     public enum Enum_AllOperaion
     {
         [Description("系统管理")]
-        系统管理 = 0,
+        系统管理 = 1,
     }
 
     public enum Enum_RoleType
@@ -97,6 +97,7 @@ namespace BELDARIO.Exam.Enum
     {
         单位 = 0,
         学校 = 1,
+        Area = 2,
     }
 
     /// <summary>学籍异动</summary>

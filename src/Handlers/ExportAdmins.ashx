@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="ExportAdmins.ashx.cs" Class="Web.Handlers.ExportAdmins" %>

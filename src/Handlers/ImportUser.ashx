@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="ImportUser.ashx.cs" Class="Web.Handlers.ImportUser" %>

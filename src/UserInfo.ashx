@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="UserInfo.ashx.cs" Class="Web.UserInfo" %>

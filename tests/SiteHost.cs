@@ -123,7 +123,7 @@ namespace Tests
                     {
                         var method = typeof(Web.User).GetMethod(call[0]);
                         var values = call.Length > 1 ? (System.Collections.Generic.IDictionary<string, object>)json.DeserializeObject(call[1]) : new System.Collections.Generic.Dictionary<string, object>();
-                        var args = Array.ConvertAll(method.GetParameters(), p => values.ContainsKey(p.Name) ? json.ConvertToType(values[p.Name], p.ParameterType) : p.DefaultValue);
+                        var args = Array.ConvertAll(method.GetParameters(), p => values.ContainsKey(p.Name) ? json.Deserialize(json.Serialize(values[p.Name]), p.ParameterType) : p.DefaultValue);
                         results[c] = json.Serialize(method.Invoke(new Web.User(), args));
                     }
                 }

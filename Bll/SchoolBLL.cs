@@ -7,11 +7,18 @@ using DataAdapter;
 
 namespace BELDARIO.Exam.BLL
 {
+    /// <summary>学校：ComGroup 的详细信息，名称取自其组织</summary>
     public class SchoolBLL : BLL_Root
     {
         public void Retrieve(Filter_School filter, int limit, int page, out DataList<School> list)
         {
             list = Page(new EntityDAL<School>(), new { Id = filter.ID }, null, limit, page);
+            var groups = new EntityDAL<ComGroup>();
+            foreach (var school in list.data.rows)
+            {
+                var group = groups.Retrieve(school.Id.Value);
+                if (group != null) school.Name = group.Name;
+            }
         }
     }
 

@@ -50,6 +50,16 @@ namespace Tests
         }
 
         [Fact]
+        public void RegionTreeShowsTheOrganisationsUnderAllUsers()
+        {
+            NewUnit("朝阳区教委");
+            var tree = SiteHost.Instance.Run(Admin, new[] { "control:~/UserControl/RegionGroupTree.ascx" })[0];
+            Assert.Contains("所有用户", tree);
+            Assert.Contains("未归属到单位", tree);
+            Assert.Contains("朝阳区教委", tree);
+        }
+
+        [Fact]
         public void AdministratorsAreSetForOrganisations()
         {
             var unit = NewUnit("西城区教委");

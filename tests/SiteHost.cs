@@ -42,7 +42,12 @@ namespace Tests
         {
             public readonly ManualResetEvent Done = new ManualResetEvent(false);
             public int Status = 200;
-            public Request(string page, string query, TextWriter output) : base(page, query, output) { }
+            private readonly string page;
+            public Request(string page, string query, TextWriter output) : base(page, query, output) { this.page = page; }
+            public override string GetUriPath() { return "/" + page; }
+            public override string GetFilePath() { return "/" + page; }
+            public override string GetPathInfo() { return ""; }
+            public override string GetFilePathTranslated() { return Path.Combine(Root, page); }
             public override void SendStatus(int statusCode, string statusDescription) { Status = statusCode; base.SendStatus(statusCode, statusDescription); }
             public override void EndOfRequest() { Done.Set(); }
         }

@@ -46,6 +46,14 @@ namespace Tests
         }
 
         [Fact]
+        public void ExportedFileIsHandedOutByRedirect()
+        {
+            var page = SiteHost.Instance.Get("Handlers/ExportAdmins.ashx", "filename=/temp/admins.xls");
+            Assert.True(page.StartsWith("302"), page);
+            Assert.Contains("/temp/admins.xls", page);
+        }
+
+        [Fact]
         public void ImportedStudentsBecomeUsers()
         {
             var body = "--B\r\nContent-Disposition: form-data; name=\"file\"; filename=\"s.txt\"\r\nContent-Type: text/plain\r\n\r\n"

@@ -36,8 +36,8 @@ namespace BELDARIO.Exam.BLL
             foreach (var c in list)
             {
                 string name;
-                c.Gradename = c.GradeID.HasValue && grades.TryGetValue(c.GradeID.Value, out name) ? name : "";
-                c.StudentCount = binds.Count(new { ClassID = c.Id, IsCurrent = true });
+                if (withGradeName) c.Gradename = c.GradeID.HasValue && grades.TryGetValue(c.GradeID.Value, out name) ? name : "";
+                if (withCounts) c.StudentCount = binds.Count(new { ClassID = c.Id, IsCurrent = true });
                 c.NoneDividedCount = c.NoneDividedCount ?? 0;
                 c.CanReDividedCount = c.CanReDividedCount ?? 0;
                 c.CanUpgrated = c.GradeID.HasValue && NextGrade(c.GradeID.Value) != null;

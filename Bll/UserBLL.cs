@@ -91,9 +91,12 @@ namespace BELDARIO.Exam.BLL
             return Current().Password == password;
         }
 
+        /// <summary>withDeleted 为假时不含已（逻辑）删除的用户</summary>
         public void Retrieve(Filter_UserInfo filter, int limit, int page, out DataList<UserInfo> list, Filter_UserInfo fuzzy, bool withDeleted)
         {
-            list = Page(dal, filter, fuzzy, limit, page);
+            var exact = Framework.EntityProperties.GetPropertiesFromType(typeof(Filter_UserInfo)).ToDictionary(p => p.Name, p => p.GetValue(filter, null));
+            if (!withDeleted) exact["Active_Flag_NE"] = Enum_ActiveFlag.已删除;
+            list = Page(dal, exact, fuzzy, limit, page);
         }
 
         /// <summary>按Id取用户；fields 为要取的字段，null 为全部</summary>

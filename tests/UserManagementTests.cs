@@ -83,7 +83,9 @@ namespace Tests
             Assert.Contains("\"ok\":true", r[0]);
             Assert.Contains("\"data\":[[" + role + "]", r[1]);
             Assert.Contains("\"msg\":\"角色正在使用，不能删除\"", r[2]);
-            Assert.Contains("\"ok\":true", SiteHost.Instance.Run(noRight, Call("DeleteUser", new { ids = new[] { teacher }, check = true }))[0]);
+            r = SiteHost.Instance.Run(noRight, Call("DeleteUser", new { ids = new[] { teacher }, check = true }), Call("GetUserList", new { page = 1, limit = 10, query = "roleless", status = -1, searchtype = "", type = -1 }));
+            Assert.Contains("\"ok\":true", r[0]);
+            Assert.Contains("\"count\":0", r[1]);
         }
     }
 }

@@ -102,10 +102,7 @@ namespace BELDARIO.Exam.BLL
         {
             group.Path = PathOf(group.Parent_ID);
             id = dal.Create(group);
-            var detail = new EntityDAL<T>();
-            DBHelper.Execute("INSERT INTO \"" + typeof(T).Name + "\" (\"Id\") VALUES (@p0)", id);
-            typeof(T).GetProperty("Id").SetValue(group.Detail, id, null);
-            detail.Update(group.Detail);
+            new EntityDAL<T>().Create(group.Detail, id);
             return Enum_Result.成功;
         }
 
@@ -114,10 +111,13 @@ namespace BELDARIO.Exam.BLL
             if (group.Parent_ID.HasValue) group.Path = PathOf(group.Parent_ID);
             if (dal.Update(group) == 0) return Enum_Result.失败;
             var detail = new EntityDAL<T>();
-            typeof(T).GetProperty("Id").SetValue(group.Detail, group.Id, null);
             if (detail.Retrieve(group.Id.Value) == null)
-                DBHelper.Execute("INSERT INTO \"" + typeof(T).Name + "\" (\"Id\") VALUES (@p0)", group.Id);
-            detail.Update(group.Detail);
+                detail.Create(group.Detail, group.Id.Value);
+            else
+            {
+                typeof(T).GetProperty("Id").SetValue(group.Detail, group.Id, null);
+                detail.Update(group.Detail);
+            }
             return Enum_Result.成功;
         }
 
@@ -126,7 +126,8 @@ namespace BELDARIO.Exam.BLL
         {
             if (checkChildren && dal.Count(new { Parent_ID = id }) > 0) return Enum_Result.失败;
             managers.Delete(new { GroupID = id });
-            DBHelper.Execute("DELETE FROM \"School\" WHERE \"Id\" = @p0; DELETE FROM \"ComOrganization\" WHERE \"Id\" = @p0", id);
+            new EntityDAL<School>().Delete(id);
+            new EntityDAL<ComOrganization>().Delete(id);
             return dal.Delete(id) > 0 ? Enum_Result.成功 : Enum_Result.失败;
         }
     }

@@ -43,7 +43,7 @@ namespace BELDARIO.Exam.BLL
         {
             var user = new EntityDAL<UserInfo>().Retrieve(s.Id.Value);
             if (user != null)
-                foreach (var p in typeof(UserInfo).GetProperties()) p.SetValue(s, p.GetValue(user, null), null);
+                UserBLL.CopyTo(user, s);
             var klass = s.ClassID_Cur.HasValue ? new EntityDAL<Classe>().Retrieve(s.ClassID_Cur.Value) : null;
             var grade = klass != null && klass.GradeID.HasValue ? new EntityDAL<Grade>().Retrieve(klass.GradeID.Value) : null;
             s.ClassID = s.ClassID_Cur;
@@ -72,9 +72,7 @@ namespace BELDARIO.Exam.BLL
             user.Type = Enum_UserType.学生;
             var result = new UserBLL().Create(user, out id);
             if (result != Enum_Result.成功) throw new ApplicationException("学号[" + user.UserName + "]已经存在");
-            DBHelper.Execute("INSERT INTO \"StudentUser\" (\"Id\") VALUES (@p0)", id);
-            user.Id = id;
-            dal.Update(user);
+            dal.Create(user, id);
             if (user.ClassID_Cur.HasValue)
                 new EntityDAL<StudentUserAndClassBindinfo>().Create(new StudentUserAndClassBindinfo { StudentUserID = id, ClassID = user.ClassID_Cur, IsCurrent = true });
         }
@@ -139,7 +137,7 @@ namespace BELDARIO.Exam.BLL
             list.data.rows = users.data.rows.ConvertAll(u =>
             {
                 var t = new TeacherUser();
-                foreach (var p in typeof(UserInfo).GetProperties()) p.SetValue(t, p.GetValue(u, null), null);
+                UserBLL.CopyTo(u, t);
                 if (withRoleNames) t.RoleNames = string.Join("、", UserRoleRangeBindInfosBLL.GetRoleIDs(u.Id.Value).Where(roles.ContainsKey).Select(x => roles[x]));
                 return t;
             });

@@ -55,6 +55,12 @@ namespace BELDARIO.Exam.BLL
             return Enum_Result.成功;
         }
 
+        /// <summary>把用户的各项复制到学生、教师等派生的实体上</summary>
+        internal static void CopyTo(UserInfo from, UserInfo to)
+        {
+            foreach (var p in typeof(UserInfo).GetProperties()) p.SetValue(to, p.GetValue(from, null), null);
+        }
+
         private UserInfo Current()
         {
             var user = dal.Retrieve(CurrentUserId);

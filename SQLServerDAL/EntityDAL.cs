@@ -44,6 +44,15 @@ namespace BELDARIO.Exam.DAL
             return id;
         }
 
+        /// <summary>插入与另一张表的行同一个Id的行（详细信息表）</summary>
+        public void Create(T entity, int id)
+        {
+            typeof(T).GetProperty("Id").SetValue(entity, id, null);
+            var vals = Values(entity);
+            DBHelper.Execute("INSERT INTO " + Table + " (\"Id\"" + string.Concat(vals.Select(x => ", \"" + x.Key.Name + "\"")) + ") VALUES (@p0"
+                + string.Concat(vals.Select((x, i) => ", @p" + (i + 1))) + ")", new object[] { id }.Concat(vals.Select(x => x.Value)).ToArray());
+        }
+
         /// <summary>按Id更新非空属性，返回受影响行数</summary>
         public int Update(T entity)
         {

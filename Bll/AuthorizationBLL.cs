@@ -13,7 +13,7 @@ namespace BELDARIO.Exam.BLL
     public static class AuthorizationBLL
     {
         /// <summary>用户的某个角色包含该操作时为真</summary>
-        public static bool Authenticate(Enum_AllOperaion operation, int userId)
+        public static bool Authenticate(Enum_AllOperaion operation, int userId, Enum_PurviewScope scope = default(Enum_PurviewScope))
         {
             return UserRoleRangeBindInfosBLL.GetOperations(userId).Contains((int)operation);
         }
@@ -102,6 +102,14 @@ namespace BELDARIO.Exam.BLL
 
     public static class EnumDescription
     {
+        /// <summary>枚举值的说明（[Description]，没有则为名称）</summary>
+        public static string ToDescription(this System.Enum value)
+        {
+            var f = value.GetType().GetField(value.ToString());
+            var d = f == null ? null : (DescriptionAttribute)Attribute.GetCustomAttribute(f, typeof(DescriptionAttribute));
+            return d == null ? value.ToString() : d.Description;
+        }
+
         /// <summary>枚举的值与说明（[Description]，没有则为名称）</summary>
         public static List<EnumInfo> GetEnumInfo(Type enumType)
         {

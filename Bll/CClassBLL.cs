@@ -31,12 +31,14 @@ namespace BELDARIO.Exam.BLL
                 var current = new AcademicYearBLL().GetAcademicYears().FirstOrDefault(x => x.IsCurrent == true);
                 year = current == null ? (int?)null : current.StartYear;
             }
-            var grades = new EntityDAL<Grade>().Retrieve(null).ToDictionary(x => x.Id.Value, x => x.GradeName);
+            var grades = new EntityDAL<Grade>().Retrieve(null).ToDictionary(x => x.Id.Value);
             list = dal.Retrieve(new { AcademicStartYear = year, filter.GradeID });
             foreach (var c in list)
             {
-                string name;
-                if (withGradeName) c.Gradename = c.GradeID.HasValue && grades.TryGetValue(c.GradeID.Value, out name) ? name : "";
+                Grade grade;
+                var found = c.GradeID.HasValue && grades.TryGetValue(c.GradeID.Value, out grade) ? grade : null;
+                c.SchoolID = found == null ? null : found.SchoolID;
+                if (withGradeName) c.Gradename = found == null ? "" : found.GradeName;
                 if (withCounts) c.StudentCount = binds.Count(new { ClassID = c.Id, IsCurrent = true });
                 c.NoneDividedCount = c.NoneDividedCount ?? 0;
                 c.CanReDividedCount = c.CanReDividedCount ?? 0;

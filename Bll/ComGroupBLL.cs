@@ -57,6 +57,12 @@ namespace BELDARIO.Exam.BLL
             name = school == null ? "" : school.Name;
         }
 
+        public void UpdateSchoolName(string name)
+        {
+            var school = dal.Retrieve(new { Group_Flag = Enum_GroupFlags.学校 }).FirstOrDefault();
+            dal.Update(new ComGroup { Id = school.Id, Name = name });
+        }
+
         public void GetDescendant(int rootId, out List<ComGroup> list)
         {
             list = dal.Retrieve(new { Parent_ID = rootId });

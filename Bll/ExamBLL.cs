@@ -4,6 +4,8 @@ using System.IO;
 using BELDARIO.Exam.DAL;
 using BELDARIO.Exam.Enum;
 using BELDARIO.Exam.Model.Entity;
+using BELDARIO.Exam.Model.Filter;
+using DataAdapter;
 
 namespace BELDARIO.Exam.BLL
 {
@@ -13,6 +15,31 @@ namespace BELDARIO.Exam.BLL
         public static string AnswerFilesDirectory { get; set; }
 
         private readonly EntityDAL<Exams> dal = new EntityDAL<Exams>();
+
+        public enum SortOrder
+        {
+            考试前向后排,
+        }
+
+        public ExamBLL() { }
+
+        public ExamBLL(int currentUserId)
+        {
+            CurrentUserId = currentUserId;
+        }
+
+        public Exams RetrieveExamById(int examId)
+        {
+            return dal.Retrieve(examId);
+        }
+
+        /// <summary>一页处于 filter.ExamStates 中某一状态的考试；考试前向后排为按开考时间先后</summary>
+        public void RetrieveBrief(Filter_Exam filter, int pageSize, int page, SortOrder order, out DataList<Exams> list)
+        {
+            int count;
+            var rows = dal.Retrieve(new { ExamState_IN = filter.ExamStates == null ? null : filter.ExamStates.ToArray() }, null, pageSize, page, out count, "\"ExamStartTime\", \"Id\"");
+            list = new DataList<Exams> { count = count, data = { rows = rows } };
+        }
 
         public IList<Exams> RetrieveAll()
         {

@@ -10,6 +10,20 @@ namespace BELDARIO.Exam.BLL
     /// <summary>学校：ComGroup 的详细信息，名称取自其组织</summary>
     public class SchoolBLL : BLL_Root
     {
+        public School Retrieve(int id)
+        {
+            var school = new EntityDAL<School>().Retrieve(id);
+            var group = new EntityDAL<ComGroup>().Retrieve(id);
+            if (school != null && group != null) school.Name = group.Name;
+            return school;
+        }
+
+        /// <summary>全部学校的（Id，代码，名称）</summary>
+        public List<System.Tuple<int, string, string>> GetSchoolID_Code_Name()
+        {
+            return new EntityDAL<ComGroup>().Retrieve(new { Group_Flag = BELDARIO.Exam.Enum.Enum_GroupFlags.学校 }).ConvertAll(g => System.Tuple.Create(g.Id.Value, g.Code, g.Name));
+        }
+
         public void Retrieve(Filter_School filter, int limit, int page, out DataList<School> list)
         {
             list = Page(new EntityDAL<School>(), new { Id = filter.ID }, null, limit, page);
@@ -46,7 +60,7 @@ namespace BELDARIO.Exam.BLL
         }
     }
 
-    public static class SystemSettingsBLL
+    public static partial class SystemSettingsBLL
     {
         /// <summary>产品名称（系统设置 ProductName）</summary>
         public static string GetProductName()

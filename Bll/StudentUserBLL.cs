@@ -67,6 +67,12 @@ namespace BELDARIO.Exam.BLL
             list.data.rows.ForEach(x => Fill(x));
         }
 
+        /// <summary>学生库中的学生（不带班级等信息）</summary>
+        public void Retrieve(Filter_StudentUsers filter, ref List<StudentUser> list)
+        {
+            list = dal.Retrieve(filter);
+        }
+
         public void Create(StudentUser user, out int id)
         {
             user.Type = Enum_UserType.学生;

@@ -32,6 +32,9 @@ namespace BELDARIO.Exam.BLL
             var settings = new EntityDAL<SystemSetting>();
             if (settings.Count(new { Name = "ProductName" }) == 0)
                 settings.Create(new SystemSetting { Name = "ProductName", Value = "考试管理系统" });
+            foreach (var d in SystemSettingsBLL.Defaults)
+                if (settings.Count(new { Name = d.Key.ToString() }) == 0)
+                    settings.Create(new SystemSetting { Name = d.Key.ToString(), Value = d.Value });
 
             var roles = new EntityDAL<RoleInfos>();
             if (roles.Count(new { RoleType = Enum_RoleType.系统内置 }) == 0)
@@ -68,6 +71,30 @@ namespace BELDARIO.Exam.BLL
         public static void GetThreadPermission()
         {
             System.Threading.Thread.CurrentPrincipal = new System.Security.Principal.WindowsPrincipal(System.Security.Principal.WindowsIdentity.GetCurrent());
+        }
+
+        /// <summary>
+        /// 切换考试模式；ip、port 不为空时同时记下中心服务器的地址（本校考试时地址留着，供恢复）。模式或地址有变化时为真
+        /// </summary>
+        public static bool ChangeMode(SystemInfo.SchoolExamMode mode, string ip, string port)
+        {
+            var changed = SystemInfo.SchoolMode != mode;
+            SystemSettingsBLL.SetValue(SystemSettingsBLL.Enum_Key.ExamMode, ((int)mode).ToString());
+            if (ip != null)
+            {
+                var old = SystemSettingsBLL.GetValue(new[] { SystemSettingsBLL.Enum_Key.ServerIP, SystemSettingsBLL.Enum_Key.ServerPort });
+                changed |= old[0] != ip || old[1] != port;
+                SystemSettingsBLL.SetValue(SystemSettingsBLL.Enum_Key.ServerIP, ip);
+                SystemSettingsBLL.SetValue(SystemSettingsBLL.Enum_Key.ServerPort, port);
+            }
+            return changed;
+        }
+
+        /// <summary>回到上次的级联考试模式（中心服务器地址为上次记下的）</summary>
+        public static void RestoreLastCenterExamMode()
+        {
+            if (SystemSettingsBLL.GetVolatileValue(SystemSettingsBLL.Enum_Key.ServerIP, true) == null) throw new ApplicationException("没有记录中心服务器地址");
+            ChangeMode(SystemInfo.SchoolExamMode.级联考试服务器, null, null);
         }
 
         public static void TestConnection()

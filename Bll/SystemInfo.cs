@@ -3,7 +3,8 @@ using System.Configuration;
 namespace BELDARIO.Exam.BLL
 {
     /// <summary>
-    /// 程序运行的版本与考试模式，读自配置 SystemInfo.Version、SystemInfo.SchoolMode、CenterServerIPAddress
+    /// 程序运行的版本与考试模式，读自配置 SystemInfo.Version、SystemInfo.SchoolMode、CenterServerIPAddress；
+    /// 考试模式与中心地址在切换后（SystemBiz.ChangeMode）读自系统设置
     /// </summary>
     public static class SystemInfo
     {
@@ -13,12 +14,19 @@ namespace BELDARIO.Exam.BLL
             重庆,
             InternatedRegistered,
             InternatedUnregistered,
+            School,
+            SchoolVersion = School,
+            Standard,
+            Company,
+            Center,
         }
 
         public enum SchoolExamMode
         {
             本校考试,
+            School = 本校考试,
             外校异地考试,
+            级联考试服务器 = 外校异地考试,
             外校联合考试,
             Correcting,
             Invigilating,
@@ -31,13 +39,23 @@ namespace BELDARIO.Exam.BLL
 
         public static SchoolExamMode SchoolMode
         {
-            get { return (SchoolExamMode)System.Enum.Parse(typeof(SchoolExamMode), ConfigurationManager.AppSettings["SystemInfo.SchoolMode"]); }
+            get
+            {
+                var stored = SystemSettingsBLL.GetVolatileValue(SystemSettingsBLL.Enum_Key.ExamMode, true);
+                if (stored != null) return (SchoolExamMode)int.Parse((string)stored);
+                return (SchoolExamMode)System.Enum.Parse(typeof(SchoolExamMode), ConfigurationManager.AppSettings["SystemInfo.SchoolMode"]);
+            }
         }
 
-        /// <summary>中心服务器 CenterService.asmx 的地址</summary>
+        /// <summary>中心服务器 CenterService.asmx 的地址：切换模式时记下的 ServerIP、ServerPort，否则为配置的地址</summary>
         public static string CenterServerIPAddress
         {
-            get { return ConfigurationManager.AppSettings["CenterServerIPAddress"]; }
+            get
+            {
+                var ip = SystemSettingsBLL.GetVolatileValue(SystemSettingsBLL.Enum_Key.ServerIP, true);
+                if (ip == null) return ConfigurationManager.AppSettings["CenterServerIPAddress"];
+                return "http://" + ip + ":" + SystemSettingsBLL.GetVolatileValue(SystemSettingsBLL.Enum_Key.ServerPort, true) + "/CenterService.asmx";
+            }
         }
     }
 }

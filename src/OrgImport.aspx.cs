@@ -16,10 +16,10 @@ namespace Web
         protected void Button1_Click(object sender, EventArgs e)
         {
             
-            string name=MapPath("~/temp/")+DateTime.Now.ToString("yyyyMMddHHmmssffff.xlsx");
+            string name=MapPath("~/temp/")+DateTime.Now.ToString("yyyyMMddHHmmssffff'.xlsx'");
             FileUpload1.SaveAs(name);
             string msg = new BELDARIO.Exam.BLL.OtherComponents.OrgImport().Import(name);
-            Errors.InnerText = msg.Replace("\n", "<br/>");
+            Errors.InnerHtml = msg.Replace("\n", "<br/>");
         }
     }
 }

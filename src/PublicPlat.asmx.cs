@@ -40,7 +40,7 @@ namespace Web
         public void GetNotes(int page, int pageSize)
         {
             int total=0;
-            string json = JsonConvert.SerializeObject(NoticeBLL.GetNotice(page,pageSize,ref total).Select(item => new { name = string.IsNullOrWhiteSpace(item.Title) ? "公告" : item.Title, time = item.CreateTime.Value.ToString("MM-dd"), value = "/notice.html?id=" + item.Id }));
+            string json = JsonConvert.SerializeObject(NoticeBLL.GetNotice(page,pageSize,out total).Select(item => new { name = string.IsNullOrWhiteSpace(item.Title) ? "公告" : item.Title, time = item.CreateTime.Value.ToString("MM-dd"), value = "/notice.html?id=" + item.Id }));
             Context.Response.ContentType = "application/json";
             Context.Response.Write(json);
         }

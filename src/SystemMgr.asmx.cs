@@ -1,13 +1,8 @@
 using DataAdapter;
-using DataAdapter.Parameters.InputManager;
 using BELDARIO.Exam.BLL;
 using BELDARIO.Exam.BLL.OtherComponents;
-using BELDARIO.Exam.Bussiness;
-using BELDARIO.Exam.Bussiness.FastPrint;
-using BELDARIO.Exam.DataBase;
 using BELDARIO.Exam.Enum;
 using BELDARIO.Exam.Model.Entity;
-using BELDARIO.Exam.Model.Entity.XP;
 using BELDARIO.Exam.Model.Filter;
 using NPOI.HPSF;
 using NPOI.HSSF.UserModel;
@@ -23,9 +18,7 @@ using System.Web;
 using System.Web.Script.Serialization;
 using System.Web.Script.Services;
 using System.Web.Services;
-using Web.Handler;
 using Web.Utility;
-using ALNERO.ResultProcess.Bussiness;
 using System.Security.Cryptography;
 
 namespace Web
@@ -235,11 +228,11 @@ namespace Web
             }
             if (settings.TryGetValue("resultLevel", out value))
             {
-                SetValue(new[] { SystemSettingsBLL.Enum_Key.PassScore, SystemSettingsBLL.Enum_Key.GoodScore, SystemSettingsBLL.Enum_Key.ExcellentScore }, ((object[])value).ToList<object, object>(x => int.Parse(x.ToString()) / 100.0));
+                SetValue(new[] { SystemSettingsBLL.Enum_Key.PassScore, SystemSettingsBLL.Enum_Key.GoodScore, SystemSettingsBLL.Enum_Key.ExcellentScore }, ((System.Collections.IEnumerable)value).Cast<object>().ToArray().ToList<object, object>(x => int.Parse(x.ToString()) / 100.0));
             }
             if (settings.TryGetValue("difficultyLevel", out value))
             {
-                SetValue(new[] { SystemSettingsBLL.Enum_Key.EasyLevel, SystemSettingsBLL.Enum_Key.NormalLevel }, ((object[])value).ToList<object, object>(x => int.Parse(x.ToString()) / 10.0));
+                SetValue(new[] { SystemSettingsBLL.Enum_Key.EasyLevel, SystemSettingsBLL.Enum_Key.NormalLevel }, ((System.Collections.IEnumerable)value).Cast<object>().ToArray().ToList<object, object>(x => int.Parse(x.ToString()) / 10.0));
             }
             if (settings.TryGetValue("threSholdRateKey", out value))
             {
@@ -618,7 +611,7 @@ namespace Web
                         id = item.Id,
                         title = item.Title,
                         content = item.Content,
-                        time = ((DateTime)item.CreateTime).ToString("yyyy-MM-dd HH:mm:ss"),
+                        time = ((System.DateTime)item.CreateTime).ToString("yyyy-MM-dd HH:mm:ss"),
                         label = item.Label == 0 ? "新" : null
                     }
                     );

@@ -42,11 +42,30 @@ namespace Tests
         {
             public readonly ManualResetEvent Done = new ManualResetEvent(false);
             public int Status = 200;
-            private readonly string page;
-            public Request(string page, string query, TextWriter output) : base(page, query, output) { this.page = page; }
-            public override string GetUriPath() { return "/" + page; }
+            public byte[] Body;
+            public string ContentType, Cookie;
+            private readonly string page, pathInfo;
+            public Request(string page, string query, TextWriter output) : base(page, query, output)
+            {
+                var i = page.IndexOf(".asmx/", StringComparison.Ordinal) + 1;
+                this.page = i > 0 ? page.Substring(0, i + 4) : page;
+                pathInfo = i > 0 ? page.Substring(i + 4) : "";
+            }
+            public override string GetHttpVerbName() { return Body == null ? "GET" : "POST"; }
+            public override string GetKnownRequestHeader(int index)
+            {
+                if (index == HeaderCookie) return Cookie;
+                if (Body != null && index == HeaderContentType) return ContentType;
+                if (Body != null && index == HeaderContentLength) return Body.Length.ToString();
+                return base.GetKnownRequestHeader(index);
+            }
+            public override byte[] GetPreloadedEntityBody() { return Body; }
+            public override bool IsEntireEntityBodyIsPreloaded() { return Body != null; }
+            public override void SendKnownResponseHeader(int index, string value) { if (index == HeaderSetCookie) SendUnknownResponseHeader("Set-Cookie", value); }
+            public override void SendUnknownResponseHeader(string name, string value) { if (name == "Set-Cookie" && value.StartsWith("ASP.NET_SessionId=")) Cookie = value.Split(';')[0]; }
+            public override string GetUriPath() { return "/" + page + pathInfo; }
             public override string GetFilePath() { return "/" + page; }
-            public override string GetPathInfo() { return ""; }
+            public override string GetPathInfo() { return pathInfo; }
             public override string GetFilePathTranslated() { return Path.Combine(Root, page); }
             public override void SendStatus(int statusCode, string statusDescription) { Status = statusCode; base.SendStatus(statusCode, statusDescription); }
             public override void EndOfRequest() { Done.Set(); }
@@ -61,6 +80,21 @@ namespace Tests
             request.Done.WaitOne(TimeSpan.FromMinutes(2));
             return request.Status + "\n" + output;
         }
+
+        private string cookie;
+
+        /// <summary>As Get, posting the body when there is one, in one session (a browser's cookie) until NewBrowser.</summary>
+        public string Browse(string page, string query = "", byte[] body = null, string contentType = "application/x-www-form-urlencoded")
+        {
+            var output = new StringWriter();
+            var request = new Request(page, query, output) { Body = body, ContentType = contentType, Cookie = cookie };
+            HttpRuntime.ProcessRequest(request);
+            request.Done.WaitOne(TimeSpan.FromMinutes(2));
+            cookie = request.Cookie;
+            return request.Status + "\n" + output;
+        }
+
+        public void NewBrowser() { cookie = null; }
 
         private class FormRequest : SimpleWorkerRequest
         {
@@ -85,7 +119,7 @@ namespace Tests
         /// <summary>
         /// Runs, inside the site, a sequence of calls in one request context whose session first holds the
         /// given (key, value) pairs, as a login would have written them. A call is
-        /// { "Method", json } for a web method of Web.User, its arguments taken from the JSON object by name
+        /// { "Method", json } for a web method of Web.User (or "Service.Method" of Web.Service; a void one answers what it writes), its arguments taken from the JSON object by name
         /// as the JSON protocol does; { "handler:Type?query", body, contentType } for a handler; or
         /// { "control:~/x.ascx" } to render a user control on a page of its own. Answers the JSON of each
         /// result, or the output of the handler or control.
@@ -126,10 +160,14 @@ namespace Tests
                     }
                     else
                     {
-                        var method = typeof(Web.User).GetMethod(call[0]);
+                        var name = call[0].Split('.');
+                        var type = name.Length > 1 ? Type.GetType("Web." + name[0] + ", Web", true) : typeof(Web.User);
+                        var method = type.GetMethod(name[name.Length - 1]);
                         var values = call.Length > 1 ? (System.Collections.Generic.IDictionary<string, object>)json.DeserializeObject(call[1]) : new System.Collections.Generic.Dictionary<string, object>();
                         var args = Array.ConvertAll(method.GetParameters(), p => values.ContainsKey(p.Name) ? json.Deserialize(json.Serialize(values[p.Name]), p.ParameterType) : p.DefaultValue);
-                        results[c] = json.Serialize(method.Invoke(new Web.User(), args));
+                        var result = method.Invoke(Activator.CreateInstance(type), args);
+                        context.Response.Flush();
+                        results[c] = method.ReturnType == typeof(void) ? output.ToString() : json.Serialize(result);
                     }
                 }
                 catch (System.Reflection.TargetInvocationException e)

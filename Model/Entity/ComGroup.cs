@@ -102,6 +102,8 @@ namespace BELDARIO.Exam.Model.Entity
     {
         public int? Id { get; set; }
         public int? GradeID { get; set; }
+        /// <summary>所在学校：年级的 SchoolID</summary>
+        public int? SchoolID { get; set; }
         public int? AcademicStartYear { get; set; }
         public string ClassName { get; set; }
         public string Gradename { get; set; }

@@ -40,6 +40,7 @@ namespace BELDARIO.Exam.Enum
         男 = 1,
         女 = 2,
         Female = 2,
+        未知 = 3,
     }
 
     public enum Enum_ActiveFlag
@@ -67,6 +68,8 @@ namespace BELDARIO.Exam.Enum
         Creating = 1,
         CreateExamError = 2,
         Current = 3,
+        报名中 = 4,
+        考试结束 = 5,
     }
 
     public enum Enum_DataPackageState
@@ -85,6 +88,8 @@ namespace BELDARIO.Exam.Enum
     {
         [Description("系统管理")]
         系统管理 = 1,
+        [Description("数据库备份")]
+        InformationMaintance_DBBackup = 20,
     }
 
     public enum Enum_RoleType
@@ -126,5 +131,22 @@ namespace BELDARIO.Exam.Enum
         政治面貌代码, 用户类型代码, 性别代码, 婚姻状况代码, 宗教信仰人员代码, 民族代码, 健康状况代码, 血型代码,
         香港澳门台湾侨居外国, 教育程度代码, 教师级别代码, 年级标识, 学生类别代码, 学制, 学生当前状态代码, 学生进出原因代码,
         学生进出类型代码, 单位级别代码, 证件类型代码, 曾任政治职务代码, 曾任专业技术职务代码, 行政区划代码,
+    }
+
+    /// <summary>表格文件的类型；各处的叫法共用同一数值</summary>
+    public enum Enum_SpreadSheetExtension
+    {
+        Csv = 1,
+        csv = 1,
+        XLS = 2,
+        xls = 2,
+        XLSX = 3,
+        xlsx = 3,
+    }
+
+    public enum Enum_BackUpState
+    {
+        成功 = 0,
+        失败 = 1,
     }
 }

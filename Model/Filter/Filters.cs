@@ -71,3 +71,24 @@ namespace BELDARIO.Exam.Model.Filter
         public string PersonNumber_MM { get; set; }
     }
 }
+
+namespace BELDARIO.Exam.Model.Filter
+{
+    public class Filter_Log
+    {
+        public string LogInfo_MM { get; set; }
+        public string ClientIP_MM { get; set; }
+        public string UserID_MM { get; set; }
+        public Enum_AllOperaion? Operation { get; set; }
+    }
+
+    public class Filter_ClassRoom
+    {
+        public int? SchoolID { get; set; }
+    }
+
+    public class Filter_Exam
+    {
+        public System.Collections.Generic.List<Enum_ExamState> ExamStates { get; set; }
+    }
+}

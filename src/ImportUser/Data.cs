@@ -1,4 +1,3 @@
-using Framework.Exception;
 using BELDARIO.Exam.BLL;
 using BELDARIO.Exam.Enum;
 using NPOI.HSSF.UserModel;
@@ -256,9 +255,8 @@ namespace Web.ImportUser
         public static bool IsContainsExceptSpecified(this Enum_UnintentedEffect effects, Enum_UnintentedEffect effect)
         {
             bool flag = false;
-            // True when effects has a bit outside effect: for effects ⊆ effect, |effects - effect|
-            // keeps no common bit. Example: effects 6, effect 2 gives 6 & 4 = 4, true.
-            if (effects != 0 && ((int)effects & Math.Abs((int)effects - (int)effect)) != 0)
+            // True when effects has a bit outside effect. Example: effects 6, effect 2 gives 6 & ~2 = 4, true.
+            if (effects != 0 && (effects & ~effect) != 0)
             {
                 flag = true;
             }
@@ -380,6 +378,7 @@ namespace Web.ImportUser
     [Flags]
     public enum Enum_UnintentedEffect
     {
+        OK = 0,
         /// <summary>
         /// 0000000001
         /// </summary>

@@ -1,4 +1,3 @@
-using Framework.Model.Entity;
 using BELDARIO.Exam.BLL;
 using BELDARIO.Exam.Enum;
 using BELDARIO.Exam.Model.Entity;
@@ -12,7 +11,6 @@ using System.Text;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using Web.UI;
 
 namespace Web.ImportUser
 {
@@ -44,8 +42,8 @@ namespace Web.ImportUser
                 //加载学生库中用户数据
                 LoadStudentUserFromDB();
                 //从数据库加载数据
-                string fileid = "F90484E1-6920-4B14-9C3D-BD3E8067F8F1";
-                // Rows are parsed and validated only on the first GET for the expected file id;
+                string fileid = Request.QueryString["fileid"];
+                // Rows are parsed and validated only on the first GET with a file id;
                 // postbacks work only on Session["all_data"].
                 if (!string.IsNullOrEmpty(Request.QueryString["fileid"]) && Request.QueryString["fileid"] == fileid)
                 {
@@ -573,9 +571,9 @@ namespace Web.ImportUser
 
         protected void GridView1_RowEditing(object sender, GridViewEditEventArgs e)
         {
-            // Editing forces the "all data" view, since the edited row index refers to the bound
-            // list and a filter change could move the row.
-            GridView1.EditIndex = e.NewEditIndex;
+            // Editing forces the "all data" view; the edited row's index in the bound (filtered)
+            // list is turned into its index in the full list.
+            GridView1.EditIndex = ((List<User>)Session["all_data"]).IndexOf(((List<User>)Session["data"])[e.NewEditIndex]);
             if (this.DropDownList_Filter.SelectedValue != Convert.ToString((int)EnumFilter.allData))
             {
                 ViewState["last_DropDownList_Filter_SelectedValue"] = this.DropDownList_Filter.SelectedValue;
@@ -781,12 +779,12 @@ namespace Web.ImportUser
                     int userId = 0;
                     try
                     {
-                        stuBLL.Create(stuUser, ref userId);
+                        stuBLL.Create(stuUser, out userId);
                         //数据库中插入成功的数据，设置Imported为true，作用是为了在数据库验证中判断改用户为已经存在
                         allUsers.First(x => x.Id == X.Id).Imported = true;
                         allUsers.ForEach(x =>
                         {
-                            if (x.Id == stuUser.Id)
+                            if (x.Id == X.Id)
                             {
                                 x.Imported = true;
                             }
@@ -803,6 +801,7 @@ namespace Web.ImportUser
             }
             //重新加载
             LoadStudentUserFromDB();
+            allUsers_InDb = (List<StudentUser>)Session["ALL_STUDENT_USER_INDATABASE"];
             //清除已经导入的
             allUsers.ForEach(x =>
             {
@@ -830,13 +829,12 @@ namespace Web.ImportUser
                 // entries does not disturb the loop.
                 foreach (Tuple<int, Enum_UnintentedEffect> _temp in u.UnintentedEffectInfo)
                 {
-                    // Subtracting the class's flag mask treats the cell value as if it contained
-                    // every bit of the mask; a positive remainder is kept as the cell's new flags,
-                    // and zero or negative drops the tuple.
-                    if (_temp.Item2 - enum_unintentedeffect > 0)
+                    // The class's flags are cleared from the cell; remaining flags are kept as the
+                    // cell's new flags, and none left drops the tuple.
+                    if ((_temp.Item2 & ~enum_unintentedeffect) != 0)
                     {
                         old_tuple.Remove(_temp);
-                        Tuple<int, Enum_UnintentedEffect> new_tuple = Tuple.Create(_temp.Item1, (Enum_UnintentedEffect)(_temp.Item2 - enum_unintentedeffect));
+                        Tuple<int, Enum_UnintentedEffect> new_tuple = Tuple.Create(_temp.Item1, _temp.Item2 & ~enum_unintentedeffect);
                         old_tuple.Add(new_tuple);
                     }
                     else

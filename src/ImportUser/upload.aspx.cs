@@ -9,7 +9,6 @@ using BELDARIO.Exam.Model.Entity;
 using BELDARIO.Exam.BLL;
 using NPOI.HSSF.UserModel;
 using BELDARIO.Exam.Enum;
-using Framework.Exception;
 
 namespace Web.ImportUser
 {

@@ -28,7 +28,7 @@ namespace Web.Utility
             }
             return result;
         }
-        public static List<OUT> ToList<IN, OUT>(IN[] array, Func<IN, OUT> action)
+        public static List<OUT> ToList<IN, OUT>(this IN[] array, Func<IN, OUT> action)
         {
             List<OUT> result = new List<OUT>();
             foreach (var item in array)

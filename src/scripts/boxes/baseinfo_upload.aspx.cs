@@ -6,7 +6,7 @@ using BELDARIO.Exam.BLL;
 
 namespace Web.scripts.boxes
 {
-    public partial class baseinfo_upload
+    public partial class baseinfo_upload : System.Web.UI.Page
     {
 
 

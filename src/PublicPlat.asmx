@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" CodeBehind="PublicPlat.asmx.cs" Class="Web.PublicPlat" %>

@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" CodeBehind="SystemMgr.asmx.cs" Class="Web.SystemMgr" %>

@@ -64,11 +64,13 @@ namespace Tests
             Assert.Contains("\"ok\":true", r[2]);
             Assert.Contains("\"status\":\"成功\"", r[3]);
             var id = int.Parse(Id(r[3]));
-            r = SiteHost.Instance.Run(Admin, Call("SystemMgr.RestoreBackup", new { id }), Call("SystemMgr.GetNote"), Call("SystemMgr.GetBackupList"), Call("SystemMgr.DeleteBackups", new { ids = new[] { id } }), Call("SystemMgr.GetBackupList"));
+            r = SiteHost.Instance.Run(Admin, Call("SystemMgr.RestoreBackup", new { id }), Call("SystemMgr.GetNote"), Call("SystemMgr.GetBackupList"), Call("SystemMgr.DeleteBackups", new { ids = new[] { id } }), Call("SystemMgr.GetBackupList"),
+                Call("SystemMgr.SaveBackupSetting", new { setting = new { enable = false } }), Call("SystemMgr.GetBackupSetting"));
             Assert.Contains("\"ok\":true", r[0]);
             Assert.DoesNotContain("后来的", r[1]);
             Assert.Contains("\"id\":" + id, r[2]);
             Assert.Contains("\"count\":0", r[4]);
+            Assert.Contains("\"data\":{\"enable\":false,\"interval\":1,\"time\":\"-\"}", r[6]);
             Assert.Contains("AccessDeny", SiteHost.Instance.Run(new object[] { "userId", 999 }, Call("SystemMgr.DoBackup"))[0]);
             Assert.Contains("LoginTimeout", SiteHost.Instance.Run(new object[0], Call("SystemMgr.GetBackupSetting"))[0]);
         }

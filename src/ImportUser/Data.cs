@@ -1,4 +1,3 @@
-using Framework.Exception;
 using BELDARIO.Exam.BLL;
 using BELDARIO.Exam.Enum;
 using NPOI.HSSF.UserModel;
@@ -380,6 +379,7 @@ namespace Web.ImportUser
     [Flags]
     public enum Enum_UnintentedEffect
     {
+        OK = 0,
         /// <summary>
         /// 0000000001
         /// </summary>

@@ -42,6 +42,14 @@ namespace BELDARIO.Exam.BLL
             return string.Concat(System.Enum.GetValues(typeof(Enum_AllOperaion)).Cast<int>().Distinct().OrderBy(x => x).Select(x => granted.Contains(x) ? '1' : '0'));
         }
 
+        /// <summary>用户的角色包含操作 op 时为真；throwIfDenied 为真时没有权限则抛出说明该权限的异常</summary>
+        public bool CheckSpecialPermisionOfUser(int userId, Enum_Operations op, bool throwIfDenied)
+        {
+            if (GetOperations(userId).Contains((int)op)) return true;
+            if (throwIfDenied) throw new ApplicationException("没有权限：" + ((Enum_AllOperaion)(int)op).ToDescription());
+            return false;
+        }
+
         /// <summary>用角色 roleIds 替换用户在 rangeId 范围内的角色</summary>
         public void Save(int userId, List<int> roleIds, int rangeId)
         {
@@ -111,6 +119,12 @@ namespace BELDARIO.Exam.BLL
                 var value = f.GetValue(null);
                 return new EnumInfo { Value = Convert.ToInt32(value), Description = d == null ? f.Name : d.Description, EnumValue = value };
             }).ToList();
+        }
+
+        public static string ToDescription(this System.Enum e)
+        {
+            var d = (DescriptionAttribute)Attribute.GetCustomAttribute(e.GetType().GetField(e.ToString()), typeof(DescriptionAttribute));
+            return d == null ? e.ToString() : d.Description;
         }
     }
 }

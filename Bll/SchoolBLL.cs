@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using BELDARIO.Exam.DAL;
+using BELDARIO.Exam.Enum;
 using BELDARIO.Exam.Model.Entity;
 using BELDARIO.Exam.Model.Filter;
 using DataAdapter;
@@ -53,6 +54,15 @@ namespace BELDARIO.Exam.BLL
         {
             var setting = new EntityDAL<SystemSetting>().Retrieve(new { Name = "ProductName" }).FirstOrDefault();
             return setting == null ? "" : setting.Value;
+        }
+
+        /// <summary>难度值对应的难度等级：低于系统设置 EasyLevel（缺省 0.4）为容易，低于 NormalLevel（缺省 0.7）为一般，其余为困难</summary>
+        public static System.Enum GetDegreeEnum(double difficulty)
+        {
+            var settings = new EntityDAL<SystemSetting>().Retrieve(new { Name_IN = new[] { "EasyLevel", "NormalLevel" } }).ToDictionary(x => x.Name, x => double.Parse(x.Value));
+            if (difficulty < (settings.ContainsKey("EasyLevel") ? settings["EasyLevel"] : 0.4)) return Enum_HardDegree.容易;
+            if (difficulty < (settings.ContainsKey("NormalLevel") ? settings["NormalLevel"] : 0.7)) return Enum_HardDegree.一般;
+            return Enum_HardDegree.困难;
         }
     }
 }

@@ -59,8 +59,8 @@ namespace BELDARIO.Exam.BLL
             if (types.Count(null) == 0)
             {
                 foreach (var name in new[] { "单选题", "多选题", "判断题", "填空题", "简答题" })
-                    types.Create(new ProblemType { Name = name, InputType = Enum_InputType.Text });
-                types.Create(new ProblemType { Name = "操作题", InputType = Enum_InputType.File });
+                    types.Create(new ProblemType { Name = name, InputType = Enum_InputType.Text, DefaultJudgeType = name == "简答题" ? Enum_JudgeType.SubjectiveQuestionJudgeType : Enum_JudgeType.ObjectiveQuestionJudgeType });
+                types.Create(new ProblemType { Name = "操作题", InputType = Enum_InputType.File, DefaultJudgeType = Enum_JudgeType.SubjectiveQuestionJudgeType });
             }
         }
 

@@ -10,6 +10,16 @@ namespace DataAdapter
         public int count { get; set; }
         public string msg { get; set; }
 
+        /// <summary>空列表（未登录或无权限时返回）</summary>
+        public static DataList<object> EmptyList { get { return new DataList<object>(); } }
+
+        public static DataList<T> FromList<T>(List<T> list)
+        {
+            var res = new DataList<T> { count = list.Count };
+            res.data.rows = list;
+            return res;
+        }
+
         public static DataList<OUT> FromList<IN, OUT>(List<IN> list, Func<IN, OUT> converter)
         {
             var res = new DataList<OUT> { count = list.Count };
@@ -26,9 +36,6 @@ namespace DataAdapter
         }
 
         public Data data { get; set; }
-
-        /// <summary>空列表（未登录或无权限时返回）</summary>
-        public static DataList<object> EmptyList { get { return new DataList<object>(); } }
 
         public DataList()
         {

@@ -8,9 +8,7 @@ using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.IO;
 using BLL = BELDARIO.Exam.BLL;
-using Frame = Framework.BLL;
 
-using Model = BELDARIO.Exam.Model.Entity;
 
 namespace Web
 {
@@ -97,8 +95,8 @@ namespace Web
         }
         private void ProlemDetail_Render()
         {
-            string downloadpath = Server.MapPath("~/Temp/");
-            Model.Problem detail = null;
+            string downloadpath = Server.MapPath(System.Configuration.ConfigurationManager.AppSettings["TempPath"]) + "/";
+            BELDARIO.Exam.Model.Entity.Problem detail = null;
             if (Probid != null)
             {
                 problemBLL.RetrieveDetail(Convert.ToInt32(Probid), out detail, downloadpath);

@@ -15,6 +15,7 @@ using BELDARIO.Exam.Enum;
 using System.Configuration;
 using System.IO;
 using Web.Utility;
+using DateTime = System.DateTime;
 using DataAdapter;
 
 namespace Web
@@ -59,7 +60,7 @@ namespace Web
             var children = all.Where(x => x.ParentKPID == parentId);
             List<KpNode> ret = new List<KpNode>();
             foreach(var child in children){
-                ret.Add(new KpNode { id = child.Id.Value, text = "(" + child.KPCode + ")" + child.KPName, code = child.KPCode, items = createSubNodes(all, child.Id.Value) ,path = child.FullPath.Replace("0,",""),pathtext=child.FullPathWithName.Replace("根知识点,","")});
+                ret.Add(new KpNode { id = child.Id.Value, text = "(" + child.KPCode + ")" + child.KPName, code = child.KPCode, items = createSubNodes(all, child.Id.Value) ,path = child.FullPath.Substring(2),pathtext=child.FullPathWithName.Replace("根知识点,","")});
             }
             return ret;
         }
@@ -125,6 +126,7 @@ namespace Web
                 {
                     prib.CheckSpecialPermisionOfUser(UserState.ID, Enum_Operations.ModifyProblemProperties, true);
                     Enum_Result retValue = Service<KPBLL>.Load().Update(kp);
+                    res.ok = false;
                     switch (retValue)
                     {
                         case Enum_Result.Succeed:
@@ -827,7 +829,7 @@ namespace Web
                  if (kp != null)
                  {
                     //路径中，去掉[0,]
-                    p1.Append(kp.FullPath.Replace("0,", "") + ",");
+                    p1.Append(kp.FullPath.Substring(2) + ",");
                     //路径名称中，去掉[根知识点,]
                     p2.Append(kp.FullPathWithName.Replace("根知识点,","") + ",");
                  }

@@ -11,6 +11,7 @@ using System.Text.RegularExpressions;
 using DataAdapter;
 using BELDARIO.Exam.Common;
 using Web.Utility;
+using DateTime = System.DateTime;
 using System.Net;
 using System.Configuration;
 using BELDARIO.Exam.Model.InterfaceModel;
@@ -70,7 +71,7 @@ namespace Web
                                     int tmp_deep;
                                     Compressor.ExtractFile(tempPath + "\\" + key, tempPath + "\\" + newName);
                                     DirectoryInfo dir = new DirectoryInfo(tempPath + "\\" + newName);
-                                    result.data = dir.GetFiles("*.doc", SearchOption.AllDirectories).ToList().ConvertAll(fileInfo => { return fileInfo.DirectoryName.Substring(fileInfo.DirectoryName.LastIndexOf("\\" + newName) + 1) + "\\" + fileInfo.Name; });
+                                    result.data = dir.GetFiles("*.doc*", SearchOption.AllDirectories).ToList().ConvertAll(fileInfo => { return fileInfo.DirectoryName.Replace(Path.DirectorySeparatorChar, '\\').Substring(fileInfo.DirectoryName.LastIndexOf(Path.DirectorySeparatorChar + newName) + 1) + "\\" + fileInfo.Name; });
 
 
                                     int minDeep = int.MaxValue;

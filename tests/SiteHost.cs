@@ -68,8 +68,8 @@ namespace Tests
             private readonly string contentType;
             public FormRequest(string page, string query, string form, string contentType, TextWriter output) : base(page, query, output)
             {
-                body = form == null ? null : System.Text.Encoding.UTF8.GetBytes(form);
                 this.contentType = contentType ?? "application/x-www-form-urlencoded";
+                body = form == null ? null : (this.contentType.StartsWith("multipart") ? System.Text.Encoding.GetEncoding(28591) : System.Text.Encoding.UTF8).GetBytes(form);
             }
             public override string GetHttpVerbName() { return body == null ? "GET" : "POST"; }
             public override string GetKnownRequestHeader(int index)
@@ -85,7 +85,7 @@ namespace Tests
         /// <summary>
         /// Runs, inside the site, a sequence of calls in one request context whose session first holds the
         /// given (key, value) pairs, as a login would have written them. A call is
-        /// { "Method", json } for a web method of Web.User, its arguments taken from the JSON object by name
+        /// { "Method", json } for a web method of Web.User ("Service.Method" for another service), its arguments taken from the JSON object by name
         /// as the JSON protocol does; { "handler:Type?query", body, contentType } for a handler; or
         /// { "control:~/x.ascx" } to render a user control on a page of its own. Answers the JSON of each
         /// result, or the output of the handler or control.
@@ -126,10 +126,11 @@ namespace Tests
                     }
                     else
                     {
-                        var method = typeof(Web.User).GetMethod(call[0]);
+                        var service = call[0].Contains(".") ? Type.GetType("Web." + call[0].Split('.')[0] + ", Web", true) : typeof(Web.User);
+                        var method = service.GetMethod(call[0].Substring(call[0].IndexOf('.') + 1));
                         var values = call.Length > 1 ? (System.Collections.Generic.IDictionary<string, object>)json.DeserializeObject(call[1]) : new System.Collections.Generic.Dictionary<string, object>();
                         var args = Array.ConvertAll(method.GetParameters(), p => values.ContainsKey(p.Name) ? json.Deserialize(json.Serialize(values[p.Name]), p.ParameterType) : p.DefaultValue);
-                        results[c] = json.Serialize(method.Invoke(new Web.User(), args));
+                        results[c] = json.Serialize(method.Invoke(Activator.CreateInstance(service), args));
                     }
                 }
                 catch (System.Reflection.TargetInvocationException e)

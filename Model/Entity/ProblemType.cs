@@ -7,5 +7,6 @@ namespace BELDARIO.Exam.Model.Entity
         public int? Id { get; set; }
         public string Name { get; set; }
         public Enum_InputType? InputType { get; set; }
+        public Enum_JudgeType? DefaultJudgeType { get; set; }
     }
 }

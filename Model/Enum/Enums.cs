@@ -7,7 +7,9 @@ namespace BELDARIO.Exam.Enum
     {
         成功 = 0,
         Success = 0,
+        Succeed = 0,
         失败 = 1,
+        Fail = 1,
         未知错误 = 2,
         禁止登录 = 3,
         密码错误 = 4,
@@ -21,6 +23,8 @@ namespace BELDARIO.Exam.Enum
         用户名冲突 = 12,
         人员号冲突 = 13,
         班级名称冲突 = 14,
+        RepeatProcess = 15,
+        OperationForbidden = 16,
     }
 
     public enum Enum_UserType
@@ -85,6 +89,45 @@ namespace BELDARIO.Exam.Enum
     {
         [Description("系统管理")]
         系统管理 = 1,
+        [Description("维护知识点与试题属性")]
+        ModifyProblemProperties = 2,
+        [Description("管理试卷")]
+        PaperManage = 3,
+        [Description("审核试题与试卷")]
+        ProblemAudit = 4,
+        [Description("导入更新试题")]
+        ImportProblemsToUpdate = 5,
+        [Description("导入新增试题")]
+        ImportProblemsToInsert = 6,
+        [Description("删除试题")]
+        DeleteProblems = 7,
+        [Description("修改试题属性")]
+        ProblemUpdate = 9,
+        [Description("管理固定试卷")]
+        FixedPaperAdmin = 10,
+        [Description("组卷")]
+        PaperCreate = 11,
+        [Description("新建题目")]
+        新建题目 = 12,
+        [Description("编辑题目")]
+        编辑题目 = 13,
+    }
+
+    /// <summary>特殊权限：与 Enum_AllOperaion 同名的操作取同一数值</summary>
+    public enum Enum_Operations
+    {
+        系统管理 = 1,
+        ModifyProblemProperties = 2,
+        PaperManage = 3,
+        ProblemAudit = 4,
+        ImportProblemsToUpdate = 5,
+        ImportProblemsToInsert = 6,
+        DeleteProblems = 7,
+        ProblemUpdate = 9,
+        FixedPaperAdmin = 10,
+        PaperCreate = 11,
+        新建题目 = 12,
+        编辑题目 = 13,
     }
 
     public enum Enum_RoleType
@@ -126,5 +169,65 @@ namespace BELDARIO.Exam.Enum
         政治面貌代码, 用户类型代码, 性别代码, 婚姻状况代码, 宗教信仰人员代码, 民族代码, 健康状况代码, 血型代码,
         香港澳门台湾侨居外国, 教育程度代码, 教师级别代码, 年级标识, 学生类别代码, 学制, 学生当前状态代码, 学生进出原因代码,
         学生进出类型代码, 单位级别代码, 证件类型代码, 曾任政治职务代码, 曾任专业技术职务代码, 行政区划代码,
+    }
+}
+
+namespace BELDARIO.Exam.Enum
+{
+    /// <summary>试题、试卷的状态</summary>
+    public enum Enum_State
+    {
+        NotAudited = 0,
+        Audited = 1,
+        Normal = 1,
+        Using = 1,
+        草稿 = 2,
+    }
+
+    public enum Enum_HardDegree
+    {
+        [Description("容易")]
+        容易 = 1,
+        [Description("一般")]
+        一般 = 2,
+        [Description("困难")]
+        困难 = 3,
+    }
+
+    public enum Enum_ImportResult
+    {
+        Succeed = 0,
+        SucceedAndModified = 1,
+    }
+
+    /// <summary>导入时试题的变化</summary>
+    public enum Enum_ImportChangeType
+    {
+        Added = 1,
+        Modified = 2,
+    }
+
+    public enum Enum_JudgeType
+    {
+        ObjectiveQuestionJudgeType = 0,
+        SubjectiveQuestionJudgeType = 1,
+    }
+
+    /// <summary>种子题型的Id</summary>
+    public enum Enum_Problem_Type
+    {
+        JudgeQuestion = 3,
+    }
+
+    public enum Enum_PersonalProblemLibCategory
+    {
+        CommonProblem = 1,
+        DonedProblem = 2,
+        CollectionLib = 3,
+    }
+
+    public enum Enum_UniPaperType
+    {
+        FixedPaper = 0,
     }
 }

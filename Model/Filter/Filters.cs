@@ -71,3 +71,26 @@ namespace BELDARIO.Exam.Model.Filter
         public string PersonNumber_MM { get; set; }
     }
 }
+
+namespace BELDARIO.Exam.Model.Filter
+{
+    public class Filter_Problem
+    {
+        /// <summary>知识点Id（含下级），0 为全部</summary>
+        public int KpId { get; set; }
+        public int? ProblemType { get; set; }
+        public Enum_HardDegree? Difficulty { get; set; }
+        public string ProblemKeywords { get; set; }
+        public System.Collections.Generic.List<int> ProblemIds { get; set; }
+    }
+
+    public class Filter_Paper
+    {
+        public string TitleKeyWords { get; set; }
+        public string Author { get; set; }
+        public Framework.Model.Range<System.DateTime> CreateTimeRange { get; set; }
+        public int? Id { get; set; }
+        public Enum_UniPaperType? PaperType { get; set; }
+        public Enum_State? State { get; set; }
+    }
+}

@@ -4,7 +4,6 @@ using System.Web.SessionState;
 using BELDARIO.Exam.Model.Entity;
 using BELDARIO.Exam.BLL;
 using DataAdapter;
-using FenriVex.Ninject;
 using System.IO;
 namespace Web.Handlers
 {

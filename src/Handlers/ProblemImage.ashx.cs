@@ -15,8 +15,8 @@ namespace Web.Handlers
         {
             try
             {
-                string baseDir = ConfigurationManager.AppSettings["TempPath"];
-                string filePath = Path.Combine(baseDir, context.Request.Path.Substring(1));
+                string baseDir = context.Server.MapPath(ConfigurationManager.AppSettings["TempPath"]);
+                string filePath = Path.Combine(baseDir, context.Request.Path.Substring(VirtualPathUtility.ToAbsolute(ConfigurationManager.AppSettings["TempPath"]).Length + 1));
                 if (!IsInsideBase(baseDir, filePath))
                 {
                     context.Response.StatusCode = 404;

@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="AddToMyProbLib.ashx.cs" Class="Web.AddToMyProbLib" %>

@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="GetKpTree.ashx.cs" Class="Web.Handlers.GetKpTree" %>

@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="GetProblemAttachment.ashx.cs" Class="Web.Handlers.GetProblemAttachment" %>

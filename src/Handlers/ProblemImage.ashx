@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="ProblemImage.ashx.cs" Class="Web.Handlers.ProblemImage" %>

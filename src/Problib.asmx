@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" CodeBehind="Problib.asmx.cs" Class="Web.Problib" %>

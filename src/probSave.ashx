@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="probSave.ashx.cs" Class="Web.probSave" %>

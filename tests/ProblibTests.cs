@@ -25,9 +25,9 @@ namespace Tests
             return Handler("Web.probSave?" + query, body, "multipart/form-data; boundary=b");
         }
 
-        private static int NewProblem(string content)
+        private static int NewProblem(string content, string more = "")
         {
-            Assert.Contains("\"ok\":true", SiteHost.Instance.Run(Admin, Handler("Web.probSave?type=form", "diff=0.5&probTypeId=1&kpids=&objectAnswer=A&probContent=" + Uri.EscapeDataString(content)))[0]);
+            Assert.Contains("\"ok\":true", SiteHost.Instance.Run(Admin, Handler("Web.probSave?type=form", "diff=0.5&probTypeId=1&kpids=&objectAnswer=A" + more + "&probContent=" + Uri.EscapeDataString(content)))[0]);
             return Scalar("SELECT max(\"Id\") FROM \"Problem\"");
         }
 
@@ -45,7 +45,7 @@ namespace Tests
             Assert.Contains("\"path\":\"10,11\",\"pathtext\":\"代数,方程\"", r[4]);
             Assert.Contains("\"ok\":false", r[5]);
             Assert.Contains("\"ok\":true", r[6]);
-            Assert.Contains("\"count\":2", r[7]);
+            Assert.Contains("\"text\":\"方程\"", r[7]);
             Assert.Contains("\"SubjectName\":\"数学\"", r[8]);
             Assert.Contains("\"ok\":false,\"msg\":\"没有权限：维护知识点与试题属性\"", SiteHost.Instance.Run(Teacher(), Call("Problib.UpdateKpNode", new { kp = new { Id = 0, KPName = "x" } }))[0]);
         }
@@ -56,11 +56,12 @@ namespace Tests
             var key = SiteHost.Instance.Run(Admin, Upload("type=file", "a.png", Encoding.ASCII.GetBytes("PNG")))[0];
             key = key.Substring(key.IndexOf("\"msg\":\"") + 7, 36);
             Assert.Contains("\"ok\":false,\"msg\":\"没有权限：新建题目\"", SiteHost.Instance.Run(new object[0], Handler("Web.probSave?type=form", "diff=0.5&probTypeId=1&probContent=x"))[0]);
-            var id = NewProblem("<p>勾股定理<img src=\"/temp/" + key + "\"></p>");
+            var id = NewProblem("<p>勾股定理<img src=\"/temp/" + key + "\"></p>", "&attachFileName=a.png&attachFilePath=" + key);
             var r = SiteHost.Instance.Run(Admin, Call("Problib.GetProblem", new { problemId = id }), Call("Problib.GetProblemList", new { kpid = 0, type = 1, diff = 2, sk = "勾股", pagesize = 10, pageindex = 1 }),
                 Call("Problib.AuditProblem", new { probIds = new[] { id }, pass = true }), Call("Problib.AddToLib", new { probId = id, category = 1 }),
                 Call("Problib.GetLibProblemList", new { kpid = 0, type = -1, diff = 0, sk = "", category = 1, pagesize = 10, pageindex = 1 }),
-                Call("Problib.GetTypesAndDifficultCount", new { kpids = new int[0] }), Call("Problib.GetCounter", new { type = "ptype" }), Handler("Web.probSave?type=GetMaxSimilarity&probTypeId=1&probId=0&content=勾股定理", ""));
+                Call("Problib.GetTypesAndDifficultCount", new { kpids = new int[0] }), Call("Problib.GetCounter", new { type = "ptype" }), Handler("Web.probSave?type=GetMaxSimilarity&probTypeId=1&probId=0&content=勾股定理", ""),
+                Handler("Web.AddToMyProbLib", "probids=" + id), Handler("Web.Handlers.GetProblemAttachment?pid=" + id, null));
             var src = r[0].Substring(r[0].IndexOf("src=\\\"/temp/") + 12).Split('\\')[0];
             Assert.Equal("PNG", File.ReadAllText(Path.Combine(SiteHost.Root, "temp", src)));
             Assert.Contains("\"isSubject\":false", r[0]);
@@ -68,6 +69,8 @@ namespace Tests
             Assert.Contains("\"count\":1", r[4]);
             Assert.Contains("[1,\"单选题\",0,", r[5]);
             Assert.Contains("\"ProblemId\":" + id, r[7]);
+            Assert.Equal("OK", r[8]);
+            Assert.Equal("PNG", r[9]);
             Assert.Contains("未答", SiteHost.Instance.Get("ProblemDetail.aspx", "probid=" + id + "&id=99"));
         }
 
@@ -91,7 +94,32 @@ namespace Tests
             }
             Assert.Equal(count + 1, Scalar("SELECT count(*) FROM \"Problem\""));
             Assert.Contains("文件路径无效", SiteHost.Instance.Run(Admin, Call("Problib.AnalyzeProbFile", new { filePath = "../Web.config", type = 1 }))[0]);
-            Assert.Contains("\"count\":2", SiteHost.Instance.Run(Admin, Call("Problib.GetImportLog", new { type = 1, maxLogNum = 5 }))[0]);
+            Assert.Contains("新增1题", SiteHost.Instance.Run(Admin, Call("Problib.GetImportLog", new { type = 1, maxLogNum = 5 }))[0]);
+        }
+
+        [Fact]
+        public void ProblemsExportToWordAndImportBackAsChanges()
+        {
+            var id = NewProblem("<p>导出题</p>");
+            var kp = SiteHost.Instance.Run(Admin, Call("Problib.UpdateKpNode", new { kp = new { Id = 0, ParentKPID = 0, KPCode = "E", KPName = "导出" } }))[0];
+            SiteHost.Instance.Get("WebForm2.aspx", "kpids=" + kp.Substring(kp.IndexOf("\"data\":") + 7).TrimEnd('}') + "&probTypeIds=1&ids=" + id);
+            File.Copy(Path.Combine(SiteHost.Root, "wordFiles", "导出", "单选题", "单选题1.docx"), Path.Combine(SiteHost.Root, "temp", "e.docx"), true);
+            var r = SiteHost.Instance.Run(Admin, Call("Problib.AnalyzeProbFile", new { filePath = "e.docx", type = 0 }), Call("Problib.GetImportedProblems"));
+            Assert.Contains("导出题", r[1]);
+            Assert.Contains("\"ImprotChangeType\":2", r[1]);
+            SiteHost.Instance.Run(Admin, Call("Problib.CancelImportedProblems", new { importInfoId = Scalar("SELECT max(\"Id\") FROM \"ImportInfo\"") }));
+        }
+
+        [Fact]
+        public void ExtendTypesKeepTheirNamesApart()
+        {
+            var r = SiteHost.Instance.Run(Admin, Call("Problib.CreateExtendType", new { name = "来源", description = "" }), Call("Problib.CreateExtendType", new { name = "来源", description = "" }));
+            Assert.Contains("\"ok\":false,\"msg\":\"已经存在同名的扩展属性\"", r[1]);
+            var id = Scalar("SELECT max(\"Id\") FROM \"ProblemExtendPropertyType\"");
+            r = SiteHost.Instance.Run(Admin, Call("Problib.UpateExtendType", new { id, name = "年份", description = "" }), Call("Problib.GetAllExtendTypes", new { pageindex = 1, pagesize = 10 }),
+                Call("Problib.DeleteExtendType", new { id }), Call("Problib.GetAllExtendType"));
+            Assert.Contains("\"ExtendPropertyName\":\"年份\"", r[1]);
+            Assert.Contains("\"exts\":[]", r[3]);
         }
 
         [Fact]

@@ -138,7 +138,9 @@ namespace Tests
             Assert.Contains("\"PaperScore\":6", r[3]);
             Assert.Contains("\"count\":0", r[5]);
             Assert.Contains("\"name\":\"期末\"", r[6]);
-            Assert.Contains("\"ok\":true", SiteHost.Instance.Run(Admin, Call("Problib.DeletePaper", new { ids = new[] { paper } }))[0]);
+            r = SiteHost.Instance.Run(Admin, Call("Problib.DeleteProblems", new { problemIds = new[] { c } }), Call("Problib.DeletePaper", new { ids = new[] { paper } }), Call("Problib.DeleteProblems", new { problemIds = new[] { c } }));
+            Assert.Contains("\"ok\":false,\"msg\":\"试题已被试卷使用，不能删除\"", r[0]);
+            Assert.Equal("{\"ok\":true}{\"ok\":true}", r[1] + r[2]);
             Assert.Equal(0, Scalar("SELECT count(*) FROM \"Paper\""));
             Assert.Contains("没有权限：删除试题", SiteHost.Instance.Run(Teacher(), Call("Problib.DeleteProblems", new { problemIds = new[] { a } }))[0]);
         }

@@ -19,7 +19,7 @@ namespace BELDARIO.Exam.BLL
         internal static readonly Dictionary<Enum_Key, string> Defaults = new Dictionary<Enum_Key, string>
         {
             { Enum_Key.MultiSelect, "0.5" }, { Enum_Key.PassScore, "0.6" }, { Enum_Key.GoodScore, "0.75" }, { Enum_Key.ExcellentScore, "0.9" },
-            { Enum_Key.EasyLevel, "0.7" }, { Enum_Key.NormalLevel, "0.4" }, { Enum_Key.HightLightScore, "0.8" },
+            { Enum_Key.EasyLevel, "0.4" }, { Enum_Key.NormalLevel, "0.7" }, { Enum_Key.HightLightScore, "0.8" },
             { Enum_Key.BackUpTime, "-" }, { Enum_Key.BackUpInterval, "-" },
         };
 

@@ -5,6 +5,17 @@ namespace DataAdapter
     /// <summary>日志列表的一行</summary>
     public class Logs
     {
+        public Logs() { }
+
+        public Logs(Log log)
+        {
+            id = log.Id.Value;
+            user = log.UserID;
+            ip = log.ClientIP;
+            this.log = log.LogInfo;
+            time = log.LogTime.Value.ToString("yyyy-MM-dd HH:mm:ss");
+        }
+
         public int id { get; set; }
         public string user { get; set; }
         public string ip { get; set; }

@@ -102,8 +102,8 @@ namespace Tests
             private readonly string contentType;
             public FormRequest(string page, string query, string form, string contentType, TextWriter output) : base(page, query, output)
             {
-                body = form == null ? null : System.Text.Encoding.UTF8.GetBytes(form);
                 this.contentType = contentType ?? "application/x-www-form-urlencoded";
+                body = form == null ? null : (this.contentType.StartsWith("multipart") ? System.Text.Encoding.GetEncoding(28591) : System.Text.Encoding.UTF8).GetBytes(form);
             }
             public override string GetHttpVerbName() { return body == null ? "GET" : "POST"; }
             public override string GetKnownRequestHeader(int index)

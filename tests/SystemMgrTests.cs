@@ -14,7 +14,7 @@ namespace Tests
         [Fact]
         public void LogsAreFilteredDeletedAndCleared()
         {
-            SiteHost.Scalar("INSERT INTO \"Log\" (\"UserID\", \"ClientIP\", \"LogInfo\", \"LogTime\", \"Operation\") VALUES ('admin', '10.9.9.9', '登录', now(), 1), ('t1', '10.1.1.1', '导出', now(), 20)");
+            SiteHost.Scalar("DELETE FROM \"Log\"; INSERT INTO \"Log\" (\"UserID\", \"ClientIP\", \"LogInfo\", \"LogTime\", \"Operation\") VALUES ('admin', '10.9.9.9', '登录', now(), 1), ('t1', '10.1.1.1', '导出', now(), 20)");
             var r = SiteHost.Instance.Run(Admin, Call("SystemMgr.GetLogList", new { page = 1, limit = 10, query = "10.9", type = "" }), Call("SystemMgr.GetLogList", new { page = 1, limit = 10, query = "", type = "InformationMaintance_DBBackup" }));
             Assert.Contains("\"count\":1", r[0]);
             Assert.Contains("\"user\":\"admin\",\"ip\":\"10.9.9.9\",\"log\":\"登录\"", r[0]);

@@ -46,8 +46,28 @@ namespace BELDARIO.Exam.BLL
         public bool CheckSpecialPermisionOfUser(int userId, Enum_Operations op, bool throwIfDenied)
         {
             if (GetOperations(userId).Contains((int)op)) return true;
-            if (throwIfDenied) throw new ApplicationException("没有权限：" + ((Enum_AllOperaion)(int)op).ToDescription());
+            if (throwIfDenied) throw new Model.UnauthorizedException("没有权限：" + ((Enum_AllOperaion)(int)op).ToDescription());
             return false;
+        }
+
+        public UserRoleRangeBindInfosBLL() { }
+
+        public UserRoleRangeBindInfosBLL(int currentUserId)
+        {
+            CurrentUserId = currentUserId;
+        }
+
+        /// <summary>any 为真时拥有其中任一操作即为真，否则须拥有全部</summary>
+        public bool CheckSpecialPermisionOfUser(int userId, Enum_Operations[] ops, bool any)
+        {
+            var granted = GetOperations(userId);
+            return any ? ops.Any(x => granted.Contains((int)x)) : ops.All(x => granted.Contains((int)x));
+        }
+
+        /// <summary>当前用户是否拥有操作 op</summary>
+        public bool CheckSpecialPermisionOfUser(Enum_Operations op)
+        {
+            return CheckSpecialPermisionOfUser(CurrentUserId, op, false);
         }
 
         /// <summary>用角色 roleIds 替换用户在 rangeId 范围内的角色</summary>
@@ -119,6 +139,12 @@ namespace BELDARIO.Exam.BLL
                 var value = f.GetValue(null);
                 return new EnumInfo { Value = Convert.ToInt32(value), Description = d == null ? f.Name : d.Description, EnumValue = value };
             }).ToList();
+        }
+
+        /// <summary>枚举类型中名为 name 的成员的说明</summary>
+        public static string GetDescription(Type enumType, string name)
+        {
+            return ((System.Enum)System.Enum.Parse(enumType, name)).ToDescription();
         }
 
         public static string ToDescription(this System.Enum e)

@@ -32,7 +32,8 @@ namespace BELDARIO.Exam.BLL
                 year = current == null ? (int?)null : current.StartYear;
             }
             var grades = new EntityDAL<Grade>().Retrieve(null).ToDictionary(x => x.Id.Value, x => x.GradeName);
-            list = dal.Retrieve(new { AcademicStartYear = year, filter.GradeID });
+            var schoolGrades = filter.SchoolID.HasValue ? new EntityDAL<Grade>().Retrieve(new { filter.SchoolID }).Select(x => x.Id.Value).ToArray() : null;
+            list = dal.Retrieve(new { AcademicStartYear = year, GradeID = filter.GradeID ?? filter.GradeCode, GradeID_IN = schoolGrades, Id_IN = filter.IDs });
             foreach (var c in list)
             {
                 string name;

@@ -57,6 +57,11 @@ namespace BELDARIO.Exam.BLL
         {
             return new JavaScriptSerializer { MaxJsonLength = int.MaxValue }.Serialize(o);
         }
+
+        public static T GetObjectFromJson<T>(string json)
+        {
+            return new JavaScriptSerializer { MaxJsonLength = int.MaxValue }.Deserialize<T>(json);
+        }
     }
 
     public static class Compressor
@@ -81,6 +86,12 @@ namespace BELDARIO.Exam.BLL
         public static List<int> GetIntList(this string s)
         {
             return s.Split(new[] { ',' }, System.StringSplitOptions.RemoveEmptyEntries).Select(x => int.Parse(x.Trim())).ToList();
+        }
+
+        /// <summary>超过 length 个字时截断并加“...”</summary>
+        public static string SubStringThenAppendEllipsis(this string s, int length)
+        {
+            return s.Length > length ? s.Substring(0, length) + "..." : s;
         }
 
         /// <summary>下标 from 到 toInclusive 的元素</summary>

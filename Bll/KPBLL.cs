@@ -210,18 +210,18 @@ namespace BELDARIO.Exam.BLL
     }
 
     /// <summary>答卷</summary>
-    public class ScoreBLL : BLL_Root
+    public partial class ScoreBLL : BLL_Root
     {
         public ScoreBLL(int userId) { CurrentUserId = userId; }
 
         /// <summary>一题的学生答案：文字答案在 output，上传的答案文件在 answer（及其类型、文件名）；未答时都为 null</summary>
         public void GetStudentAnswer(int answerSheetDetailId, ref string output, out byte[] answer, out string contentType, out string fileName)
         {
-            var detail = new EntityDAL<AnswerSheetDetails>().Retrieve(answerSheetDetailId) ?? new AnswerSheetDetails();
-            output = detail.Answer;
-            answer = detail.AnswerFile;
-            contentType = detail.AnswerFileContentType;
-            fileName = detail.AnswerFileName;
+            var detail = new EntityDAL<AnswerSheetDetail>().Retrieve(answerSheetDetailId) ?? new AnswerSheetDetail();
+            output = detail.StudentObjectAnswer;
+            answer = detail.StudentSubjectAnswer;
+            contentType = detail.StudentSubjectFileType;
+            fileName = detail.StudentSubjectFileName;
         }
     }
 }

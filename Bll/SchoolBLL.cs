@@ -37,6 +37,21 @@ namespace BELDARIO.Exam.BLL
         {
             list = dal.Retrieve(filter);
         }
+
+        public GradeBLL() { }
+
+        public GradeBLL(int currentUserId)
+        {
+            CurrentUserId = currentUserId;
+        }
+
+        /// <summary>年级的代码（即其Id，班级按它归属年级）与所在学校</summary>
+        public int GetGradeCode(int gradeId, out int schoolId)
+        {
+            var grade = dal.Retrieve(gradeId);
+            schoolId = grade.SchoolID.GetValueOrDefault();
+            return grade.Id.Value;
+        }
     }
 
     public class ExamCenterBLL : BLL_Root

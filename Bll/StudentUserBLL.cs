@@ -38,6 +38,12 @@ namespace BELDARIO.Exam.BLL
             return examIds.Any() ? Enum_Result.成功 : Enum_Result.用户名或密码错误;
         }
 
+        /// <summary>班级中是否有（当前在班的）学生</summary>
+        public bool CheckHasStudentsInClass(int classId)
+        {
+            return new EntityDAL<StudentUserAndClassBindinfo>().Count(new { ClassID = classId, IsCurrent = true }) > 0;
+        }
+
         /// <summary>学生的完整信息：用户、当前班级、年级与学校</summary>
         private StudentUser Fill(StudentUser s)
         {
@@ -143,6 +149,18 @@ namespace BELDARIO.Exam.BLL
             });
         }
 
+        public TeacherUserBLL() { }
+
+        public TeacherUserBLL(int currentUserId)
+        {
+            CurrentUserId = currentUserId;
+        }
+
+        public void Retrieve(Filter_UserInfo filter, out List<UserInfo> list)
+        {
+            list = new EntityDAL<UserInfo>().Retrieve(new { filter.Type, filter.UserName_NE, Active_Flag = Enum_ActiveFlag.正常 }, new { filter.UserName_MM, filter.RealName_MM });
+        }
+
         public Enum_Result Update(TeacherUser user)
         {
             return new UserBLL().Update(user);
@@ -164,6 +182,11 @@ namespace BELDARIO.Exam.BLL
             var userIds = new EntityDAL<StudentUserAndClassBindinfo>().Retrieve(new { ClassID_IN = classIds.ToArray(), IsCurrent = true })
                 .Select(x => x.StudentUserID.Value).ToArray();
             return dal.Retrieve(new { ExamID = examId, UserID_IN = userIds });
+        }
+
+        public ExamStudent RetrieveStudentByExamIdAndUserId(int examId, int userId)
+        {
+            return dal.Retrieve(new { ExamID = examId, UserID = userId }).FirstOrDefault();
         }
 
         public ExamStudent RetrieveStudentByExamIdAndTestCardName(int examId, string testCardName)

@@ -13,6 +13,10 @@ namespace BELDARIO.Exam.BLL
             重庆,
             InternatedRegistered,
             InternatedUnregistered,
+            Standard = InternatedUnregistered,
+            Basic = InternatedUnregistered,
+            Registered = InternatedRegistered,
+            SchoolEdition = 4,
         }
 
         public enum SchoolExamMode
@@ -22,6 +26,13 @@ namespace BELDARIO.Exam.BLL
             外校联合考试,
             Correcting,
             Invigilating,
+            None = 本校考试,
+            Child = 5,
+            Parent = 6,
+            AutoCheck = 7,
+            ConformityCheat = 8,
+            EachAndGlobal = 9,
+            EachAndEach = 10,
         }
 
         public static VersionType Version

@@ -10,7 +10,6 @@ using System.Web.UI;
 using BELDARIO.Exam.BLL;
 using BELDARIO.Exam.Enum;
 using BELDARIO.Exam.Model.Entity;
-using Framework.Common;
 namespace Web
 {
 	/// <summary>
@@ -146,7 +145,7 @@ namespace Web
             {
                 ok = true,
                 data = new object[]{
-                    sheet.ProblemTypeCountList.ConvertAll(x => new DataAdapter.ExProbType { name = x.ProblemTypeName, count = x.ProblemsCount, id = x.ProblemTypeID, score = (int)(x.ProblemScore) * (x.ProblemsCount) }),
+                    sheet.ProblemTypeCountList.ConvertAll(x => new DataAdapter.ExProbType { name = x.ProblemTypeName, count = x.ProblemsCount, id = x.ProblemTypeID, score = (int)(x.ProblemScore * x.ProblemsCount) }),
                     responsed,
                     sheet.PaperScore.Value
                 }

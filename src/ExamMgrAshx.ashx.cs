@@ -6,7 +6,6 @@ using System.Web.SessionState;
 using BELDARIO.Exam.BLL;
 using BELDARIO.Exam.Enum;
 using BELDARIO.Exam.Model.Entity;
-using Exam = BELDARIO.Exam;
 
 namespace Web
 {
@@ -35,23 +34,23 @@ namespace Web
                         result = Init_ClassesList(context.Request["gradeId"]);
                         break;
                     case "save"://创建考试或练习
-                        Exam.Model.Entity.Exams exam = new Exam.Model.Entity.Exams
+                        BELDARIO.Exam.Model.Entity.Exams exam = new BELDARIO.Exam.Model.Entity.Exams
                         {
                             CreaterID = UserState.ID,
                             ExamEndTime = DateTime.Parse(context.Request["endtime"]),
                             ExamName = context.Request["name"].Trim(),
                             ExamPassword = "",
                             ExamNote = context.Request["note"],
-                            ExamMode = (Exam.Enum.Enum_ExamMode)Convert.ToInt32(context.Request["examMode"]),
+                            ExamMode = (BELDARIO.Exam.Enum.Enum_ExamMode)Convert.ToInt32(context.Request["examMode"]),
                             ExamTime = Convert.ToInt32(context.Request["examtime"]),
                             ExamStartTime = DateTime.Parse(context.Request["starttime"]),
-                            PaperType = (Exam.Enum.Enum_PaperType)Convert.ToInt32(context.Request["solutionType"]),
+                            PaperType = (BELDARIO.Exam.Enum.Enum_PaperType)Convert.ToInt32(context.Request["solutionType"]),
                             MinTime = Convert.ToInt32(context.Request["HandInMinTime"]),
                             LatestEnterTime=Convert.ToInt32(context.Request["LatestTime"])
                         };
                         // For paper type A, solutionId is kept as the paper collection string. Any
                         // other type parses it as an integer solution id.
-                        if (exam.PaperType == Exam.Enum.Enum_PaperType.A)
+                        if (exam.PaperType == BELDARIO.Exam.Enum.Enum_PaperType.A)
                         {
                             exam.UniPaper = new UniPaper { IsRandomOrder = Convert.ToBoolean(context.Request["isRandomOrder"]), PapersCollection = context.Request["solutionId"] };
                         }
@@ -77,7 +76,7 @@ namespace Web
                             examClassesIds.Add(Convert.ToInt32(item));
                         }
                         // Any mode other than 考试 is saved as an exercise.
-                        if (exam.ExamMode == Exam.Enum.Enum_ExamMode.考试)
+                        if (exam.ExamMode == BELDARIO.Exam.Enum.Enum_ExamMode.考试)
                         {
                             result = SaveExam(exam, examClassesIds);
                         }
@@ -182,7 +181,7 @@ namespace Web
         {
             string gradesIds = "", gradesNames = "";
             List<Grade> grades;
-            new BELDARIO.Exam.BLL.GradeBLL(UserState.ID).Retrieve(new Exam.Model.Filter.Filter_Grade(), out grades);
+            new BELDARIO.Exam.BLL.GradeBLL(UserState.ID).Retrieve(new BELDARIO.Exam.Model.Filter.Filter_Grade(), out grades);
             foreach (var item in grades)
             {
                 gradesIds += item.Id + "/";
@@ -207,11 +206,11 @@ namespace Web
             // Both the grade code and the school id are looked up from the one grade id. Classes
             // are then filtered by both, within the current academic year.
             gradeCode = (new BELDARIO.Exam.BLL.GradeBLL()).GetGradeCode(Convert.ToInt32(gradeId), out schoolId);
-            classbll.Retrieve(new Exam.Model.Filter.Filter_Class
+            classbll.Retrieve(new BELDARIO.Exam.Model.Filter.Filter_Class
             {
                 GradeCode = gradeCode,
                 SchoolID = schoolId
-            }, out cclasses, Exam.Enum.Enum_AcademicYearRange.当前, true, true);
+            }, out cclasses, BELDARIO.Exam.Enum.Enum_AcademicYearRange.当前, true, true);
             BELDARIO.Exam.BLL.StudentUserBLL studentUserBll = new BELDARIO.Exam.BLL.StudentUserBLL();
             cclasses.ForEach(cclass =>
             {
@@ -233,7 +232,7 @@ namespace Web
         #endregion
 
         #region 创建/编辑考试
-        private string SaveExam(Exam.Model.Entity.Exams exam, List<int> examClassesIds)
+        private string SaveExam(BELDARIO.Exam.Model.Entity.Exams exam, List<int> examClassesIds)
         {
             var exambll = new BELDARIO.Exam.BLL.ExamBLL(UserState.ID);
             int examSessionId;
@@ -257,7 +256,7 @@ namespace Web
                     result = "\"ok\":\"true\",\"msg\":\"考试正在修改中，请稍候刷新考试列表查看刚修改的考试\"";
                 }
             }
-            catch (Exam.Model.UnauthorizedException exp)
+            catch (BELDARIO.Exam.Model.UnauthorizedException exp)
             {
                 result = "\"ok\":\"false\",\"msg\":\"" + HttpUtility.JavaScriptStringEncode(exp.Message) + "\"";
             }
@@ -267,7 +266,7 @@ namespace Web
             }
             return "{" + result + "}";
         }
-        private string SaveExercise(Exam.Model.Entity.Exams exam, IEnumerable<int> examClassIds)
+        private string SaveExercise(BELDARIO.Exam.Model.Entity.Exams exam, IEnumerable<int> examClassIds)
         {
             var exambll = new BELDARIO.Exam.BLL.ExamBLL(UserState.ID);
             string result;
@@ -288,7 +287,7 @@ namespace Web
                     result = "\"ok\":\"true\",\"msg\":\"练习正在修改中，请稍候刷新考试列表查看刚修改的练习\"";
                 }
             }
-            catch (Exam.Model.UnauthorizedException e)
+            catch (BELDARIO.Exam.Model.UnauthorizedException e)
             {
                 result = "\"ok\":\"false\",\"msg\":\"" + HttpUtility.JavaScriptStringEncode(e.Message) + "\"";
             }
@@ -318,7 +317,7 @@ namespace Web
             // Type B reads its solution parameters. Every other type is treated as a uni paper
             // set, and PaperSolution is used as its id. A null PaperSolution throws in either
             // branch.
-            if (exam.PaperType == Exam.Enum.Enum_PaperType.B)
+            if (exam.PaperType == BELDARIO.Exam.Enum.Enum_PaperType.B)
             {
                 var paperParambll = new BELDARIO.Exam.BLL.PaperParamBLL(UserState.ID);
                 PaperParamBasic paperParambasic;
@@ -364,7 +363,7 @@ namespace Web
             string count;
             // Exercises, and exams with no StudentCount, show the limit as 无限制. Examples: "12/40"
             // or "12/无限制".
-            if (exam.StudentCount == null || exam.ExamMode == Exam.Enum.Enum_ExamMode.练习)
+            if (exam.StudentCount == null || exam.ExamMode == BELDARIO.Exam.Enum.Enum_ExamMode.练习)
             {
                 count = "无限制";
             }
@@ -401,13 +400,13 @@ namespace Web
             string result = "[";
             var classbll = new BELDARIO.Exam.BLL.CClassBLL(UserState.ID);
 
-            var filer = new Exam.Model.Filter.Filter_Class();
+            var filer = new BELDARIO.Exam.Model.Filter.Filter_Class();
             filer.IDs = new List<int>();
             filer.IDs.AddRange(classId);
             List<Classe> cclasses;
             // Only classes in the current academic year are returned. Ids from earlier years are
             // silently left out of classInfo.
-            classbll.Retrieve(filer, out cclasses, Exam.Enum.Enum_AcademicYearRange.当前, true, true);
+            classbll.Retrieve(filer, out cclasses, BELDARIO.Exam.Enum.Enum_AcademicYearRange.当前, true, true);
             cclasses.ForEach(cclass =>
             {
                 result += "{\"class_id\":\"" + cclass.Id + "\",\"gradeName\":\"" + HttpUtility.JavaScriptStringEncode(cclass.Gradename) + "\",\"className\":\"" + HttpUtility.JavaScriptStringEncode(cclass.ClassName) + "\"},";
@@ -437,7 +436,7 @@ namespace Web
                 if (open)
                 {
                     // Any result other than 成功 is reported as a plain failure, with no detail.
-                    if (exambll.OpenExam(examId) == Exam.Enum.Enum_Result.成功)
+                    if (exambll.OpenExam(examId) == BELDARIO.Exam.Enum.Enum_Result.成功)
                     {
                         return "\"开启考试成功！\"";
                     }
@@ -448,7 +447,7 @@ namespace Web
                 }
                 else
                 {
-                    if (exambll.CloseExam(examId) == Exam.Enum.Enum_Result.成功)
+                    if (exambll.CloseExam(examId) == BELDARIO.Exam.Enum.Enum_Result.成功)
                     {
                         return "\"结束考试成功！\"";
                     }
@@ -459,7 +458,7 @@ namespace Web
                 }
 
             }
-            catch (Exam.Model.UnauthorizedException e)
+            catch (BELDARIO.Exam.Model.UnauthorizedException e)
             {
                 // Permission errors show their own message. Other exceptions are prefixed with
                 // 操作失败 below.

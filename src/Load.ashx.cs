@@ -23,7 +23,7 @@ namespace Web
             #region 开发方便，在非IIS环境下直接输出路径
             // Outside IIS the handler writes script tags that point at each file instead of
             // bundling them, so the files stay readable while debugging.
-            bool isIIS = HttpContext.Current.Request.ServerVariables["SERVER_SOFTWARE"].StartsWith("Microsoft-IIS");
+            bool isIIS = (HttpContext.Current.Request.ServerVariables["SERVER_SOFTWARE"] + "").StartsWith("Microsoft-IIS");
             if (!isIIS)
             {
                 context.Response.Write("document.write('");

@@ -20,11 +20,7 @@ using BELDARIO.Exam.Model.Entity;
 using BELDARIO.Exam.Model.Filter;
 using BELDARIO.Exam.Enum;
 
-using Framework.Model;
-using Framework.Base.Entity;
-using Framework.Filter;
 
-using Framework.Transaction;
 using DataAdapter;
 
 namespace Web
@@ -39,7 +35,7 @@ namespace Web
     public class Watch : System.Web.Services.WebService
     {
         [WebMethodAttribute(EnableSession = true), ScriptMethod(ResponseFormat = ResponseFormat.Json)]
-        public DataList GetExamSessionList()
+        public DataAdapter.DataList GetExamSessionList()
         {
             DataList<ExamSession> exinfos;
             ExamSessionBLL esbll = Service<ExamSessionBLL>.Load();

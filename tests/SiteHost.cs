@@ -87,7 +87,7 @@ namespace Tests
         /// given (key, value) pairs, as a login would have written them. A call is
         /// { "Method", json } for a web method of Web.User ("Service.Method" for another service), its arguments taken from the JSON object by name
         /// as the JSON protocol does; { "handler:Type?query", body, contentType } for a handler; or
-        /// { "control:~/x.ascx" } to render a user control on a page of its own. Answers the JSON of each
+        /// { "control:~/x.ascx" } to render a user control on a page of its own; { "page:x.aspx?query", form } for a page. Answers the JSON of each
         /// result, or the output of the handler or control.
         /// </summary>
         public string[] Run(object[] session, params string[][] calls)
@@ -99,7 +99,7 @@ namespace Tests
                 var call = calls[c];
                 var target = call[0].Split(new[] { '?' }, 2);
                 var output = new StringWriter();
-                var context = new HttpContext(new FormRequest("Web.asmx", target.Length > 1 ? target[1] : "",
+                var context = new HttpContext(new FormRequest(call[0].StartsWith("page:") ? target[0].Substring(5) : "Web.asmx", target.Length > 1 ? target[1] : "",
                     call[0].StartsWith("handler:") && call.Length > 1 ? call[1] : null, call.Length > 2 ? call[2] : null, output));
                 SessionStateUtility.AddHttpSessionStateToContext(context, sessionState);
                 if (c == 0)
@@ -124,12 +124,19 @@ namespace Tests
                         context.Response.Flush();
                         results[c] = output.ToString();
                     }
+                    else if (call[0].StartsWith("page:"))
+                    {
+                        ((IHttpHandler)System.Web.Compilation.BuildManager.CreateInstanceFromVirtualPath("~/" + target[0].Substring(5), typeof(System.Web.UI.Page))).ProcessRequest(context);
+                        context.Response.Flush();
+                        results[c] = output.ToString();
+                    }
                     else
                     {
                         var service = call[0].Contains(".") ? Type.GetType("Web." + call[0].Split('.')[0] + ", Web", true) : typeof(Web.User);
                         var method = service.GetMethod(call[0].Substring(call[0].IndexOf('.') + 1));
                         var values = call.Length > 1 ? (System.Collections.Generic.IDictionary<string, object>)json.DeserializeObject(call[1]) : new System.Collections.Generic.Dictionary<string, object>();
-                        var args = Array.ConvertAll(method.GetParameters(), p => values.ContainsKey(p.Name) ? json.Deserialize(json.Serialize(values[p.Name]), p.ParameterType) : p.DefaultValue);
+                        var args = Array.ConvertAll(method.GetParameters(), p => !values.ContainsKey(p.Name) ? p.DefaultValue
+                            : p.ParameterType == typeof(Stream) ? new MemoryStream(System.Text.Encoding.UTF8.GetBytes((string)values[p.Name])) : json.Deserialize(json.Serialize(values[p.Name]), p.ParameterType));
                         results[c] = json.Serialize(method.Invoke(Activator.CreateInstance(service), args));
                     }
                 }

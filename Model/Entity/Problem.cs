@@ -26,6 +26,7 @@ namespace BELDARIO.Exam.Model.Entity
         public byte[] AttachData { get; set; }
         public bool? IsUploadFileSameWithDownloadFile { get; set; }
         public string UploadFileExtensionName { get; set; }
+        public string DownLoadFileExtensionName { get; set; }
         public int? FiledCount { get; set; }
         public int? JudgeStandardCount { get; set; }
         public int? AuthorID { get; set; }
@@ -120,6 +121,8 @@ namespace BELDARIO.Exam.Model.Entity
         public string IP { get; set; }
         public DateTime? Time { get; set; }
         public string Content { get; set; }
+        /// <summary>日志内容（考试创建失败的原因等）</summary>
+        public string LogInfo { get { return Content; } }
     }
 
     public class Paper
@@ -145,17 +148,6 @@ namespace BELDARIO.Exam.Model.Entity
         public int? ProblemId { get; set; }
         public int? InnerIndex { get; set; }
         public double? Score { get; set; }
-    }
-
-    /// <summary>答卷的一题：文字答案或上传的答案文件</summary>
-    public class AnswerSheetDetails
-    {
-        public int? Id { get; set; }
-        public int? ProblemID { get; set; }
-        public string Answer { get; set; }
-        public byte[] AnswerFile { get; set; }
-        public string AnswerFileContentType { get; set; }
-        public string AnswerFileName { get; set; }
     }
 
     public class ProblemTypeCount

@@ -30,6 +30,7 @@ namespace BELDARIO.Exam.Enum
     public enum Enum_UserType
     {
         教师 = 0,
+        Teacher = 0,
         教师管理员 = 1,
         学校管理员 = 2,
         学生 = 3,
@@ -41,8 +42,12 @@ namespace BELDARIO.Exam.Enum
     public enum Enum_Sex
     {
         Both = 0,
+        NoChoice = 0,
+        [Description("男")]
         男 = 1,
+        [Description("女")]
         女 = 2,
+        [Description("女")]
         Female = 2,
     }
 
@@ -65,12 +70,24 @@ namespace BELDARIO.Exam.Enum
         File = 1,
     }
 
+    /// <summary>考试与答卷的状态；答卷低于 OnExamination 为未参加考试</summary>
     public enum Enum_ExamState
     {
-        Created = 0,
-        Creating = 1,
-        CreateExamError = 2,
-        Current = 3,
+        [Description("已创建")] Created = 0,
+        [Description("未开始")] NoProcessing = 0,
+        [Description("创建中")] Creating = 1,
+        [Description("创建失败")] CreateExamError = 2,
+        [Description("正在考试")] Current = 3,
+        [Description("正在考试")] OnExamination = 3,
+        [Description("正在考试")] BeingProcessed = 3,
+        [Description("已结束")] Over = 4,
+        [Description("已结束")] Submitted = 4,
+        [Description("已结束")] ExamEnd = 4,
+        [Description("已禁考")] Forbidden = 5,
+        [Description("重新开考")] Restart = 6,
+        [Description("已编排")] CreateExamAndArrangeOK = 7,
+        [Description("分校已编辑")] ChildSchoolEditedCompleted = 8,
+        [Description("已下载")] DownLoadEnd = 9,
     }
 
     public enum Enum_DataPackageState
@@ -111,6 +128,16 @@ namespace BELDARIO.Exam.Enum
         新建题目 = 12,
         [Description("编辑题目")]
         编辑题目 = 13,
+        [Description("创建考试")]
+        创建考试 = 40,
+        [Description("查看考试列表")]
+        ViewExams = 41,
+        [Description("导出考务数据包")]
+        ExportTastDatasInPackage = 42,
+        [Description("查看所有考试")]
+        ViewExamDetails = 43,
+        [Description("控制考试时间")]
+        CanControlEsTime = 44,
     }
 
     /// <summary>特殊权限：与 Enum_AllOperaion 同名的操作取同一数值</summary>
@@ -128,6 +155,11 @@ namespace BELDARIO.Exam.Enum
         PaperCreate = 11,
         新建题目 = 12,
         编辑题目 = 13,
+        创建考试 = 40,
+        ViewExams = 41,
+        ExportTastDatasInPackage = 42,
+        ViewExamDetails = 43,
+        CanControlEsTime = 44,
     }
 
     public enum Enum_RoleType
@@ -181,6 +213,7 @@ namespace BELDARIO.Exam.Enum
         Audited = 1,
         Normal = 1,
         Using = 1,
+        Valid = 1,
         草稿 = 2,
     }
 

@@ -63,6 +63,9 @@ namespace BELDARIO.Exam.Model.Filter
     {
         public int? AcademicStartYear { get; set; }
         public int? GradeID { get; set; }
+        public int? GradeCode { get; set; }
+        public int? SchoolID { get; set; }
+        public System.Collections.Generic.List<int> IDs { get; set; }
     }
 
     public class Filter_StudentUserAndClassBindinfo_View
@@ -92,5 +95,20 @@ namespace BELDARIO.Exam.Model.Filter
         public int? Id { get; set; }
         public Enum_UniPaperType? PaperType { get; set; }
         public Enum_State? State { get; set; }
+    }
+
+    public class Filter_Exam
+    {
+        public Enum_ExamState? ExamState { get; set; }
+        public string ExamNameLike { get; set; }
+        public Enum_ExamMode? ExamMode { get; set; }
+        public Enum_PaperType? PaperType { get; set; }
+        public Enum_State? State { get; set; }
+        public System.DateTime? ExamEndTime { get; set; }
+    }
+
+    public class Filter_ExamSession
+    {
+        public System.Collections.Generic.List<int> Ids { get; set; }
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Web;
-using Net.Framework;
 using System.Linq;
 using System.Web.Security;
 using System.Web.UI;
@@ -10,16 +9,13 @@ using BELDARIO.Exam.BLL;
 using BELDARIO.Exam.Enum;
 using System.Drawing;
 using System.Data.SqlClient;
-using WebPager = Web.UserControl.WebPager;
 using DataAdapter;
 using BELDARIO.Exam.Model.Entity;
 using BELDARIO.Exam.Model.Filter;
-using BELDARIO.Exam.Enum.Filter;
 using NPOI.SS.Formula.Functions;
 using Web.UserControl;
 using Web.centerService;
 using Newtonsoft.Json;
-using BELDARIO.Exam.Model.Entity.MiddleEntity;
 using System.Drawing.Imaging;
 
 namespace Web.ExamMgr
@@ -101,7 +97,7 @@ namespace Web.ExamMgr
                     center += "centerService.asmx";
 
                     centerService.CenterServiceSoapClient csc2 = new CenterServiceSoapClient("CenterServiceSoap", center);
-                    UserInfo user;
+                    BELDARIO.Exam.Model.Entity.UserInfo user;
                     new UserBLL().Retrieve(UserState.ID, out user);
                     //该用户这个用户名信息跟总校用户信息相同
                     UserState.CenterServiceID = csc2.Login(user.UserName, user.Password, true, VersionHelper.Current);

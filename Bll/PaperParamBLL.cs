@@ -1,0 +1,19 @@
+using BELDARIO.Exam.DAL;
+using BELDARIO.Exam.Model.Entity;
+
+namespace BELDARIO.Exam.BLL
+{
+    /// <summary>组卷方案</summary>
+    public class PaperParamBLL : BLL_Root
+    {
+        public PaperParamBLL(int currentUserId)
+        {
+            CurrentUserId = currentUserId;
+        }
+
+        public void RetrieveBrief(int id, out PaperParamBasic param)
+        {
+            param = new EntityDAL<PaperParamBasic>().Retrieve(id);
+        }
+    }
+}

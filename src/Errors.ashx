@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="Errors.ashx.cs" Class="Web.Errors" %>

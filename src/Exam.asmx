@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" CodeBehind="Exam.asmx.cs" Class="Web.Exam" %>

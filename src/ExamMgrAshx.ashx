@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="ExamMgrAshx.ashx.cs" Class="Web.ExamMgrAshx" %>

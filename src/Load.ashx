@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="Load.ashx.cs" Class="Web.Load" %>

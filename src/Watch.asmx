@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" CodeBehind="Watch.asmx.cs" Class="Web.Watch" %>

@@ -1,0 +1,146 @@
+using System;
+using System.Text.RegularExpressions;
+using System.Threading;
+using Xunit;
+using static Tests.LoginTests;
+
+namespace Tests
+{
+    /// <summary>Exams made from a fixed paper for a class, taken by a student, watched by a monitor.</summary>
+    public class ExamTests
+    {
+        private static int Scalar(string sql) { return Convert.ToInt32(SiteHost.Scalar(sql)); }
+
+        private static object[] Student(int id) { return new object[] { "userName", "学生" + id, "userId", id, "userNo.", "S" + id, "userType", "学生", "Sex", "男" }; }
+
+        private static int Year { get { return DateTime.Now.Month >= 9 ? DateTime.Now.Year : DateTime.Now.Year - 1; } }
+
+        /// <summary>A class of the current year with one student in it: [classId, studentId].</summary>
+        private static int[] ClassWithStudent(string number)
+        {
+            var grade = Scalar("INSERT INTO \"Grade\" (\"SchoolID\", \"GradeName\") VALUES (301, '高一') RETURNING \"Id\"");
+            var klass = Scalar("INSERT INTO \"Classe\" (\"GradeID\", \"AcademicStartYear\", \"ClassName\") VALUES (" + grade + ", " + Year + ", '3班') RETURNING \"Id\"");
+            var r = SiteHost.Instance.Run(Admin, Call("SaveUserInfo", new { user = new { id = 0, username = number, realname = "学生" + number, usertype = 3, gender = 1, klass, password = "pw" } }));
+            return new[] { klass, int.Parse(Regex.Match(r[0], "\"data\":(\\d+)").Groups[1].Value) };
+        }
+
+        /// <summary>A fixed paper of two single-choice problems (answers A and B) of 2.5 points each.</summary>
+        private static int Paper()
+        {
+            var paper = Scalar("INSERT INTO \"Paper\" (\"PaperName\", \"PaperScore\") VALUES ('试卷一', 5) RETURNING \"Id\"");
+            for (int i = 1; i <= 2; i++)
+            {
+                var answer = i == 1 ? "A" : "B";
+                var zip = new System.IO.MemoryStream();
+                using (var archive = new System.IO.Compression.ZipArchive(zip, System.IO.Compression.ZipArchiveMode.Create, true))
+                using (var w = new System.IO.StreamWriter(archive.CreateEntry("p.htm").Open())) w.Write("<p>选" + answer + "</p>");
+                var problem = Scalar("INSERT INTO \"Problem\" (\"ProbTypeID\", \"Answer\", \"ProContent\") VALUES (1, '" + answer + "', decode('" + BitConverter.ToString(zip.ToArray()).Replace("-", "") + "', 'hex')) RETURNING \"Id\"");
+                Scalar("INSERT INTO \"PaperDetails\" (\"PaperID\", \"ProblemId\", \"InnerIndex\", \"Score\") VALUES (" + paper + ", " + problem + ", " + i + ", 2.5) RETURNING \"Id\"");
+            }
+            return paper;
+        }
+
+        private static string Save(int klass, string papers, int mode = 0, object[] session = null)
+        {
+            var form = "name=期中考试&note=说明&examMode=" + mode + "&examtime=60&starttime=" + DateTime.Now.AddMinutes(30).ToString("yyyy-MM-dd HH:mm")
+                + "&endtime=" + DateTime.Now.AddHours(2).ToString("yyyy-MM-dd HH:mm") + "&solutionType=1&solutionId=" + papers + "&isRandomOrder=false&HandInMinTime=0&LatestTime=0&classids=" + klass + "/&examid=";
+            return SiteHost.Instance.Run(session ?? Admin, Handler("Web.ExamMgrAshx?method=save", form))[0];
+        }
+
+        /// <summary>The newest exam, once it has left 创建中 (Creating = 1).</summary>
+        private static int Created()
+        {
+            for (int i = 0; i < 100 && Scalar("SELECT \"ExamState\" FROM \"Exams\" ORDER BY \"Id\" DESC LIMIT 1") == 1; i++) Thread.Sleep(100);
+            return Scalar("SELECT \"Id\" FROM \"Exams\" ORDER BY \"Id\" DESC LIMIT 1");
+        }
+
+        private static string Exam(object[] session, string handler) { return SiteHost.Instance.Run(session, Handler("Web.ExamMgrAshx?" + handler, null))[0]; }
+
+        [Fact]
+        public void ExamIsMadeTakenWatchedAndScored()
+        {
+            var c = ClassWithStudent("E001");
+            SiteHost.Instance.Run(Admin, Call("SaveUserInfo", new { user = new { id = 0, username = "E001b", realname = "缺考", usertype = 3, gender = 1, klass = c[0], password = "pw" } }));
+            Assert.Contains("\"ok\":\"true\"", Save(c[0], Paper().ToString()));
+            var exam = Created();
+            var esid = Scalar("SELECT \"Id\" FROM \"ExamSession\" WHERE \"ExamId\" = " + exam);
+            Assert.Contains("开启考试成功", Exam(Admin, "method=open&id=" + exam));
+
+            var s = SiteHost.Instance.Run(Student(c[1]), Call("Exam.GetExamList"), Call("Exam.EnterExam", new { esid }), Call("Exam.GetMyInfo"), Call("Exam.StartExam"),
+                Call("Exam.GetProblem", new { index = 1 }), Call("Exam.Submit", new { index = 1, answer = new[] { "A" } }), Call("Exam.Submit", new { index = 2, answer = new[] { "C" } }), Call("Exam.KeepState"));
+            Assert.Contains("\"id\":" + esid, s[0]);
+            Assert.Contains("\"ok\":true", s[1]);
+            Assert.Contains("\"exName\":\"期中考试\"", s[2]);
+            Assert.Contains("\"score\":5", s[3]);
+            Assert.Contains("选A", s[4]);
+            Assert.Contains("\"ok\":true", s[5]);
+            Assert.Contains("\"lTime\":", s[7]);
+            var asid = Scalar("SELECT \"Id\" FROM \"AnswerSheet\" WHERE \"UserID\" = " + c[1]);
+            var monitor = Scalar("INSERT INTO \"UserInfo\" (\"UserName\", \"RealName\", \"Type\", \"Active_Flag\") VALUES ('m9', '监考', 0, 0) RETURNING \"Id\"");
+
+            var w = SiteHost.Instance.Run(Admin, Call("Watch.GetExamSessionList"), Call("Watch.GetExamSessionInfo", new { esid, classId = -1 }), Call("Watch.DelayStudent", new { asid, second = 600 }),
+                Call("Watch.GetStudentsSubmitInfo", new { answerSheetId = asid }), Call("Watch.Forbidden", new { asid }), Call("Watch.GetSessionInfo", new { esid }),
+                Call("Watch.SetMonitors", new { examId = exam, monitorIds = monitor.ToString() }), Call("Watch.GetAllTeachers", new { examId = exam }), Call("Watch.DelaySession", new { esid, minute = 5 }));
+            Assert.Contains("\"id\":" + esid, w[0]);
+            Assert.Contains("\"name\":\"学生E001\"", w[1]);
+            Assert.Contains("\"dudu\":[1,2]", w[3]);
+            Assert.Contains("\"ok\":true", w[4]);
+            Assert.Contains("\"name\":\"高一3班\"", w[5]);
+            Assert.Contains("\"id\":" + monitor + ",\"name\":\"监考\",\"self\":false,\"mon\":true", w[7]);
+            Assert.Contains("\"ok\":true", w[8]);
+            Assert.Equal(600, Scalar("SELECT \"TimeDelay\" FROM \"AnswerSheet\" WHERE \"Id\" = " + asid));
+            Assert.Contains("state\":\"forbidden\"", SiteHost.Instance.Run(Student(c[1]), Call("Exam.EnterExam", new { esid }), Call("Exam.StartExam"), Call("Exam.KeepState"))[2]);
+
+            Assert.Contains("\"ok\":true", SiteHost.Instance.Run(Admin, Call("Watch.HandIn", new { asid }))[0]);
+            Assert.Equal(2.5, Convert.ToDouble(SiteHost.Scalar("SELECT \"ObjectiveScore\" FROM \"AnswerSheet\" WHERE \"Id\" = " + asid)));
+            var p = SiteHost.Instance.Run(Admin, Call("Exam.SetPassScore", new { score = 2, examId = exam }), Call("Exam.GetPassScoreAndRate", new { examId = exam, exceptAbsent = true }),
+                Call("Exam.SetAllowSubmitState", new { exid = exam, submitEndTime = new DateTime(2031, 1, 2, 8, 30, 0) }), Call("Exam.GetAllowSubmitEndTime", new { exid = exam }));
+            Assert.Contains("\"msg\":\"0.5\"", p[0]);
+            Assert.Contains("\"msg\":\"2,1\"", p[1]);
+            Assert.Contains("\"data\":\"2031-01-02 08:30\"", p[3]);
+
+            var info = Exam(Admin, "method=getExamInfo&id=" + exam);
+            Assert.Contains("\"examName\":\"期中考试\"", info);
+            Assert.Contains("\"className\":\"3班\"", info);
+            Assert.Contains("期中考试", SiteHost.Instance.Run(Admin, new[] { "page:ExamMgr/ExamMgr.aspx" })[0]);
+            Assert.Contains("结束考试成功", Exam(Admin, "method=close&id=" + exam));
+            Assert.Contains("删除成功", Exam(Admin, "method=delete&id=exam" + exam));
+            Assert.Equal(0, Scalar("SELECT COUNT(*) FROM \"AnswerSheet\" WHERE \"ExamID\" = " + exam));
+        }
+
+        [Fact]
+        public void RefusalsAndFailures()
+        {
+            var c = ClassWithStudent("E002");
+            var teacher = Scalar("INSERT INTO \"UserInfo\" (\"UserName\", \"Type\", \"Active_Flag\") VALUES ('t9', 0, 0) RETURNING \"Id\"");
+            var exams = Scalar("SELECT COUNT(*) FROM \"Exams\"");
+            Assert.Contains("\"ok\":\"false\"", Save(c[0], "1", 0, new object[] { "userId", teacher }));
+            Assert.Equal("{\"result\":\"登录已失效\"}", Exam(new object[0], "method=getExamInfo&id=1"));
+
+            Assert.Contains("\"ok\":\"true\"", Save(c[0], "99999"));
+            var failed = Created();
+            Assert.Contains("试卷 99999 不存在", Exam(Admin, "method=getErrMsg&examid=" + failed));
+
+            Save(c[0], Paper().ToString(), 1);
+            var exercise = Created();
+            Exam(Admin, "method=open&id=" + exercise);
+            var esid = Scalar("SELECT \"Id\" FROM \"ExamSession\" WHERE \"ExamId\" = " + exercise);
+            var other = ClassWithStudent("E003");
+            Assert.Contains("不能进入考试", SiteHost.Instance.Run(Student(other[1]), Call("Exam.EnterExam", new { esid }))[0]);
+            var s = SiteHost.Instance.Run(Student(c[1]), Call("Exam.EnterExam", new { esid }), Call("Exam.GetMyInfo"), Call("Exam.StartExam"),
+                Call("Exam.SubmitFile", new { index = 1, answer = "", contentType = "text/plain", fileName = "a.txt" }), Call("Exam.HandIn", new { isManul = true }), Call("Exam.StartExam"));
+            Assert.Contains("\"ok\":true", s[2]);
+            Assert.Contains("不能提交大小为0的文件", s[3]);
+            Assert.Contains("\"ok\":true", s[4]);
+            Assert.Contains("你已经交卷了", s[5]);
+        }
+
+        [Fact]
+        public void ScriptsAreListedAndClientErrorsLogged()
+        {
+            Assert.Contains("src=\"/scripts/lib/exam.js\"", SiteHost.Instance.Get("Load.ashx", "exam,watch"));
+            SiteHost.Instance.Run(new object[0], Handler("Web.Errors", "userAgent=UA9&errorInfo=boom9"));
+            Assert.Contains("boom9", System.IO.File.ReadAllText(System.IO.Path.Combine(SiteHost.Root, "errors.txt")));
+        }
+    }
+}

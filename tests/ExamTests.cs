@@ -24,20 +24,17 @@ namespace Tests
             return new[] { klass, int.Parse(Regex.Match(r[0], "\"data\":(\\d+)").Groups[1].Value) };
         }
 
-        /// <summary>A fixed paper of two single-choice problems (answers A and B) of 2.5 points each.</summary>
+        /// <summary>A fixed paper of two single-choice problems (answers A and B) of 2.5 points each, made as the problem library makes it.</summary>
         private static int Paper()
         {
-            var paper = Scalar("INSERT INTO \"Paper\" (\"PaperName\", \"PaperScore\") VALUES ('试卷一', 5) RETURNING \"Id\"");
-            for (int i = 1; i <= 2; i++)
+            var ids = new int[2];
+            for (int i = 0; i < 2; i++)
             {
-                var answer = i == 1 ? "A" : "B";
-                var zip = new System.IO.MemoryStream();
-                using (var archive = new System.IO.Compression.ZipArchive(zip, System.IO.Compression.ZipArchiveMode.Create, true))
-                using (var w = new System.IO.StreamWriter(archive.CreateEntry("p.htm").Open())) w.Write("<p>选" + answer + "</p>");
-                var problem = Scalar("INSERT INTO \"Problem\" (\"ProbTypeID\", \"Answer\", \"ProContent\") VALUES (1, '" + answer + "', decode('" + BitConverter.ToString(zip.ToArray()).Replace("-", "") + "', 'hex')) RETURNING \"Id\"");
-                Scalar("INSERT INTO \"PaperDetails\" (\"PaperID\", \"ProblemId\", \"InnerIndex\", \"Score\") VALUES (" + paper + ", " + problem + ", " + i + ", 2.5) RETURNING \"Id\"");
+                SiteHost.Instance.Run(Admin, Handler("Web.probSave?type=form", "diff=0.5&probTypeId=1&kpids=&objectAnswer=" + "AB"[i] + "&probContent=" + Uri.EscapeDataString("<p>选" + "AB"[i] + "</p>")));
+                ids[i] = Scalar("SELECT max(\"Id\") FROM \"Problem\"");
             }
-            return paper;
+            SiteHost.Instance.Run(Admin, Call("Problib.CreatePaper", new { scores = ids[0] + ":2.5," + ids[1] + ":2.5", paperName = "试卷一", difficulty = 0.5, discrimination = 0.3 }));
+            return Scalar("SELECT max(\"Id\") FROM \"Paper\"");
         }
 
         private static string Save(int klass, string papers, int mode = 0, object[] session = null)

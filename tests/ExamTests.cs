@@ -34,7 +34,9 @@ namespace Tests
                 ids[i] = Scalar("SELECT max(\"Id\") FROM \"Problem\"");
             }
             SiteHost.Instance.Run(Admin, Call("Problib.CreatePaper", new { scores = ids[0] + ":2.5," + ids[1] + ":2.5", paperName = "试卷一", difficulty = 0.5, discrimination = 0.3 }));
-            return Scalar("SELECT max(\"Id\") FROM \"Paper\"");
+            var paper = Scalar("SELECT max(\"Id\") FROM \"Paper\"");
+            SiteHost.Instance.Run(Admin, Call("Problib.AuditPaper", new { ids = new[] { paper }, pass = true }));
+            return paper;
         }
 
         private static string Save(int klass, string papers, int mode = 0, object[] session = null)
@@ -58,7 +60,8 @@ namespace Tests
         {
             var c = ClassWithStudent("E001");
             SiteHost.Instance.Run(Admin, Call("SaveUserInfo", new { user = new { id = 0, username = "E001b", realname = "缺考", usertype = 3, gender = 1, klass = c[0], password = "pw" } }));
-            Assert.Contains("\"ok\":\"true\"", Save(c[0], Paper().ToString()));
+            var paper = Paper();
+            Assert.Contains("\"ok\":\"true\"", Save(c[0], paper.ToString()));
             var exam = Created();
             var esid = Scalar("SELECT \"Id\" FROM \"ExamSession\" WHERE \"ExamId\" = " + exam);
             Assert.Contains("开启考试成功", Exam(Admin, "method=open&id=" + exam));
@@ -76,7 +79,7 @@ namespace Tests
             var monitor = Scalar("INSERT INTO \"UserInfo\" (\"UserName\", \"RealName\", \"Type\", \"Active_Flag\") VALUES ('m9', '监考', 0, 0) RETURNING \"Id\"");
 
             var w = SiteHost.Instance.Run(Admin, Call("Watch.GetExamSessionList"), Call("Watch.GetExamSessionInfo", new { esid, classId = -1 }), Call("Watch.DelayStudent", new { asid, second = 600 }),
-                Call("Watch.GetStudentsSubmitInfo", new { answerSheetId = asid }), Call("Watch.Forbidden", new { asid }), Call("Watch.GetSessionInfo", new { esid }),
+                Call("Watch.GetStudentsSubmitInfo", new { answerSheetId = asid }), Call("Watch.Warning", new { asid, cancel = false }), Call("Watch.GetSessionInfo", new { esid }),
                 Call("Watch.SetMonitors", new { examId = exam, monitorIds = monitor.ToString() }), Call("Watch.GetAllTeachers", new { examId = exam }), Call("Watch.DelaySession", new { esid, minute = 5 }));
             Assert.Contains("\"id\":" + esid, w[0]);
             Assert.Contains("\"name\":\"学生E001\"", w[1]);
@@ -86,6 +89,10 @@ namespace Tests
             Assert.Contains("\"id\":" + monitor + ",\"name\":\"监考\",\"self\":false,\"mon\":true", w[7]);
             Assert.Contains("\"ok\":true", w[8]);
             Assert.Equal(600, Scalar("SELECT \"TimeDelay\" FROM \"AnswerSheet\" WHERE \"Id\" = " + asid));
+            SiteHost.Instance.Setting("SystemInfo.Version", "SchoolEdition", "SystemInfo.SchoolMode", "ConformityCheat");
+            try { Assert.Contains("\"state\":\"cheat\"", SiteHost.Instance.Run(Student(c[1]), Call("Exam.EnterExam", new { esid }), Call("Exam.StartExam"), Call("Exam.KeepState"))[2]); }
+            finally { SiteHost.Instance.Setting("SystemInfo.Version", "InternatedUnregistered", "SystemInfo.SchoolMode", "本校考试"); }
+            SiteHost.Instance.Run(Admin, Call("Watch.Forbidden", new { asid }));
             Assert.Contains("state\":\"forbidden\"", SiteHost.Instance.Run(Student(c[1]), Call("Exam.EnterExam", new { esid }), Call("Exam.StartExam"), Call("Exam.KeepState"))[2]);
 
             Assert.Contains("\"ok\":true", SiteHost.Instance.Run(Admin, Call("Watch.HandIn", new { asid }))[0]);
@@ -103,6 +110,7 @@ namespace Tests
             Assert.Contains("结束考试成功", Exam(Admin, "method=close&id=" + exam));
             Assert.Contains("删除成功", Exam(Admin, "method=delete&id=exam" + exam));
             Assert.Equal(0, Scalar("SELECT COUNT(*) FROM \"AnswerSheet\" WHERE \"ExamID\" = " + exam));
+            SiteHost.Instance.Run(Admin, Call("Problib.DeletePaper", new { ids = new[] { paper } }));
         }
 
         [Fact]
@@ -111,14 +119,16 @@ namespace Tests
             var c = ClassWithStudent("E002");
             var teacher = Scalar("INSERT INTO \"UserInfo\" (\"UserName\", \"Type\", \"Active_Flag\") VALUES ('t9', 0, 0) RETURNING \"Id\"");
             var exams = Scalar("SELECT COUNT(*) FROM \"Exams\"");
-            Assert.Contains("\"ok\":\"false\"", Save(c[0], "1", 0, new object[] { "userId", teacher }));
+            Assert.Contains("\"ok\":\"false\",\"msg\":\"没有权限：创建考试\"", Save(c[0], "1", 0, new object[] { "userId", teacher }));
+            Assert.Equal(exams, Scalar("SELECT COUNT(*) FROM \"Exams\""));
             Assert.Equal("{\"result\":\"登录已失效\"}", Exam(new object[0], "method=getExamInfo&id=1"));
 
             Assert.Contains("\"ok\":\"true\"", Save(c[0], "99999"));
             var failed = Created();
             Assert.Contains("试卷 99999 不存在", Exam(Admin, "method=getErrMsg&examid=" + failed));
 
-            Save(c[0], Paper().ToString(), 1);
+            var paper = Paper();
+            Save(c[0], paper.ToString(), 1);
             var exercise = Created();
             Exam(Admin, "method=open&id=" + exercise);
             var esid = Scalar("SELECT \"Id\" FROM \"ExamSession\" WHERE \"ExamId\" = " + exercise);
@@ -130,6 +140,9 @@ namespace Tests
             Assert.Contains("不能提交大小为0的文件", s[3]);
             Assert.Contains("\"ok\":true", s[4]);
             Assert.Contains("你已经交卷了", s[5]);
+            Exam(Admin, "method=close&id=" + exercise);
+            Exam(Admin, "method=delete&id=" + exercise);
+            SiteHost.Instance.Run(Admin, Call("Problib.DeletePaper", new { ids = new[] { paper } }));
         }
 
         [Fact]

@@ -158,6 +158,16 @@ namespace Tests
                 new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false);
         }
 
+        /// <summary>Sets appSettings inside the site (key, value, ...), as an edition or mode a test needs.</summary>
+        public void Setting(params string[] pairs)
+        {
+            HttpContext.Current = new HttpContext(new FormRequest("Web.asmx", "", null, null, new StringWriter()));
+            var settings = System.Configuration.ConfigurationManager.AppSettings;
+            HttpContext.Current = null;
+            typeof(System.Collections.Specialized.NameObjectCollectionBase).GetProperty("IsReadOnly", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(settings, false, null);
+            for (int i = 0; i < pairs.Length; i += 2) settings[pairs[i]] = pairs[i + 1];
+        }
+
         public static object Scalar(string sql)
         {
             var started = Instance;

@@ -49,7 +49,7 @@ namespace BELDARIO.Exam.BLL
         /// <summary>生成当前用户在场次中的答卷：从考试的试卷中取一份，逐题生成明细</summary>
         internal void Generate(ExamSession es, string ip)
         {
-            if (dal.Count(new { ExamSessionID = es.Id, UserID = CurrentUserId, ExamState_LT = Enum_ExamState.Over }) > 0) return;
+            if (dal.Count(new { ExamSessionID = es.Id, UserID = CurrentUserId }) > 0) return;
             var exam = new EntityDAL<Exams>().Retrieve(es.ExamId.Value);
             var student = new EntityDAL<ExamStudent>().Retrieve(new { ExamID = exam.Id, UserID = CurrentUserId }).First();
             var paperIds = ExamBLL.PaperIds(exam);
@@ -95,16 +95,10 @@ namespace BELDARIO.Exam.BLL
                     ProblemID = problem.Id,
                     ProblemIndex = index++,
                     ProblemTypeID = problem.ProbTypeID,
-                    IsObject = IsObjective(types[problem.ProbTypeID.Value]),
+                    IsObject = types[problem.ProbTypeID.Value].DefaultJudgeType == Enum_JudgeType.ObjectiveQuestionJudgeType,
                     ProblemScore = p.Score
                 });
             }
-        }
-
-        /// <summary>单选、多选、判断题按标准答案自动评分</summary>
-        private static bool IsObjective(ProblemType type)
-        {
-            return type.InputType == Enum_InputType.Text && (type.Name == "单选题" || type.Name == "多选题" || type.Name == "判断题");
         }
 
         /// <summary>当前用户的答卷</summary>
@@ -200,7 +194,7 @@ namespace BELDARIO.Exam.BLL
             return Enum_Result.Success;
         }
 
-        /// <summary>交卷：主动交卷须满最短时间；评出客观题分数</summary>
+        /// <summary>交卷：主动交卷须满最短时间；客观题按标准答案评分</summary>
         public void HandIn(int asid, bool isManual)
         {
             var sheet = dal.Retrieve(asid);

@@ -74,7 +74,7 @@ namespace BELDARIO.Exam.Enum
     public enum Enum_ExamState
     {
         [Description("已创建")] Created = 0,
-        [Description("未开始")] NoProcessing = 0,
+        [Description("已创建")] NoProcessing = 0,
         [Description("创建中")] Creating = 1,
         [Description("创建失败")] CreateExamError = 2,
         [Description("正在考试")] Current = 3,

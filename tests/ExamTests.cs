@@ -135,11 +135,14 @@ namespace Tests
             var other = ClassWithStudent("E003");
             Assert.Contains("不能进入考试", SiteHost.Instance.Run(Student(other[1]), Call("Exam.EnterExam", new { esid }))[0]);
             var s = SiteHost.Instance.Run(Student(c[1]), Call("Exam.EnterExam", new { esid }), Call("Exam.GetMyInfo"), Call("Exam.StartExam"),
-                Call("Exam.SubmitFile", new { index = 1, answer = "", contentType = "text/plain", fileName = "a.txt" }), Call("Exam.HandIn", new { isManul = true }), Call("Exam.StartExam"));
+                Call("Exam.SubmitFile", new { index = 1, answer = "", contentType = "text/plain", fileName = "a.txt" }), Call("Exam.SubmitFile", new { index = 2, answer = "AB", contentType = "text/plain", fileName = "a.txt" }),
+                Call("Exam.GetSubmittedAttachment", new { index = 2 }), Call("Exam.HandIn", new { isManul = true }), Call("Exam.StartExam"));
             Assert.Contains("\"ok\":true", s[2]);
             Assert.Contains("不能提交大小为0的文件", s[3]);
-            Assert.Contains("\"ok\":true", s[4]);
-            Assert.Contains("你已经交卷了", s[5]);
+            Assert.Contains("\"data\":1", s[4]);
+            Assert.Contains("\"data\":[65,66],\"ok\":true,\"msg\":\"text/plain\"", s[5]);
+            Assert.Contains("\"ok\":true", s[6]);
+            Assert.Contains("你已经交卷了", s[7]);
             Exam(Admin, "method=close&id=" + exercise);
             Exam(Admin, "method=delete&id=" + exercise);
             SiteHost.Instance.Run(Admin, Call("Problib.DeletePaper", new { ids = new[] { paper } }));

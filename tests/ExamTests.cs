@@ -97,6 +97,10 @@ namespace Tests
 
             Assert.Contains("\"ok\":true", SiteHost.Instance.Run(Admin, Call("Watch.HandIn", new { asid }))[0]);
             Assert.Equal(2.5, Convert.ToDouble(SiteHost.Scalar("SELECT \"ObjectiveScore\" FROM \"AnswerSheet\" WHERE \"Id\" = " + asid)));
+            var m = SiteHost.Instance.Run(Admin, Call("Watch.ReOpenExam", new { asid }), Call("Watch.ChangeMachine", new { asid }), Call("Watch.ClearStudentLoginState", new { studentUserId = c[1] }),
+                Call("Watch.OpenClassExam", new { examSessionId = esid, classId = -1 }), Call("Watch.GetExamSessionInfo", new { esid, classId = -1 }));
+            Assert.All(new[] { m[0], m[1], m[2], m[3] }, x => Assert.Contains("\"ok\":true", x));
+            Assert.Contains("\"ip\":\"正在换机\"", m[4]);
             var p = SiteHost.Instance.Run(Admin, Call("Exam.SetPassScore", new { score = 2, examId = exam }), Call("Exam.GetPassScoreAndRate", new { examId = exam, exceptAbsent = true }),
                 Call("Exam.SetAllowSubmitState", new { exid = exam, submitEndTime = new DateTime(2031, 1, 2, 8, 30, 0) }), Call("Exam.GetAllowSubmitEndTime", new { exid = exam }));
             Assert.Contains("\"msg\":\"0.5\"", p[0]);

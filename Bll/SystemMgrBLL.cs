@@ -25,6 +25,17 @@ namespace BELDARIO.Exam.BLL
             dal.Delete((object)null);
             return Enum_Result.成功;
         }
+
+        public Log RetrieveLogById(int id)
+        {
+            return dal.Retrieve(id);
+        }
+
+        /// <summary>记一条考试创建的日志，返回其Id</summary>
+        public int Write(int userId, string info)
+        {
+            return dal.Create(new Log { UserID = userId.ToString(), LogInfo = info, LogTime = System.DateTime.Now, Operation = Enum_AllOperaion.创建考试 });
+        }
     }
 
     /// <summary>考点的考场</summary>

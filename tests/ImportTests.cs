@@ -42,8 +42,16 @@ namespace Tests
             return Regex.Match(page, "__doPostBack\\(&#39;([^&]*" + id + ")&#39;").Groups[1].Value;
         }
 
+        /// <summary>The shipped edition is Standard, whose preview fills a blank school with school 1; these runs take the other editions' way.</summary>
         [Fact]
         public void StudentsAreUploadedCheckedCorrectedAndImported()
+        {
+            SiteHost.Instance.Setting("SystemInfo.Version", "InternatedRegistered");
+            try { StudentsAreUploadedCheckedCorrectedAndImportedInThisEdition(); }
+            finally { SiteHost.Instance.Setting("SystemInfo.Version", "InternatedUnregistered"); }
+        }
+
+        private static void StudentsAreUploadedCheckedCorrectedAndImportedInThisEdition()
         {
             SiteHost.Instance.NewBrowser();
             var csv = "学号,姓名,性别,班级,年级\nS1001,张三,男,一班,初一\nS1002,,女,一班,初二\nS1003,王五,男,一班,1\nS1003,赵六,男,一班,初一\nS1004,钱四,女,二班,初二\n";
@@ -77,6 +85,13 @@ namespace Tests
 
         [Fact]
         public void UploadPageHandsItsFileToThePreviewWhichRefusesRowsAlreadyInTheLibrary()
+        {
+            SiteHost.Instance.Setting("SystemInfo.Version", "InternatedRegistered");
+            try { UploadPageHandsItsFileToThePreviewInThisEdition(); }
+            finally { SiteHost.Instance.Setting("SystemInfo.Version", "InternatedUnregistered"); }
+        }
+
+        private static void UploadPageHandsItsFileToThePreviewInThisEdition()
         {
             SiteHost.Scalar("INSERT INTO \"StudentUser\" (\"PersonNumber\", \"RealName\") VALUES ('S2001', '周八')");
             SiteHost.Instance.NewBrowser();

@@ -121,7 +121,7 @@ namespace Tests
         /// given (key, value) pairs, as a login would have written them. A call is
         /// { "Method", json } for a web method of Web.User (or "Service.Method" of Web.Service; a void one answers what it writes), its arguments taken from the JSON object by name
         /// as the JSON protocol does; { "handler:Type?query", body, contentType } for a handler; or
-        /// { "control:~/x.ascx" } to render a user control on a page of its own. Answers the JSON of each
+        /// { "control:~/x.ascx" } to render a user control on a page of its own; { "page:x.aspx?query", form } for a page. Answers the JSON of each
         /// result, or the output of the handler or control.
         /// </summary>
         public string[] Run(object[] session, params string[][] calls)
@@ -133,7 +133,7 @@ namespace Tests
                 var call = calls[c];
                 var target = call[0].Split(new[] { '?' }, 2);
                 var output = new StringWriter();
-                var context = new HttpContext(new FormRequest("Web.asmx", target.Length > 1 ? target[1] : "",
+                var context = new HttpContext(new FormRequest(call[0].StartsWith("page:") ? target[0].Substring(5) : "Web.asmx", target.Length > 1 ? target[1] : "",
                     call[0].StartsWith("handler:") && call.Length > 1 ? call[1] : null, call.Length > 2 ? call[2] : null, output));
                 SessionStateUtility.AddHttpSessionStateToContext(context, sessionState);
                 if (c == 0)
@@ -158,13 +158,20 @@ namespace Tests
                         context.Response.Flush();
                         results[c] = output.ToString();
                     }
+                    else if (call[0].StartsWith("page:"))
+                    {
+                        ((IHttpHandler)System.Web.Compilation.BuildManager.CreateInstanceFromVirtualPath("~/" + target[0].Substring(5), typeof(System.Web.UI.Page))).ProcessRequest(context);
+                        context.Response.Flush();
+                        results[c] = output.ToString();
+                    }
                     else
                     {
                         var name = call[0].Split('.');
                         var type = name.Length > 1 ? Type.GetType("Web." + name[0] + ", Web", true) : typeof(Web.User);
                         var method = type.GetMethod(name[name.Length - 1]);
                         var values = call.Length > 1 ? (System.Collections.Generic.IDictionary<string, object>)json.DeserializeObject(call[1]) : new System.Collections.Generic.Dictionary<string, object>();
-                        var args = Array.ConvertAll(method.GetParameters(), p => values.ContainsKey(p.Name) ? json.Deserialize(json.Serialize(values[p.Name]), p.ParameterType) : p.DefaultValue);
+                        var args = Array.ConvertAll(method.GetParameters(), p => !values.ContainsKey(p.Name) ? p.DefaultValue
+                            : p.ParameterType == typeof(Stream) ? new MemoryStream(System.Text.Encoding.UTF8.GetBytes((string)values[p.Name])) : json.Deserialize(json.Serialize(values[p.Name]), p.ParameterType));
                         var result = method.Invoke(Activator.CreateInstance(type), args);
                         context.Response.Flush();
                         results[c] = method.ReturnType == typeof(void) ? output.ToString() : json.Serialize(result);
@@ -186,6 +193,19 @@ namespace Tests
         {
             return new HttpSessionStateContainer(Guid.NewGuid().ToString("N").Substring(0, 24), new SessionStateItemCollection(),
                 new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false);
+        }
+
+        /// <summary>Sets appSettings inside the site (key, value, ...), as an edition or mode a test needs.</summary>
+        public void Setting(params string[] pairs)
+        {
+            foreach (var page in new[] { "Web.asmx", "ImportUser/preview.aspx" })
+            {
+                HttpContext.Current = new HttpContext(new FormRequest(page, "", null, null, new StringWriter()));
+                var settings = System.Configuration.ConfigurationManager.AppSettings;
+                HttpContext.Current = null;
+                typeof(System.Collections.Specialized.NameObjectCollectionBase).GetProperty("IsReadOnly", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(settings, false, null);
+                for (int i = 0; i < pairs.Length; i += 2) settings[pairs[i]] = pairs[i + 1];
+            }
         }
 
         public static object Scalar(string sql)

@@ -31,12 +31,12 @@ namespace Tests
         public void SettingsAreSavedOverHttpAndABadIpLineIsRefused()
         {
             SiteHost.Instance.NewBrowser();
-            var saved = SiteHost.Instance.Browse("SystemMgr.asmx/SaveSettings", "", Encoding.UTF8.GetBytes("{\"settings\":{\"multiSelectCfg\":40,\"resultLevel\":[50,70,85],\"difficultyLevel\":[8,5],\"readyTime\":15,\"ipLimits\":\"192.168.1.*\\n10.0.0.1-10.0.0.9\"}}"), "application/json; charset=utf-8");
+            var saved = SiteHost.Instance.Browse("SystemMgr.asmx/SaveSettings", "", Encoding.UTF8.GetBytes("{\"settings\":{\"multiSelectCfg\":40,\"resultLevel\":[50,70,85],\"difficultyLevel\":[3,6],\"readyTime\":15,\"ipLimits\":\"192.168.1.*\\n10.0.0.1-10.0.0.9\"}}"), "application/json; charset=utf-8");
             Assert.Contains("\"ok\":true", saved);
             var r = SiteHost.Instance.Run(new object[0], Call("SystemMgr.GetSettings"), Call("SystemMgr.SaveSettings", new { settings = new { readyTime = 20, ipLimits = "192.168.1.300" } }), Call("SystemMgr.GetSettings"));
             Assert.Contains("\"multiSelectCfg\":40", r[0]);
             Assert.Contains("\"resultLevel\":[50,70,85]", r[0]);
-            Assert.Contains("\"difficultyLevel\":[8,5]", r[0]);
+            Assert.Contains("\"difficultyLevel\":[3,6]", r[0]);
             Assert.Contains("\"ipLimits\":[\"192.168.1.*\",\"10.0.0.1-10.0.0.9\"]", r[0]);
             Assert.Contains("\"ok\":false,\"msg\":\"IP规则格式不正确：192.168.1.300\"", r[1]);
             Assert.Contains("\"readyTime\":\"20\"", r[2]);
@@ -95,7 +95,7 @@ namespace Tests
         [Fact]
         public void PortalListsOpenAndEndedExamsVideosAndManuals()
         {
-            var id = SiteHost.Scalar("INSERT INTO \"Exams\" (\"ExamName\", \"ExamStartTime\", \"ExamEndTime\", \"ExamState\") VALUES ('后考', '2030-05-02', '2030-05-03', 5), ('先考', '2030-04-01', '2030-04-02', 4), ('未开', '2030-01-01', '2030-01-02', 0) RETURNING \"Id\"");
+            var id = SiteHost.Scalar("INSERT INTO \"Exams\" (\"ExamName\", \"ExamStartTime\", \"ExamEndTime\", \"ExamState\") VALUES ('后考', '2030-05-02', '2030-05-03', 10), ('先考', '2030-04-01', '2030-04-02', 4), ('未开', '2030-01-01', '2030-01-02', 0) RETURNING \"Id\"");
             foreach (var dir in new[] { "videos", "Manuals" })
             {
                 Directory.CreateDirectory(Path.Combine(SiteHost.Root, dir));

@@ -6,7 +6,7 @@ using BELDARIO.Exam.Model.Entity;
 
 namespace BELDARIO.Exam.BLL
 {
-    public class AnswerSheetDetailsBLL : BLL_Root
+    public partial class AnswerSheetDetailsBLL : BLL_Root
     {
         /// <summary>主观题上传的答案文件所在的文件夹</summary>
         public static string SubjectAnswerFileDirectory { get; private set; }

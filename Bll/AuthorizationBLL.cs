@@ -133,6 +133,7 @@ namespace BELDARIO.Exam.BLL
         /// <summary>枚举值的说明（[Description]，没有则为名称）</summary>
         public static string ToDescription(this System.Enum value)
         {
+            if (value == null) return "";
             var f = value.GetType().GetField(value.ToString());
             var d = f == null ? null : (DescriptionAttribute)Attribute.GetCustomAttribute(f, typeof(DescriptionAttribute));
             return d == null ? value.ToString() : d.Description;

@@ -24,3 +24,15 @@ namespace BELDARIO.Exam.BLL
         }
     }
 }
+
+namespace BELDARIO.Exam.BLL
+{
+    /// <summary>可用 GetInstance 取得一个实例的业务类</summary>
+    public abstract class BLL_Root<T> : BLL_Root where T : BLL_Root<T>, new()
+    {
+        public static T GetInstance
+        {
+            get { return new T(); }
+        }
+    }
+}

@@ -75,7 +75,7 @@ namespace BELDARIO.Exam.BLL
         }
     }
 
-    public static class ExtendMethod
+    public static partial class ExtendMethod
     {
         public static string RemoveLastComma(this string s)
         {

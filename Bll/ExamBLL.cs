@@ -11,7 +11,7 @@ using DataAdapter;
 
 namespace BELDARIO.Exam.BLL
 {
-    public class ExamBLL : BLL_Root
+    public partial class ExamBLL : BLL_Root
     {
         public static string PackageDirectory { get; set; }
         public static string AnswerFilesDirectory { get; set; }

@@ -107,7 +107,7 @@ namespace BELDARIO.Exam.BLL
     }
 
     /// <summary>教师在考试中的身份</summary>
-    public class ExamIdentityUserBindInfosBLL : BLL_Root
+    public partial class ExamIdentityUserBindInfosBLL : BLL_Root
     {
         private readonly EntityDAL<ExamIdentityUserBindInfos> dal = new EntityDAL<ExamIdentityUserBindInfos>();
 

@@ -106,7 +106,7 @@ namespace BELDARIO.Exam.BLL
         }
     }
 
-    public class ProblemTypeBLL : BLL_Root
+    public class ProblemTypeBLL : BLL_Root<ProblemTypeBLL>
     {
         private readonly EntityDAL<ProblemType> dal = new EntityDAL<ProblemType>();
 

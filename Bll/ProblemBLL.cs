@@ -50,7 +50,7 @@ namespace BELDARIO.Exam.BLL
             foreach (var d in dir.GetDirectories()) d.Delete(true);
         }
 
-        private static List<int> KPIdsOf(Problem p)
+        internal static List<int> KPIdsOf(Problem p)
         {
             return (p.KPIDs ?? "").Split(new[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries).Select(x => int.Parse(x.Trim())).ToList();
         }

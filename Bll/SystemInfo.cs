@@ -22,6 +22,11 @@ namespace BELDARIO.Exam.BLL
             SchoolEdition = School,
             Company,
             Center,
+            Community,
+            NetWork,
+            Professional,
+            General,
+            Commercial,
         }
 
         public enum SchoolExamMode

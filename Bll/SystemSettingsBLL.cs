@@ -13,6 +13,7 @@ namespace BELDARIO.Exam.BLL
             MultiSelect, PassScore, GoodScore, ExcellentScore, EasyLevel, NormalLevel, HightLightScore, AutoJudgeObject,
             ChangePCTimes, LimitSessionIp, LimitLoginIp, TotalStudentCount, AbsentScore, PreSetPaperCount, ReadyTime,
             BakHisDBPath, MinControllerSupportVersion, MinJudgers, ServerIP, ServerPort, ExamMode, BackUpTime, BackUpInterval,
+            MRQ_NOT_FULL_RIGHT, JUDGE_THRESHOLDRATE,
         }
 
         /// <summary>种子：按数值读取的设置与自动备份（“-”为不备份）</summary>

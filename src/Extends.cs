@@ -86,7 +86,7 @@ namespace Web
         /// 把对象字段转换成json字符串
         /// </summary>
         /// <returns></returns>
-        public static string TransferToJson<T>(T obj)
+        public static string TransferToJson<T>(this T obj)
         {
             // Uses the runtime type, so a derived object serializes with its own data contract
             // instead of T's.
@@ -105,7 +105,7 @@ namespace Web
         /// <typeparam name="T"></typeparam>
         /// <param name="jsonStr"></param>
         /// <returns></returns>
-        public static T TransferToObject<T>(string jsonStr)
+        public static T TransferToObject<T>(this string jsonStr)
         {
             // T needs a public parameterless constructor; an empty or null string returns this new
             // default instance instead of deserializing.

@@ -11,12 +11,10 @@ using System.Data;
 using System.IO;
 using BELDARIO.Exam.BLL.Judge.Controller;
 using System.Dynamic;
-using Newtonsoft.Json;
 using DataAdapter;
 using BELDARIO.Exam.Enum;
 using BELDARIO.Exam.Model.Entity;
 using System.Web.Configuration;
-using BELDARIO.Exam.Model.BizModel;
 
 namespace Web
 {

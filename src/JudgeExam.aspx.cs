@@ -6,13 +6,11 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.Configuration;
 using System.Drawing;
-using BELDARIO.Exam.Model.View;
 using BELDARIO.Exam.Model.Entity;
 using DataAdapter;
 using BELDARIO.Exam.Model.Filter;
 using BELDARIO.Exam.Enum;
 using BELDARIO.Exam.BLL.Judge.Controller;
-using BELDARIO.Exam.Model.Persistence;
 
 namespace Web
 {

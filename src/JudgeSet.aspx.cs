@@ -380,6 +380,7 @@ namespace Web
     public class JudgeSetHandler : System.Web.IHttpHandler, System.Web.SessionState.IReadOnlySessionState, System.Web.SessionState.IRequiresSessionState
     {
         private int ExamID;
+        private int UserID;
 
         public void ProcessRequest(System.Web.HttpContext context)
         {
@@ -447,12 +448,12 @@ namespace Web
                                     ThreSholdRate = AllowMaxDiffRate
                                 });
                             }//End of if else
+                            result = "ok";
                         }
                         catch (Exception error)
                         {
                             bll.WriteLog(Enum_AllOperaion.JUDGE, "开启考试ID为" + Examid + "的考试的主观题自动批阅时，发生异常：" + error.Message, true, true);
                         }
-                        result = "ok";
                         break;
                     case "SaveJudgers":
                         {
@@ -523,6 +524,7 @@ namespace Web
                                 }
                             }
                             ExamID = Examid;
+                            UserID = UserState.ID;
                             //获取，开启客观题批阅开关
                             //后台执行批阅（开启一个线程）
 
@@ -566,7 +568,7 @@ namespace Web
 
         private void JudgeObjective()
         {
-            AnswerSheetDetailsBLL JudgeAnswerSheetDetailBLL = new AnswerSheetDetailsBLL(UserState.ID);
+            AnswerSheetDetailsBLL JudgeAnswerSheetDetailBLL = new AnswerSheetDetailsBLL(UserID);
             Exams exam = new Exams()
             {
                 Id = ExamID,

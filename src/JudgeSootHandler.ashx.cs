@@ -23,7 +23,7 @@ namespace Web
                     int examid=Convert.ToInt32(context.Request.Form["examid"]);
                     int asdid = Convert.ToInt32(context.Request.Form["asdid"]);
                     BELDARIO.Exam.Enum.Enum_JudgerType judgerType =(BELDARIO.Exam.Enum.Enum_JudgerType)Convert.ToInt32(context.Request.Form["judgerType"]);
-                    bool iamarbiter=context.Request.Form["iamarbiter"].ToLower()=="true"?true:false;
+                    bool iamarbiter=(context.Request.Form["iamarbiter"] ?? "").ToLower()=="true"?true:false;
                     int totalTimesOnRoeund1 = Convert.ToInt32(context.Request.Form["totalTimesOnRoeund1"]);
                     int ambiguousID = Convert.ToInt32(context.Request.Form["ambiguousID"]);
                     int judgedetailid = Convert.ToInt32(context.Request.Form["judgedetailid"]);

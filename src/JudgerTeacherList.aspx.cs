@@ -132,11 +132,11 @@ namespace Web
                     }
 
                 });
+                this.rep1.DataSource = dt1;
+                rep1.DataBind();
+                this.rep2.DataSource = dt2;
+                rep2.DataBind();
             }
-            this.rep1.DataSource = dt1;
-            rep1.DataBind();
-            this.rep2.DataSource = dt2;
-            rep2.DataBind();
         }
     }
 }

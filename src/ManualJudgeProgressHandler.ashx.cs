@@ -28,10 +28,10 @@ namespace Web
             switch (method)
             {
                 case "GetOnlineJudger":
-                    this.GetOnlineJudger();
+                    retJsonCls = BLL.JsonProvider.ToJsonString(this.GetOnlineJudger());
                     break;
                 case "GetUnAllocatedSize":
-                    this.GetUnAllocatedSize(ExamID);
+                    retJsonCls = this.GetUnAllocatedSize(ExamID).ToString();
                     break;
                 case "IncreaseSize":
                     int incUserID = System.Convert.ToInt32(context.Request["USERID"]);
@@ -104,7 +104,7 @@ namespace Web
                     }
                     break;
                 case "GetDoneSizes":
-                    judgeExamBLL.GetDoneSizes(ExamID);
+                    retJsonCls = BLL.JsonProvider.ToJsonString(judgeExamBLL.GetDoneSizes(ExamID));
                     break;
 
             }

@@ -16,6 +16,7 @@ namespace Web
     public class StopJudgeHandler : IHttpHandler, System.Web.SessionState.IRequiresSessionState
     {
         private Int32 _examid;
+        private Int32 _userid;
         public void ProcessRequest(HttpContext context)
         {
             context.Response.ContentType = "text/json";
@@ -24,6 +25,7 @@ namespace Web
             if (UserState.IsValid)
             {
                 ExamBLL examBLL = new ExamBLL((int)UserState.ID);
+                _userid = UserState.ID;
                 Int32 examId = int.Parse(context.Request["examid"].Replace("examid", ""));
                 Exams exam = null;
                 examBLL.RetrieveDetails(examId, out exam);
@@ -134,14 +136,14 @@ namespace Web
 
         private void ExecKpStatistics()
         {
-            ExamBLL examBll = new ExamBLL(UserState.ID);
+            ExamBLL examBll = new ExamBLL(_userid);
             examBll.ExecKpStatistics(_examid);
         }
         private void ExecCalculateSubjectScore()
         {
             try
             {
-                ExamBLL examBll = new ExamBLL(UserState.ID);
+                ExamBLL examBll = new ExamBLL(_userid);
                 examBll.ExecCalculateSubjectScore(_examid);
             }
             catch (Exception)

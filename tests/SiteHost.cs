@@ -134,7 +134,7 @@ namespace Tests
                 var target = call[0].Split(new[] { '?' }, 2);
                 var output = new StringWriter();
                 var context = new HttpContext(new FormRequest(call[0].StartsWith("page:") ? target[0].Substring(5) : "Web.asmx", target.Length > 1 ? target[1] : "",
-                    call[0].StartsWith("handler:") && call.Length > 1 ? call[1] : null, call.Length > 2 ? call[2] : null, output));
+                    (call[0].StartsWith("handler:") || call[0].StartsWith("page:")) && call.Length > 1 ? call[1] : null, call.Length > 2 ? call[2] : null, output));
                 SessionStateUtility.AddHttpSessionStateToContext(context, sessionState);
                 if (c == 0)
                     for (int i = 0; i < session.Length; i += 2) context.Session[(string)session[i]] = session[i + 1];

@@ -1,7 +1,7 @@
 namespace BELDARIO.Exam.Model.Entity
 {
     /// <summary>答卷的一题：题号、分值、考生的文字答案或上传的答案文件、得分</summary>
-    public class AnswerSheetDetail
+    public partial class AnswerSheetDetail
     {
         public int? Id { get; set; }
         public int? AnswerSheetID { get; set; }

@@ -4,7 +4,7 @@ using BELDARIO.Exam.Enum;
 
 namespace BELDARIO.Exam.Model.Entity
 {
-    public class Exams
+    public partial class Exams
     {
         public int? Id { get; set; }
         public string ExamName { get; set; }
@@ -57,7 +57,7 @@ namespace BELDARIO.Exam.Model.Entity
     }
 
     /// <summary>考生在一个场次中的答卷</summary>
-    public class AnswerSheet
+    public partial class AnswerSheet
     {
         public int? Id { get; set; }
         public int? ExamID { get; set; }

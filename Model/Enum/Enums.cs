@@ -7,6 +7,7 @@ namespace BELDARIO.Exam.Enum
     {
         成功 = 0,
         Success = 0,
+        SUCCESS = 0,
         Succeed = 0,
         失败 = 1,
         Fail = 1,
@@ -34,6 +35,7 @@ namespace BELDARIO.Exam.Enum
         教师管理员 = 1,
         学校管理员 = 2,
         学生 = 3,
+        Student = 3,
         年级组长 = 4,
         OrgnizationAdmin = 5,
         CompanyAdmin = 6,
@@ -143,6 +145,18 @@ namespace BELDARIO.Exam.Enum
         ViewExamDetails = 43,
         [Description("控制考试时间")]
         CanControlEsTime = 44,
+        [Description("查看成绩")]
+        ExamLog_BrowseLog = 80,
+        [Description("停止批阅")]
+        ExamJudge_StopExam = 81,
+        [Description("进入批阅")]
+        Judge_批阅模块访问 = 82,
+        [Description("处理争议试题")]
+        Judge_进入争议流程 = 83,
+        [Description("批阅设置")]
+        JUDGE = 84,
+        [Description("管理本次考试批阅人员和老师分工")]
+        阅卷用户管理_管理本次考试批阅人员和老师分工 = 85,
     }
 
     /// <summary>特殊权限：与 Enum_AllOperaion 同名的操作取同一数值</summary>
@@ -166,6 +180,12 @@ namespace BELDARIO.Exam.Enum
         ExportTastDatasInPackage = 42,
         ViewExamDetails = 43,
         CanControlEsTime = 44,
+        ExamLog_BrowseLog = 80,
+        ExamJudge_StopExam = 81,
+        Judge_批阅模块访问 = 82,
+        Judge_进入争议流程 = 83,
+        JUDGE = 84,
+        阅卷用户管理_管理本次考试批阅人员和老师分工 = 85,
     }
 
     public enum Enum_RoleType

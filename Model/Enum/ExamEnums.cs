@@ -51,6 +51,9 @@ namespace BELDARIO.Exam.Enum
         Adviser = 0,
         ExamSessionManager = 1,
         Monitor = 2,
+        JudgeManager = 3,
+        ExamManager = 4,
+        ExamCreator = 5,
     }
 }
 

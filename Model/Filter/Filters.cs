@@ -22,7 +22,7 @@ namespace BELDARIO.Exam.Model.Filter
         public Enum_ChangeFlag? ChangeFlag { get; set; }
     }
 
-    public class Filter_TeacherUsers
+    public partial class Filter_TeacherUsers
     {
         public string UserName { get; set; }
         public string UserName_MM { get; set; }
@@ -110,7 +110,7 @@ namespace BELDARIO.Exam.Model.Filter
         public Enum_State? State { get; set; }
     }
 
-    public class Filter_Exam
+    public partial class Filter_Exam
     {
         public Enum_ExamState? ExamState { get; set; }
         public System.Collections.Generic.List<Enum_ExamState> ExamStates { get; set; }

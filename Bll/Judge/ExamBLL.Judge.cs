@@ -1,0 +1,53 @@
+using System.Collections.Generic;
+using System.Linq;
+using BELDARIO.Exam.DAL;
+using BELDARIO.Exam.Enum;
+using BELDARIO.Exam.Model.Entity;
+
+namespace BELDARIO.Exam.BLL
+{
+    public partial class ExamBLL
+    {
+        public Exams Retrieve(int id, string[] fields)
+        {
+            return Retrieve(id);
+        }
+
+        public void Update(Exams exam)
+        {
+            dal.Update(exam);
+        }
+
+        public void SetJudgeSettings(Exams exam)
+        {
+            dal.Update(exam);
+        }
+
+        /// <summary>用户创建的或是其批阅、考试管理员的考试</summary>
+        public IEnumerable<int> RetrieveCanManageExamIdsByUserId(int userId)
+        {
+            return dal.Retrieve(new { CreaterID = userId }).Select(x => x.Id.Value)
+                .Union(new EntityDAL<ExamIdentityUserBindInfos>().Retrieve(new { UserID = userId, Type_IN = new[] { Enum_ExamIdentityType.JudgeManager, Enum_ExamIdentityType.ExamManager } }).Select(x => x.ExamID.Value))
+                .ToList();
+        }
+
+        /// <summary>批阅结束后算出各答卷的主观题得分与总分</summary>
+        public void ExecCalculateSubjectScore(int examId)
+        {
+            new AnswerSheetBLL(CurrentUserId).CalculateTotalScore(examId);
+        }
+
+        /// <summary>各知识点的满分与得分（一题的分计入它的每个知识点）</summary>
+        public void ExecKpStatistics(int examId)
+        {
+            var stats = new EntityDAL<KpStatistics>();
+            stats.Delete(new { ExamID = examId });
+            var ids = new EntityDAL<AnswerSheet>().Retrieve(new { ExamID = examId, ExamState = Enum_ExamState.Submitted }).Select(x => x.Id.Value).ToArray();
+            var problems = new EntityDAL<Problem>();
+            var rows = new EntityDAL<AnswerSheetDetail>().Retrieve(new { AnswerSheetID_IN = ids }).GroupBy(x => x.ProblemID.Value)
+                .SelectMany(g => ProblemBLL.KPIdsOf(problems.Retrieve(g.Key)).Select(k => new { KPID = k, Total = g.Sum(x => x.ProblemScore ?? 0), Got = g.Sum(x => x.Score ?? 0) }));
+            foreach (var kp in rows.GroupBy(x => x.KPID))
+                stats.Create(new KpStatistics { ExamID = examId, KPID = kp.Key, TotalScore = kp.Sum(x => x.Total), GotScore = kp.Sum(x => x.Got) });
+        }
+    }
+}

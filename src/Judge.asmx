@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" CodeBehind="Judge.cs" Class="Web.Judge" %>

@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="JudgeSet.aspx.cs" Class="Web.JudgeSetHandler" %>

@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="JudgeSootHandler.ashx.cs" Class="Web.JudgeScoreHandler" %>

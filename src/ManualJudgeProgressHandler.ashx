@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="ManualJudgeProgressHandler.ashx.cs" Class="Web.ManualJudgeProgressHandler" %>

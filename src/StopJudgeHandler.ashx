@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="StopJudgeHandler.ashx.cs" Class="Web.StopJudgeHandler" %>

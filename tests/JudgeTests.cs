@@ -21,6 +21,8 @@ namespace Tests
         {
             SiteHost.Instance.Run(Admin, Handler("Web.probSave?type=form", "diff=0.5&probTypeId=5&kpids=&objectAnswer=" + Uri.EscapeDataString("要点") + "&probContent=" + Uri.EscapeDataString("<p>简述" + name + "</p>")));
             var problem = Scalar("SELECT max(\"Id\") FROM \"Problem\"");
+            // The exam lists cast each exam's paper type: exams other tests wrote bare get the one every exam made by the program has.
+            SiteHost.Scalar("UPDATE \"Exams\" SET \"PaperType\" = 1 WHERE \"PaperType\" IS NULL");
             var exam = Scalar("INSERT INTO \"Exams\" (\"ExamName\", \"ExamStartTime\", \"ExamEndTime\", \"ExamMode\", \"PaperType\", \"ExamState\", \"JudgeMode\", \"ThreSholdRate\") VALUES ('"
                 + name + "', '2098-01-01', '2099-01-01', 0, 1, 4, " + mode + ", 0.2) RETURNING \"Id\"");
             for (int i = 0; i < sheets; i++)
@@ -48,6 +50,7 @@ namespace Tests
             var sheets = new[] { Scalar("SELECT min(\"Id\") FROM \"AnswerSheet\" WHERE \"ExamID\" = " + exam), Scalar("SELECT max(\"Id\") FROM \"AnswerSheet\" WHERE \"ExamID\" = " + exam) };
             var list = Page(Admin, "JudgeExam_DetailView.aspx");
             Assert.Contains("整份批阅考试", list);
+            Assert.Contains("整份批阅考试", PostBack(Admin, "JudgeExam_DetailView.aspx", list, "__EVENTTARGET", "JudgeStateSelect", "JudgeStateSelect", "None"));
             var button = Regex.Match(list, "整份批阅考试</b>.*?name=\"(ListView1\\$ctl\\d+\\$StartBtn)\"", RegexOptions.Singleline).Groups[1].Value;
             var start = PostBack(Admin, "JudgeExam_DetailView.aspx", list, button, "开始批阅");
             Assert.Contains("JudgeDetail.aspx?sheetid=" + sheets[0] + "&examid=" + exam, start);
@@ -124,7 +127,10 @@ namespace Tests
             Assert.Contains("\"ok\":true", r[1]);
             Assert.Contains("\"ok\":true", r[2]);
             Assert.Contains("s1老师", Page(Admin, "JudgerTeacherList.aspx?examid=" + exam + "&judgemode=2"));
-            Assert.Contains("批阅设置考试", Page(Admin, "JudgeSet.aspx?id=" + exam));
+            var page = Page(Admin, "JudgeSet.aspx?id=" + exam);
+            Assert.Contains("批阅设置考试", page);
+            Assert.Contains("重新分配", PostBack(Admin, "JudgeSet.aspx?id=" + exam, page, "btnAllocate", "分配任务"));
+            Assert.Equal(1, Scalar("SELECT SUM(\"TaskSize\") FROM \"JudgerAllocate\" WHERE \"ExamID\" = " + exam));
         }
 
         [Fact]
@@ -151,6 +157,7 @@ namespace Tests
             var teacher = Page(Teacher(a), "JudgeExam.aspx");
             Assert.Contains("开始批阅", teacher);
             Assert.DoesNotContain("结束批阅", teacher);
+            Assert.DoesNotContain(">设置</a>", teacher);
             Assert.Contains("结束批阅", Page(Admin, "JudgeExam.aspx"));
         }
 

@@ -119,13 +119,14 @@ namespace BELDARIO.Exam.BLL
             return new ExamBLL(CurrentUserId).Retrieve(examId);
         }
 
-        /// <summary>批阅的考试列表一页，带主观题的计数</summary>
+        /// <summary>批阅的考试列表一页，带主观题的计数；未开始批阅含没有批阅状态的</summary>
         public void Retrieve(Filter_Exam filter, int rowsPerPage, int pageNum, ExamBLL.SortOrder order, out DataList<Exams> exams, string fields, bool withCount)
         {
             int count;
             var orderBy = order == ExamBLL.SortOrder.ByExamStartTime ? "\"ExamStartTime\" DESC" : order == ExamBLL.SortOrder.ByExamName ? "\"ExamName\"" : "\"ExamEndTime\" DESC";
-            var rows = new EntityDAL<Exams>().Retrieve(new { filter.JudgeState, ExamName_MM = filter.ExamNameLike, Id_IN = filter.IDs == null ? null : filter.IDs.ToArray() },
-                null, rowsPerPage, pageNum, out count, orderBy);
+            var none = filter.JudgeState == Enum_ExamJudgeState.None;
+            var rows = new EntityDAL<Exams>().Retrieve(new { JudgeState = none ? null : filter.JudgeState, ExamName_MM = filter.ExamNameLike, Id_IN = filter.IDs == null ? null : filter.IDs.ToArray() },
+                none ? new { JudgeState_IsNull = true, filter.JudgeState } : null, rowsPerPage, pageNum, out count, orderBy);
             foreach (var e in rows)
             {
                 e.JudgeState = e.JudgeState ?? Enum_ExamJudgeState.None;

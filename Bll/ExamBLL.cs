@@ -23,6 +23,7 @@ namespace BELDARIO.Exam.BLL
             ByExamEndTime,
             EndTime = ByExamEndTime,
             ByExamName,
+            考试前向后排,
         }
 
         private readonly EntityDAL<Exams> dal = new EntityDAL<Exams>();
@@ -113,12 +114,12 @@ namespace BELDARIO.Exam.BLL
             dal.Update(new Exams { Id = examId, PassScore = score });
         }
 
-        /// <summary>考试列表一页；restrict 时只列当前用户创建的考试</summary>
-        public void RetrieveBrief(Filter_Exam filter, int pageSize, int pageNum, SortOrder order, out DataList<Exams> list, bool withDetails, bool restrict)
+        /// <summary>考试列表一页；restrict 时只列当前用户创建的考试；考试前向后排为按开考时间先后</summary>
+        public void RetrieveBrief(Filter_Exam filter, int pageSize, int pageNum, SortOrder order, out DataList<Exams> list, bool withDetails = false, bool restrict = false)
         {
             int count;
-            var orderBy = order == SortOrder.ByExamStartTime ? "\"ExamStartTime\" DESC" : order == SortOrder.ByExamName ? "\"ExamName\"" : "\"ExamEndTime\" DESC";
-            var rows = dal.Retrieve(new { filter.ExamState, filter.ExamMode, filter.PaperType, filter.State, ExamEndTime_LE = filter.ExamEndTime, ExamName_MM = filter.ExamNameLike, CreaterID = restrict ? CurrentUserId : (int?)null },
+            var orderBy = order == SortOrder.考试前向后排 ? "\"ExamStartTime\", \"Id\"" : order == SortOrder.ByExamStartTime ? "\"ExamStartTime\" DESC" : order == SortOrder.ByExamName ? "\"ExamName\"" : "\"ExamEndTime\" DESC";
+            var rows = dal.Retrieve(new { ExamState_IN = filter.ExamStates == null ? null : filter.ExamStates.ToArray(), filter.ExamState, filter.ExamMode, filter.PaperType, filter.State, ExamEndTime_LE = filter.ExamEndTime, ExamName_MM = filter.ExamNameLike, CreaterID = restrict ? CurrentUserId : (int?)null },
                 null, pageSize, pageNum, out count, orderBy);
             if (withDetails) rows = rows.ConvertAll(x => Retrieve(x.Id.Value));
             list = new DataList<Exams> { count = count };
@@ -250,7 +251,8 @@ namespace BELDARIO.Exam.BLL
             }
             catch (Exception ex)
             {
-                var logId = new UserLogBLL().Write(0, "创建考试失败：" + ex.Message);
+                int logId;
+                new UserLogBLL().Create(new Log { LogInfo = "创建考试失败：" + ex.Message, LogTime = DateTime.Now, Operation = Enum_AllOperaion.创建考试 }, out logId);
                 dal.Update(new Exams { Id = examId, ExamState = Enum_ExamState.CreateExamError, ErrorLogId = logId });
             }
         }

@@ -79,7 +79,7 @@ namespace BELDARIO.Exam.BLL
 
         public DataList<Log> RetrieveImportHistory(int maxCount)
         {
-            return ProblemBLL.ImportHistory(2, maxCount);
+            return ProblemBLL.ImportHistory(Enum_AllOperaion.FixedPaperAdmin, maxCount);
         }
 
         public int GetCreaterID(int paperId)

@@ -280,16 +280,16 @@ namespace BELDARIO.Exam.BLL
             return new EntityDAL<ImportInfo>().Retrieve(new { UserID = CurrentUserId, Type = type, Closed = false }, null, "\"Id\" DESC").FirstOrDefault();
         }
 
-        internal static DataList<Log> ImportHistory(int type, int maxCount)
+        internal static DataList<Log> ImportHistory(Enum_AllOperaion operation, int maxCount)
         {
             int count;
-            var logs = new EntityDAL<Log>().Retrieve(new { Type = type }, null, maxCount, 1, out count, "\"Id\" DESC");
+            var logs = new EntityDAL<Log>().Retrieve(new { Operation = operation }, null, maxCount, 1, out count, "\"Id\" DESC");
             return new DataList<Log> { count = logs.Count, data = new DataList<Log>.Data { rows = logs } };
         }
 
         public DataList<Log> RetrieveImportHistory(int maxCount)
         {
-            return ImportHistory(1, maxCount);
+            return ImportHistory(Enum_AllOperaion.ImportProblemsToInsert, maxCount);
         }
 
         /// <summary>
@@ -358,7 +358,7 @@ namespace BELDARIO.Exam.BLL
             }
             finish();
             infos.Update(new ImportInfo { Id = info.Id, Result = added + modified > 0 ? Enum_ImportResult.SucceedAndModified : Enum_ImportResult.Succeed });
-            new EntityDAL<Log>().Create(new Log { Type = 1, UserID = CurrentUserId, IP = clientIp, Time = DateTime.Now, Content = "导入" + Path.GetFileName(importFile) + "：新增" + added + "题，修改" + modified + "题" });
+            new EntityDAL<Log>().Create(new Log { Operation = Enum_AllOperaion.ImportProblemsToInsert, UserID = CurrentUserId.ToString(), ClientIP = clientIp, LogTime = DateTime.Now, LogInfo = "导入" + Path.GetFileName(importFile) + "：新增" + added + "题，修改" + modified + "题" });
         }
 
         /// <summary>当前用户未关闭的试题导入及其中的试题（内容解到 tempDir）</summary>

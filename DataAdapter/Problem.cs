@@ -94,23 +94,6 @@ namespace DataAdapter
         public ImportInfo ImportInfo { get; set; }
     }
 
-    /// <summary>导入日志的一行</summary>
-    public class Logs
-    {
-        public Logs(Log log)
-        {
-            id = log.Id.Value;
-            time = log.Time.HasValue ? log.Time.Value.ToString("yyyy-MM-dd HH:mm:ss") : "";
-            ip = log.IP;
-            content = log.Content;
-        }
-
-        public int id { get; set; }
-        public string time { get; set; }
-        public string ip { get; set; }
-        public string content { get; set; }
-    }
-
     public class ProblemTypeAndCount
     {
         public ProblemTypeAndCount(ProblemTypeCount c)

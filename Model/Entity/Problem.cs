@@ -112,19 +112,6 @@ namespace BELDARIO.Exam.Model.Entity
         public string Backup { get; set; }
     }
 
-    /// <summary>导入日志（Type 1 为试题，2 为试卷）</summary>
-    public class Log
-    {
-        public int? Id { get; set; }
-        public int? Type { get; set; }
-        public int? UserID { get; set; }
-        public string IP { get; set; }
-        public DateTime? Time { get; set; }
-        public string Content { get; set; }
-        /// <summary>日志内容（考试创建失败的原因等）</summary>
-        public string LogInfo { get { return Content; } }
-    }
-
     public class Paper
     {
         public int? Id { get; set; }

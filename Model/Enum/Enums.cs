@@ -49,6 +49,7 @@ namespace BELDARIO.Exam.Enum
         女 = 2,
         [Description("女")]
         Female = 2,
+        未知 = 3,
     }
 
     public enum Enum_ActiveFlag
@@ -80,14 +81,16 @@ namespace BELDARIO.Exam.Enum
         [Description("正在考试")] Current = 3,
         [Description("正在考试")] OnExamination = 3,
         [Description("正在考试")] BeingProcessed = 3,
-        [Description("已结束")] Over = 4,
-        [Description("已结束")] Submitted = 4,
-        [Description("已结束")] ExamEnd = 4,
-        [Description("已禁考")] Forbidden = 5,
-        [Description("重新开考")] Restart = 6,
-        [Description("已编排")] CreateExamAndArrangeOK = 7,
-        [Description("分校已编辑")] ChildSchoolEditedCompleted = 8,
-        [Description("已下载")] DownLoadEnd = 9,
+        [Description("报名中")] 报名中 = 4,
+        [Description("已结束")] Over = 5,
+        [Description("已结束")] Submitted = 5,
+        [Description("已结束")] ExamEnd = 5,
+        [Description("已结束")] 考试结束 = 5,
+        [Description("已禁考")] Forbidden = 6,
+        [Description("重新开考")] Restart = 7,
+        [Description("已编排")] CreateExamAndArrangeOK = 8,
+        [Description("分校已编辑")] ChildSchoolEditedCompleted = 9,
+        [Description("已下载")] DownLoadEnd = 10,
     }
 
     public enum Enum_DataPackageState
@@ -128,6 +131,8 @@ namespace BELDARIO.Exam.Enum
         新建题目 = 12,
         [Description("编辑题目")]
         编辑题目 = 13,
+        [Description("数据库备份")]
+        InformationMaintance_DBBackup = 20,
         [Description("创建考试")]
         创建考试 = 40,
         [Description("查看考试列表")]
@@ -155,6 +160,7 @@ namespace BELDARIO.Exam.Enum
         PaperCreate = 11,
         新建题目 = 12,
         编辑题目 = 13,
+        InformationMaintance_DBBackup = 20,
         创建考试 = 40,
         ViewExams = 41,
         ExportTastDatasInPackage = 42,
@@ -201,6 +207,23 @@ namespace BELDARIO.Exam.Enum
         政治面貌代码, 用户类型代码, 性别代码, 婚姻状况代码, 宗教信仰人员代码, 民族代码, 健康状况代码, 血型代码,
         香港澳门台湾侨居外国, 教育程度代码, 教师级别代码, 年级标识, 学生类别代码, 学制, 学生当前状态代码, 学生进出原因代码,
         学生进出类型代码, 单位级别代码, 证件类型代码, 曾任政治职务代码, 曾任专业技术职务代码, 行政区划代码,
+    }
+
+    /// <summary>表格文件的类型；各处的叫法共用同一数值</summary>
+    public enum Enum_SpreadSheetExtension
+    {
+        Csv = 1,
+        csv = 1,
+        XLS = 2,
+        xls = 2,
+        XLSX = 3,
+        xlsx = 3,
+    }
+
+    public enum Enum_BackUpState
+    {
+        成功 = 0,
+        失败 = 1,
     }
 }
 

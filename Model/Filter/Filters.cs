@@ -77,6 +77,19 @@ namespace BELDARIO.Exam.Model.Filter
 
 namespace BELDARIO.Exam.Model.Filter
 {
+    public class Filter_Log
+    {
+        public string LogInfo_MM { get; set; }
+        public string ClientIP_MM { get; set; }
+        public string UserID_MM { get; set; }
+        public Enum_AllOperaion? Operation { get; set; }
+    }
+
+    public class Filter_ClassRoom
+    {
+        public int? SchoolID { get; set; }
+    }
+
     public class Filter_Problem
     {
         /// <summary>知识点Id（含下级），0 为全部</summary>
@@ -105,6 +118,7 @@ namespace BELDARIO.Exam.Model.Filter
         public Enum_PaperType? PaperType { get; set; }
         public Enum_State? State { get; set; }
         public System.DateTime? ExamEndTime { get; set; }
+        public System.Collections.Generic.List<Enum_ExamState> ExamStates { get; set; }
     }
 
     public class Filter_ExamSession

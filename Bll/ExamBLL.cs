@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using BELDARIO.Exam.DAL;
 using BELDARIO.Exam.Enum;
-using BELDARIO.Exam.Model;
 using BELDARIO.Exam.Model.Entity;
 using BELDARIO.Exam.Model.Filter;
 using DataAdapter;

@@ -14,14 +14,14 @@ namespace BELDARIO.Exam.BLL
             重庆,
             InternatedRegistered,
             InternatedUnregistered,
-            Standard = InternatedUnregistered,
-            Basic = InternatedUnregistered,
-            Registered = InternatedRegistered,
             School,
             SchoolVersion = School,
             SchoolEdition = School,
-            Company,
-            Center,
+            Standard = InternatedUnregistered,
+            Basic = InternatedUnregistered,
+            Registered = InternatedRegistered,
+            Company = 6,
+            Center = 7,
         }
 
         public enum SchoolExamMode

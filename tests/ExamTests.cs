@@ -24,8 +24,8 @@ namespace Tests
             return new[] { klass, int.Parse(Regex.Match(r[0], "\"data\":(\\d+)").Groups[1].Value) };
         }
 
-        /// <summary>A fixed paper of two single-choice problems (answers A and B) of 2.5 points each, made as the problem library makes it.</summary>
-        private static int Paper()
+        /// <summary>A fixed paper of two single-choice problems (answers A and B) of 2.5 points each, made as the problem library makes it: [paper, problems].</summary>
+        private static int[] Paper()
         {
             var ids = new int[2];
             for (int i = 0; i < 2; i++)
@@ -36,7 +36,13 @@ namespace Tests
             SiteHost.Instance.Run(Admin, Call("Problib.CreatePaper", new { scores = ids[0] + ":2.5," + ids[1] + ":2.5", paperName = "试卷一", difficulty = 0.5, discrimination = 0.3 }));
             var paper = Scalar("SELECT max(\"Id\") FROM \"Paper\"");
             SiteHost.Instance.Run(Admin, Call("Problib.AuditPaper", new { ids = new[] { paper }, pass = true }));
-            return paper;
+            return new[] { paper, ids[0], ids[1] };
+        }
+
+        /// <summary>The paper and its problems go, leaving the library as it was.</summary>
+        private static void Remove(int[] paper)
+        {
+            SiteHost.Instance.Run(Admin, Call("Problib.DeletePaper", new { ids = new[] { paper[0] } }), Call("Problib.DeleteProblems", new { problemIds = new[] { paper[1], paper[2] } }));
         }
 
         private static string Save(int klass, string papers, int mode = 0, object[] session = null)
@@ -61,7 +67,7 @@ namespace Tests
             var c = ClassWithStudent("E001");
             SiteHost.Instance.Run(Admin, Call("SaveUserInfo", new { user = new { id = 0, username = "E001b", realname = "缺考", usertype = 3, gender = 1, klass = c[0], password = "pw" } }));
             var paper = Paper();
-            Assert.Contains("\"ok\":\"true\"", Save(c[0], paper.ToString()));
+            Assert.Contains("\"ok\":\"true\"", Save(c[0], paper[0].ToString()));
             var exam = Created();
             var esid = Scalar("SELECT \"Id\" FROM \"ExamSession\" WHERE \"ExamId\" = " + exam);
             Assert.Contains("开启考试成功", Exam(Admin, "method=open&id=" + exam));
@@ -89,9 +95,10 @@ namespace Tests
             Assert.Contains("\"id\":" + monitor + ",\"name\":\"监考\",\"self\":false,\"mon\":true", w[7]);
             Assert.Contains("\"ok\":true", w[8]);
             Assert.Equal(600, Scalar("SELECT \"TimeDelay\" FROM \"AnswerSheet\" WHERE \"Id\" = " + asid));
-            SiteHost.Instance.Setting("SystemInfo.Version", "SchoolEdition", "SystemInfo.SchoolMode", "ConformityCheat");
+            SiteHost.Scalar("DELETE FROM \"SystemSetting\" WHERE \"Name\" = 'ExamMode'");
+            SiteHost.Instance.Setting("Web.asmx", "SystemInfo.Version", "SchoolEdition", "SystemInfo.SchoolMode", "ConformityCheat");
             try { Assert.Contains("\"state\":\"cheat\"", SiteHost.Instance.Run(Student(c[1]), Call("Exam.EnterExam", new { esid }), Call("Exam.StartExam"), Call("Exam.KeepState"))[2]); }
-            finally { SiteHost.Instance.Setting("SystemInfo.Version", "InternatedUnregistered", "SystemInfo.SchoolMode", "本校考试"); }
+            finally { SiteHost.Instance.Setting("Web.asmx", "SystemInfo.Version", "InternatedUnregistered", "SystemInfo.SchoolMode", "本校考试"); }
             SiteHost.Instance.Run(Admin, Call("Watch.Forbidden", new { asid }));
             Assert.Contains("state\":\"forbidden\"", SiteHost.Instance.Run(Student(c[1]), Call("Exam.EnterExam", new { esid }), Call("Exam.StartExam"), Call("Exam.KeepState"))[2]);
 
@@ -114,7 +121,7 @@ namespace Tests
             Assert.Contains("结束考试成功", Exam(Admin, "method=close&id=" + exam));
             Assert.Contains("删除成功", Exam(Admin, "method=delete&id=exam" + exam));
             Assert.Equal(0, Scalar("SELECT COUNT(*) FROM \"AnswerSheet\" WHERE \"ExamID\" = " + exam));
-            SiteHost.Instance.Run(Admin, Call("Problib.DeletePaper", new { ids = new[] { paper } }));
+            Remove(paper);
         }
 
         [Fact]
@@ -132,7 +139,7 @@ namespace Tests
             Assert.Contains("试卷 99999 不存在", Exam(Admin, "method=getErrMsg&examid=" + failed));
 
             var paper = Paper();
-            Save(c[0], paper.ToString(), 1);
+            Save(c[0], paper[0].ToString(), 1);
             var exercise = Created();
             Exam(Admin, "method=open&id=" + exercise);
             var esid = Scalar("SELECT \"Id\" FROM \"ExamSession\" WHERE \"ExamId\" = " + exercise);
@@ -149,7 +156,7 @@ namespace Tests
             Assert.Contains("你已经交卷了", s[7]);
             Exam(Admin, "method=close&id=" + exercise);
             Exam(Admin, "method=delete&id=" + exercise);
-            SiteHost.Instance.Run(Admin, Call("Problib.DeletePaper", new { ids = new[] { paper } }));
+            Remove(paper);
         }
 
         [Fact]

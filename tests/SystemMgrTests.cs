@@ -95,7 +95,7 @@ namespace Tests
         [Fact]
         public void PortalListsOpenAndEndedExamsVideosAndManuals()
         {
-            var id = SiteHost.Scalar("INSERT INTO \"Exams\" (\"ExamName\", \"ExamStartTime\", \"ExamEndTime\", \"ExamState\") VALUES ('后考', '2030-05-02', '2030-05-03', 10), ('先考', '2030-04-01', '2030-04-02', 4), ('未开', '2030-01-01', '2030-01-02', 0) RETURNING \"Id\"");
+            var id = SiteHost.Scalar("INSERT INTO \"Exams\" (\"ExamName\", \"ExamStartTime\", \"ExamEndTime\", \"ExamState\") VALUES ('后考', '2030-05-02', '2030-05-03', 5), ('先考', '2030-04-01', '2030-04-02', 4), ('未开', '2030-01-01', '2030-01-02', 0) RETURNING \"Id\"");
             foreach (var dir in new[] { "videos", "Manuals" })
             {
                 Directory.CreateDirectory(Path.Combine(SiteHost.Root, dir));

@@ -130,6 +130,12 @@ namespace BELDARIO.Exam.BLL
 
     public static class EnumDescription
     {
+        /// <summary>枚举类型中名为 name 的成员的说明</summary>
+        public static string GetDescription(Type enumType, string name)
+        {
+            return ((System.Enum)System.Enum.Parse(enumType, name)).ToDescription();
+        }
+
         /// <summary>枚举值的说明（[Description]，没有则为名称）</summary>
         public static string ToDescription(this System.Enum value)
         {
@@ -148,12 +154,6 @@ namespace BELDARIO.Exam.BLL
                 var value = f.GetValue(null);
                 return new EnumInfo { Value = Convert.ToInt32(value), Description = d == null ? f.Name : d.Description, EnumValue = value };
             }).ToList();
-        }
-
-        /// <summary>枚举类型中名为 name 的成员的说明</summary>
-        public static string GetDescription(Type enumType, string name)
-        {
-            return ((System.Enum)System.Enum.Parse(enumType, name)).ToDescription();
         }
     }
 }

@@ -19,22 +19,16 @@ namespace BELDARIO.Exam.BLL
             list = Page(dal, filter, anyOf, limit, page);
         }
 
-        /// <summary>清空日志</summary>
-        public Enum_Result Delete()
-        {
-            dal.Delete((object)null);
-            return Enum_Result.成功;
-        }
-
         public Log RetrieveLogById(int id)
         {
             return dal.Retrieve(id);
         }
 
-        /// <summary>记一条考试创建的日志，返回其Id</summary>
-        public int Write(int userId, string info)
+        /// <summary>清空日志</summary>
+        public Enum_Result Delete()
         {
-            return dal.Create(new Log { UserID = userId.ToString(), LogInfo = info, LogTime = System.DateTime.Now, Operation = Enum_AllOperaion.创建考试 });
+            dal.Delete((object)null);
+            return Enum_Result.成功;
         }
     }
 

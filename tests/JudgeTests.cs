@@ -12,6 +12,8 @@ namespace Tests
     {
         private static int Scalar(string sql) { return Convert.ToInt32(SiteHost.Scalar(sql)); }
 
+        private static readonly int Submitted = (int)BELDARIO.Exam.Enum.Enum_ExamState.Submitted;
+
         private static object[] Teacher(int id) { return new object[] { "userName", "t" + id, "userId", id, "userType", "教师" }; }
 
         private static int NewTeacher(string name) { return Scalar("INSERT INTO \"UserInfo\" (\"UserName\", \"RealName\", \"Type\", \"Active_Flag\") VALUES ('" + name + "', '" + name + "老师', 0, 0) RETURNING \"Id\""); }
@@ -24,9 +26,9 @@ namespace Tests
             // The exam lists cast each exam's paper type: exams other tests wrote bare get the one every exam made by the program has.
             SiteHost.Scalar("UPDATE \"Exams\" SET \"PaperType\" = 1 WHERE \"PaperType\" IS NULL");
             var exam = Scalar("INSERT INTO \"Exams\" (\"ExamName\", \"ExamStartTime\", \"ExamEndTime\", \"ExamMode\", \"PaperType\", \"ExamState\", \"JudgeMode\", \"ThreSholdRate\") VALUES ('"
-                + name + "', '2098-01-01', '2099-01-01', 0, 1, 4, " + mode + ", 0.2) RETURNING \"Id\"");
+                + name + "', '2098-01-01', '2099-01-01', 0, 1, " + Submitted + ", " + mode + ", 0.2) RETURNING \"Id\"");
             for (int i = 0; i < sheets; i++)
-                Scalar("WITH s AS (INSERT INTO \"AnswerSheet\" (\"ExamID\", \"ExamState\", \"PersonNumber\") VALUES (" + exam + ", 4, 'P00" + i + "') RETURNING \"Id\") INSERT INTO \"AnswerSheetDetail\" (\"AnswerSheetID\", "
+                Scalar("WITH s AS (INSERT INTO \"AnswerSheet\" (\"ExamID\", \"ExamState\", \"PersonNumber\") VALUES (" + exam + ", " + Submitted + ", 'P00" + i + "') RETURNING \"Id\") INSERT INTO \"AnswerSheetDetail\" (\"AnswerSheetID\", "
                     + "\"ProblemID\", \"ProblemIndex\", \"ProblemTypeID\", \"IsObject\", \"ProblemScore\", \"StudentObjectAnswer\") SELECT \"Id\", " + problem + ", 1, 5, false, 10, '学生答案' FROM s RETURNING \"Id\"");
             return exam;
         }
@@ -116,9 +118,9 @@ namespace Tests
             Assert.Equal("{\"auto_total\":\"0\",\"auto_done\":\"0\"}", Post(Admin, set + "GetObjJudgePercent", null));
             Assert.Equal("ok", Post(Admin, set + "MRQ_notfullright", "mrq_NFR_value=1&analyseNotAllRight=2&IsRejudge=true"));
             Assert.Equal("ok", Post(Admin, set + "checkKpHasAllAllocated", null));
-            SiteHost.Instance.Setting("SystemInfo.Version", "Professional");
+            SiteHost.Instance.Setting("Web.asmx", "SystemInfo.Version", "Professional");
             try { Assert.Equal("ok", Post(Admin, set + "openJudgeObject", "AllowMaxDiffRate=0.1")); }
-            finally { SiteHost.Instance.Setting("SystemInfo.Version", "InternatedUnregistered"); }
+            finally { SiteHost.Instance.Setting("Web.asmx", "SystemInfo.Version", "InternatedUnregistered"); }
             Assert.Equal(5, Scalar("SELECT \"JudgeState\" FROM \"Exams\" WHERE \"Id\" = " + exam));
 
             var r = SiteHost.Instance.Run(Admin, Call("Judge.GetSelectingJudger", new { exid = exam, jtype = 3 }), Call("Judge.SetJudger", new { exid = exam, tids = new[] { a }, jtype = 3 }), Call("Judge.Rejudge", new { examId = exam }));

@@ -113,12 +113,12 @@ namespace BELDARIO.Exam.Model.Filter
     public partial class Filter_Exam
     {
         public Enum_ExamState? ExamState { get; set; }
-        public System.Collections.Generic.List<Enum_ExamState> ExamStates { get; set; }
         public string ExamNameLike { get; set; }
         public Enum_ExamMode? ExamMode { get; set; }
         public Enum_PaperType? PaperType { get; set; }
         public Enum_State? State { get; set; }
         public System.DateTime? ExamEndTime { get; set; }
+        public System.Collections.Generic.List<Enum_ExamState> ExamStates { get; set; }
     }
 
     public class Filter_ExamSession

@@ -22,6 +22,11 @@ namespace BELDARIO.Exam.BLL
             Registered = InternatedRegistered,
             Company = 6,
             Center = 7,
+            Community,
+            NetWork,
+            Professional,
+            General,
+            Commercial,
         }
 
         public enum SchoolExamMode

@@ -45,10 +45,10 @@ namespace Tests
             SiteHost.Instance.Run(Admin, Call("Problib.DeletePaper", new { ids = new[] { paper[0] } }), Call("Problib.DeleteProblems", new { problemIds = new[] { paper[1], paper[2] } }));
         }
 
-        private static string Save(int klass, string papers, int mode = 0, object[] session = null)
+        private static string Save(int klass, string papers, int mode = 0, object[] session = null, string examid = "")
         {
             var form = "name=期中考试&note=说明&examMode=" + mode + "&examtime=60&starttime=" + DateTime.Now.AddMinutes(30).ToString("yyyy-MM-dd HH:mm")
-                + "&endtime=" + DateTime.Now.AddHours(2).ToString("yyyy-MM-dd HH:mm") + "&solutionType=1&solutionId=" + papers + "&isRandomOrder=false&HandInMinTime=0&LatestTime=0&classids=" + klass + "/&examid=";
+                + "&endtime=" + DateTime.Now.AddHours(2).ToString("yyyy-MM-dd HH:mm") + "&solutionType=1&solutionId=" + papers + "&isRandomOrder=false&HandInMinTime=0&LatestTime=0&classids=" + klass + "/&examid=" + examid;
             return SiteHost.Instance.Run(session ?? Admin, Handler("Web.ExamMgrAshx?method=save", form))[0];
         }
 
@@ -70,6 +70,9 @@ namespace Tests
             Assert.Contains("\"ok\":\"true\"", Save(c[0], paper[0].ToString()));
             var exam = Created();
             var esid = Scalar("SELECT \"Id\" FROM \"ExamSession\" WHERE \"ExamId\" = " + exam);
+            var grade = Scalar("SELECT \"GradeID\" FROM \"Classe\" WHERE \"Id\" = " + c[0]);
+            Assert.Contains("高一", Exam(Admin, "method=init_GradesList"));
+            Assert.Contains("{\"ids\":\"" + c[0] + "\",\"names\":\"3班\",\"hasStudent\":\"True\"}", Exam(Admin, "method=init_ClassesList&gradeId=" + grade));
             Assert.Contains("开启考试成功", Exam(Admin, "method=open&id=" + exam));
 
             var s = SiteHost.Instance.Run(Student(c[1]), Call("Exam.GetExamList"), Call("Exam.EnterExam", new { esid }), Call("Exam.GetMyInfo"), Call("Exam.StartExam"),
@@ -139,6 +142,9 @@ namespace Tests
             Assert.Contains("试卷 99999 不存在", Exam(Admin, "method=getErrMsg&examid=" + failed));
 
             var paper = Paper();
+            Assert.Contains("考试正在修改中", Save(c[0], paper[0].ToString(), 0, null, failed.ToString()));
+            Assert.Equal(failed, Created());
+            Assert.Contains("\"state\":\"已创建\"", Exam(Admin, "method=getExamInfo&id=" + failed));
             Save(c[0], paper[0].ToString(), 1);
             var exercise = Created();
             Exam(Admin, "method=open&id=" + exercise);

@@ -10,7 +10,7 @@ using DataAdapter;
 namespace BELDARIO.Exam.BLL
 {
     /// <summary>答卷：考生进入场次时由场次的试卷生成，交卷时评出客观题分数</summary>
-    public class AnswerSheetBLL : BLL_Root
+    public partial class AnswerSheetBLL : BLL_Root
     {
         private readonly EntityDAL<AnswerSheet> dal = new EntityDAL<AnswerSheet>();
         private readonly EntityDAL<AnswerSheetDetail> details = new EntityDAL<AnswerSheetDetail>();

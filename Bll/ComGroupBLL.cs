@@ -9,11 +9,12 @@ using DataAdapter;
 namespace BELDARIO.Exam.BLL
 {
     /// <summary>组织机构（单位、学校）及其管理员</summary>
-    public class ComGroupBLL : BLL_Root
+    public partial class ComGroupBLL : BLL_Root
     {
         public enum Enum_GetDescendantWay
         {
             AreaCode,
+            WhenNotExistThenRecursionToParent,
         }
 
         private readonly EntityDAL<ComGroup> dal = new EntityDAL<ComGroup>();

@@ -11,7 +11,7 @@ using DataAdapter;
 
 namespace BELDARIO.Exam.BLL
 {
-    public class ExamBLL : BLL_Root
+    public partial class ExamBLL : BLL_Root
     {
         public static string PackageDirectory { get; set; }
         public static string AnswerFilesDirectory { get; set; }
@@ -80,6 +80,7 @@ namespace BELDARIO.Exam.BLL
             var creater = exam.CreaterID.HasValue ? new EntityDAL<Model.Entity.UserInfo>().Retrieve(exam.CreaterID.Value) : null;
             exam.CreaterName = creater == null ? "" : creater.RealName;
             exam.ActualStudentCount = new EntityDAL<AnswerSheet>().Count(new { ExamID = id, ExamState_GE = Enum_ExamState.OnExamination });
+            LoadUniPaper(exam);
         }
 
         public Exams Retrieve(int id)
@@ -127,7 +128,7 @@ namespace BELDARIO.Exam.BLL
         {
             int count;
             var orderBy = order == SortOrder.ByExamStartTime ? "\"ExamStartTime\" DESC" : order == SortOrder.ByExamName ? "\"ExamName\"" : "\"ExamEndTime\" DESC";
-            var rows = dal.Retrieve(new { filter.ExamState, filter.ExamMode, filter.PaperType, filter.State, ExamEndTime_LE = filter.ExamEndTime, ExamName_MM = filter.ExamNameLike, CreaterID = restrict ? CurrentUserId : (int?)null },
+            var rows = dal.Retrieve(new { filter.ExamState, filter.ExamMode, filter.PaperType, filter.State, ExamEndTime_LE = filter.ExamEndTime, ExamName_MM = filter.ExamNameLike, Id_IN = filter.IDs == null ? null : filter.IDs.ToArray(), CreaterID = restrict ? CurrentUserId : (int?)null },
                 null, pageSize, pageNum, out count, orderBy);
             if (withDetails) rows = rows.ConvertAll(x => Retrieve(x.Id.Value));
             list = new DataList<Exams> { count = count };

@@ -10,7 +10,7 @@ using DataAdapter;
 namespace BELDARIO.Exam.BLL
 {
     /// <summary>考试场次</summary>
-    public class ExamSessionBLL : BLL_Root
+    public partial class ExamSessionBLL : BLL_Root
     {
         private readonly EntityDAL<ExamSession> dal = new EntityDAL<ExamSession>();
 
@@ -93,7 +93,7 @@ namespace BELDARIO.Exam.BLL
     }
 
     /// <summary>考生端日志</summary>
-    public class CenterExamLogBLL : BLL_Root
+    public partial class CenterExamLogBLL : BLL_Root
     {
         public CenterExamLogBLL(int currentUserId)
         {
@@ -107,7 +107,7 @@ namespace BELDARIO.Exam.BLL
     }
 
     /// <summary>教师在考试中的身份</summary>
-    public class ExamIdentityUserBindInfosBLL : BLL_Root
+    public partial class ExamIdentityUserBindInfosBLL : BLL_Root
     {
         private readonly EntityDAL<ExamIdentityUserBindInfos> dal = new EntityDAL<ExamIdentityUserBindInfos>();
 
@@ -141,7 +141,7 @@ namespace BELDARIO.Exam.BLL
 namespace BELDARIO.Exam.BLL
 {
     /// <summary>考场</summary>
-    public class ExamRoomBLL : BLL_Root
+    public partial class ExamRoomBLL : BLL_Root
     {
         public IEnumerable<ExamRoom> RetrieveExamRoomsByExamId(int examId)
         {

@@ -5,7 +5,7 @@ using BELDARIO.Exam.Model.Entity;
 namespace BELDARIO.Exam.BLL
 {
     /// <summary>考试包与结果包</summary>
-    public class PackageMgr
+    public partial class PackageMgr
     {
         public static string ExamPackageDirectory { get; set; }
         public static string ResultPackageDirectory { get; set; }

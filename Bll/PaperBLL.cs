@@ -12,7 +12,7 @@ using DataAdapter;
 namespace BELDARIO.Exam.BLL
 {
     /// <summary>试卷（固定试卷：手工组卷或导入的）</summary>
-    public class PaperBLL : BLL_Root
+    public partial class PaperBLL : BLL_Root
     {
         public enum SortOrder { CreateTimeDesc }
 

@@ -4,7 +4,7 @@ using BELDARIO.Exam.Model.Entity;
 namespace BELDARIO.Exam.BLL
 {
     /// <summary>组卷方案</summary>
-    public class PaperParamBLL : BLL_Root
+    public partial class PaperParamBLL : BLL_Root
     {
         public PaperParamBLL(int currentUserId)
         {

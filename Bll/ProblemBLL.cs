@@ -284,7 +284,7 @@ namespace BELDARIO.Exam.BLL
         {
             int count;
             var logs = new EntityDAL<Log>().Retrieve(new { Operation = operation }, null, maxCount, 1, out count, "\"Id\" DESC");
-            return new DataList<Log> { count = logs.Count, data = new DataList<Log>.Data { rows = logs } };
+            return new DataList<Log> { count = logs.Count, data = new DataList<Log>.DataTable { rows = logs } };
         }
 
         public DataList<Log> RetrieveImportHistory(int maxCount)

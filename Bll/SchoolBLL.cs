@@ -68,7 +68,7 @@ namespace BELDARIO.Exam.BLL
         }
     }
 
-    public class ExamCenterBLL : BLL_Root
+    public partial class ExamCenterBLL : BLL_Root
     {
         public IEnumerable<ExamCenter> RetrieveAll()
         {

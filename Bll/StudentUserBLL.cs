@@ -13,7 +13,7 @@ using UserInfo = BELDARIO.Exam.Model.Entity.UserInfo;
 namespace BELDARIO.Exam.BLL
 {
     /// <summary>学生用户：UserInfo 一行（Type 学生）加 StudentUser 一行，同一个 Id</summary>
-    public class StudentUserBLL : BLL_Root
+    public partial class StudentUserBLL : BLL_Root
     {
         private readonly EntityDAL<StudentUser> dal = new EntityDAL<StudentUser>();
 
@@ -138,7 +138,7 @@ namespace BELDARIO.Exam.BLL
         }
     }
 
-    public class TeacherUserBLL : BLL_Root
+    public partial class TeacherUserBLL : BLL_Root
     {
         public void Retrieve(Filter_TeacherUsers filter, int limit, int page, out DataList<TeacherUser> list, Filter_TeacherUsers fuzzy, bool withRoleNames)
         {
@@ -173,7 +173,7 @@ namespace BELDARIO.Exam.BLL
         }
     }
 
-    public class ExamStudentBLL : BLL_Root
+    public partial class ExamStudentBLL : BLL_Root
     {
         private readonly EntityDAL<ExamStudent> dal = new EntityDAL<ExamStudent>();
 

@@ -11,7 +11,7 @@ using UserInfo = BELDARIO.Exam.Model.Entity.UserInfo;
 
 namespace BELDARIO.Exam.BLL
 {
-    public class UserBLL : BLL_Root
+    public partial class UserBLL : BLL_Root
     {
         private readonly EntityDAL<UserInfo> dal = new EntityDAL<UserInfo>();
 

@@ -8,7 +8,7 @@ namespace DataAdapter
     public abstract class DataList
     {
         public int count { get; set; }
-        public string msg { get; set; }
+        public object msg { get; set; }
 
         /// <summary>空列表（未登录或无权限时返回）</summary>
         public static DataList<object> EmptyList { get { return new DataList<object>(); } }
@@ -30,16 +30,16 @@ namespace DataAdapter
 
     public class DataList<T> : DataList
     {
-        public class Data
+        public class DataTable
         {
             public List<T> rows { get; set; }
         }
 
-        public Data data { get; set; }
+        public DataTable data { get; set; }
 
         public DataList()
         {
-            data = new Data { rows = new List<T>() };
+            data = new DataTable { rows = new List<T>() };
         }
     }
 }

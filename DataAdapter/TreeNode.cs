@@ -10,6 +10,8 @@ namespace DataAdapter
         public string text { get; set; }
         public string type { get; set; }
         public bool leaf { get; set; }
+        public bool expanded { get; set; }
+        public string extra { get; set; }
         public List<TreeNode> items { get; set; }
     }
 }

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Text;
 using System.Web;
 using System.Web.SessionState;
-using Framework.Common;
 using BELDARIO.Exam.Model;
 using BELDARIO.Exam.Enum;
 using DataAdapter;

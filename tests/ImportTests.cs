@@ -9,7 +9,7 @@ namespace Tests
 {
     public class ImportTests
     {
-        private static byte[] Multipart(string field, string fileName, byte[] file, params string[] fields)
+        internal static byte[] Multipart(string field, string fileName, byte[] file, params string[] fields)
         {
             var body = new MemoryStream();
             var w = new StreamWriter(body, new UTF8Encoding(false));

@@ -11,5 +11,12 @@ namespace BELDARIO.Exam.BLL.Security
             using (var md5 = System.Security.Cryptography.MD5.Create())
                 return string.Concat(md5.ComputeHash(Encoding.UTF8.GetBytes(input)).Select(b => b.ToString("x2")));
         }
+
+        /// <summary>流内容的 MD5，小写十六进制</summary>
+        public static string Encrypt(System.IO.Stream input)
+        {
+            using (var md5 = System.Security.Cryptography.MD5.Create())
+                return string.Concat(md5.ComputeHash(input).Select(b => b.ToString("x2")));
+        }
     }
 }

@@ -3,7 +3,7 @@ using BELDARIO.Exam.Enum;
 namespace BELDARIO.Exam.Model.Entity
 {
     /// <summary>考生：某场考试的准考证、密码与身份证号</summary>
-    public class ExamStudent
+    public partial class ExamStudent
     {
         public int? Id { get; set; }
         public int? ExamID { get; set; }
@@ -16,7 +16,7 @@ namespace BELDARIO.Exam.Model.Entity
         public Enum_Sex? Gender { get; set; }
     }
 
-    public class ExamCenter
+    public partial class ExamCenter
     {
         public int? Id { get; set; }
         public string Name { get; set; }

@@ -4,7 +4,7 @@ using BELDARIO.Exam.Enum;
 
 namespace BELDARIO.Exam.Model.Entity
 {
-    public class Exams
+    public partial class Exams
     {
         public int? Id { get; set; }
         public string ExamName { get; set; }
@@ -34,7 +34,7 @@ namespace BELDARIO.Exam.Model.Entity
     }
 
     /// <summary>一组固定试卷：PapersCollection 为试卷Id，以逗号分隔</summary>
-    public class UniPaper
+    public partial class UniPaper
     {
         public int? Id { get; set; }
         public bool? IsRandomOrder { get; set; }
@@ -42,7 +42,7 @@ namespace BELDARIO.Exam.Model.Entity
     }
 
     /// <summary>考试场次：一场考试对一批班级</summary>
-    public class ExamSession
+    public partial class ExamSession
     {
         public int? Id { get; set; }
         public int? ExamId { get; set; }
@@ -57,7 +57,7 @@ namespace BELDARIO.Exam.Model.Entity
     }
 
     /// <summary>考生在一个场次中的答卷</summary>
-    public class AnswerSheet
+    public partial class AnswerSheet
     {
         public int? Id { get; set; }
         public int? ExamID { get; set; }
@@ -139,7 +139,7 @@ namespace BELDARIO.Exam.Model.Entity
 namespace BELDARIO.Exam.Model.Entity
 {
     /// <summary>考场</summary>
-    public class ExamRoom
+    public partial class ExamRoom
     {
         public int? Id { get; set; }
         public int? ExamID { get; set; }

@@ -3,7 +3,7 @@ using BELDARIO.Exam.Enum;
 namespace BELDARIO.Exam.Model.Entity
 {
     /// <summary>考场的考试包/结果包</summary>
-    public class Package
+    public partial class Package
     {
         public int? Id { get; set; }
         public int? ExamRoomID { get; set; }

@@ -31,6 +31,7 @@ namespace BELDARIO.Exam.Enum
     {
         教师 = 0,
         Teacher = 0,
+        ForceTeacher = 7,
         教师管理员 = 1,
         学校管理员 = 2,
         学生 = 3,
@@ -62,6 +63,7 @@ namespace BELDARIO.Exam.Enum
     public enum Enum_PurviewScope
     {
         NULL = 0,
+        None = 0,
     }
 
     /// <summary>题型的作答方式</summary>
@@ -91,6 +93,10 @@ namespace BELDARIO.Exam.Enum
         [Description("已下载")] DownLoadEnd = 9,
             [Description("已结束")] 考试结束 = 4,
             [Description("报名中")] 报名中 = 10,
+        [Description("已创建")] Default = 0,
+        [Description("正在考试")] UnderWay = 3,
+        [Description("已编排")] WaitingForExam = 7,
+        [Description("已生成准考证")] TestCardCreated = 11,
     }
 
     public enum Enum_DataPackageState
@@ -143,6 +149,14 @@ namespace BELDARIO.Exam.Enum
         ViewExamDetails = 43,
         [Description("控制考试时间")]
         CanControlEsTime = 44,
+        [Description("管理考生")]
+        EXAM_STUDENT = 100,
+        [Description("设置任意考试")]
+        EXAM_SET_ANY = 101,
+        [Description("编辑删除任意考试")]
+        EXAM_EDIT_ANY = 102,
+        [Description("维护设备")]
+        DEVICE_MAINTAIN = 103,
     }
 
     /// <summary>特殊权限：与 Enum_AllOperaion 同名的操作取同一数值</summary>
@@ -166,6 +180,10 @@ namespace BELDARIO.Exam.Enum
         ExportTastDatasInPackage = 42,
         ViewExamDetails = 43,
         CanControlEsTime = 44,
+        EXAM_STUDENT = 100,
+        EXAM_SET_ANY = 101,
+        EXAM_EDIT_ANY = 102,
+        DEVICE_MAINTAIN = 103,
     }
 
     public enum Enum_RoleType
@@ -178,6 +196,7 @@ namespace BELDARIO.Exam.Enum
     {
         单位 = 0,
         学校 = 1,
+        School = 1,
         Area = 2,
     }
 
@@ -213,11 +232,16 @@ namespace BELDARIO.Exam.Enum
     public enum Enum_SpreadSheetExtension
     {
         Csv = 1,
+        CSV = 1,
         csv = 1,
         XLS = 2,
         xls = 2,
+        Excel2003 = 2,
         XLSX = 3,
         xlsx = 3,
+        Xlsx = 3,
+        Excel2007 = 3,
+        Xml = 4,
     }
 
     public enum Enum_BackUpState

@@ -42,6 +42,7 @@ namespace BELDARIO.Exam.Model.Filter
         public string Name_MM { get; set; }
         public int? Parent_ID { get; set; }
         public Enum_GroupFlags? Group_Flag { get; set; }
+        public System.Collections.Generic.List<int> Ids { get; set; }
     }
 
     public class Filter_School
@@ -119,10 +120,33 @@ namespace BELDARIO.Exam.Model.Filter
         public Enum_PaperType? PaperType { get; set; }
         public Enum_State? State { get; set; }
         public System.DateTime? ExamEndTime { get; set; }
+        public System.Collections.Generic.List<int> IDs { get; set; }
     }
 
     public class Filter_ExamSession
     {
         public System.Collections.Generic.List<int> Ids { get; set; }
+    }
+
+    public class Filter_ExamStudent
+    {
+        public int? ExamID { get; set; }
+        public int? SchoolID { get; set; }
+    }
+
+    public class Filter_PaperParam
+    {
+        public Enum_State? State { get; set; }
+    }
+
+    public class Filter_BigAdmin
+    {
+        public Enum_AdminType? AdminType { get; set; }
+        public int? ExamID { get; set; }
+    }
+
+    public class Filter_ExamIdentityUserBindInfos
+    {
+        public int? ExamID { get; set; }
     }
 }

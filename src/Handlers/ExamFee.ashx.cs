@@ -3,7 +3,6 @@ using System.Web;
 using System.Web.SessionState;
 using BELDARIO.Exam.BLL;
 using DataAdapter;
-using FenriVex.Ninject;
 namespace Web.Handlers
 {
     /// <summary>

@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" CodeBehind="Center.asmx.cs" Class="Web.Center" %>

@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="ExamRoomImport.ashx.cs" Class="Web.ExamRoomImport" %>

@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="ExamFee.ashx.cs" Class="Web.Handlers.ExamFee" %>

@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="Examinee.ashx.cs" Class="Web.Handlers.Examinee" %>

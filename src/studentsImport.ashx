@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="studentsImport.ashx.cs" Class="Web.studentsImport" %>

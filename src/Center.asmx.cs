@@ -201,7 +201,7 @@ namespace Web
             if (areaCode.Length == 6 && areaCode.EndsWith("00"))
             {
                 var bll = Service<ExamBLL>.Load();
-                bll.RetrieveExamCenters(exid, int.MaxValue, 1, out outTable, id.ToString(), false);
+                bll.RetrieveExamCenters(exid, int.MaxValue, 1, out outTable, areaCode, false);
                 outTable.data.rows.ForEach(x =>
                     children.Add(new TreeNode { id = x.id, text = x.name, leaf = true }));
                 BaseCodeBLL.GetArea(int.Parse(areaCode)).ForEach(x =>
@@ -212,7 +212,7 @@ namespace Web
             else
             {
                 var bll = Service<ExamBLL>.Load();
-                bll.RetrieveExamCenters(exid, int.MaxValue, 1, out outTable, id.ToString(), true);
+                bll.RetrieveExamCenters(exid, int.MaxValue, 1, out outTable, areaCode, true);
                 outTable.data.rows.ForEach(x =>
                     children.Add(new TreeNode { id = x.id, text = x.name, leaf = true }));
             }

@@ -53,6 +53,7 @@ namespace Tests
             Assert.Contains("\"server\":\"127.0.0.1:8080\",\"mode\":0", r[3]);
             Assert.Contains("\"ok\":true", r[4]);
             Assert.Contains("\"server\":\"127.0.0.1:8080\",\"mode\":1", r[5]);
+            SiteHost.Scalar("DELETE FROM \"SystemSetting\" WHERE \"Name\" = 'ExamMode'");
         }
 
         [Fact]

@@ -490,21 +490,6 @@ namespace BELDARIO.Exam.BLL
         }
     }
 
-    public partial class PaperParamBLL
-    {
-        public enum SortOrder { CreatedTime }
-
-        public PaperParamBLL() { }
-
-        public void RetrieveBrief(Filter_PaperParam filter, int pageSize, int pageIndex, SortOrder order, out DataList<PaperParamBasic> list, bool withDetails)
-        {
-            int count;
-            list = new DataList<PaperParamBasic>();
-            list.data.rows = new EntityDAL<PaperParamBasic>().Retrieve(new { filter.State }, null, pageSize, pageIndex, out count, "\"CreatedTime\" DESC");
-            list.count = count;
-        }
-    }
-
     public partial class PaperBLL
     {
         public void Retrieve(Filter_Paper filter, int pageSize, int pageIndex, out DataList<Paper> list, bool withDetails)

@@ -105,7 +105,7 @@ namespace Tests
             var r = SiteHost.Instance.Run(teacher, Call("Center.SaveBaseinfo", new { entity = new { name = "x" } }), Call("Center.GetExamList", new { pageindex = 1, pagesize = 10, exType = 0, order = 0, paperType = 0, status = -1, skey = "" }),
                 Call("Center.GetSchoolTree", new { exid = 1, id = 0 }));
             Assert.Contains("\"msg\":\"登录超时", none);
-            Assert.Contains("\"ok\":false", r[0]);
+            Assert.Contains("\"resCode\":\"AccessDeny\"", r[0]);
             Assert.Contains("\"count\":0", r[1]);
             Assert.Contains("\"id\":0", r[2]);
             Assert.Contains("\"ok\":false", Upload("Web.Handlers.Examinee", "e.txt", new byte[] { 1 }, null, "exid", "1"));

@@ -81,12 +81,6 @@ namespace BELDARIO.Exam.Model.Entity
         public bool? Imported { get; set; }
     }
 
-    public partial class PaperParamBasic
-    {
-        public string AuthorName { get; set; }
-        public Enum_State? State { get; set; }
-    }
-
     /// <summary>考试的场次时间段</summary>
     public class SessionTime
     {

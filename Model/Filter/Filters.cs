@@ -134,11 +134,6 @@ namespace BELDARIO.Exam.Model.Filter
         public int? SchoolID { get; set; }
     }
 
-    public class Filter_PaperParam
-    {
-        public Enum_State? State { get; set; }
-    }
-
     public class Filter_BigAdmin
     {
         public Enum_AdminType? AdminType { get; set; }

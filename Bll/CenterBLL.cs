@@ -109,7 +109,7 @@ namespace BELDARIO.Exam.BLL
             id = dal.Create(center);
             if (school != null)
                 foreach (var r in new EntityDAL<ClassRoom>().Retrieve(new { SchoolID = school.Id }))
-                    rooms.Create(new ExamRoom { ExamID = center.ExamID, ExamCenterID = id, ClassRoomID = r.Id, RoomName = r.RoomName, ComputerCount = r.ComputerCount });
+                    rooms.Create(new ExamRoom { ExamID = center.ExamID, ExamCenterID = id, ClassRoomID = r.Id, RoomName = r.RoomName, ComputerCount = r.ComputerCount ?? 0 });
             return Enum_Result.成功;
         }
 

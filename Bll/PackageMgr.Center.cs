@@ -14,7 +14,7 @@ namespace BELDARIO.Exam.BLL
 {
     /// <summary>
     /// 中心一侧：每个考场一个考试包 {考试}-{考场}.beldario（zip，内有各表行的 JSON），
-    /// 考点上传的结果包（zip，内有 AnswerSheet.json）导回中心
+    /// 考点上传的结果包 {考试}-{考场}.beldario（zip，内有 AnswerSheet.json）导回中心
     /// </summary>
     public partial class PackageMgr
     {

@@ -165,6 +165,13 @@ namespace Tests
             Assert.True(File.Exists(Path.Combine(SiteHost.Root, "packages", "exam", ids[0].ToString(), file)));
             Assert.Contains("\"examCenterCount\":2,\"sessionCount\":2,\"sessionTimeCount\":1,\"examRoomCount\":2,\"examStudentCount\":3,\"generated\":2", r[2]);
             Assert.Contains("\"absentCount\":3", r[2]);
+            var dir = Path.Combine(SiteHost.Root, "packages", "result", ids[0].ToString());
+            if (Directory.Exists(dir)) Directory.Delete(dir, true);
+            Directory.CreateDirectory(dir);
+            using (var zip = ZipFile.Open(Path.Combine(dir, file), ZipArchiveMode.Create))
+            using (var w = new StreamWriter(zip.CreateEntry("AnswerSheet.json").Open())) w.Write("[{\"TestCardNum\":\"K1\",\"ExamState\":4}]");
+            r = Run(Call("Center.ImportAllResltPackages", new { exid = ids[0] }), Call("Center.GetOverViewInfo", new { examId = ids[0] }));
+            Assert.Contains("\"importedCount\":1,\"absentCount\":2", r[1]);
         }
 
         [Fact]

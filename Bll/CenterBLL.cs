@@ -57,16 +57,16 @@ namespace BELDARIO.Exam.BLL
         }
     }
 
-    /// <summary>按 Web.config 的 system.net/mailSettings 发邮件</summary>
+    /// <summary>按 Web.config 的 system.net/mailSettings/smtp 发邮件（Mono 的 SmtpClient 不读其中的投递方式与拾取目录，这里取来）</summary>
     public static class Mail
     {
         public static void Send(string to, string subject, string body, string attachment)
         {
-            using (var msg = new System.Net.Mail.MailMessage { Subject = subject, Body = body })
-            using (var smtp = new System.Net.Mail.SmtpClient())
+            var cfg = (System.Net.Configuration.SmtpSection)System.Configuration.ConfigurationManager.GetSection("system.net/mailSettings/smtp");
+            using (var msg = new System.Net.Mail.MailMessage(cfg.From, to, subject, body))
+            using (var smtp = new System.Net.Mail.SmtpClient { DeliveryMethod = cfg.DeliveryMethod, PickupDirectoryLocation = cfg.SpecifiedPickupDirectory.PickupDirectoryLocation })
             {
                 if (smtp.PickupDirectoryLocation != null) Directory.CreateDirectory(smtp.PickupDirectoryLocation);
-                msg.To.Add(to);
                 if (attachment != null) msg.Attachments.Add(new System.Net.Mail.Attachment(attachment));
                 smtp.Send(msg);
             }

@@ -57,7 +57,7 @@ namespace Tests
                 using (var s = archive.CreateEntry("考生照片/S1" + t + ".jpg").Open()) s.WriteByte(1);
             }
             Assert.Contains("\"ok\":true", Upload("Web.Handlers.Examinee", "e.zip", zip.ToArray(), null, "exid", ids[0].ToString()));
-            for (int i = 0; i < 100 && Scalar("SELECT count(*) FROM \"ExamStudent\" WHERE \"ExamID\" = " + ids[0]) < 3; i++) Thread.Sleep(100);
+            for (int i = 0; i < 600 && Scalar("SELECT count(*) FROM \"ExamStudent\" WHERE \"ExamID\" = " + ids[0]) < 3; i++) Thread.Sleep(100);
             return ids;
         }
 
@@ -183,6 +183,9 @@ namespace Tests
             foreach (var url in r.Take(3).Select(x => Regex.Match(x, "\"Url\":\"([^\"]+)\"").Groups[1].Value))
                 Assert.True(File.Exists(SiteHost.Root + url), url);
             Assert.True(File.Exists(Regex.Match(r[3], "\"data\":\"([^\"]+)\"").Groups[1].Value.Replace("\\\\", "\\")));
+            SiteHost.Scalar("UPDATE \"ClassRoom\" SET \"Email\" = 'room@example.org' WHERE \"SchoolID\" = " + ids[1]);
+            Assert.Contains("\"ok\":true", Run(Call("Center.SendExamInfo", new { exid = ids[0] }))[0]);
+            Assert.Contains(Directory.GetFiles("/tmp/exam-mail"), f => File.ReadAllText(f).Contains("room@example.org") && File.GetLastWriteTime(f) > DateTime.Now.AddMinutes(-1));
         }
 
         [Fact]

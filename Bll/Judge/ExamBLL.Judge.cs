@@ -23,11 +23,11 @@ namespace BELDARIO.Exam.BLL
             dal.Update(exam);
         }
 
-        /// <summary>用户创建的或是其批阅、考试管理员的考试</summary>
+        /// <summary>用户创建的或是其批阅、考试管理员（中心考试的管理员 Adviser）的考试</summary>
         public IEnumerable<int> RetrieveCanManageExamIdsByUserId(int userId)
         {
             return dal.Retrieve(new { CreaterID = userId }).Select(x => x.Id.Value)
-                .Union(new EntityDAL<ExamIdentityUserBindInfos>().Retrieve(new { UserID = userId, Type_IN = new[] { Enum_ExamIdentityType.JudgeManager, Enum_ExamIdentityType.ExamManager } }).Select(x => x.ExamID.Value))
+                .Union(new EntityDAL<ExamIdentityUserBindInfos>().Retrieve(new { UserID = userId, Type_IN = new[] { Enum_ExamIdentityType.JudgeManager, Enum_ExamIdentityType.ExamManager, Enum_ExamIdentityType.Adviser } }).Select(x => x.ExamID.Value))
                 .ToList();
         }
 

@@ -362,7 +362,7 @@ namespace BELDARIO.Exam.BLL
     }
 
     /// <summary>中心的考试包统计</summary>
-    public class PackageBLL : BLL_Root
+    public partial class PackageBLL : BLL_Root<PackageBLL>
     {
         private readonly EntityDAL<Package> dal = new EntityDAL<Package>();
 

@@ -22,6 +22,13 @@ namespace BELDARIO.Exam.BLL
             Seed();
         }
 
+        /// <summary>程序所用的库：history 为历史库（连接串 HistoryDB），否则为考试库 LocalDB；init 时建表与种子</summary>
+        public static void SetUsingDB(bool history, bool init)
+        {
+            if (!history && init) InitDBConn();
+            else DBHelper.ConnectionString = ConfigurationManager.ConnectionStrings[history ? "HistoryDB" : "LocalDB"].ConnectionString;
+        }
+
         /// <summary>内置的 admin 账户（密码 123456）与题型</summary>
         private static void Seed()
         {

@@ -45,6 +45,7 @@ namespace BELDARIO.Exam.BLL
             ConformityCheat = 8,
             EachAndGlobal = 9,
             EachAndEach = 10,
+            Content = 11,
         }
 
         public static VersionType Version
@@ -60,6 +61,7 @@ namespace BELDARIO.Exam.BLL
                 if (stored != null) return (SchoolExamMode)int.Parse((string)stored);
                 return (SchoolExamMode)System.Enum.Parse(typeof(SchoolExamMode), ConfigurationManager.AppSettings["SystemInfo.SchoolMode"]);
             }
+            set { SystemSettingsBLL.SetValue(SystemSettingsBLL.Enum_Key.ExamMode, ((int)value).ToString()); }
         }
 
         /// <summary>中心服务器 CenterService.asmx 的地址：切换模式时记下的 ServerIP、ServerPort，否则为配置的地址</summary>
@@ -69,7 +71,7 @@ namespace BELDARIO.Exam.BLL
             {
                 var ip = SystemSettingsBLL.GetVolatileValue(SystemSettingsBLL.Enum_Key.ServerIP, true);
                 if (ip == null) return ConfigurationManager.AppSettings["CenterServerIPAddress"];
-                return "http://" + ip + ":" + SystemSettingsBLL.GetVolatileValue(SystemSettingsBLL.Enum_Key.ServerPort, true) + "/CenterService.asmx";
+                return "http://" + ip + ":" + SystemSettingsBLL.GetVolatileValue(SystemSettingsBLL.Enum_Key.ServerPort, true) + "/centerService.asmx";
             }
         }
     }

@@ -13,7 +13,7 @@ namespace BELDARIO.Exam.BLL
             MultiSelect, PassScore, GoodScore, ExcellentScore, EasyLevel, NormalLevel, HightLightScore, AutoJudgeObject,
             ChangePCTimes, LimitSessionIp, LimitLoginIp, TotalStudentCount, AbsentScore, PreSetPaperCount, ReadyTime,
             BakHisDBPath, MinControllerSupportVersion, MinJudgers, ServerIP, ServerPort, ExamMode, BackUpTime, BackUpInterval,
-            MRQ_NOT_FULL_RIGHT, JUDGE_THRESHOLDRATE,
+            MRQ_NOT_FULL_RIGHT, JUDGE_THRESHOLDRATE, 专线客户端版本强制更新,
         }
 
         /// <summary>种子：按数值读取的设置与自动备份（“-”为不备份）</summary>
@@ -27,7 +27,7 @@ namespace BELDARIO.Exam.BLL
         private static readonly EntityDAL<SystemSetting> dal = new EntityDAL<SystemSetting>();
 
         /// <summary>设置的当前值，没有设置时为 null</summary>
-        public static object GetVolatileValue(Enum_Key key, bool fromDataBase)
+        public static string GetVolatileValue(Enum_Key key, bool fromDataBase)
         {
             var setting = dal.Retrieve(new { Name = key.ToString() }).FirstOrDefault();
             return setting == null ? null : setting.Value;

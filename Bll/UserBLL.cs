@@ -28,7 +28,12 @@ namespace BELDARIO.Exam.BLL
             if (user == null) return Enum_Result.用户不存在;
             if (user.Password != password) return Enum_Result.密码错误;
             if (user.Active_Flag.GetValueOrDefault() != Enum_ActiveFlag.正常) return Enum_Result.账户锁定;
-            if (!string.IsNullOrWhiteSpace(user.LimitIP) && !user.LimitIP.Split(';').Select(x => x.Trim()).Contains(ip)) return Enum_Result.禁止登录;
+            if (!string.IsNullOrWhiteSpace(user.LimitIP) && !user.LimitIP.Split(';').Select(x => x.Trim()).Contains(ip))
+            {
+                // 考点服务器从外地登录中心（CenterService.Login 的 local 为 false）
+                if (!recordOnline) throw new LoginLocationWrongException("该账户不允许在 " + ip + " 登录");
+                return Enum_Result.禁止登录;
+            }
             if (NeedCheckProductAuthorization && !Dongle.ProductDongle.IsAttached(rootPath)) return Enum_Result.加密不成功;
 
             int userId = user.Id.Value;

@@ -58,7 +58,7 @@ namespace Web
         public string Login(string userName, string password,bool local=false,string version="")
         {
             var userBll = new UserBLL();
-            UserInfo user=default(UserInfo);
+            BELDARIO.Exam.Model.Entity.UserInfo user=default(BELDARIO.Exam.Model.Entity.UserInfo);
             string errMessage = "";
 
             string serviceId = "";
@@ -81,7 +81,7 @@ namespace Web
 
                 }
 
-                Enum_Result r = userBll.Login(userName, password, ref user, UserState.IP, out serviceId,
+                Enum_Result r = userBll.Login(userName, password, out user, UserState.IP, out serviceId,
                        out  errMessage, HttpContext.Current.Server.MapPath("~/"), "", false, local);
 
             
@@ -141,7 +141,7 @@ namespace Web
         [WebMethod(EnableSession = true)]
         public string GetExamCenterInfo(int examID, string instance)
         {
-
+            if (GetInstance(instance) == null) return "-login";
             (new ExamBLL()).RetrieveExamCenterInfoByUserID(examID  , GetInstance (instance ).UserID , out SchoolviewExamcenter list);
 
             return JsonProvider.ToJsonString(list);
@@ -158,6 +158,7 @@ namespace Web
         [WebMethod(EnableSession = true)]
         public string GetExamInfo(string instance,int rowsPerPage, int pageNum)
         {
+            if (GetInstance(instance) == null) return "-login";
             var userId = GetInstance(instance).UserID;
             ExamBLL bll = new ExamBLL(userId);
             bll.RetrieveUserVisibleExamInfo(userId, rowsPerPage, pageNum, out var datalist);
@@ -189,6 +190,7 @@ namespace Web
             string instance,int examRoomId,string machineCode
             )
         {
+            if (GetInstance(instance) == null) return "-login";
             var userId = GetInstance(instance).UserID;
             string er = "";
             try
@@ -212,6 +214,7 @@ namespace Web
             string instance, int examRoomId, string machineCode
             )
         {
+            if (GetInstance(instance) == null) return false;
             var userId = GetInstance(instance).UserID;
             return PackageBLL.GetInstance.EnsureOpenExam(examRoomId, userId,machineCode);
            
@@ -348,6 +351,7 @@ namespace Web
         [WebMethod(EnableSession = true)]
         public void MarkTransfer(int examid,int roomid,string instanceId ,bool down,Enum_TransState state )
         {
+            if (GetInstance(instanceId) == null) BufferedFileTranInstance.CustomSoapException("-login", instanceId);
             int userId = GetInstance(instanceId).UserID;
             PackageBLL.GetInstance.MarkTransfer(examid,roomid, userId,down, state);
         }
@@ -361,6 +365,7 @@ namespace Web
         [WebMethod(EnableSession = true)]
         public bool CheckUploadComplete(string InstanceId, string hashCode)
         {
+            if (BufferedFileTranInstance.GetInstanceById(InstanceId) == null) BufferedFileTranInstance.CustomSoapException("Instance Not Found", InstanceId);
             return BufferedFileTranInstance.GetInstanceById(InstanceId).CheckUploadCompletely(hashCode);
         }
     }

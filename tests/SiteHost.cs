@@ -43,7 +43,7 @@ namespace Tests
             public readonly ManualResetEvent Done = new ManualResetEvent(false);
             public int Status = 200;
             public byte[] Body;
-            public string ContentType, Cookie;
+            public string ContentType, Cookie, Action;
             private readonly string page, pathInfo;
             public Request(string page, string query, TextWriter output) : base(page, query, output)
             {
@@ -60,6 +60,7 @@ namespace Tests
                 return base.GetKnownRequestHeader(index);
             }
             public override byte[] GetPreloadedEntityBody() { return Body; }
+            public override string GetUnknownRequestHeader(string name) { return name == "SOAPAction" ? Action : base.GetUnknownRequestHeader(name); }
             public override bool IsEntireEntityBodyIsPreloaded() { return Body != null; }
             public override void SendKnownResponseHeader(int index, string value) { if (index == HeaderSetCookie) SendUnknownResponseHeader("Set-Cookie", value); }
             public override void SendUnknownResponseHeader(string name, string value) { if (name == "Set-Cookie" && value.StartsWith("ASP.NET_SessionId=")) Cookie = value.Split(';')[0]; }
@@ -95,6 +96,19 @@ namespace Tests
         }
 
         public void NewBrowser() { cookie = null; }
+
+        /// <summary>A SOAP 1.1 request with its SOAPAction header; answers "status\nbody".</summary>
+        public string Soap(string page, byte[] body, string action)
+        {
+            var output = new StringWriter();
+            var request = new Request(page, "", output) { Body = body, ContentType = "text/xml; charset=utf-8", Action = action };
+            HttpRuntime.ProcessRequest(request);
+            request.Done.WaitOne(TimeSpan.FromMinutes(2));
+            return request.Status + "\n" + output;
+        }
+
+        /// <summary>Runs a static method of the tests inside the site (as a table only the site holds needs).</summary>
+        public object InSite(Func<object, object> f, object arg) { return f(arg); }
 
         private class FormRequest : SimpleWorkerRequest
         {

@@ -23,14 +23,14 @@ namespace BELDARIO.Exam.Enum
         [Description("收费")] Charge = 1,
     }
 
-    /// <summary>考试包的传输状态</summary>
+    /// <summary>考试包的传输状态：考点（FileTrans 的 Uploading_*、Downloading_*）与代理送来的名称为同一状态的别名</summary>
     public enum Enum_TransState
     {
-        [Description("未传输")] 未传输 = 0,
-        [Description("传输中")] 传输中 = 1,
-        [Description("已传输")] 已传输 = 2,
-        [Description("异常")] 异常 = 3,
-        [Description("中止")] 中止 = 4,
+        [Description("未传输")] 未传输 = 0, UnDownload = 0, UnUpload = 0,
+        [Description("传输中")] 传输中 = 1, Downloading = 1, Uploading = 1, Downloading_Downloading = 1, Checking = 1, Uploading_Checking = 1, Downloading_Checking = 1,
+        [Description("已传输")] 已传输 = 2, Donwloaded = 2, Uploaded = 2, Downloading_Completed = 2, Uploading_NotDownload = 2,
+        [Description("异常")] 异常 = 3, Failed = 3, CheckFailed = 3, Uploading_Failed = 3, Uploading_Exception = 3, Downloading_Failed = 3, Downloading_Exception = 3,
+        [Description("中止")] 中止 = 4, Pause = 4, Stop = 4, Uploading_Pause = 4, Downloading_Pause = 4,
         [Description("等待传输")] 等待传输 = 5,
     }
 

@@ -1,8 +1,6 @@
 using Framework.Model;
 using BELDARIO.Exam.BLL;
-using BELDARIO.Exam.Model.Condition;
 using BELDARIO.Exam.Model.Entity;
-using BELDARIO.Exam.Model.Query;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

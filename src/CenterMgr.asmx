@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" CodeBehind="CenterMgr.asmx.cs" Class="Web.CenterMgr" %>

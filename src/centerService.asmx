@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" CodeBehind="CenterService.asmx.cs" Class="Web.CenterService" %>

@@ -43,7 +43,7 @@ namespace BELDARIO.Exam.BLL
         }
 
         /// <summary>用户的角色包含操作 op 时为真；throwIfDenied 为真时没有权限则抛出说明该权限的异常</summary>
-        public bool CheckSpecialPermisionOfUser(int userId, Enum_Operations op, bool throwIfDenied)
+        public bool CheckSpecialPermisionOfUser(int userId, Enum_Operations op, bool throwIfDenied = false)
         {
             if (GetOperations(userId).Contains((int)op)) return true;
             if (throwIfDenied) throw new Model.UnauthorizedException("没有权限：" + ((Enum_AllOperaion)(int)op).ToDescription());

@@ -152,6 +152,8 @@ namespace BELDARIO.Exam.BLL
     /// <summary>固定试卷组（考试的A类组卷）</summary>
     public class UniPaperSolutionBLL : BLL_Root
     {
+        public UniPaperSolutionBLL() { }
+
         public UniPaperSolutionBLL(int currentUserId)
         {
             CurrentUserId = currentUserId;
@@ -160,6 +162,12 @@ namespace BELDARIO.Exam.BLL
         public void RetrieveDetails(int id, out UniPaper uniPaper)
         {
             uniPaper = new EntityDAL<UniPaper>().Retrieve(id);
+        }
+
+        /// <summary>删除一组固定试卷（不删其中的试卷）</summary>
+        public void DeleteById(int id)
+        {
+            new EntityDAL<UniPaper>().Delete(id);
         }
     }
 }

@@ -110,6 +110,9 @@ namespace BELDARIO.Exam.BLL
     {
         private readonly EntityDAL<ProblemType> dal = new EntityDAL<ProblemType>();
 
+        public ProblemTypeBLL() { }
+        public ProblemTypeBLL(int userId) { CurrentUserId = userId; }
+
         public ProblemType RetrieveById(int id)
         {
             return dal.Retrieve(id);

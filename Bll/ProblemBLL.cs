@@ -68,6 +68,13 @@ namespace BELDARIO.Exam.BLL
             return new EntityDAL<Problem>().Retrieve(null).Where(p => KPIdsOf(p).Intersect(kpIds).Any()).Select(p => p.Id.Value);
         }
 
+        /// <summary>这些知识点（含下级）中审核通过的试题</summary>
+        internal static List<Problem> AuditedInKPs(IEnumerable<int> kpIds)
+        {
+            var kps = WithSubKPs(kpIds);
+            return new EntityDAL<Problem>().Retrieve(new { State = Enum_State.Audited }).Where(p => KPIdsOf(p).Any(kps.Contains)).ToList();
+        }
+
         private static Problem WithTypeName(Problem p, Dictionary<int, string> types)
         {
             if (p.ProbTypeID.HasValue && types.ContainsKey(p.ProbTypeID.Value)) p.ProbTypeName = types[p.ProbTypeID.Value];

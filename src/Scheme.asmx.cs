@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
@@ -13,7 +14,6 @@ using BELDARIO.Exam.BLL.WordProcess;
 using BELDARIO.Exam.Enum;
 using BELDARIO.Exam.Model.Entity;
 using BELDARIO.Exam.Model.Filter;
-using Newtonsoft.Json;
 using SchemeData = DataAdapter.SchemeData;
 using SchemeInfo = DataAdapter.SchemeInfo;
 using SchemeItem = DataAdapter.SchemeItem;
@@ -279,12 +279,12 @@ namespace Web
                 m.PaperParamConfigObj.Accuracy = data.accuracy;
                 m.PaperParamConfigObj.DifficultyProportion = new DifficultyProportion() { Easy = data.difficulty[0], General = data.difficulty[1], Hard = data.difficulty[2] };
                 var kprange = new List<PaperParam_Professional.CKPAndProblemTypeRange>();
-                ((object[])data.kpRange).ToList().ForEach(x =>
+                ((IList)data.kpRange).Cast<object>().ToList().ForEach(x =>
                 {
-                    var o = x as object[];
-                    var ptids = o[1] as object[];
+                    var o = x as IList;
+                    var ptids = o[1] as IList;
                     var ptlist = new List<int>();
-                    for (var i = 0; i < ptids.Length; i++)
+                    for (var i = 0; i < ptids.Count; i++)
                     {
                         ptlist.Add((int)ptids[i]);
                     }
@@ -292,9 +292,9 @@ namespace Web
                 });
                 m.PaperParamConfigObj.KPAndProblemTypeRange = kprange;
                 var typerange = new List<ProblemTypeAndValue>();
-                ((object[])data.typeRange).ToList().ForEach(x =>
+                ((IList)data.typeRange).Cast<object>().ToList().ForEach(x =>
                 {
-                    var o = x as object[];
+                    var o = x as IList;
                     typerange.Add(new ProblemTypeAndValue() { ProblemTypeID = (int)o[0], ProblemsCount = (int)o[1], Value = (int)o[2] });
                 });
                 m.PaperParamConfigObj.ProblemTypeAndValue = typerange;
@@ -302,6 +302,7 @@ namespace Web
                 m.Id = param.id;
                 m.UseWrongRatePriority = data.wrong;
                 int out_id;
+                result.ok = false;
                 if (param.id > 0)
                 {
                     try
@@ -380,6 +381,7 @@ namespace Web
                 m.PaperParamConfigObj.ProblemTypeAndDifficulty = new List<ProblemTypeAndDifficulty>();
                 data.typeRange.ToList().ForEach(x => m.PaperParamConfigObj.ProblemTypeAndDifficulty.Add(new ProblemTypeAndDifficulty() { ProblemTypeId = x[0], EasyProblemCount = x[1], GeneralProblemCount = x[2], HardProblemsCount = x[3], Value = x[4] }));
                 int out_id;
+                result.ok = false;
                 if (param.id > 0)
                 {
                     try
@@ -461,6 +463,7 @@ namespace Web
                 m.PaperParamConfigObj.ProblemTypeAndValue = new List<ProblemTypeAndValue>();
                 data.typeRange.ToList().ForEach(x => m.PaperParamConfigObj.ProblemTypeAndValue.Add(new ProblemTypeAndValue() { ProblemTypeID = x[0], ProblemsCount = x[1], Value = x[2] }));
                 int out_id;
+                result.ok = false;
                 if (param.id > 0)
                 {
                     try
@@ -533,7 +536,7 @@ namespace Web
             var finalPath = Path.Combine(path, fileName);
             try
             {
-                blll.ConvertToWord(paperId, out finalPath, path, "", format, style);
+                blll.ConvertToWord(paperId, ref finalPath, path, "", format, style);
             }
             catch (Exception ex)
             {

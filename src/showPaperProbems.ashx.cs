@@ -8,14 +8,8 @@ using BELDARIO.Exam.Model.Entity;
 using BELDARIO.Exam.BLL;
 using BELDARIO.Exam.Model.Filter;
 using BELDARIO.Exam.Enum;
-using BELDARIO.Exam.Model.Filter.SortFilter;
 using DataAdapter;
 using Web.Utility;
-using System.Drawing.Imaging;
-using NPOI.HSSF.UserModel;
-using NPOI.SS.UserModel;
-using NPOI.SS.Util;
-using NPOI.HSSF.Util;
 
 
 namespace Web
@@ -77,7 +71,7 @@ namespace Web
             {
                 kpNames = "";
                 probBll.RetrieveDetail(paperProblem.ProblemId.Value, out problem, directory);
-                String[] tmp = problem.KPIDs.Split(',');
+                string[] tmp = problem.KPIDs.Split(',');
                 for (int i = 0; i < tmp.Length; i++)
                 {
                     string kpId = tmp[i];

@@ -143,6 +143,20 @@ namespace BELDARIO.Exam.Enum
         ViewExamDetails = 43,
         [Description("控制考试时间")]
         CanControlEsTime = 44,
+        [Description("按方案生成试卷")]
+        createSludocument = 60,
+        [Description("删除生成的试卷")]
+        DelUniPaper = 61,
+        [Description("修改生成的试卷")]
+        UpdateUniPaper = 62,
+        [Description("生成试卷")]
+        CreateUniPaper = 63,
+        [Description("新建组卷方案")]
+        AddPaperPlan = 64,
+        [Description("管理组卷方案")]
+        DelPaperPlan = 65,
+        [Description("修改组卷方案")]
+        UpdatePaperPlan = 66,
     }
 
     /// <summary>特殊权限：与 Enum_AllOperaion 同名的操作取同一数值</summary>
@@ -166,6 +180,13 @@ namespace BELDARIO.Exam.Enum
         ExportTastDatasInPackage = 42,
         ViewExamDetails = 43,
         CanControlEsTime = 44,
+        createSludocument = 60,
+        DelUniPaper = 61,
+        UpdateUniPaper = 62,
+        CreateUniPaper = 63,
+        AddPaperPlan = 64,
+        DelPaperPlan = 65,
+        UpdatePaperPlan = 66,
     }
 
     public enum Enum_RoleType
@@ -284,6 +305,25 @@ namespace BELDARIO.Exam.Enum
 
     public enum Enum_UniPaperType
     {
+        [Description("固定试卷")]
         FixedPaper = 0,
+        /// <summary>按组卷方案生成的试卷</summary>
+        [Description("方案生成")]
+        caseStudy = 1,
+    }
+
+    public static class EnumComMethod
+    {
+        /// <summary>枚举每个成员名（别名各占一项）与其说明（[Description]，没有则为名称）</summary>
+        public static System.Collections.Generic.Dictionary<string, string> GetEnumDic(System.Type enumType)
+        {
+            var dic = new System.Collections.Generic.Dictionary<string, string>();
+            foreach (var f in enumType.GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static))
+            {
+                var d = (DescriptionAttribute)System.Attribute.GetCustomAttribute(f, typeof(DescriptionAttribute));
+                dic[f.Name] = d == null ? f.Name : d.Description;
+            }
+            return dic;
+        }
     }
 }

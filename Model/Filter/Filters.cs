@@ -110,6 +110,13 @@ namespace BELDARIO.Exam.Model.Filter
         public Enum_State? State { get; set; }
     }
 
+    public class Filter_PaperParam
+    {
+        public Enum_State? State { get; set; }
+        public Enum_PaperParamType? ParamType { get; set; }
+        public string SolutionNameKeyWords { get; set; }
+    }
+
     public class Filter_Exam
     {
         public Enum_ExamState? ExamState { get; set; }

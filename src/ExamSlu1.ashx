@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="ExamSlu1.ashx.cs" Class="Web.ExamSlu1" %>

@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="PaperDownloader.ashx.cs" Class="Web.Handlers.PaperDownloader" %>

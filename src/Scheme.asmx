@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" CodeBehind="Scheme.asmx.cs" Class="Web.Scheme" %>

@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="showPaperProbems.ashx.cs" Class="Web.showPaperProbems" %>

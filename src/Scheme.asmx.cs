@@ -60,7 +60,7 @@ namespace Web
                 name = x.PaperName,
                 type = new { txt = ((System.Enum)x.PaperType).ToDescription(), val = (int)x.PaperType },
                 creator = x.Author,
-                time = x.CreatedTime.Value.ToString("yyyy-MM-dd hh:mm"),
+                time = x.CreatedTime.Value.ToString("yyyy-MM-dd HH:mm"),
                 used = x.UsedTimes.HasValue ? x.UsedTimes.Value : 0,
                 createrId = x.CreaterID??-1
                 
@@ -93,7 +93,7 @@ namespace Web
                 name = x.Name,
                 type = new { txt = x.ParamType.Value.ToDescription(), val = (int)x.ParamType.Value },
                 creator = string.IsNullOrEmpty(x.AuthorName) ? "" : x.AuthorName,
-                time = x.CreatedTime.Value.ToString("yyyy-MM-dd hh:mm"),
+                time = x.CreatedTime.Value.ToString("yyyy-MM-dd HH:mm"),
                 used = x.UsedTimes.HasValue ? x.UsedTimes.Value : 0,
                 createrId = x.AuthorID.Value
             });

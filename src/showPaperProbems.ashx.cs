@@ -92,8 +92,8 @@ namespace Web
                 probEntity.content = htmlContent;
                 probEntity.type = problem.ProbTypeName;
                 probEntity.typeId = (int)problem.ProbTypeID;
-                probEntity.difficulty = (int)problem.Difficulty;
-                probEntity.difficultyText = EnumDescription.ToDescription(SystemSettingsBLL.GetDegreeEnum((int)problem.Difficulty));
+                probEntity.difficulty = (double)problem.Difficulty;
+                probEntity.difficultyText = EnumDescription.ToDescription(SystemSettingsBLL.GetDegreeEnum((double)problem.Difficulty));
                 probEntity.kpids = (string)problem.KPIDs;
                 probEntity.kpath = kpNames;
                 problems.Add(probEntity);

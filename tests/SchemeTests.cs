@@ -48,7 +48,7 @@ namespace Tests
             Assert.Contains("\"typeRange\":[[1,0,2,0,5]]", r[1]);
             Assert.Contains("\"ok\":true", r[2]);
             Assert.Contains("\"ok\":false", r[3]);
-            Assert.Contains("\"name\":\"快速二\",\"type\":{\"txt\":\"快速组卷\",\"val\":3}", r[4]);
+            Assert.Contains("\"name\":\"快速二\",\"type\":{\"txt\":\"快速组卷\",\"val\":3},\"creator\":\"系统管理员\",\"time\":\"" + SiteHost.Scalar("SELECT to_char(\"CreatedTime\", 'YYYY-MM-DD HH24:MI') FROM \"PaperParamBasic\" WHERE \"Id\" = " + quick), r[4]);
 
             Assert.Contains("\"SolutionName\":\"专业\",\"ParamType\":\"专业组卷\",\"UsedTimes\":\"0\",\"Accuracy\":\"0.9\",\"probtypeCountValue\":\"单选题:&nbsp;&nbsp;共2题", ExamSlu1(Admin, "method=show&papertype=&id=" + pro));
             Assert.Contains("\"kps\":\"统计<br />\",\"problmeTypeAndDiff\":[{\"probTypeName\":\"单选题\",\"hard\":\"0\",\"general\":\"2\",\"easy\":\"0\",\"value\":\"2 × 5'\"}]", ExamSlu1(Admin, "method=show&id=" + normal));
@@ -85,7 +85,7 @@ namespace Tests
             Assert.Contains("\"name\":\"月考2\",\"paperType\":\"方案生成\",\"author\":\"系统管理员\",\"PaperScore\":\"10\"", ExamSlu1(Admin, "method=showPapers&pageNum=1&rowsPerPage=50&type=-1"));
             Assert.Contains("\"PaperScore\":\"10\",\"PaperParamSluName\":\"生成\",\"PaperParamSluId\":\"" + scheme + "\"", ExamSlu1(Admin, "method=showPaper&id=" + paper));
             Assert.Contains("\"UsedTimes\":\"3\"", ExamSlu1(Admin, "method=show&id=" + scheme));
-            Assert.Matches("\"innerindex\":2,.*统计题.*\"kpath\":\"统计\"", SiteHost.Instance.Run(Admin, Handler("Web.showPaperProbems?method=ShowAllProblems&paperId=" + paper, null))[0]);
+            Assert.Matches("\"innerindex\":2,.*统计题.*\"difficulty\":0.5,\"difficultyText\":\"一般\",\"kpids\":\"\\d+\",\"kpath\":\"统计\"", SiteHost.Instance.Run(Admin, Handler("Web.showPaperProbems?method=ShowAllProblems&paperId=" + paper, null))[0]);
 
             var download = SiteHost.Instance.Run(Admin, new[] { "page:ExamSlu.aspx?action=download&type=0&printType=1&id=" + paper })[0];
             var file = Regex.Match(download, "/temp/(\\w+\\.doc)").Groups[1].Value;

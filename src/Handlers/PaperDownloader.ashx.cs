@@ -32,7 +32,7 @@ namespace Web.Handlers
             catch (Exception ex)
             {
                 context.Response.ContentType = "text/html";
-                context.Response.Write("<script>alert('" + ex.Message + "');window.close();</script>");
+                context.Response.Write("<script>alert('" + HttpUtility.JavaScriptStringEncode(ex.Message) + "');window.close();</script>");
             }
         }
         public bool IsReusable

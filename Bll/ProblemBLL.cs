@@ -50,7 +50,7 @@ namespace BELDARIO.Exam.BLL
             foreach (var d in dir.GetDirectories()) d.Delete(true);
         }
 
-        private static List<int> KPIdsOf(Problem p)
+        internal static List<int> KPIdsOf(Problem p)
         {
             return (p.KPIDs ?? "").Split(new[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries).Select(x => int.Parse(x.Trim())).ToList();
         }
@@ -291,7 +291,7 @@ namespace BELDARIO.Exam.BLL
         {
             int count;
             var logs = new EntityDAL<Log>().Retrieve(new { Operation = operation }, null, maxCount, 1, out count, "\"Id\" DESC");
-            return new DataList<Log> { count = logs.Count, data = new DataList<Log>.Data { rows = logs } };
+            return new DataList<Log> { count = logs.Count, data = new DataList<Log>.DataTable { rows = logs } };
         }
 
         public DataList<Log> RetrieveImportHistory(int maxCount)

@@ -7,6 +7,7 @@ namespace BELDARIO.Exam.Enum
     {
         成功 = 0,
         Success = 0,
+        SUCCESS = 0,
         Succeed = 0,
         失败 = 1,
         Fail = 1,
@@ -31,9 +32,11 @@ namespace BELDARIO.Exam.Enum
     {
         教师 = 0,
         Teacher = 0,
+        ForceTeacher = 7,
         教师管理员 = 1,
         学校管理员 = 2,
         学生 = 3,
+        Student = 3,
         年级组长 = 4,
         OrgnizationAdmin = 5,
         CompanyAdmin = 6,
@@ -62,6 +65,7 @@ namespace BELDARIO.Exam.Enum
     public enum Enum_PurviewScope
     {
         NULL = 0,
+        None = 0,
     }
 
     /// <summary>题型的作答方式</summary>
@@ -91,6 +95,10 @@ namespace BELDARIO.Exam.Enum
         [Description("已编排")] CreateExamAndArrangeOK = 8,
         [Description("分校已编辑")] ChildSchoolEditedCompleted = 9,
         [Description("已下载")] DownLoadEnd = 10,
+        [Description("已创建")] Default = 0,
+        [Description("正在考试")] UnderWay = 3,
+        [Description("已编排")] WaitingForExam = 8,
+        [Description("已生成准考证")] TestCardCreated = 11,
     }
 
     public enum Enum_DataPackageState
@@ -157,6 +165,26 @@ namespace BELDARIO.Exam.Enum
         DelPaperPlan = 65,
         [Description("修改组卷方案")]
         UpdatePaperPlan = 66,
+        [Description("查看成绩")]
+        ExamLog_BrowseLog = 80,
+        [Description("停止批阅")]
+        ExamJudge_StopExam = 81,
+        [Description("进入批阅")]
+        Judge_批阅模块访问 = 82,
+        [Description("处理争议试题")]
+        Judge_进入争议流程 = 83,
+        [Description("批阅设置")]
+        JUDGE = 84,
+        [Description("管理本次考试批阅人员和老师分工")]
+        阅卷用户管理_管理本次考试批阅人员和老师分工 = 85,
+        [Description("管理考生")]
+        EXAM_STUDENT = 100,
+        [Description("设置任意考试")]
+        EXAM_SET_ANY = 101,
+        [Description("编辑删除任意考试")]
+        EXAM_EDIT_ANY = 102,
+        [Description("维护设备")]
+        DEVICE_MAINTAIN = 103,
     }
 
     /// <summary>特殊权限：与 Enum_AllOperaion 同名的操作取同一数值</summary>
@@ -187,6 +215,16 @@ namespace BELDARIO.Exam.Enum
         AddPaperPlan = 64,
         DelPaperPlan = 65,
         UpdatePaperPlan = 66,
+        ExamLog_BrowseLog = 80,
+        ExamJudge_StopExam = 81,
+        Judge_批阅模块访问 = 82,
+        Judge_进入争议流程 = 83,
+        JUDGE = 84,
+        阅卷用户管理_管理本次考试批阅人员和老师分工 = 85,
+        EXAM_STUDENT = 100,
+        EXAM_SET_ANY = 101,
+        EXAM_EDIT_ANY = 102,
+        DEVICE_MAINTAIN = 103,
     }
 
     public enum Enum_RoleType
@@ -199,6 +237,7 @@ namespace BELDARIO.Exam.Enum
     {
         单位 = 0,
         学校 = 1,
+        School = 1,
         Area = 2,
     }
 
@@ -234,11 +273,16 @@ namespace BELDARIO.Exam.Enum
     public enum Enum_SpreadSheetExtension
     {
         Csv = 1,
+        CSV = 1,
         csv = 1,
         XLS = 2,
         xls = 2,
+        Excel2003 = 2,
         XLSX = 3,
         xlsx = 3,
+        Xlsx = 3,
+        Excel2007 = 3,
+        Xml = 4,
     }
 
     public enum Enum_BackUpState

@@ -13,7 +13,7 @@ namespace BELDARIO.Exam.BLL
     /// <summary>组卷方案</summary>
     public partial class PaperParamBLL : BLL_Root
     {
-        public enum SortOrder { IDAsc, CreatedTimeDesc, Desc, CreatedTime }
+        public enum SortOrder { IDAsc, CreatedTimeDesc, CreatedTime = CreatedTimeDesc, Desc }
 
         private readonly EntityDAL<PaperParamBasic> dal = new EntityDAL<PaperParamBasic>();
 

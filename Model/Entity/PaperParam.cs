@@ -11,10 +11,12 @@ namespace BELDARIO.Exam.Model.Entity
         public string Name { get; set; }
         public Enum_PaperParamType? ParamType { get; set; }
         public DateTime? CreatedTime { get; set; }
+        public string AuthorName { get; set; }
         public int? AuthorID { get; set; }
         public string ParamDesciption { get; set; }
         public int? UsedTimes { get; set; }
         public double? PaperScore { get; set; }
+        public Enum_State? State { get; set; }
         public bool? UseWrongRatePriority { get; set; }
         public bool? IsVague { get; set; }
         public string ParamConfig { get; set; }

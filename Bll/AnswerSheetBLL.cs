@@ -46,14 +46,14 @@ namespace BELDARIO.Exam.BLL
             return context == null ? "" : context.Request.UserHostAddress;
         }
 
-        /// <summary>生成当前用户在场次中的答卷：从考试的试卷中取一份，逐题生成明细</summary>
+        /// <summary>生成当前用户在场次中的答卷：从场次的试卷中取一份，逐题生成明细</summary>
         internal void Generate(ExamSession es, string ip)
         {
             if (dal.Count(new { ExamSessionID = es.Id, UserID = CurrentUserId }) > 0) return;
             var exam = new EntityDAL<Exams>().Retrieve(es.ExamId.Value);
             var student = new EntityDAL<ExamStudent>().Retrieve(new { ExamID = exam.Id, UserID = CurrentUserId }).First();
-            var paperIds = ExamBLL.PaperIds(exam);
-            var uni = new EntityDAL<UniPaper>().Retrieve(exam.PaperSolution.Value);
+            var paperIds = es.PapersCollection.Split(',').Select(int.Parse).ToList();
+            var uni = exam.PaperType == Enum_PaperType.A ? new EntityDAL<UniPaper>().Retrieve(exam.PaperSolution.Value) : new UniPaper();
             var paperId = uni.IsRandomOrder == true ? paperIds[new Random().Next(paperIds.Count)] : paperIds[dal.Count(new { ExamID = exam.Id }) % paperIds.Count];
             Paper paper;
             new PaperBLL().RetrieveDetails(paperId, out paper);

@@ -209,18 +209,24 @@ namespace BELDARIO.Exam.BLL
             System.Threading.ThreadPool.QueueUserWorkItem(x => Generate(examId));
         }
 
-        /// <summary>生成考试：检查试卷，为场次中各班级的学生生成考生（准考证号、密码）</summary>
+        /// <summary>生成考试：检查固定试卷或按组卷方案生成试卷（系统设置 PreSetPaperCount 套，缺省一套），作为场次的试卷；为场次中各班级的学生生成考生（准考证号、密码）</summary>
         private static void Generate(int examId)
         {
             var dal = new EntityDAL<Exams>();
             try
             {
                 var exam = dal.Retrieve(examId);
-                foreach (var paperId in PaperIds(exam))
+                var paperIds = PaperIds(exam);
+                foreach (var paperId in paperIds)
                 {
                     Paper paper;
                     new PaperBLL().RetrieveDetails(paperId, out paper);
                     if (paper == null) throw new ApplicationException("试卷 " + paperId + " 不存在");
+                }
+                if (exam.PaperType == Enum_PaperType.B)
+                {
+                    var count = SystemSettingsBLL.GetVolatileValue(SystemSettingsBLL.Enum_Key.PreSetPaperCount, true);
+                    new PaperBLL(exam.CreaterID ?? 0).CreatePaper(exam.PaperSolution.Value, exam.ExamName, count == null ? 1 : int.Parse((string)count), out paperIds);
                 }
                 var students = new EntityDAL<ExamStudent>();
                 foreach (var es in sessions.Retrieve(new { ExamId = examId }))
@@ -244,7 +250,7 @@ namespace BELDARIO.Exam.BLL
                             Gender = student.Gender
                         });
                     }
-                    sessions.Update(new ExamSession { Id = es.Id, StudentCount = userIds.Count });
+                    sessions.Update(new ExamSession { Id = es.Id, StudentCount = userIds.Count, PapersCollection = string.Join(",", paperIds) });
                 }
                 dal.Update(new Exams { Id = examId, ExamState = Enum_ExamState.Created, StudentCount = students.Count(new { ExamID = examId }) });
             }

@@ -45,10 +45,10 @@ namespace Tests
             SiteHost.Instance.Run(Admin, Call("Problib.DeletePaper", new { ids = new[] { paper[0] } }), Call("Problib.DeleteProblems", new { problemIds = new[] { paper[1], paper[2] } }));
         }
 
-        private static string Save(int klass, string papers, int mode = 0, object[] session = null, string examid = "")
+        private static string Save(int klass, string papers, int mode = 0, object[] session = null, string examid = "", int solutionType = 1)
         {
             var form = "name=期中考试&note=说明&examMode=" + mode + "&examtime=60&starttime=" + DateTime.Now.AddMinutes(30).ToString("yyyy-MM-dd HH:mm")
-                + "&endtime=" + DateTime.Now.AddHours(2).ToString("yyyy-MM-dd HH:mm") + "&solutionType=1&solutionId=" + papers + "&isRandomOrder=false&HandInMinTime=0&LatestTime=0&classids=" + klass + "/&examid=" + examid;
+                + "&endtime=" + DateTime.Now.AddHours(2).ToString("yyyy-MM-dd HH:mm") + "&solutionType=" + solutionType + "&solutionId=" + papers + "&isRandomOrder=false&HandInMinTime=0&LatestTime=0&classids=" + klass + "/&examid=" + examid;
             return SiteHost.Instance.Run(session ?? Admin, Handler("Web.ExamMgrAshx?method=save", form))[0];
         }
 
@@ -162,6 +162,29 @@ namespace Tests
             Assert.Contains("你已经交卷了", s[7]);
             Exam(Admin, "method=close&id=" + exercise);
             Exam(Admin, "method=delete&id=" + exercise);
+            Remove(paper);
+        }
+
+        [Fact]
+        public void ExamOfASchemeGetsPapersGeneratedForIt()
+        {
+            var c = ClassWithStudent("E004");
+            var paper = Paper();
+            var kp = Scalar("INSERT INTO \"KP\" (\"ParentKPID\", \"KPCode\", \"KPName\", \"FullPath\") VALUES (0, 'E', '考试', '0') RETURNING \"Id\"");
+            SiteHost.Scalar("UPDATE \"Problem\" SET \"KPIDs\" = '" + kp + "' WHERE \"Id\" IN (" + paper[1] + ", " + paper[2] + ")");
+            var scheme = SiteHost.Instance.Run(Admin, Call("Problib.AuditProblem", new { probIds = new[] { paper[1], paper[2] }, pass = true }), Call("Scheme.UpdateScheme_QUICK", new { param = new { id = 0, name = "快速" }, data = new { wrong = false, vague = false, score = 10, difficulty = new[] { 0, 100, 0 }, kpids = new[] { kp }, typeRange = new[] { new[] { 1, 2, 5 } } } }))[1];
+            var id = int.Parse(Regex.Match(scheme, "\"data\":(\\d+)").Groups[1].Value);
+            Assert.Contains("\"ok\":\"true\"", Save(c[0], id.ToString(), 0, null, "", 2));
+            var exam = Created();
+            var generated = Scalar("SELECT max(\"Id\") FROM \"Paper\" WHERE \"PaperParamID\" = " + id);
+            Assert.Contains("\"sluName\":\"快速\",\"sluType\":\"快速组卷\"", Exam(Admin, "method=getExamInfo&id=" + exam));
+            Exam(Admin, "method=open&id=" + exam);
+            var s = SiteHost.Instance.Run(Student(c[1]), Call("Exam.EnterExam", new { esid = Scalar("SELECT \"Id\" FROM \"ExamSession\" WHERE \"ExamId\" = " + exam) }), Call("Exam.StartExam"));
+            Assert.Contains("[{\"name\":\"单选题\",\"count\":2,\"id\":1,\"score\":10}]", s[1]);
+            Assert.Equal(generated, Scalar("SELECT \"PaperID\" FROM \"AnswerSheet\" WHERE \"UserID\" = " + c[1]));
+            Exam(Admin, "method=close&id=" + exam);
+            Exam(Admin, "method=delete&id=" + exam);
+            SiteHost.Instance.Run(Admin, Call("Problib.DeletePaper", new { ids = new[] { generated } }), Call("Scheme.DeleteItem", new { type = "param", id }));
             Remove(paper);
         }
 

@@ -51,6 +51,8 @@ namespace BELDARIO.Exam.Model.Entity
         public DateTime? EndTime { get; set; }
         /// <summary>参加的班级Id，以逗号分隔</summary>
         public string ExamClassList { get; set; }
+        /// <summary>场次的试卷Id，以逗号分隔（固定试卷，或按组卷方案生成的试卷）</summary>
+        public string PapersCollection { get; set; }
         public int? StudentCount { get; set; }
         public string RoomName { get; set; }
         public System.Collections.Generic.List<Classe> ExamClassObjList { get; set; }

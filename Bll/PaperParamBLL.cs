@@ -11,9 +11,9 @@ using DataAdapter;
 namespace BELDARIO.Exam.BLL
 {
     /// <summary>组卷方案</summary>
-    public class PaperParamBLL : BLL_Root
+    public partial class PaperParamBLL : BLL_Root
     {
-        public enum SortOrder { IDAsc, CreatedTimeDesc, Desc }
+        public enum SortOrder { IDAsc, CreatedTimeDesc, Desc, CreatedTime }
 
         private readonly EntityDAL<PaperParamBasic> dal = new EntityDAL<PaperParamBasic>();
 

@@ -14,7 +14,7 @@ namespace Tests
 
         public void Dispose() { SiteHost.Instance.Setting("ImportUser/preview.aspx", "SystemInfo.Version", "InternatedUnregistered"); }
 
-        private static byte[] Multipart(string field, string fileName, byte[] file, params string[] fields)
+        internal static byte[] Multipart(string field, string fileName, byte[] file, params string[] fields)
         {
             var body = new MemoryStream();
             var w = new StreamWriter(body, new UTF8Encoding(false));

@@ -5,18 +5,16 @@ using BELDARIO.Exam.Enum;
 namespace BELDARIO.Exam.Model.Entity
 {
     /// <summary>组卷方案（考试的B类组卷）；ParamConfig 为按类型的组卷参数（JSON）</summary>
-    public class PaperParamBasic
+    public partial class PaperParamBasic
     {
         public int? Id { get; set; }
         public string Name { get; set; }
         public Enum_PaperParamType? ParamType { get; set; }
         public DateTime? CreatedTime { get; set; }
-        public string AuthorName { get; set; }
         public int? AuthorID { get; set; }
         public string ParamDesciption { get; set; }
         public int? UsedTimes { get; set; }
         public double? PaperScore { get; set; }
-        public Enum_State? State { get; set; }
         public bool? UseWrongRatePriority { get; set; }
         public bool? IsVague { get; set; }
         public string ParamConfig { get; set; }

@@ -22,7 +22,7 @@ namespace BELDARIO.Exam.Model.Filter
         public Enum_ChangeFlag? ChangeFlag { get; set; }
     }
 
-    public class Filter_TeacherUsers
+    public partial class Filter_TeacherUsers
     {
         public string UserName { get; set; }
         public string UserName_MM { get; set; }
@@ -42,6 +42,7 @@ namespace BELDARIO.Exam.Model.Filter
         public string Name_MM { get; set; }
         public int? Parent_ID { get; set; }
         public Enum_GroupFlags? Group_Flag { get; set; }
+        public System.Collections.Generic.List<int> Ids { get; set; }
     }
 
     public class Filter_School
@@ -110,14 +111,7 @@ namespace BELDARIO.Exam.Model.Filter
         public Enum_State? State { get; set; }
     }
 
-    public class Filter_PaperParam
-    {
-        public Enum_State? State { get; set; }
-        public Enum_PaperParamType? ParamType { get; set; }
-        public string SolutionNameKeyWords { get; set; }
-    }
-
-    public class Filter_Exam
+    public partial class Filter_Exam
     {
         public Enum_ExamState? ExamState { get; set; }
         public string ExamNameLike { get; set; }
@@ -131,5 +125,22 @@ namespace BELDARIO.Exam.Model.Filter
     public class Filter_ExamSession
     {
         public System.Collections.Generic.List<int> Ids { get; set; }
+    }
+
+    public class Filter_ExamStudent
+    {
+        public int? ExamID { get; set; }
+        public int? SchoolID { get; set; }
+    }
+
+    public class Filter_BigAdmin
+    {
+        public Enum_AdminType? AdminType { get; set; }
+        public int? ExamID { get; set; }
+    }
+
+    public class Filter_ExamIdentityUserBindInfos
+    {
+        public int? ExamID { get; set; }
     }
 }

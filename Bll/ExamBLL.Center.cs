@@ -46,6 +46,19 @@ namespace BELDARIO.Exam.BLL
             exam.UniPaper.PaperNames = PaperIds(exam).Select(id => new EntityDAL<Paper>().Retrieve(id)).Where(p => p != null).Select(p => p.PaperName).ToList();
         }
 
+        /// <summary>考试的考点、考场、分配、时间段、考试包、报名设置与身份</summary>
+        private static void DeleteCenterRows(int examId)
+        {
+            var filter = new { ExamID = examId };
+            centers.Delete(filter);
+            rooms.Delete(filter);
+            binds.Delete(filter);
+            times.Delete(filter);
+            new EntityDAL<Package>().Delete(filter);
+            new EntityDAL<ExamRegisterConfig>().Delete(filter);
+            new EntityDAL<ExamIdentityUserBindInfos>().Delete(filter);
+        }
+
         public Exams Retrieve(int id, string[] fields)
         {
             return Retrieve(id);

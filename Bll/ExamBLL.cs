@@ -161,6 +161,7 @@ namespace BELDARIO.Exam.BLL
             new EntityDAL<AnswerSheet>().Delete(new { ExamID = id });
             new EntityDAL<ExamStudent>().Delete(new { ExamID = id });
             sessions.Delete(new { ExamId = id });
+            DeleteCenterRows(id);
             dal.Delete(id);
         }
 

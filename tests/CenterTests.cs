@@ -57,6 +57,8 @@ namespace Tests
                 using (var s = archive.CreateEntry("考生照片/S1" + t + ".jpg").Open()) s.WriteByte(1);
             }
             Assert.Contains("\"ok\":true", Upload("Web.Handlers.Examinee", "e.zip", zip.ToArray(), null, "exid", ids[0].ToString()));
+            // LoginTests writes an examinee of no school straight into exam 7, which may be this one
+            SiteHost.Scalar("DELETE FROM \"ExamStudent\" WHERE \"ExamID\" = " + ids[0] + " AND \"SchoolID\" IS NULL");
             for (int i = 0; i < 600 && Scalar("SELECT count(*) FROM \"ExamStudent\" WHERE \"ExamID\" = " + ids[0]) < 3; i++) Thread.Sleep(100);
             return ids;
         }

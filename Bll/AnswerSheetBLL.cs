@@ -213,7 +213,7 @@ namespace BELDARIO.Exam.BLL
             dal.Update(new AnswerSheet { Id = asid, ExamState = Enum_ExamState.Submitted, HandInTime = DateTime.Now, IsManulSubmit = isManual, IsOnline = false, ObjectiveScore = total });
         }
 
-        private static string Normalize(string answer)
+        internal static string Normalize(string answer)
         {
             return new string((answer ?? "").Where(c => !char.IsWhiteSpace(c) && c != '|' && c != ',').ToArray()).ToUpperInvariant();
         }

@@ -43,7 +43,7 @@ namespace BELDARIO.Exam.BLL
         }
 
         /// <summary>用户的角色包含操作 op 时为真；throwIfDenied 为真时没有权限则抛出说明该权限的异常</summary>
-        public bool CheckSpecialPermisionOfUser(int userId, Enum_Operations op, bool throwIfDenied)
+        public bool CheckSpecialPermisionOfUser(int userId, Enum_Operations op, bool throwIfDenied = false)
         {
             if (GetOperations(userId).Contains((int)op)) return true;
             if (throwIfDenied) throw new Model.UnauthorizedException("没有权限：" + ((Enum_AllOperaion)(int)op).ToDescription());
@@ -130,9 +130,16 @@ namespace BELDARIO.Exam.BLL
 
     public static class EnumDescription
     {
+        /// <summary>枚举类型中名为 name 的成员的说明</summary>
+        public static string GetDescription(Type enumType, string name)
+        {
+            return ((System.Enum)System.Enum.Parse(enumType, name)).ToDescription();
+        }
+
         /// <summary>枚举值的说明（[Description]，没有则为名称）</summary>
         public static string ToDescription(this System.Enum value)
         {
+            if (value == null) return "";
             var f = value.GetType().GetField(value.ToString());
             var d = f == null ? null : (DescriptionAttribute)Attribute.GetCustomAttribute(f, typeof(DescriptionAttribute));
             return d == null ? value.ToString() : d.Description;
@@ -147,12 +154,6 @@ namespace BELDARIO.Exam.BLL
                 var value = f.GetValue(null);
                 return new EnumInfo { Value = Convert.ToInt32(value), Description = d == null ? f.Name : d.Description, EnumValue = value };
             }).ToList();
-        }
-
-        /// <summary>枚举类型中名为 name 的成员的说明</summary>
-        public static string GetDescription(Type enumType, string name)
-        {
-            return ((System.Enum)System.Enum.Parse(enumType, name)).ToDescription();
         }
     }
 }

@@ -59,11 +59,6 @@ namespace BELDARIO.Exam.BLL
             new EntityDAL<ExamIdentityUserBindInfos>().Delete(filter);
         }
 
-        public Exams Retrieve(int id, string[] fields)
-        {
-            return Retrieve(id);
-        }
-
         public void RetrieveExamCenters(int examId, int pageSize, int pageIndex, out DataList<ExSchool> list, string areaCode, bool includeSubAreas)
         {
             var rows = centers.Retrieve(new { ExamID = examId }).Where(x => InArea(x.AreaCode, areaCode, includeSubAreas)).ToList();
@@ -150,13 +145,6 @@ namespace BELDARIO.Exam.BLL
                 total = examStudents.Count(new { ExamID = examId, SchoolID = id }),
                 unbind = RetrieveSchoolUnBindStudentsCount(examId, id)
             }).Where(x => x.unbind > 0).ToList());
-        }
-
-        /// <summary>用户创建的或在其中有身份的考试</summary>
-        public IEnumerable<int> RetrieveCanManageExamIdsByUserId(int userId)
-        {
-            return dal.Retrieve(new { CreaterID = userId }).Select(x => x.Id.Value)
-                .Union(new EntityDAL<ExamIdentityUserBindInfos>().Retrieve(new { UserID = userId }).Select(x => x.ExamID.Value)).ToList();
         }
 
         public void RetrieveBigExamDetail(int examId, out BigExam exam)

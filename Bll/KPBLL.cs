@@ -106,9 +106,12 @@ namespace BELDARIO.Exam.BLL
         }
     }
 
-    public class ProblemTypeBLL : BLL_Root
+    public class ProblemTypeBLL : BLL_Root<ProblemTypeBLL>
     {
         private readonly EntityDAL<ProblemType> dal = new EntityDAL<ProblemType>();
+
+        public ProblemTypeBLL() { }
+        public ProblemTypeBLL(int userId) { CurrentUserId = userId; }
 
         public ProblemType RetrieveById(int id)
         {

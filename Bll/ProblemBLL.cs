@@ -50,7 +50,7 @@ namespace BELDARIO.Exam.BLL
             foreach (var d in dir.GetDirectories()) d.Delete(true);
         }
 
-        private static List<int> KPIdsOf(Problem p)
+        internal static List<int> KPIdsOf(Problem p)
         {
             return (p.KPIDs ?? "").Split(new[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries).Select(x => int.Parse(x.Trim())).ToList();
         }
@@ -66,6 +66,13 @@ namespace BELDARIO.Exam.BLL
         internal static IEnumerable<int> IdsInKPs(IEnumerable<int> kpIds)
         {
             return new EntityDAL<Problem>().Retrieve(null).Where(p => KPIdsOf(p).Intersect(kpIds).Any()).Select(p => p.Id.Value);
+        }
+
+        /// <summary>这些知识点（含下级）中审核通过的试题</summary>
+        internal static List<Problem> AuditedInKPs(IEnumerable<int> kpIds)
+        {
+            var kps = WithSubKPs(kpIds);
+            return new EntityDAL<Problem>().Retrieve(new { State = Enum_State.Audited }).Where(p => KPIdsOf(p).Any(kps.Contains)).ToList();
         }
 
         private static Problem WithTypeName(Problem p, Dictionary<int, string> types)

@@ -78,7 +78,7 @@ namespace Tests
             var ids = ExamWithCenters();
             var r = Run(Call("Center.AutoBind", new { exid = ids[0] }), Call("Center.QuickAddTimeSet", new { exid = ids[0], timeset = new { date = DateTime.Today.ToString("yyyy-MM-dd"), start = "09:00", interval = "10" } }),
                 Call("Center.AutoArrangeStudents", new { exid = ids[0] }));
-            Assert.Contains("\"data\":7", r[2]);
+            Assert.Contains("\"data\":8", r[2]);
             return ids;
         }
 
@@ -91,7 +91,7 @@ namespace Tests
                 Call("Center.SetExamAdmins", new { userIdsString = teacher.ToString(), examId = exam }), Call("Center.GetExamAdmins", new { examId = exam }), Call("Center.GetBaseinfo", new { exid = exam }),
                 Call("Center.DeleteExam", new { exid = exam }), Call("Center.GetExamList", new { pageindex = 1, pagesize = 100, exType = 0, order = 0, paperType = 0, status = -1, skey = "" }));
             Assert.Contains("\"id\":" + exam + ",\"name\":\"中心考试\"", r[0]);
-            Assert.Contains("\"data\":10", r[1]);
+            Assert.Contains("\"data\":4", r[1]);
             Assert.Contains("{\"Id\":1,\"Name\":\"系统管理员\",\"Disabled\":true}", r[3]);
             Assert.Contains("{\"Id\":" + teacher + ",\"Name\":\"王老师\",\"Disabled\":false}", r[3]);
             Assert.Contains("\"schemeId\":\"1\"", r[4]);
@@ -200,13 +200,13 @@ namespace Tests
             new Thread(() => { try { while (true) { var c = listener.GetContext(); var b = File.ReadAllBytes(Path.Combine(SiteHost.Root, "testCard.html")); c.Response.OutputStream.Write(b, 0, b.Length); c.Response.Close(); } } catch { } }).Start();
             try
             {
-                SiteHost.Instance.Setting("CurrentUrl", "http://127.0.0.1:8089");
+                SiteHost.Instance.Setting("Web.asmx", "CurrentUrl", "http://127.0.0.1:8089");
                 var r = Run(Call("Center.CreateExamTestCard", new { examId = ids[0] }), Call("Center.GetExamTestCardState", new { examId = ids[0] }));
                 Assert.Contains("\"ok\":true", r[0]);
                 Assert.Contains("\"creating\":true", r[1]);
                 Assert.Equal(3, Directory.GetFiles(Path.Combine(SiteHost.Root, "testcards", ids[0].ToString()), "*.pdf").Length);
             }
-            finally { SiteHost.Instance.Setting("CurrentUrl", "http://127.0.0.1:8080"); listener.Stop(); }
+            finally { SiteHost.Instance.Setting("Web.asmx", "CurrentUrl", "http://127.0.0.1:8080"); listener.Stop(); }
         }
 
         [Fact]

@@ -63,7 +63,6 @@ namespace BELDARIO.Exam.Model.Entity
 
     public partial class AnswerSheet
     {
-        public double? TotalScore { get; set; }
         public bool? SubPassed { get; set; }
     }
 

@@ -7,6 +7,7 @@ namespace BELDARIO.Exam.Enum
     {
         成功 = 0,
         Success = 0,
+        SUCCESS = 0,
         Succeed = 0,
         失败 = 1,
         Fail = 1,
@@ -35,6 +36,7 @@ namespace BELDARIO.Exam.Enum
         教师管理员 = 1,
         学校管理员 = 2,
         学生 = 3,
+        Student = 3,
         年级组长 = 4,
         OrgnizationAdmin = 5,
         CompanyAdmin = 6,
@@ -83,19 +85,19 @@ namespace BELDARIO.Exam.Enum
         [Description("正在考试")] Current = 3,
         [Description("正在考试")] OnExamination = 3,
         [Description("正在考试")] BeingProcessed = 3,
-        [Description("已结束")] Over = 4,
-        [Description("已结束")] Submitted = 4,
-        [Description("已结束")] ExamEnd = 4,
-        [Description("已禁考")] Forbidden = 5,
-        [Description("重新开考")] Restart = 6,
-        [Description("已编排")] CreateExamAndArrangeOK = 7,
-        [Description("分校已编辑")] ChildSchoolEditedCompleted = 8,
-        [Description("已下载")] DownLoadEnd = 9,
-            [Description("已结束")] 考试结束 = 4,
-            [Description("报名中")] 报名中 = 10,
+        [Description("报名中")] 报名中 = 4,
+        [Description("已结束")] Over = 5,
+        [Description("已结束")] Submitted = 5,
+        [Description("已结束")] ExamEnd = 5,
+        [Description("已结束")] 考试结束 = 5,
+        [Description("已禁考")] Forbidden = 6,
+        [Description("重新开考")] Restart = 7,
+        [Description("已编排")] CreateExamAndArrangeOK = 8,
+        [Description("分校已编辑")] ChildSchoolEditedCompleted = 9,
+        [Description("已下载")] DownLoadEnd = 10,
         [Description("已创建")] Default = 0,
         [Description("正在考试")] UnderWay = 3,
-        [Description("已编排")] WaitingForExam = 7,
+        [Description("已编排")] WaitingForExam = 8,
         [Description("已生成准考证")] TestCardCreated = 11,
     }
 
@@ -149,6 +151,32 @@ namespace BELDARIO.Exam.Enum
         ViewExamDetails = 43,
         [Description("控制考试时间")]
         CanControlEsTime = 44,
+        [Description("按方案生成试卷")]
+        createSludocument = 60,
+        [Description("删除生成的试卷")]
+        DelUniPaper = 61,
+        [Description("修改生成的试卷")]
+        UpdateUniPaper = 62,
+        [Description("生成试卷")]
+        CreateUniPaper = 63,
+        [Description("新建组卷方案")]
+        AddPaperPlan = 64,
+        [Description("管理组卷方案")]
+        DelPaperPlan = 65,
+        [Description("修改组卷方案")]
+        UpdatePaperPlan = 66,
+        [Description("查看成绩")]
+        ExamLog_BrowseLog = 80,
+        [Description("停止批阅")]
+        ExamJudge_StopExam = 81,
+        [Description("进入批阅")]
+        Judge_批阅模块访问 = 82,
+        [Description("处理争议试题")]
+        Judge_进入争议流程 = 83,
+        [Description("批阅设置")]
+        JUDGE = 84,
+        [Description("管理本次考试批阅人员和老师分工")]
+        阅卷用户管理_管理本次考试批阅人员和老师分工 = 85,
         [Description("管理考生")]
         EXAM_STUDENT = 100,
         [Description("设置任意考试")]
@@ -180,6 +208,19 @@ namespace BELDARIO.Exam.Enum
         ExportTastDatasInPackage = 42,
         ViewExamDetails = 43,
         CanControlEsTime = 44,
+        createSludocument = 60,
+        DelUniPaper = 61,
+        UpdateUniPaper = 62,
+        CreateUniPaper = 63,
+        AddPaperPlan = 64,
+        DelPaperPlan = 65,
+        UpdatePaperPlan = 66,
+        ExamLog_BrowseLog = 80,
+        ExamJudge_StopExam = 81,
+        Judge_批阅模块访问 = 82,
+        Judge_进入争议流程 = 83,
+        JUDGE = 84,
+        阅卷用户管理_管理本次考试批阅人员和老师分工 = 85,
         EXAM_STUDENT = 100,
         EXAM_SET_ANY = 101,
         EXAM_EDIT_ANY = 102,
@@ -308,6 +349,25 @@ namespace BELDARIO.Exam.Enum
 
     public enum Enum_UniPaperType
     {
+        [Description("固定试卷")]
         FixedPaper = 0,
+        /// <summary>按组卷方案生成的试卷</summary>
+        [Description("方案生成")]
+        caseStudy = 1,
+    }
+
+    public static class EnumComMethod
+    {
+        /// <summary>枚举每个成员名（别名各占一项）与其说明（[Description]，没有则为名称）</summary>
+        public static System.Collections.Generic.Dictionary<string, string> GetEnumDic(System.Type enumType)
+        {
+            var dic = new System.Collections.Generic.Dictionary<string, string>();
+            foreach (var f in enumType.GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static))
+            {
+                var d = (DescriptionAttribute)System.Attribute.GetCustomAttribute(f, typeof(DescriptionAttribute));
+                dic[f.Name] = d == null ? f.Name : d.Description;
+            }
+            return dic;
+        }
     }
 }

@@ -22,7 +22,7 @@ namespace BELDARIO.Exam.Model.Filter
         public Enum_ChangeFlag? ChangeFlag { get; set; }
     }
 
-    public class Filter_TeacherUsers
+    public partial class Filter_TeacherUsers
     {
         public string UserName { get; set; }
         public string UserName_MM { get; set; }
@@ -111,16 +111,22 @@ namespace BELDARIO.Exam.Model.Filter
         public Enum_State? State { get; set; }
     }
 
-    public class Filter_Exam
+    public class Filter_PaperParam
+    {
+        public Enum_State? State { get; set; }
+        public Enum_PaperParamType? ParamType { get; set; }
+        public string SolutionNameKeyWords { get; set; }
+    }
+
+    public partial class Filter_Exam
     {
         public Enum_ExamState? ExamState { get; set; }
-        public System.Collections.Generic.List<Enum_ExamState> ExamStates { get; set; }
         public string ExamNameLike { get; set; }
         public Enum_ExamMode? ExamMode { get; set; }
         public Enum_PaperType? PaperType { get; set; }
         public Enum_State? State { get; set; }
         public System.DateTime? ExamEndTime { get; set; }
-        public System.Collections.Generic.List<int> IDs { get; set; }
+        public System.Collections.Generic.List<Enum_ExamState> ExamStates { get; set; }
     }
 
     public class Filter_ExamSession

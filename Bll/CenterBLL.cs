@@ -44,7 +44,7 @@ namespace BELDARIO.Exam.BLL
         public static string Write(string path, string[] header, IEnumerable<string[]> rows)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(path));
-            var book = new HSSFWorkbook();
+            var book = path.EndsWith(".xlsx") ? (IWorkbook)new NPOI.XSSF.UserModel.XSSFWorkbook() : new HSSFWorkbook();
             var sheet = book.CreateSheet();
             int i = 0;
             foreach (var cells in new[] { header }.Concat(rows))
@@ -399,7 +399,7 @@ namespace BELDARIO.Exam.BLL
         }
     }
 
-    public class ExamRegisterConfigBLL : BLL_Root
+    public partial class ExamRegisterConfigBLL : BLL_Root
     {
         public ExamRegisterConfig Retrieve(int examId)
         {

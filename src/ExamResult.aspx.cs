@@ -57,7 +57,7 @@ namespace Web
             }
             else
             {
-                Response.Redirect("/ScoreQuery.aspx");
+                Response.Redirect("/userLogin.aspx");
             }
         }
     }

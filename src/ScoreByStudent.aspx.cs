@@ -12,7 +12,6 @@ using BELDARIO.Exam.Model.Filter;
 using Framework.Model;
 using DataAdapter;
 using BELDARIO.Exam.Enum;
-using Framework.Web;
 using NPOI.XSSF.UserModel;
 
 namespace Web

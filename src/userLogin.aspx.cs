@@ -8,7 +8,6 @@ using System.Web.UI.WebControls;
 using System.Data.SqlClient;
 using BELDARIO.Exam.BLL;
 using BELDARIO.Exam.Model.Entity;
-using Framework.Common;
 
 namespace Web
 {

@@ -90,7 +90,7 @@ namespace BELDARIO.Exam.Model.Entity
     }
 
     /// <summary>考试的报名设置</summary>
-    public class ExamRegisterConfig
+    public partial class ExamRegisterConfig
     {
         public int? Id { get; set; }
         public int? ExamID { get; set; }

@@ -33,7 +33,7 @@ namespace Web.Handlers
             bool success = false;
             try
             {
-                new ScoreBLL(Core.AllocWay.None).ImportSubScore(UserState.ID, tempFilePath);
+                new ScoreBLL(UserState.ID).ImportSubScore(exid, tempFilePath);
                 success = true;
             }
             catch (Exception ex)

@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="SubScore.ashx.cs" Class="Web.Handlers.SubScore" %>

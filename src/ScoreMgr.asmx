@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" CodeBehind="ScoreMgr.asmx.cs" Class="Web.ScoreMgr" %>

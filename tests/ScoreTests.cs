@@ -1,0 +1,109 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Text.RegularExpressions;
+using NPOI.SS.UserModel;
+using Xunit;
+using static Tests.LoginTests;
+
+namespace Tests
+{
+    /// <summary>Score lists, exports, imports and the public lookup, on sheets the tests write.</summary>
+    public class ScoreTests
+    {
+        private static int Scalar(string sql) { return Convert.ToInt32(SiteHost.Scalar(sql)); }
+
+        private static int Group(string name, object parent) { return Scalar("INSERT INTO \"ComGroup\" (\"Name\", \"Parent_ID\") VALUES ('" + name + "', " + parent + ") RETURNING \"Id\""); }
+
+        /// <summary>An ended exam (pass line 60) of an organisation's two schools and one outside school; examinee i has ID card {name}i.</summary>
+        private static int Exam(string name, out int org, out int school)
+        {
+            org = Group(name + "机构", "NULL");
+            school = Group(name + "一校", org);
+            var schools = new[] { school, school, Group(name + "二校", org), Group(name + "外校", "NULL") };
+            var exam = Scalar("INSERT INTO \"Exams\" (\"ExamName\", \"ExamEndTime\", \"PassScore\", \"ExamMode\", \"PaperType\", \"ExamState\") VALUES ('" + name + "', '2000-01-01', 60, 0, 1, "
+                + (int)BELDARIO.Exam.Enum.Enum_ExamState.Submitted + ") RETURNING \"Id\"");
+            var scores = new[] { 80, 90, 50, 70 };
+            for (int i = 0; i < 4; i++)
+            {
+                var user = 90000 + exam * 10 + i;
+                Scalar("INSERT INTO \"ExamStudent\" (\"ExamID\", \"UserID\", \"RealName\", \"StudentNum\", \"TestCardNum\", \"SchoolID\") VALUES (" + exam + ", " + user + ", '考生" + i + "', '" + name + i + "', 'T" + user + "', " + schools[i] + ") RETURNING \"Id\"");
+                Scalar("INSERT INTO \"AnswerSheet\" (\"ExamID\", \"UserID\", \"TestCardNum\", \"IDCardNumber\", \"StudentName\", \"ObjectiveScore\", \"StudentState\", \"ExamState\") VALUES (" + exam + ", " + user
+                    + ", 'T" + user + "', '" + name + i + "', '考生" + i + "', " + scores[i] + ", " + (i == 1 ? 1 : 0) + ", " + (int)BELDARIO.Exam.Enum.Enum_ExamState.Submitted + ") RETURNING \"Id\"");
+            }
+            return exam;
+        }
+
+        private static string Upload(object[] session, string name, byte[] file, params string[] fields)
+        {
+            return SiteHost.Instance.Run(session, Handler("Web.Handlers.SubScore", Encoding.GetEncoding(28591).GetString(ImportTests.Multipart("file", name, file, fields)), "multipart/form-data; boundary=B"))[0];
+        }
+
+        [Fact]
+        public void OrganisationListsExportsAndImportsItsScores()
+        {
+            int org, school;
+            var exam = Exam("机构成绩考试", out org, out school);
+            var admin = new object[] { "userId", org, "userType", "OrgnizationAdmin" };
+            Assert.Equal("[]", SiteHost.Instance.Run(admin, Call("ScoreMgr.GetEndedExams"))[0]);
+            Scalar("INSERT INTO \"ExamRegisterConfig\" (\"ExamID\", \"ScorePublish_Org\") VALUES (" + exam + ", true) RETURNING \"Id\"");
+            Assert.Contains("\"text\":\"机构成绩考试\"", SiteHost.Instance.Run(admin, Call("ScoreMgr.GetEndedExams"))[0]);
+            Assert.Equal("[]", SiteHost.Instance.Run(new object[] { "userId", org, "userType", "CompanyAdmin" }, Call("ScoreMgr.GetEndedExams"))[0]);
+
+            var list = SiteHost.Instance.Run(admin, Call("ScoreMgr.GetExamScores", new { examId = exam, page = 1, rows = 10 }))[0];
+            Assert.Contains("\"total\":3", list);
+            Assert.Equal(2, Regex.Matches(list, "\"PassStatus\":\"合格\"").Count);
+            Assert.Contains("\"StudentName\":\"考生1\",\"SchoolName\":null,\"PassStatus\":\"合格\",\"Score\":0.0,\"SubPassScore\":0.0,\"CheatingHint\":\"舞弊\"", list);
+            Assert.DoesNotContain("考生3", list);
+            Assert.Contains("\"total\":2", SiteHost.Instance.Run(new object[] { "userId", school, "userType", "CompanyAdmin" }, Call("ScoreMgr.GetExamScoresByCompany", new { examId = exam, page = 1, rows = 10 }))[0]);
+
+            var path = Regex.Match(SiteHost.Instance.Run(admin, Call("ScoreMgr.ExportExamScores", new { examId = exam }))[0], "\"ok\":true,\"path\":\"(.+?)\"").Groups[1].Value;
+            var sheet = WorkbookFactory.Create(path.Replace("\\\\", "\\")).GetSheetAt(0);
+            Assert.Equal(3, sheet.LastRowNum);
+            Assert.Equal("不合格", sheet.GetRow(3).GetCell(5).StringCellValue);
+
+            // The template of the organisation's examinees, filled in and imported as sub-scores.
+            path = Regex.Match(SiteHost.Instance.Run(admin, Call("ScoreMgr.ExportSubScoreTemplate", new { examId = exam }))[0], "\"path\":\"(.+?)\"").Groups[1].Value;
+            var book = WorkbookFactory.Create(path);
+            Assert.Equal("身份证号", book.GetSheetAt(0).GetRow(0).GetCell(0).StringCellValue);
+            for (int i = 1; i <= 3; i++) { book.GetSheetAt(0).GetRow(i).GetCell(2).SetCellValue("75"); book.GetSheetAt(0).GetRow(i).GetCell(3).SetCellValue("60"); }
+            var file = new MemoryStream();
+            book.Write(file, false);
+            Assert.Equal("{\"Success\":true,\"Msg\":\"\"}", Upload(admin, "s.xlsx", file.ToArray(), "exid", exam.ToString()));
+            Assert.Contains("\"Score\":75.0,\"SubPassScore\":60.0", SiteHost.Instance.Run(admin, Call("ScoreMgr.GetExamScores", new { examId = exam, page = 1, rows = 10 }))[0]);
+            Assert.StartsWith("{\"Success\":false,\"Msg\":\"", Upload(admin, "s.xlsx", Encoding.UTF8.GetBytes("not a workbook"), "exid", exam.ToString()));
+        }
+
+        private static string Post(string page, string prev, params string[] fields)
+        {
+            var hidden = Regex.Matches(prev, "<input type=\"hidden\" name=\"([^\"]+)\" id=\"[^\"]*\" value=\"([^\"]*)\"").Cast<Match>().SelectMany(m => new[] { m.Groups[1].Value, WebUtility.HtmlDecode(m.Groups[2].Value) });
+            var all = hidden.Concat(fields).ToArray();
+            return "page:" + page + "|" + string.Join("&", Enumerable.Range(0, all.Length / 2).Select(i => all[2 * i] + "=" + WebUtility.UrlEncode(all[2 * i + 1])));
+        }
+
+        [Fact]
+        public void AnyoneLooksUpAPublishedScoreByNameAndIdCard()
+        {
+            int org, school;
+            var exam = Exam("公开查询考试", out org, out school);
+            Scalar("INSERT INTO \"ExamRegisterConfig\" (\"ExamID\", \"ScorePublish_Students\") VALUES (" + exam + ", true) RETURNING \"Id\"");
+            var form = SiteHost.Instance.Run(new object[0], new[] { "page:userLogin.aspx" })[0];
+            Assert.Contains("<option value=\"" + exam + "\">公开查询考试</option>", form);
+            Func<string, string, string[]> ask = (name, card) =>
+            {
+                var p = Post("userLogin.aspx", form, "ExamSelector", exam.ToString(), "RealName", name, "TestCardNumber", card, "Button1", "查询").Split('|');
+                return SiteHost.Instance.Run(new object[0], new[] { p[0], p[1] }, new[] { "page:ExamResult.aspx" });
+            };
+            Assert.Contains("alert('姓名不能为空')", ask("", "公开查询考试0")[0]);
+            Assert.Contains("alert('该考生没有参加本场考试", ask("考生0", "无此人")[0]);
+            Assert.Contains("alert('考号与姓名不匹配')", ask("考生2", "公开查询考试0")[0]);
+            Assert.Contains("/userLogin.aspx", ask("考生2", "无此人")[1]);
+            var found = ask("考生1", "公开查询考试1")[1];
+            Assert.Contains("公开查询考试1", found);
+            Assert.Contains("不合格（舞弊）", found);
+            Assert.Contains("未公布", found);
+        }
+    }
+}

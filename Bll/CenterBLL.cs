@@ -266,7 +266,7 @@ namespace BELDARIO.Exam.BLL
         }
     }
 
-    public class SessionTimeBLL : BLL_Root
+    public partial class SessionTimeBLL : BLL_Root
     {
         public int RetrieveSessionTimeCount(int examId)
         {
@@ -314,7 +314,9 @@ namespace BELDARIO.Exam.BLL
     {
         public IEnumerable<ComGroup> Retrieve(Filter_ComGroup filter)
         {
-            return dal.Retrieve(new { Id_IN = filter.Ids == null ? null : filter.Ids.ToArray(), filter.AreaCode, filter.Group_Flag });
+            return dal.Retrieve(new { Id_IN = filter.Ids == null ? null : filter.Ids.ToArray(), filter.AreaCode, filter.Group_Flag, filter.Parent_ID,
+                Parent_ID_IN = filter.Parent_IDs == null ? null : filter.Parent_IDs.ToArray(), Status_IsNull = filter.StatusIsNull })
+                .Where(g => filter.Ids_NotIn == null || !filter.Ids_NotIn.Contains(g.Id.Value));
         }
     }
 
@@ -408,7 +410,7 @@ namespace BELDARIO.Exam.BLL
     }
 
     /// <summary>机构的报名上报与中心审核</summary>
-    public class OrgSumitInfoBLL : BLL_Root
+    public partial class OrgSumitInfoBLL : BLL_Root
     {
         private readonly EntityDAL<OrgSubmitInfo> dal = new EntityDAL<OrgSubmitInfo>();
 
@@ -433,34 +435,35 @@ namespace BELDARIO.Exam.BLL
         }
     }
 
-    public class RegisterExamCenterBindBLL : BLL_Root
+    public partial class RegisterExamCenterBindBLL : BLL_Root
     {
         public IEnumerable<RegisterExamCenterBind> RetrieveByExamId(int examId, int orgId, Enum_StudentAudit audit)
         {
-            return new EntityDAL<RegisterExamCenterBind>().Retrieve(new { ExamID = examId, OrgId = orgId, Audit = audit });
+            var state = new OrgStudentsAuditBLL().Retrieve(examId, orgId);
+            return state != null && state.AuditState == audit ? Retrieve(examId, orgId) : Enumerable.Empty<RegisterExamCenterBind>();
         }
     }
 
-    public class RegisterBLL : BLL_Root
+    public partial class RegisterBLL : BLL_Root
     {
         public IEnumerable<Register> Retrieve(int companyId, int examId)
         {
-            return new EntityDAL<Register>().Retrieve(new { CompanyId = companyId, ExamID = examId });
+            return new EntityDAL<Register>().Retrieve(new { OrgCode = new ComGroupBLL().Retrieve(companyId).Code, ExamId = examId });
         }
     }
 
-    public class OrgStudentsAuditBLL : BLL_Root
+    public partial class OrgStudentsAuditBLL : BLL_Root
     {
         public IEnumerable<OrgStudentsAudit> RetrieveByState(int examId)
         {
-            return new EntityDAL<OrgStudentsAudit>().Retrieve(new { ExamID = examId, State = Enum_StudentAudit.Passed });
+            return new EntityDAL<OrgStudentsAudit>().Retrieve(new { ExamID = examId, AuditState = Enum_StudentAudit.Passed });
         }
 
         /// <summary>各学校的审核结果写到临时目录，返回文件名</summary>
         public string Export(int examId)
         {
             var groups = new EntityDAL<ComGroup>();
-            var rows = new EntityDAL<OrgStudentsAudit>().Retrieve(new { ExamID = examId }).Select(x => new[] { groups.Retrieve(x.SchoolId.Value).Name, x.State.ToString() });
+            var rows = new EntityDAL<OrgStudentsAudit>().Retrieve(new { ExamID = examId }).Select(x => new[] { groups.Retrieve(x.SchoolId.Value).Name, x.AuditState.ToString() });
             return Path.GetFileName(ExportExcel.Write(Path.Combine(GlobleVariable.TempPath, examId + "_审核.xls"), new[] { "学校", "审核" }, rows));
         }
     }

@@ -9,7 +9,7 @@ using DataAdapter;
 namespace BELDARIO.Exam.BLL
 {
     /// <summary>学校：ComGroup 的详细信息，名称取自其组织</summary>
-    public class SchoolBLL : BLL_Root
+    public partial class SchoolBLL : BLL_Root
     {
         public School Retrieve(int id)
         {

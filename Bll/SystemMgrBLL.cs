@@ -33,7 +33,7 @@ namespace BELDARIO.Exam.BLL
     }
 
     /// <summary>考点的考场</summary>
-    public class ClassRoomBLL : EntityBLL<ClassRoom>
+    public partial class ClassRoomBLL : EntityBLL<ClassRoom>
     {
         public void Retrive(Filter_ClassRoom filter, int limit, int page, out DataList<ClassRoom> list)
         {

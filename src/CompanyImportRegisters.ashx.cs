@@ -44,7 +44,7 @@ namespace Web
                 }
 
                 var svc = Service<RegisterBLL>.Load();
-                svc.CompanyImportRegisters(examId, UserState.ID, filePath, picDir);
+                svc.CompanyImportRegisters(examId, UserState.ID, excelPath, picDir);
                 result.ok = true;
                 result.msg = "导入成功";
             }

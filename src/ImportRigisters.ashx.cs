@@ -41,7 +41,7 @@ namespace Web
                 {
                     throw new ApplicationException("未找到 照片 目录");
                 }
-                Service<RegisterBLL>.Load().ImportRegisters(examId, UserState.ID, filePath, picDir);
+                Service<RegisterBLL>.Load().ImportRegisters(examId, UserState.ID, excelPath, picDir);
                 result.ok = true;
                 result.msg = "导入成功";
             }

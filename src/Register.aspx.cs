@@ -20,8 +20,8 @@ namespace Web
                 {
                     registerId = int.Parse(Session["register"].ToString());
                 }
-                Init(registerId);
                 RefreshExamSelector();
+                Init(registerId);
                 
             }
         }

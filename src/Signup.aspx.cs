@@ -8,7 +8,6 @@ using System.IO;
 using System.Data.SqlClient;
 using BELDARIO.Exam.BLL;
 using BELDARIO.Exam.Model.Entity;
-using Framework.Common;
 using System.Data;
 using BELDARIO.Exam.Enum;
 
@@ -146,7 +145,7 @@ namespace Web
                         return;
                     }
                 }
-                catch (Exception ex)
+                catch (Exception ex) when (!(ex is System.Threading.ThreadAbortException))
                 {
                     Response.Write("<script>alert('" + HttpUtility.JavaScriptStringEncode(ex.Message) + "')</script>");
                     return;

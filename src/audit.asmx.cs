@@ -42,13 +42,13 @@ namespace Web
 
             var result = from item in examCenters
                          let rooms = examRoomBll.RetrieveExamRoomsByExamCenterId(item.Id.Value)
-                         let @group = groupBll.Retrieve(item.SchoolId.Value)
+                         let @group = groupBll.Retrieve(item.SchoolID.Value)
                          select new
                          {
                              examName = exam.ExamName,
                              examCenterName = item.Name,
                              roomCount = rooms.Count,
-                             examerCount = rooms.Sum(t => t.ComputersForExamingCount.Value),
+                             examerCount = rooms.Sum(t => t.ComputerCount.Value),
                              adminName = @group.AdminUserName,
                              adminMobile = @group.Phone,
                              adminQQ = @group.QQ,
@@ -247,7 +247,7 @@ namespace Web
             var companyExamSubmitBLL = new OrgSumitInfoBLL();
             try
             {
-                var mySchoolsAudits = new OrgStudentsAuditBLL().Retrieve(examId, UserState.ID);
+                var mySchoolsAudits = new OrgStudentsAuditBLL().Retrieve(examId, UserState.ID, null);
                 if (mySchoolsAudits.Count() == 0)
                     throw new ApplicationException("没有可以提交到报名信息");
                 if (mySchoolsAudits.Where(item => item.AuditState == Enum_StudentAudit.Auditing).Count() > 0)

@@ -84,7 +84,7 @@ namespace Web
                     throw new ApplicationException("本考点还有未结束的考试，不能删除");
                 }
                 if(examCenters.Count() > 0) {
-                    comGroupBll.Delete(id, false);
+                    comGroupBll.SoftDelete(id);
                 } else {
                     comGroupBll.Delete(id, true);
                 }
@@ -265,7 +265,7 @@ namespace Web
                     phone = item.Phone,
                     imageUrl = string.Format("/Register/{0}/{1}.jpg", item.ExamId, item.IDCard)
                 }).OrderBy(item => item.name),
-                StudentsCount = 100
+                StudentsCount = new RegisterBLL().RetrieveStudentsCount(examId, code, (Enum_StudentAudit)auditState)
             });
             Context.Response.ContentType = "application/json";
             Context.Response.Write(json);
@@ -333,7 +333,7 @@ namespace Web
             }
             else
             {
-                result.data = (int)(audit.AuditState ?? default(Enum_AuditState));
+                result.data = (int)(audit.AuditState ?? default(Enum_StudentAudit));
             }
             result.ok = true;
             string json = JsonConvert.SerializeObject(new { ok=result.ok, state = result.data } );

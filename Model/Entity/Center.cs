@@ -114,6 +114,7 @@ namespace BELDARIO.Exam.Model.Entity
         public int? ExamID { get; set; }
         public int? OrgId { get; set; }
         public Enum_SubmitState? CenterAudit { get; set; }
+        public Enum_SubmitState? SubmitState { get; set; }
     }
 
     /// <summary>机构报到考点的人数</summary>
@@ -121,10 +122,12 @@ namespace BELDARIO.Exam.Model.Entity
     {
         public int? Id { get; set; }
         public int? ExamID { get; set; }
-        public int? OrgId { get; set; }
-        public int? ExamCenterID { get; set; }
+        /// <summary>单位（ComGroup）</summary>
+        public int? SchoolId { get; set; }
+        /// <summary>考点（ExamCenter 类的 ComGroup）</summary>
+        public int? ExamCenterId { get; set; }
         public int? StudentsCount { get; set; }
-        public Enum_StudentAudit? Audit { get; set; }
+        public int? SessionTimeId { get; set; }
     }
 
     /// <summary>考试费：未缴费的考生</summary>
@@ -142,10 +145,18 @@ namespace BELDARIO.Exam.Model.Entity
     public class Register
     {
         public int? Id { get; set; }
-        public int? ExamID { get; set; }
-        public int? CompanyId { get; set; }
-        public string RealName { get; set; }
+        public int? ExamId { get; set; }
+        /// <summary>单位代码（ComGroup.Code）</summary>
+        public string OrgCode { get; set; }
+        public string Name { get; set; }
+        public Enum_Sex? Sex { get; set; }
         public string IDCard { get; set; }
+        public string Phone { get; set; }
+        public string QQ { get; set; }
+        public string Email { get; set; }
+        /// <summary>照片 ~/Register/{ExamId}/{Image}，即 {IDCard}.jpg</summary>
+        public string Image { get; set; }
+        public Enum_StudentAudit? AuditState { get; set; }
     }
 
     /// <summary>学校报名考生的审核</summary>
@@ -154,7 +165,7 @@ namespace BELDARIO.Exam.Model.Entity
         public int? Id { get; set; }
         public int? ExamID { get; set; }
         public int? SchoolId { get; set; }
-        public Enum_StudentAudit? State { get; set; }
+        public Enum_StudentAudit? AuditState { get; set; }
     }
 }
 

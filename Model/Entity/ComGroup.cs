@@ -3,7 +3,7 @@ using BELDARIO.Exam.Enum;
 namespace BELDARIO.Exam.Model.Entity
 {
     /// <summary>组织机构（单位、学校）；Path 为 “>0>a>b>” 形式的祖先路径</summary>
-    public class ComGroup
+    public partial class ComGroup
     {
         public int? Id { get; set; }
         public int? Parent_ID { get; set; }
@@ -29,7 +29,7 @@ namespace BELDARIO.Exam.Model.Entity
         public int? UserID { get; set; }
     }
 
-    public class School
+    public partial class School
     {
         public int? Id { get; set; }
         public string Name { get; set; }

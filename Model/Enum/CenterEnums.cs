@@ -45,8 +45,9 @@ namespace BELDARIO.Exam.Enum
     public enum Enum_StudentAudit
     {
         NotAudited = 0,
-        Passed = 1,
-        Rejected = 2,
+        Auditing = 1,
+        Passed = 2,
+        Rejected = 3,
     }
 
     /// <summary>考试中的管理员：考点管理员、考场管理员（监考）</summary>

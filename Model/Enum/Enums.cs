@@ -99,6 +99,11 @@ namespace BELDARIO.Exam.Enum
         [Description("正在考试")] UnderWay = 3,
         [Description("已编排")] WaitingForExam = 8,
         [Description("已生成准考证")] TestCardCreated = 11,
+        [Description("已生成准考证")] Published = 11,
+        [Description("报名中")] RegOpened = 4,
+        [Description("已编排")] NotStart = 8,
+        [Description("等待创建账号")] WaitingCreateAccount = 20,
+        [Description("正在创建账号")] CreatingAccount = 21,
     }
 
     public enum Enum_DataPackageState
@@ -218,6 +223,8 @@ namespace BELDARIO.Exam.Enum
         学校 = 1,
         School = 1,
         Area = 2,
+        Company = 0,
+        ExamCenter = 3,
     }
 
     /// <summary>学籍异动</summary>

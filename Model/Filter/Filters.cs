@@ -36,7 +36,7 @@ namespace BELDARIO.Exam.Model.Filter
     {
     }
 
-    public class Filter_ComGroup
+    public partial class Filter_ComGroup
     {
         public string AreaCode { get; set; }
         public string Name_MM { get; set; }
@@ -45,7 +45,7 @@ namespace BELDARIO.Exam.Model.Filter
         public System.Collections.Generic.List<int> Ids { get; set; }
     }
 
-    public class Filter_School
+    public partial class Filter_School
     {
         public int? ID { get; set; }
     }
@@ -127,7 +127,7 @@ namespace BELDARIO.Exam.Model.Filter
         public System.Collections.Generic.List<int> Ids { get; set; }
     }
 
-    public class Filter_ExamStudent
+    public partial class Filter_ExamStudent
     {
         public int? ExamID { get; set; }
         public int? SchoolID { get; set; }

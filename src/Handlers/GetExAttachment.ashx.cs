@@ -5,7 +5,6 @@ using System.Web.Script.Serialization;
 using System.Text;
 using BELDARIO.Exam.Model.Entity;
 using BELDARIO.Exam.BLL;
-using BELDARIO.Exam.BLL.ApplyHelper;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;

@@ -4,7 +4,6 @@ using System.Web.SessionState;
 using System.Web.Script.Serialization;
 using BELDARIO.Exam.Model.Entity;
 using BELDARIO.Exam.BLL;
-using BELDARIO.Exam.BLL.ApplyHelper;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;

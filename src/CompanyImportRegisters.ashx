@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="CompanyImportRegisters.ashx.cs" Class="Web.CompanyImportRegisters" %>

@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="GetExAttachment.ashx.cs" Class="Web.Handlers.GetExAttachment" %>

@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="SaveExAttachment.ashx.cs" Class="Web.Handlers.SaveExAttachment" %>

@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="ImportRigisters.ashx.cs" Class="Web.ImportRegisters" %>

@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" CodeBehind="Register1.cs" Class="Web.Register1" %>

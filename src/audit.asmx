@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" CodeBehind="audit.asmx.cs" Class="Web.audit" %>

@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" CodeBehind="company.asmx.cs" Class="Web.company" %>

@@ -492,12 +492,4 @@ namespace BELDARIO.Exam.BLL
             }
         }
     }
-
-    public partial class PaperBLL
-    {
-        public void Retrieve(Filter_Paper filter, int pageSize, int pageIndex, out DataList<Paper> list, bool withDetails)
-        {
-            RetrieveFixed(filter, null, pageSize, pageIndex, out list);
-        }
-    }
 }

@@ -84,8 +84,9 @@ namespace Tests
         [Fact]
         public void ASitesAdministratorFetchesThePackageSendsResultsAndOpensTheRoom()
         {
-            var exam = Scalar("INSERT INTO \"Exams\" (\"ExamName\", \"CreaterID\") VALUES ('级联考试', 1) RETURNING \"Id\"");
-            var room = Scalar("INSERT INTO \"ExamRoom\" (\"ExamID\", \"RoomName\") VALUES (" + exam + ", '一室') RETURNING \"Id\"");
+            var exam = CenterTests.NewExam();
+            var center = Scalar("INSERT INTO \"ExamCenter\" (\"ExamID\", \"Name\") VALUES (" + exam + ", '考点') RETURNING \"Id\"");
+            var room = Scalar("INSERT INTO \"ExamRoom\" (\"ExamID\", \"ExamCenterID\", \"RoomName\", \"ComputerCount\") VALUES (" + exam + ", " + center + ", '一室', 2) RETURNING \"Id\"");
             var bytes = new byte[100000];
             random.NextBytes(bytes);
             var name = exam + "-" + room + ".beldario";
@@ -94,11 +95,16 @@ namespace Tests
             var hash = Md5(bytes);
             Scalar("INSERT INTO \"Package\" (\"ExamID\", \"ExamRoomID\", \"ExamPackageName\", \"ExamPackageHashCode\", \"ExamPackageSize\", \"GenerateState\") VALUES ("
                 + exam + ", " + room + ", '" + name + "', '" + hash + "', 100000, " + (int)BELDARIO.Exam.Enum.Enum_DataPackageState.已生成 + ") RETURNING \"Id\"");
-            var instance = (string)SiteHost.Instance.InSite(AddInstance, 1);
+            try { FetchSendAndOpen(exam, room, bytes, hash, (string)SiteHost.Instance.InSite(AddInstance, 1)); }
+            finally { SiteHost.Scalar("DELETE FROM \"Exams\" WHERE \"Id\" = " + exam); }
+        }
+
+        private static void FetchSendAndOpen(int exam, int room, byte[] bytes, string hash, string instance)
+        {
             WithCenter(client =>
             {
-                Assert.Contains("级联考试", client.GetExamInfo(instance, 100, 1));
-                Assert.Contains(name, client.GetExamCenterInfo(exam, instance));
+                Assert.Contains("\"Id\":" + exam + ",", client.GetExamInfo(instance, 1000, 1));
+                Assert.Contains(exam + "-" + room + ".beldario", client.GetExamCenterInfo(exam, instance));
                 string h = null;
                 var id = client.Initialize(exam, room, true, ref h, instance);
                 var got = new MemoryStream();

@@ -102,6 +102,11 @@ namespace BELDARIO.Exam.Enum
         [Description("正在考试")] UnderWay = 3,
         [Description("已编排")] WaitingForExam = 8,
         [Description("已生成准考证")] TestCardCreated = 11,
+        [Description("已生成准考证")] Published = 11,
+        [Description("报名中")] RegOpened = 4,
+        [Description("已编排")] NotStart = 8,
+        [Description("等待创建账号")] WaitingCreateAccount = 20,
+        [Description("正在创建账号")] CreatingAccount = 21,
     }
 
     public enum Enum_DataPackageState
@@ -154,6 +159,20 @@ namespace BELDARIO.Exam.Enum
         ViewExamDetails = 43,
         [Description("控制考试时间")]
         CanControlEsTime = 44,
+        [Description("按方案生成试卷")]
+        createSludocument = 60,
+        [Description("删除生成的试卷")]
+        DelUniPaper = 61,
+        [Description("修改生成的试卷")]
+        UpdateUniPaper = 62,
+        [Description("生成试卷")]
+        CreateUniPaper = 63,
+        [Description("新建组卷方案")]
+        AddPaperPlan = 64,
+        [Description("管理组卷方案")]
+        DelPaperPlan = 65,
+        [Description("修改组卷方案")]
+        UpdatePaperPlan = 66,
         [Description("查看成绩")]
         ExamLog_BrowseLog = 80,
         [Description("停止批阅")]
@@ -197,6 +216,13 @@ namespace BELDARIO.Exam.Enum
         ExportTastDatasInPackage = 42,
         ViewExamDetails = 43,
         CanControlEsTime = 44,
+        createSludocument = 60,
+        DelUniPaper = 61,
+        UpdateUniPaper = 62,
+        CreateUniPaper = 63,
+        AddPaperPlan = 64,
+        DelPaperPlan = 65,
+        UpdatePaperPlan = 66,
         ExamLog_BrowseLog = 80,
         ExamJudge_StopExam = 81,
         Judge_批阅模块访问 = 82,
@@ -221,6 +247,8 @@ namespace BELDARIO.Exam.Enum
         学校 = 1,
         School = 1,
         Area = 2,
+        Company = 0,
+        ExamCenter = 3,
     }
 
     /// <summary>学籍异动</summary>
@@ -331,6 +359,25 @@ namespace BELDARIO.Exam.Enum
 
     public enum Enum_UniPaperType
     {
+        [Description("固定试卷")]
         FixedPaper = 0,
+        /// <summary>按组卷方案生成的试卷</summary>
+        [Description("方案生成")]
+        caseStudy = 1,
+    }
+
+    public static class EnumComMethod
+    {
+        /// <summary>枚举每个成员名（别名各占一项）与其说明（[Description]，没有则为名称）</summary>
+        public static System.Collections.Generic.Dictionary<string, string> GetEnumDic(System.Type enumType)
+        {
+            var dic = new System.Collections.Generic.Dictionary<string, string>();
+            foreach (var f in enumType.GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static))
+            {
+                var d = (DescriptionAttribute)System.Attribute.GetCustomAttribute(f, typeof(DescriptionAttribute));
+                dic[f.Name] = d == null ? f.Name : d.Description;
+            }
+            return dic;
+        }
     }
 }

@@ -134,5 +134,21 @@ namespace Tests
                 Assert.Equal("-login", client.Initialize(exam, room, true, ref h, "unknown"));
             });
         }
+
+        [Fact]
+        public void MachinePagesShowAStableCodeRefuseAWrongPasswordAndSwitchTheMode()
+        {
+            var code = SiteHost.Instance.Get("machineCode.aspx");
+            Assert.Matches("machineCodeLabel\">[0-9A-F]{32}<", code);
+            Assert.Equal(code, SiteHost.Instance.Get("machineCode.aspx"));
+            Assert.Contains("清除密码错误", ImportTests.PostBack("ClearMachineCode.aspx", SiteHost.Instance.Browse("ClearMachineCode.aspx"), "TextBox1", "#1#", "Button1", "清除"));
+            var mode = SiteHost.Scalar("SELECT \"Value\" FROM \"SystemSetting\" WHERE \"Name\" = 'ExamMode'");
+            try
+            {
+                Assert.Contains("/login.htm", ImportTests.PostBack("switchMode.aspx", SiteHost.Instance.Browse("switchMode.aspx"), "SwitchToExamMode", "x"));
+                Assert.Equal(((int)BELDARIO.Exam.BLL.SystemInfo.SchoolExamMode.Content).ToString(), SiteHost.Scalar("SELECT \"Value\" FROM \"SystemSetting\" WHERE \"Name\" = 'ExamMode'"));
+            }
+            finally { SiteHost.Scalar(mode == null ? "DELETE FROM \"SystemSetting\" WHERE \"Name\" = 'ExamMode'" : "UPDATE \"SystemSetting\" SET \"Value\" = '" + mode + "' WHERE \"Name\" = 'ExamMode'"); }
+        }
     }
 }

@@ -35,7 +35,7 @@ namespace Tests
                 .Where(m => !fields.Contains(m.Groups[1].Value)).SelectMany(m => new[] { m.Groups[1].Value, WebUtility.HtmlDecode(m.Groups[2].Value) }).Concat(fields).ToArray();
         }
 
-        private static string PostBack(string path, string page, params string[] fields)
+        internal static string PostBack(string path, string page, params string[] fields)
         {
             var all = Hidden(page, fields);
             var form = string.Join("&", Enumerable.Range(0, all.Length / 2).Select(i => all[2 * i] + "=" + WebUtility.UrlEncode(all[2 * i + 1])));

@@ -96,7 +96,7 @@ namespace Tests
         [Fact]
         public void PortalListsOpenAndEndedExamsVideosAndManuals()
         {
-            var id = SiteHost.Scalar("INSERT INTO \"Exams\" (\"ExamName\", \"ExamStartTime\", \"ExamEndTime\", \"ExamState\") VALUES ('后考', '2030-05-02', '2030-05-03', 5), ('先考', '2030-04-01', '2030-04-02', 4), ('未开', '2030-01-01', '2030-01-02', 0) RETURNING \"Id\"");
+            var id = SiteHost.Scalar("INSERT INTO \"Exams\" (\"ExamName\", \"ExamStartTime\", \"ExamEndTime\", \"ExamState\") VALUES ('后考', '1991-05-02', '1991-05-03', 5), ('先考', '1991-04-01', '1991-04-02', 4), ('未开', '1991-01-01', '1991-01-02', 0) RETURNING \"Id\"");
             foreach (var dir in new[] { "videos", "Manuals" })
             {
                 Directory.CreateDirectory(Path.Combine(SiteHost.Root, dir));
@@ -109,7 +109,7 @@ namespace Tests
             foreach (var dir in new[] { "videos", "Manuals" }) Directory.Delete(Path.Combine(SiteHost.Root, dir), true);
             Assert.Matches("^\\[\\{\"name\":\"先考\",\"time\":\"04-01\",\"value\":\"/examdetail.html\\?id=\\d+\"\\},\\{\"name\":\"后考\",\"time\":\"05-02\"", r[0]);
             Assert.DoesNotContain("未开", r[0]);
-            Assert.Equal("{\"name\":\"后考\",\"start\":\"2030年05月02日\",\"end\":\"2030年05月03日\"}", r[1]);
+            Assert.Equal("{\"name\":\"后考\",\"start\":\"1991年05月02日\",\"end\":\"1991年05月03日\"}", r[1]);
             Assert.Matches("^\\[\\{\"name\":\"新手册\",\"time\":\"\\d\\d-\\d\\d\",\"value\":\"/videos/新手册.pdf\"\\},\\{\"name\":\"old\"", r[2]);
             Assert.Matches("^\\[\\{\"name\":\"old\",\"time\":\"\\d\\d-\\d\\d\",\"value\":\"/Manuals/old.mp4\"\\}\\]$", r[3]);
         }

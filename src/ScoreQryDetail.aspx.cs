@@ -45,17 +45,20 @@ namespace Web
         protected Button RefreshButton;
         protected HiddenField _ISSTUDENT_HIDDENFIELD;
 
+        /// <summary>登录写入的用户类型：学生为 Student，各种教师身份为 Teacher</summary>
+        private static string UserKind { get { return UserState.Type == null ? null : UserState.Type == Enum_UserType.学生.ToString() ? "Student" : "Teacher"; } }
+
         protected void Page_PreInit(object sender, EventArgs e)
         {
             ViewState["ISSTUDENT"] = false;
             ViewState["ISTEACHER"] = false;
             if (Request.UrlReferrer != null)
             {
-                if (UserState.Type == "Teacher")
+                if (UserKind == "Teacher")
                 {
                     ViewState["ISTEACHER"] = true;
                 }
-                else if (UserState.Type == "Student")
+                else if (UserKind == "Student")
                 {
                     ViewState["ISSTUDENT"] = true;
                 }
@@ -166,13 +169,13 @@ namespace Web
 
         protected void Page_LoadComplete(object sender, EventArgs e)
         {
-            if (UserState.Type == Enum_UserType.Student.ToString())
+            if (UserKind == "Student")
             {
                 lnkBack.PostBackUrl = "StudentResult.aspx";
             }
-            else if (UserState.Type == Enum_UserType.Teacher.ToString())
+            else if (UserKind == "Teacher")
             {
-                lnkBack.PostBackUrl = "JudgeManageExamList.aspx";
+                lnkBack.PostBackUrl = "JudgeManage/JudgeManageExamList.aspx";
             }
         }
 
@@ -218,7 +221,7 @@ namespace Web
                 filter.StudentClass = new List<int> { int.Parse(ClassSelect.SelectedValue) };
             }
 
-            if (UserState.Type.ToLower() == Enum_UserType.Teacher.ToString().ToLower())
+            if (UserKind.ToLower() == "Teacher".ToLower())
             {
                 filter.ExamID = Convert.ToInt32(ViewState["_EXAMID"]);
                 List<Classe> clist = new List<Classe>();
@@ -240,7 +243,7 @@ namespace Web
                     ClassSelect.DataBind();
                 }
             }
-            else if (UserState.Type.ToLower() == Enum_UserType.Student.ToString().ToLower())
+            else if (UserKind.ToLower() == "Student".ToLower())
             {
                 List<int> ids = null;
                 if (ViewState["_EXAMID"] != null && answerSheetBLL != null)
@@ -261,11 +264,11 @@ namespace Web
             string title = exam.ExamName.ToString();
             string num = " 考生成绩列表";
             this.Label1.Text = title + num;
-            if (UserState.Type.ToLower() == Enum_UserType.Student.ToString().ToLower())
+            if (UserKind.ToLower() == "Student".ToLower())
             {
-                dataSource = list.data.rows.Where(p => p.UserID.Value.ToString() == UserState.SN);
+                dataSource = list.data.rows.Where(p => p.UserID.Value == UserState.ID);
             }
-            else if (UserState.Type.ToLower() == Enum_UserType.Teacher.ToString().ToLower())
+            else if (UserKind.ToLower() == "Teacher".ToLower())
             {
                 dataSource = list.data.rows;
             }
@@ -394,7 +397,7 @@ namespace Web
 
         protected void ExamList_RowDataBound(object sender, GridViewRowEventArgs e)
         {
-            int examId = int.Parse(Request["examid"].ToString());
+            int examId = Convert.ToInt32(ViewState["_EXAMID"]);
             Exams exam = Service<ExamBLL>.Load().RetrieveExamById(examId);
             if (e.Row.RowType == DataControlRowType.DataRow && e.Row.RowIndex != -1)
             {

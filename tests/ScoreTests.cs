@@ -105,5 +105,37 @@ namespace Tests
             Assert.Contains("不合格（舞弊）", found);
             Assert.Contains("未公布", found);
         }
+
+        private static string Page(object[] session, string page, string form = null, string referer = "http://127.0.0.1/ScoreQry.aspx")
+        {
+            return SiteHost.Instance.Run(session, new[] { "page:" + page, form, null, referer })[0];
+        }
+
+        [Fact]
+        public void TeacherSeesEverySheetWithLevelsAndStudentOnlyHisOwn()
+        {
+            int org, school;
+            var exam = Exam("成绩明细考试", out org, out school);
+            Scalar("INSERT INTO \"AnswerSheet\" (\"ExamID\", \"UserID\", \"TestCardNum\", \"StudentName\", \"ExamState\") VALUES (" + exam + ", 1, 'TZ', '缺考生', " + (int)BELDARIO.Exam.Enum.Enum_ExamState.Created + ") RETURNING \"Id\"");
+            var teacher = new object[] { "userId", 1, "userType", "教师" };
+            Assert.Contains("default.htm", Page(teacher, "ScoreQryDetail.aspx?examid=" + exam, null, null));
+            var list = Page(teacher, "ScoreQryDetail.aspx?examid=" + exam);
+            Assert.Contains("成绩明细考试 考生成绩列表", list);
+            foreach (var cell in new[] { "80/合格", "50/不合格", "良好", "不及格", "及格", "舞弊", "(缺考)" }) Assert.Contains(">" + cell + "</t", list);
+            Assert.Contains("ScoreQryDetail.aspx?examid=" + exam, Page(teacher, "ScoreQry.aspx"));
+
+            var post = Post("ScoreQryDetail.aspx?examid=" + exam, list, "OpenScore_Students", "开放考生查询").Split('|');
+            Assert.Contains("关闭考生查询", Page(teacher, post[0].Substring(5), post[1]));
+            Assert.Equal(1, Scalar("SELECT count(*) FROM \"ExamRegisterConfig\" WHERE \"ScorePublish_Students\" AND \"ExamID\" = " + exam));
+
+            var student = new object[] { "userId", 90000 + exam * 10 + 2, "userType", "学生", "userName", "考生2", "userNo.", "S2" };
+            var own = Page(student, "ScoreQryDetail.aspx", "_EXAMID_HiddenField=" + exam + "&_SHEETIDS_HiddenField=");
+            Assert.Contains("考生2", own);
+            Assert.DoesNotContain("考生0", own);
+            var sheet = Scalar("SELECT \"Id\" FROM \"AnswerSheet\" WHERE \"StudentName\" = '考生2' AND \"ExamID\" = " + exam);
+            Assert.Contains("queryScores(" + sheet + ",true)", Page(student, "StuRes.aspx"));
+            Scalar("INSERT INTO \"AnswerSheetDetail\" (\"AnswerSheetID\", \"ProblemIndex\", \"ProblemTypeID\", \"IsObject\", \"ProblemScore\", \"Score\") VALUES (" + sheet + ", 1, 1, true, 10, 5) RETURNING \"Id\"");
+            Assert.Contains(">5/10</t", Page(student, "ScoreByStudent.aspx?AnswerSheetID=" + sheet));
+        }
     }
 }

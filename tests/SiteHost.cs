@@ -99,9 +99,10 @@ namespace Tests
         private class FormRequest : SimpleWorkerRequest
         {
             private readonly byte[] body;
-            private readonly string contentType;
-            public FormRequest(string page, string query, string form, string contentType, TextWriter output) : base(page, query, output)
+            private readonly string contentType, referer;
+            public FormRequest(string page, string query, string form, string contentType, TextWriter output, string referer = null) : base(page, query, output)
             {
+                this.referer = referer;
                 this.contentType = contentType ?? "application/x-www-form-urlencoded";
                 body = form == null ? null : (this.contentType.StartsWith("multipart") ? System.Text.Encoding.GetEncoding(28591) : System.Text.Encoding.UTF8).GetBytes(form);
             }
@@ -109,6 +110,7 @@ namespace Tests
             public override string GetKnownRequestHeader(int index)
             {
                 if (body != null && index == HeaderContentType) return contentType;
+                if (index == HeaderReferer && referer != null) return referer;
                 if (body != null && index == HeaderContentLength) return body.Length.ToString();
                 return base.GetKnownRequestHeader(index);
             }
@@ -121,7 +123,7 @@ namespace Tests
         /// given (key, value) pairs, as a login would have written them. A call is
         /// { "Method", json } for a web method of Web.User (or "Service.Method" of Web.Service; a void one answers what it writes), its arguments taken from the JSON object by name
         /// as the JSON protocol does; { "handler:Type?query", body, contentType } for a handler; or
-        /// { "control:~/x.ascx" } to render a user control on a page of its own; { "page:x.aspx?query", form } for a page. Answers the JSON of each
+        /// { "control:~/x.ascx" } to render a user control on a page of its own; { "page:x.aspx?query", form, contentType, referer } for a page. Answers the JSON of each
         /// result, or the output of the handler or control.
         /// </summary>
         public string[] Run(object[] session, params string[][] calls)
@@ -134,7 +136,7 @@ namespace Tests
                 var target = call[0].Split(new[] { '?' }, 2);
                 var output = new StringWriter();
                 var context = new HttpContext(new FormRequest(call[0].StartsWith("page:") ? target[0].Substring(5) : "Web.asmx", target.Length > 1 ? target[1] : "",
-                    (call[0].StartsWith("handler:") || call[0].StartsWith("page:")) && call.Length > 1 ? call[1] : null, call.Length > 2 ? call[2] : null, output));
+                    (call[0].StartsWith("handler:") || call[0].StartsWith("page:")) && call.Length > 1 ? call[1] : null, call.Length > 2 ? call[2] : null, output, call.Length > 3 ? call[3] : null));
                 SessionStateUtility.AddHttpSessionStateToContext(context, sessionState);
                 if (c == 0)
                     for (int i = 0; i < session.Length; i += 2) context.Session[(string)session[i]] = session[i + 1];

@@ -31,3 +31,42 @@ namespace BELDARIO.Exam.Model.Filter
         public bool? ScorePublish_Students { get; set; }
     }
 }
+
+namespace BELDARIO.Exam.Model.Filter
+{
+    public partial class Filter_AnswerSheet
+    {
+        public int? ExamID { get; set; }
+        public int? UserID { get; set; }
+        public int? UserID_NE { get; set; }
+        public bool? UserId_IsNull { get; set; }
+        public Enum.Enum_ExamState? ExamState_GE { get; set; }
+        /// <summary>姓名包含</summary>
+        public string StudentName { get; set; }
+        public System.Collections.Generic.List<int> StudentClass { get; set; }
+        /// <summary>考试结束时间不晚于</summary>
+        public System.DateTime? ExamEndTime_LE { get; set; }
+    }
+}
+
+namespace BELDARIO.Exam.Model.Entity
+{
+    public partial class AnswerSheet
+    {
+        /// <summary>成绩等级：按系统设置的及格、良好、优秀分数线（试卷满分的比例）算出</summary>
+        public Enum.Enum_ScoreLevels? ScoreLevel { get; set; }
+    }
+}
+
+namespace BELDARIO.Exam.Enum
+{
+    using System.ComponentModel;
+
+    public enum Enum_ScoreLevels
+    {
+        [Description("不及格")] Fail = 0,
+        [Description("及格")] Pass = 1,
+        [Description("良好")] Good = 2,
+        [Description("优秀")] Excellent = 3,
+    }
+}

@@ -30,9 +30,11 @@ namespace BELDARIO.Exam.Enum
         [Description("批阅中")] OPEN_JUDGE_SUBJECT = 5,
         [Description("批阅中")] JudgeUnderWay = 5,
         [Description("批阅中")] Stop = 5,
+        [Description("批阅中")] Processing = 5,
         [Description("批阅结束")] CLOSE_JUDGE = 6,
         [Description("批阅结束")] JudgeFinished = 6,
         [Description("批阅结束")] End = 6,
+        [Description("批阅结束")] JudgementCompleted = 6,
     }
 
     /// <summary>阅卷教师的身份：阅卷教师、组长、专家</summary>

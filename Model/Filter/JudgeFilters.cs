@@ -13,7 +13,7 @@ namespace BELDARIO.Exam.Model.Filter
         public Enum_UserType? Type_NE { get; set; }
     }
 
-    public class Filter_AnswerSheet
+    public partial class Filter_AnswerSheet
     {
         public System.Collections.Generic.List<int> Ids { get; set; }
         public Enum_PaperJudgeState? PaperJudgeState { get; set; }

@@ -31,11 +31,13 @@ namespace Web.FileTransfer
 
         private string instance;
 
-        private centerService.CenterServiceSoapClient client = new centerService.CenterServiceSoapClient("CenterServiceSoap", BELDARIO.Exam.BLL.SystemInfo.CenterServerIPAddress);
-        
-        public FileTrans(string instance)
+        private centerService.CenterServiceSoapClient client;
+
+        /// <summary>centerAddress: the service that gave the instance (the loop-back one in local mode); by default the center's</summary>
+        public FileTrans(string instance, string centerAddress = null)
         {
             this.instance = instance;
+            client = new centerService.CenterServiceSoapClient("CenterServiceSoap", centerAddress ?? BELDARIO.Exam.BLL.SystemInfo.CenterServerIPAddress);
         }
 
         /// <summary>
@@ -459,9 +461,7 @@ namespace Web.FileTransfer
                         write.Write(buffer, 0, buffer.Length);
                         write.Close();
 
-                        // The offset grows by the requested size, not by the bytes received, so a
-                        // short chunk leaves the offset ahead of the file length.
-                        end += BufferSize;
+                        end += buffer.Length;
 
                         TransmissionInfos[examPackageName].CurrentTransmissionSize = end;
 
@@ -476,7 +476,7 @@ namespace Web.FileTransfer
                     else
                     {
                         client.MarkTransfer(examID, roomId, serviceID, true, centerService.Enum_TransState.Checking);
-                        BLL_Root<PackageBLL>.GetInstance.SetState(state: Enum_TransState.Uploading_Checking, setByRoom: true, examRoomId: roomId);
+                        BLL_Root<PackageBLL>.GetInstance.SetState(state: Enum_TransState.Downloading_Checking, setByRoom: true, examRoomId: roomId);
 
                         // The whole local file is hashed and compared to the expected hash; on a
                         // mismatch the file is deleted so the next try starts fresh.
@@ -488,7 +488,7 @@ namespace Web.FileTransfer
                         else
                         {
                             client.MarkTransfer(examID, roomId, serviceID, true, centerService.Enum_TransState.CheckFailed);
-                            BLL_Root<PackageBLL>.GetInstance.SetState(state: Enum_TransState.Uploading_Failed, setByRoom: true, examRoomId: roomId);
+                            BLL_Root<PackageBLL>.GetInstance.SetState(state: Enum_TransState.Downloading_Failed, setByRoom: true, examRoomId: roomId);
                             File.Delete(localFileName);
                         }
                     }
@@ -496,7 +496,7 @@ namespace Web.FileTransfer
                 catch
                 {
                     client.MarkTransfer(examID, roomId, serviceID, true, centerService.Enum_TransState.Failed);
-                    BLL_Root<PackageBLL>.GetInstance.SetState(state: Enum_TransState.Uploading_Exception, setByRoom: true, examRoomId: roomId);
+                    BLL_Root<PackageBLL>.GetInstance.SetState(state: Enum_TransState.Downloading_Exception, setByRoom: true, examRoomId: roomId);
                 }
                 finally
                 {

@@ -32,7 +32,7 @@ namespace Tests
             return id;
         }
 
-        private static int NewExam(object[] session = null)
+        internal static int NewExam(object[] session = null)
         {
             var entity = new { id = 0, name = "中心考试", start = DateTime.Today.ToString("yyyy-MM-dd"), end = DateTime.Today.AddDays(1).ToString("yyyy-MM-dd"), handin = 0, late = 10, length = 60, schemeType = 2, schemeId = "1", registerIsOpen = true };
             var r = SiteHost.Instance.Run(session ?? Admin, Call("Center.SaveBaseinfo", new { entity }))[0];

@@ -22,6 +22,11 @@ namespace BELDARIO.Exam.BLL
             Registered = InternatedRegistered,
             Company = 6,
             Center = 7,
+            // 统计图：一所学校（折线图）与多校的中心（正态分布图）
+            small = School,
+            dzjy = School,
+            big = Center,
+            beldario = Center,
             Community,
             NetWork,
             Professional,

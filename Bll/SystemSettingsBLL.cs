@@ -13,7 +13,7 @@ namespace BELDARIO.Exam.BLL
             MultiSelect, PassScore, GoodScore, ExcellentScore, EasyLevel, NormalLevel, HightLightScore, AutoJudgeObject,
             ChangePCTimes, LimitSessionIp, LimitLoginIp, TotalStudentCount, AbsentScore, PreSetPaperCount, ReadyTime,
             BakHisDBPath, MinControllerSupportVersion, MinJudgers, ServerIP, ServerPort, ExamMode, BackUpTime, BackUpInterval,
-            MRQ_NOT_FULL_RIGHT, JUDGE_THRESHOLDRATE,
+            MRQ_NOT_FULL_RIGHT, JUDGE_THRESHOLDRATE, ThresholdValueForExcellent, ThresholdValueForWell, ThresholdValueForFail,
         }
 
         /// <summary>种子：按数值读取的设置与自动备份（“-”为不备份）</summary>
@@ -21,6 +21,7 @@ namespace BELDARIO.Exam.BLL
         {
             { Enum_Key.MultiSelect, "0.5" }, { Enum_Key.PassScore, "0.6" }, { Enum_Key.GoodScore, "0.75" }, { Enum_Key.ExcellentScore, "0.9" },
             { Enum_Key.EasyLevel, "0.4" }, { Enum_Key.NormalLevel, "0.7" }, { Enum_Key.HightLightScore, "0.8" },
+            { Enum_Key.ThresholdValueForExcellent, "0.9" }, { Enum_Key.ThresholdValueForWell, "0.75" }, { Enum_Key.ThresholdValueForFail, "0.6" },
             { Enum_Key.BackUpTime, "-" }, { Enum_Key.BackUpInterval, "-" },
         };
 

@@ -37,7 +37,7 @@ namespace Web
                 suid = Convert.ToString(this.ViewState["ABSENTUSERID"]);
 
             }
-            UserIds = ExtendMethod.GetIntList(suid);
+            UserIds = BELDARIO.Exam.BLL.ExtendMethod.GetIntList(suid);
         }
 
         protected void Page_Load(object sender, EventArgs e)

@@ -190,6 +190,7 @@ namespace Web
 
             if (retValue == Enum_Result.Success)
             {
+                Session["GetBrokenLineGraph"] = TransferToJson(Scores);
                 InitLabel(statistics);
                 // Throws if PaperScore is null even when Retrieve succeeds.
                 TotalScore = statistics.PaperScore.Value;

@@ -30,8 +30,8 @@ namespace Tests
             {
                 var user = 90000 + exam * 10 + i;
                 Scalar("INSERT INTO \"ExamStudent\" (\"ExamID\", \"UserID\", \"RealName\", \"StudentNum\", \"TestCardNum\", \"SchoolID\") VALUES (" + exam + ", " + user + ", '考生" + i + "', '" + name + i + "', 'T" + user + "', " + schools[i] + ") RETURNING \"Id\"");
-                Scalar("INSERT INTO \"AnswerSheet\" (\"ExamID\", \"UserID\", \"TestCardNum\", \"IDCardNumber\", \"StudentName\", \"ObjectiveScore\", \"StudentState\", \"ExamState\") VALUES (" + exam + ", " + user
-                    + ", 'T" + user + "', '" + name + i + "', '考生" + i + "', " + scores[i] + ", " + (i == 1 ? 1 : 0) + ", " + (int)BELDARIO.Exam.Enum.Enum_ExamState.Submitted + ") RETURNING \"Id\"");
+                Scalar("INSERT INTO \"AnswerSheet\" (\"ExamID\", \"UserID\", \"TestCardNum\", \"IDCardNumber\", \"StudentName\", \"ObjectiveScore\", \"PaperScore\", \"StudentState\", \"ExamState\") VALUES (" + exam + ", " + user
+                    + ", 'T" + user + "', '" + name + i + "', '考生" + i + "', " + scores[i] + ", 100, " + (i == 1 ? 1 : 0) + ", " + (int)BELDARIO.Exam.Enum.Enum_ExamState.Submitted + ") RETURNING \"Id\"");
             }
             return exam;
         }
@@ -136,6 +136,32 @@ namespace Tests
             Assert.Contains("queryScores(" + sheet + ",true)", Page(student, "StuRes.aspx"));
             Scalar("INSERT INTO \"AnswerSheetDetail\" (\"AnswerSheetID\", \"ProblemIndex\", \"ProblemTypeID\", \"IsObject\", \"ProblemScore\", \"Score\") VALUES (" + sheet + ", 1, 1, true, 10, 5) RETURNING \"Id\"");
             Assert.Contains(">5/10</t", Page(student, "ScoreByStudent.aspx?AnswerSheetID=" + sheet));
+        }
+
+        [Fact]
+        public void StatisticsCountAbsenteesAndDrawCharts()
+        {
+            int org, school;
+            var exam = Exam("成绩统计考试", out org, out school);
+            var absent = Scalar("INSERT INTO \"UserInfo\" (\"UserName\", \"RealName\", \"PersonNumber\", \"Type\") VALUES ('a15', '缺考的学生', 'A15', 3) RETURNING \"Id\"");
+            Scalar("INSERT INTO \"StudentUser\" (\"Id\") VALUES (" + absent + ") RETURNING \"Id\"");
+            Scalar("INSERT INTO \"AnswerSheet\" (\"ExamID\", \"UserID\", \"PaperScore\", \"ExamState\") VALUES (" + exam + ", " + absent + ", 100, " + (int)BELDARIO.Exam.Enum.Enum_ExamState.Created + ") RETURNING \"Id\"");
+            var teacher = new object[] { "userId", 1, "userType", "教师", "userName", "t" };
+            Action<string> edition = v => { SiteHost.Instance.Setting("ScoreStatistics.aspx", "SystemInfo.Version", v); SiteHost.Instance.Setting("Web.asmx", "SystemInfo.Version", v); };
+            edition("small");
+            try
+            {
+                var r = SiteHost.Instance.Run(teacher, new[] { "page:ScoreStatistics.aspx", "_EXAMID_HiddenField=" + exam }, new[] { "page:AbsentNames.aspx" }, new[] { "handler:Web.GetBrokenLineGraph?totalscore=100&title=t" },
+                    new[] { "handler:Web.StatisticsPieChart1?data=" + Uri.EscapeDataString("[{\"Key\":\"优秀\",\"Value\":1},{\"Key\":\"及格\",\"Value\":3}]") });
+                foreach (var label in new[] { "lbl_average\">72.5<", "lbl_ShouldArriveCount\">5<", "lbl_ActualArriveCount\">4<", "lbl_AbsentRate\">20.00", "lbl_MaxScore\">90分<", "lbl_Fail\">不及格:得分＜60（分）<" })
+                    Assert.Contains(label, r[0]);
+                Assert.Contains("src=\"temp/" + exam + "___pie.jpg", r[0]);
+                Assert.Equal(0xD8FF, BitConverter.ToUInt16(File.ReadAllBytes(Path.Combine(SiteHost.Root, "temp", exam + "___bar.jpg")), 0));
+                Assert.Contains("缺考的学生", r[1]);
+                Assert.Contains("JFIF", r[2]);
+                Assert.Contains("JFIF", r[3]);
+            }
+            finally { edition("InternatedUnregistered"); }
         }
     }
 }

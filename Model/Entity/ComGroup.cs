@@ -98,7 +98,7 @@ namespace BELDARIO.Exam.Model.Entity
     }
 
     /// <summary>班级</summary>
-    public class Classe
+    public partial class Classe
     {
         public int? Id { get; set; }
         public int? GradeID { get; set; }

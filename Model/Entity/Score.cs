@@ -70,3 +70,82 @@ namespace BELDARIO.Exam.Enum
         [Description("优秀")] Excellent = 3,
     }
 }
+
+namespace BELDARIO.Exam.Model.Entity
+{
+    /// <summary>一场考试（或其中一个班级、学校）的成绩统计</summary>
+    public class ScoreStatistics
+    {
+        public string ExamName { get; set; }
+        public string ExamSolution { get; set; }
+        /// <summary>试卷满分；练习模式下各试卷分值不一时为 -1</summary>
+        public int? PaperScore { get; set; }
+        public System.TimeSpan? ExamSessionTimeSpan { get; set; }
+        public System.DateTime? ExamStartTime { get; set; }
+        public System.DateTime? ExamEndTime { get; set; }
+        public Enum.Enum_PaperType? PaperType { get; set; }
+        public int? ShouldArriveStudents { get; set; }
+        public int? ActualArriveStudents { get; set; }
+        public int? ActiveHandInStudents { get; set; }
+        public int? AutoHandInStudents { get; set; }
+        public double? MaxScore { get; set; }
+        public double? MinScore { get; set; }
+        public double? RateOfAbsent { get; set; }
+        public double? AverageScore { get; set; }
+        public double? VarianceOfClass { get; set; }
+        public System.Collections.Generic.List<int> AbsentStudentUserID { get; set; }
+        public string StandardDistributionGraphFilePath { get; set; }
+        public string BrokenGraphFilePath { get; set; }
+        public string BarGraphFilePath { get; set; }
+        public string PieGraphFilePath { get; set; }
+        public System.Collections.IEnumerable KnowledgePointOfRate { get; set; }
+        public System.Collections.Generic.IEnumerable<ErrDetail> ErrorDetails { get; set; }
+    }
+
+    /// <summary>一个知识点的得分率</summary>
+    public class KpRate
+    {
+        public string KpName { get; set; }
+        public double TotalScore { get; set; }
+        public double AverageScore { get; set; }
+        public double Rate { get; set; }
+    }
+
+    /// <summary>错得多的试题：答错人数与难度（得分率）</summary>
+    public class ErrDetail
+    {
+        public int ProbID { get; set; }
+        public Problem ProbInfo { get; set; }
+        public string KpName { get; set; }
+        public int ErrorCount { get; set; }
+        public double CurrentDifficulty { get; set; }
+        public double TotalDifficulty { get; set; }
+        public double ExpectedDifficulty { get; set; }
+    }
+}
+
+namespace BELDARIO.Exam.Model.Filter
+{
+    public class Filter_ResultStatistics
+    {
+        public int examID { get; set; }
+        public int? ClassID { get; set; }
+        public int? SchoolID { get; set; }
+    }
+}
+
+namespace BELDARIO.Exam.Model.Entity
+{
+    public partial class Classe
+    {
+        public string SchoolName { get; set; }
+    }
+}
+
+namespace BELDARIO.Exam.Model.Filter
+{
+    public partial class Filter_StudentUsers
+    {
+        public System.Collections.Generic.List<int> Ids { get; set; }
+    }
+}

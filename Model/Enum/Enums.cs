@@ -26,6 +26,7 @@ namespace BELDARIO.Exam.Enum
         班级名称冲突 = 14,
         RepeatProcess = 15,
         OperationForbidden = 16,
+        EmptyRecord = 17,
     }
 
     public enum Enum_UserType

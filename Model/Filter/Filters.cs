@@ -12,7 +12,7 @@ namespace BELDARIO.Exam.Model.Filter
         public Enum_UserType? Type { get; set; }
     }
 
-    public class Filter_StudentUsers
+    public partial class Filter_StudentUsers
     {
         public string PersonNumber { get; set; }
         public string RealName_MM { get; set; }

@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="GetBrokenLineGraph.ashx.cs" Class="Web.GetBrokenLineGraph" %>

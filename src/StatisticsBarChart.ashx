@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="StatisticsBarChart.ashx.cs" Class="Web.StatisticsBarChart" %>

@@ -48,7 +48,7 @@ namespace Web
                 Save.Text = "修改报名信息";
                 //加载报名照片
                 int examId = int.Parse(Session["examId"].ToString());
-                System.IO.File.Copy(this.MapPath("~/register/" + examId + "/") + register.Image, this.MapPath("~/temp/") + register.Image, true);
+                System.IO.File.Copy(this.MapPath("~/Register/" + examId + "/") + register.Image, this.MapPath("~/temp/") + register.Image, true);
                 Image1.ImageUrl = "/temp/" + register.Image;
                 //加载考试
                 ExamSelector.SelectedValue = register.ExamId.Value.ToString();

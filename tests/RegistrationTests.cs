@@ -25,7 +25,7 @@ namespace Tests
 
         private static int Exam(string name, Enum_ExamState state)
         {
-            var entity = new { id = 0, name, start = DateTime.Today.AddDays(1).ToString("yyyy-MM-dd"), end = DateTime.Today.AddDays(2).ToString("yyyy-MM-dd"), handin = 0, late = 10, length = 60, schemeType = 2, schemeId = "1", registerIsOpen = true };
+            var entity = new { id = 0, name, start = DateTime.Today.AddDays(-7).ToString("yyyy-MM-dd"), end = DateTime.Today.AddDays(-6).ToString("yyyy-MM-dd"), handin = 0, late = 10, length = 60, schemeType = 2, schemeId = "1", registerIsOpen = true };
             var id = int.Parse(Regex.Match(SiteHost.Instance.Run(Admin, Call("Center.SaveBaseinfo", new { entity }))[0], "\"data\":(\\d+)").Groups[1].Value);
             return Scalar("UPDATE \"Exams\" SET \"ExamState\" = " + (int)state + ", \"AllowSubmitEndTime\" = now() + interval '1 day', \"Currency\" = 0, \"Position\" = 0 WHERE \"Id\" = " + id + " RETURNING \"Id\"");
         }

@@ -23,7 +23,7 @@ namespace Tests
             org = Group(name + "机构", "NULL");
             school = Group(name + "一校", org);
             var schools = new[] { school, school, Group(name + "二校", org), Group(name + "外校", "NULL") };
-            var exam = Scalar("INSERT INTO \"Exams\" (\"ExamName\", \"ExamEndTime\", \"PassScore\", \"ExamMode\", \"PaperType\", \"ExamState\") VALUES ('" + name + "', '2000-01-01', 60, 0, 1, "
+            var exam = Scalar("INSERT INTO \"Exams\" (\"ExamName\", \"ExamStartTime\", \"ExamEndTime\", \"PassScore\", \"ExamMode\", \"PaperType\", \"ExamState\") VALUES ('" + name + "', '2000-01-01', '2000-01-01', 60, 0, 1, "
                 + (int)BELDARIO.Exam.Enum.Enum_ExamState.Submitted + ") RETURNING \"Id\"");
             var scores = new[] { 80, 90, 50, 70 };
             for (int i = 0; i < 4; i++)

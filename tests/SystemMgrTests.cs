@@ -33,7 +33,8 @@ namespace Tests
             SiteHost.Instance.NewBrowser();
             var saved = SiteHost.Instance.Browse("SystemMgr.asmx/SaveSettings", "", Encoding.UTF8.GetBytes("{\"settings\":{\"multiSelectCfg\":40,\"resultLevel\":[50,70,85],\"difficultyLevel\":[3,6],\"readyTime\":15,\"ipLimits\":\"192.168.1.*\\n10.0.0.1-10.0.0.9\"}}"), "application/json; charset=utf-8");
             Assert.Contains("\"ok\":true", saved);
-            var r = SiteHost.Instance.Run(new object[0], Call("SystemMgr.GetSettings"), Call("SystemMgr.SaveSettings", new { settings = new { readyTime = 20, ipLimits = "192.168.1.300" } }), Call("SystemMgr.GetSettings"));
+            var r = SiteHost.Instance.Run(new object[0], Call("SystemMgr.GetSettings"), Call("SystemMgr.SaveSettings", new { settings = new { readyTime = 20, ipLimits = "192.168.1.300" } }), Call("SystemMgr.GetSettings"),
+                Call("SystemMgr.SaveSettings", new { settings = new { multiSelectCfg = 50, resultLevel = new[] { 60, 75, 90 }, difficultyLevel = new[] { 4, 7 } } }));
             Assert.Contains("\"multiSelectCfg\":40", r[0]);
             Assert.Contains("\"resultLevel\":[50,70,85]", r[0]);
             Assert.Contains("\"difficultyLevel\":[3,6]", r[0]);

@@ -87,6 +87,7 @@ namespace Tests
             Assert.Contains("\"ok\":true", r[2]);
             Assert.Contains("\"Count\":0", r[3]);
             Assert.Equal(1, Scalar("SELECT \"Status\" FROM \"ComGroup\" WHERE \"Id\" = " + center));
+            Scalar("DELETE FROM \"ExamCenter\" WHERE \"SchoolID\" = " + center);
         }
 
         [Fact]
@@ -178,6 +179,25 @@ namespace Tests
             Directory.CreateDirectory(Path.Combine(SiteHost.Root, "testcards", exam.ToString()));
             File.WriteAllText(Path.Combine(SiteHost.Root, "testcards", exam.ToString(), "I" + t + ".pdf"), "%PDF-1");
             Assert.Equal("200\n%PDF-1", Post("Signup.aspx", ticket));
+        }
+
+        [Fact]
+        public void StudentFetchesAndHandsInAnAttachment()
+        {
+            var t = Tag();
+            var problem = Scalar("INSERT INTO \"Problem\" (\"AttachFileName\", \"AttachData\") VALUES ('C:\\d\\附" + t + ".txt', 'XY') RETURNING \"Id\"");
+            var exam = Scalar("INSERT INTO \"Exams\" (\"ExamName\", \"ExamTime\") VALUES ('A" + t + "', 60) RETURNING \"Id\"");
+            var es = Scalar("INSERT INTO \"ExamSession\" (\"ExamId\", \"EndTime\") VALUES (" + exam + ", now() + interval '1 hour') RETURNING \"Id\"");
+            var sheet = Scalar("INSERT INTO \"AnswerSheet\" (\"ExamID\", \"ExamSessionID\", \"UserID\", \"ExamStartTime\", \"ExamState\") VALUES (" + exam + ", " + es + ", 99" + exam + ", now(), 0) RETURNING \"Id\"");
+            Scalar("INSERT INTO \"AnswerSheetDetail\" (\"AnswerSheetID\", \"ProblemIndex\", \"ProblemID\") VALUES (" + sheet + ", 1, " + problem + ") RETURNING \"Id\"");
+            var r = SiteHost.Instance.Run(new object[] { "userId", int.Parse("99" + exam), "ASID", sheet }, Handler("Web.Handlers.GetExAttachment?index=1", null),
+                Handler("Web.Handlers.SaveExAttachment", Encoding.UTF8.GetString(ImportTests.Multipart("answer", "a.txt", new byte[] { 65, 66 }, "index", "1")), "multipart/form-data; boundary=B"),
+                Handler("Web.Handlers.GetExAttachment?index=1&arxd=true", null));
+            Assert.Equal("XY", r[0]);
+            Assert.Contains("\"ok\":true", r[1]);
+            Assert.Equal("AB", r[2]);
+            Scalar("DELETE FROM \"AnswerSheetDetail\" WHERE \"AnswerSheetID\" = " + sheet + "; DELETE FROM \"AnswerSheet\" WHERE \"Id\" = " + sheet + "; DELETE FROM \"ExamSession\" WHERE \"Id\" = " + es
+                + "; DELETE FROM \"Exams\" WHERE \"Id\" = " + exam + "; DELETE FROM \"Problem\" WHERE \"Id\" = " + problem);
         }
 
         [Fact]

@@ -84,8 +84,9 @@ namespace Tests
         [Fact]
         public void ASitesAdministratorFetchesThePackageSendsResultsAndOpensTheRoom()
         {
-            var exam = Scalar("INSERT INTO \"Exams\" (\"ExamName\", \"CreaterID\") VALUES ('级联考试', 1) RETURNING \"Id\"");
-            var room = Scalar("INSERT INTO \"ExamRoom\" (\"ExamID\", \"RoomName\") VALUES (" + exam + ", '一室') RETURNING \"Id\"");
+            var exam = CenterTests.NewExam();
+            var center = Scalar("INSERT INTO \"ExamCenter\" (\"ExamID\", \"Name\") VALUES (" + exam + ", '考点') RETURNING \"Id\"");
+            var room = Scalar("INSERT INTO \"ExamRoom\" (\"ExamID\", \"ExamCenterID\", \"RoomName\", \"ComputerCount\") VALUES (" + exam + ", " + center + ", '一室', 2) RETURNING \"Id\"");
             var bytes = new byte[100000];
             random.NextBytes(bytes);
             var name = exam + "-" + room + ".beldario";
@@ -94,11 +95,16 @@ namespace Tests
             var hash = Md5(bytes);
             Scalar("INSERT INTO \"Package\" (\"ExamID\", \"ExamRoomID\", \"ExamPackageName\", \"ExamPackageHashCode\", \"ExamPackageSize\", \"GenerateState\") VALUES ("
                 + exam + ", " + room + ", '" + name + "', '" + hash + "', 100000, " + (int)BELDARIO.Exam.Enum.Enum_DataPackageState.已生成 + ") RETURNING \"Id\"");
-            var instance = (string)SiteHost.Instance.InSite(AddInstance, 1);
+            try { FetchSendAndOpen(exam, room, bytes, hash, (string)SiteHost.Instance.InSite(AddInstance, 1)); }
+            finally { SiteHost.Scalar("DELETE FROM \"Exams\" WHERE \"Id\" = " + exam); }
+        }
+
+        private static void FetchSendAndOpen(int exam, int room, byte[] bytes, string hash, string instance)
+        {
             WithCenter(client =>
             {
-                Assert.Contains("级联考试", client.GetExamInfo(instance, 100, 1));
-                Assert.Contains(name, client.GetExamCenterInfo(exam, instance));
+                Assert.Contains("\"Id\":" + exam + ",", client.GetExamInfo(instance, 1000, 1));
+                Assert.Contains(exam + "-" + room + ".beldario", client.GetExamCenterInfo(exam, instance));
                 string h = null;
                 var id = client.Initialize(exam, room, true, ref h, instance);
                 var got = new MemoryStream();
@@ -127,6 +133,22 @@ namespace Tests
                 Assert.Equal("-login", client.GetExamInfo("unknown", 10, 1));
                 Assert.Equal("-login", client.Initialize(exam, room, true, ref h, "unknown"));
             });
+        }
+
+        [Fact]
+        public void MachinePagesShowAStableCodeRefuseAWrongPasswordAndSwitchTheMode()
+        {
+            var code = SiteHost.Instance.Get("machineCode.aspx");
+            Assert.Matches("machineCodeLabel\">[0-9A-F]{32}<", code);
+            Assert.Equal(code, SiteHost.Instance.Get("machineCode.aspx"));
+            Assert.Contains("清除密码错误", ImportTests.PostBack("ClearMachineCode.aspx", SiteHost.Instance.Browse("ClearMachineCode.aspx"), "TextBox1", "#1#", "Button1", "清除"));
+            var mode = SiteHost.Scalar("SELECT \"Value\" FROM \"SystemSetting\" WHERE \"Name\" = 'ExamMode'");
+            try
+            {
+                Assert.Contains("/login.htm", ImportTests.PostBack("switchMode.aspx", SiteHost.Instance.Browse("switchMode.aspx"), "SwitchToExamMode", "x"));
+                Assert.Equal(((int)BELDARIO.Exam.BLL.SystemInfo.SchoolExamMode.Content).ToString(), SiteHost.Scalar("SELECT \"Value\" FROM \"SystemSetting\" WHERE \"Name\" = 'ExamMode'"));
+            }
+            finally { SiteHost.Scalar(mode == null ? "DELETE FROM \"SystemSetting\" WHERE \"Name\" = 'ExamMode'" : "UPDATE \"SystemSetting\" SET \"Value\" = '" + mode + "' WHERE \"Name\" = 'ExamMode'"); }
         }
     }
 }

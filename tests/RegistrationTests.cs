@@ -119,13 +119,16 @@ namespace Tests
             Assert.Contains("\"state\":1", r[6]);
             r = SiteHost.Instance.Run(parent, Call("audit.Submit", new { examId = exam, sessionTimes = "" }), Call("audit.GetCompanyStudentsInfo", new { examId = exam, auditState = 1 }),
                 Call("audit.Audit", new { schoolIds = unitId.ToString(), examId = exam, pass = true }), Call("audit.BindExamCenterSessionTime", new { examId = exam, examCenterId = center, sessionId = time }),
-                Call("audit.GetExamCentersBindInfo", new { examId = exam }), Call("audit.Submit", new { examId = exam, sessionTimes = "" }), Call("audit.GetSubmitInfo", new { examId = exam }), Call("audit.GetCreatingExams"));
+                Call("audit.GetExamCentersBindInfo", new { examId = exam }), Call("audit.Submit", new { examId = exam, sessionTimes = "" }), Call("audit.GetSubmitInfo", new { examId = exam }), Call("audit.GetCreatingExams"),
+                Call("audit.Reback", new { examId = exam }), Call("audit.GetSubmitInfo", new { examId = exam }));
             Assert.Contains("还有未审核单位报名信息", r[0]);
             Assert.Contains("\"companyCode\":\"GU" + t + "\",\"studentsCount\":2,\"examCenterInfos\":[\"C" + t + "(2)\"]", r[1]);
             Assert.Contains("\"schoolNames\":[\"U" + t + "(2)\"],\"studentCount\":2,\"sessionTime\":\"2030-01-02 09:00\"", r[4]);
             Assert.Contains("\"ok\":true", r[5]);
             Assert.Contains("\"state\":2", r[6]);
             Assert.Contains("\"examName\":\"E" + t + "\"", r[7]);
+            Assert.Contains("\"ok\":true", r[8]);
+            Assert.Contains("\"state\":0", r[9]);
             Assert.Contains("没有待审核的提交", SiteHost.Instance.Run(unit, Call("company.Reback", new { examId = exam }))[0]);
         }
 

@@ -87,6 +87,7 @@ namespace Tests
             Assert.Contains("\"ok\":true", r[2]);
             Assert.Contains("\"Count\":0", r[3]);
             Assert.Equal(1, Scalar("SELECT \"Status\" FROM \"ComGroup\" WHERE \"Id\" = " + center));
+            Scalar("DELETE FROM \"ExamCenter\" WHERE \"SchoolID\" = " + center);
         }
 
         [Fact]
@@ -118,13 +119,16 @@ namespace Tests
             Assert.Contains("\"state\":1", r[6]);
             r = SiteHost.Instance.Run(parent, Call("audit.Submit", new { examId = exam, sessionTimes = "" }), Call("audit.GetCompanyStudentsInfo", new { examId = exam, auditState = 1 }),
                 Call("audit.Audit", new { schoolIds = unitId.ToString(), examId = exam, pass = true }), Call("audit.BindExamCenterSessionTime", new { examId = exam, examCenterId = center, sessionId = time }),
-                Call("audit.GetExamCentersBindInfo", new { examId = exam }), Call("audit.Submit", new { examId = exam, sessionTimes = "" }), Call("audit.GetSubmitInfo", new { examId = exam }), Call("audit.GetCreatingExams"));
+                Call("audit.GetExamCentersBindInfo", new { examId = exam }), Call("audit.Submit", new { examId = exam, sessionTimes = "" }), Call("audit.GetSubmitInfo", new { examId = exam }), Call("audit.GetCreatingExams"),
+                Call("audit.Reback", new { examId = exam }), Call("audit.GetSubmitInfo", new { examId = exam }));
             Assert.Contains("还有未审核单位报名信息", r[0]);
             Assert.Contains("\"companyCode\":\"GU" + t + "\",\"studentsCount\":2,\"examCenterInfos\":[\"C" + t + "(2)\"]", r[1]);
             Assert.Contains("\"schoolNames\":[\"U" + t + "(2)\"],\"studentCount\":2,\"sessionTime\":\"2030-01-02 09:00\"", r[4]);
             Assert.Contains("\"ok\":true", r[5]);
             Assert.Contains("\"state\":2", r[6]);
             Assert.Contains("\"examName\":\"E" + t + "\"", r[7]);
+            Assert.Contains("\"ok\":true", r[8]);
+            Assert.Contains("\"state\":0", r[9]);
             Assert.Contains("没有待审核的提交", SiteHost.Instance.Run(unit, Call("company.Reback", new { examId = exam }))[0]);
         }
 
@@ -178,6 +182,25 @@ namespace Tests
             Directory.CreateDirectory(Path.Combine(SiteHost.Root, "testcards", exam.ToString()));
             File.WriteAllText(Path.Combine(SiteHost.Root, "testcards", exam.ToString(), "I" + t + ".pdf"), "%PDF-1");
             Assert.Equal("200\n%PDF-1", Post("Signup.aspx", ticket));
+        }
+
+        [Fact]
+        public void StudentFetchesAndHandsInAnAttachment()
+        {
+            var t = Tag();
+            var problem = Scalar("INSERT INTO \"Problem\" (\"AttachFileName\", \"AttachData\") VALUES ('C:\\d\\附" + t + ".txt', 'XY') RETURNING \"Id\"");
+            var exam = Scalar("INSERT INTO \"Exams\" (\"ExamName\", \"ExamTime\") VALUES ('A" + t + "', 60) RETURNING \"Id\"");
+            var es = Scalar("INSERT INTO \"ExamSession\" (\"ExamId\", \"EndTime\") VALUES (" + exam + ", now() + interval '1 hour') RETURNING \"Id\"");
+            var sheet = Scalar("INSERT INTO \"AnswerSheet\" (\"ExamID\", \"ExamSessionID\", \"UserID\", \"ExamStartTime\", \"ExamState\") VALUES (" + exam + ", " + es + ", 99" + exam + ", now(), 0) RETURNING \"Id\"");
+            Scalar("INSERT INTO \"AnswerSheetDetail\" (\"AnswerSheetID\", \"ProblemIndex\", \"ProblemID\") VALUES (" + sheet + ", 1, " + problem + ") RETURNING \"Id\"");
+            var r = SiteHost.Instance.Run(new object[] { "userId", int.Parse("99" + exam), "ASID", sheet }, Handler("Web.Handlers.GetExAttachment?index=1", null),
+                Handler("Web.Handlers.SaveExAttachment", Encoding.UTF8.GetString(ImportTests.Multipart("answer", "a.txt", new byte[] { 65, 66 }, "index", "1")), "multipart/form-data; boundary=B"),
+                Handler("Web.Handlers.GetExAttachment?index=1&arxd=true", null));
+            Assert.Equal("XY", r[0]);
+            Assert.Contains("\"ok\":true", r[1]);
+            Assert.Equal("AB", r[2]);
+            Scalar("DELETE FROM \"AnswerSheetDetail\" WHERE \"AnswerSheetID\" = " + sheet + "; DELETE FROM \"AnswerSheet\" WHERE \"Id\" = " + sheet + "; DELETE FROM \"ExamSession\" WHERE \"Id\" = " + es
+                + "; DELETE FROM \"Exams\" WHERE \"Id\" = " + exam + "; DELETE FROM \"Problem\" WHERE \"Id\" = " + problem);
         }
 
         [Fact]

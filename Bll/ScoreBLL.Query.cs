@@ -48,7 +48,7 @@ namespace BELDARIO.Exam.BLL
             list.data.rows = rows;
         }
 
-        /// <summary>各答卷的成绩等级与最新一次导入的单科成绩是否合格</summary>
+        /// <summary>各答卷的成绩等级（统计的优秀、良好、及格分数线）与最新一次导入的单科成绩是否合格</summary>
         private static void WithLevels(List<AnswerSheet> rows)
         {
             Func<SystemSettingsBLL.Enum_Key, double> line = k => Convert.ToDouble(SystemSettingsBLL.GetVolatileValue(k, true) ?? SystemSettingsBLL.Defaults[k]);
@@ -56,8 +56,8 @@ namespace BELDARIO.Exam.BLL
             foreach (var s in rows)
             {
                 var rate = (s.TotalScore ?? s.ObjectiveScore ?? 0) / (s.PaperScore > 0 ? s.PaperScore.Value : 100);
-                s.ScoreLevel = rate >= line(SystemSettingsBLL.Enum_Key.ExcellentScore) ? Enum_ScoreLevels.Excellent : rate >= line(SystemSettingsBLL.Enum_Key.GoodScore) ? Enum_ScoreLevels.Good
-                    : rate >= line(SystemSettingsBLL.Enum_Key.PassScore) ? Enum_ScoreLevels.Pass : Enum_ScoreLevels.Fail;
+                s.ScoreLevel = rate >= line(SystemSettingsBLL.Enum_Key.ThresholdValueForExcellent) ? Enum_ScoreLevels.Excellent : rate >= line(SystemSettingsBLL.Enum_Key.ThresholdValueForWell) ? Enum_ScoreLevels.Good
+                    : rate >= line(SystemSettingsBLL.Enum_Key.ThresholdValueForFail) ? Enum_ScoreLevels.Pass : Enum_ScoreLevels.Fail;
                 var sub = subs.Where(x => x.IdCardNumber == s.IDCardNumber).OrderByDescending(x => x.Id).FirstOrDefault();
                 s.SubPassed = sub == null ? s.SubPassed : sub.Passed;
             }

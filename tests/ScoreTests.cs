@@ -23,7 +23,7 @@ namespace Tests
             org = Group(name + "机构", "NULL");
             school = Group(name + "一校", org);
             var schools = new[] { school, school, Group(name + "二校", org), Group(name + "外校", "NULL") };
-            var exam = Scalar("INSERT INTO \"Exams\" (\"ExamName\", \"ExamEndTime\", \"PassScore\", \"ExamMode\", \"PaperType\", \"ExamState\") VALUES ('" + name + "', '2000-01-01', 60, 0, 1, "
+            var exam = Scalar("INSERT INTO \"Exams\" (\"ExamName\", \"ExamStartTime\", \"ExamEndTime\", \"PassScore\", \"ExamMode\", \"PaperType\", \"ExamState\") VALUES ('" + name + "', '1999-12-31', '2000-01-01', 60, 0, 1, "
                 + (int)BELDARIO.Exam.Enum.Enum_ExamState.Submitted + ") RETURNING \"Id\"");
             var scores = new[] { 80, 90, 50, 70 };
             for (int i = 0; i < 4; i++)
@@ -122,6 +122,8 @@ namespace Tests
             var list = Page(teacher, "ScoreQryDetail.aspx?examid=" + exam);
             Assert.Contains("成绩明细考试 考生成绩列表", list);
             foreach (var cell in new[] { "80/合格", "50/不合格", "良好", "不及格", "及格", "舞弊", "(缺考)" }) Assert.Contains(">" + cell + "</t", list);
+            // The list casts each exam's mode and paper type, as every exam made by the program has them; this exam ends last.
+            SiteHost.Scalar("UPDATE \"Exams\" SET \"ExamMode\" = coalesce(\"ExamMode\", 0), \"PaperType\" = coalesce(\"PaperType\", 1); UPDATE \"Exams\" SET \"ExamEndTime\" = now() WHERE \"Id\" = " + exam);
             Assert.Contains("ScoreQryDetail.aspx?examid=" + exam, Page(teacher, "ScoreQry.aspx"));
 
             var post = Post("ScoreQryDetail.aspx?examid=" + exam, list, "OpenScore_Students", "开放考生查询").Split('|');

@@ -9,6 +9,9 @@ namespace BELDARIO.Exam.Enum
         Success = 0,
         SUCCESS = 0,
         Succeed = 0,
+        成功登录_存在班级 = 0,
+        成功登录_当前无班级 = 0,
+        开始密码 = 0,
         失败 = 1,
         Fail = 1,
         未知错误 = 2,
@@ -100,6 +103,11 @@ namespace BELDARIO.Exam.Enum
         [Description("正在考试")] UnderWay = 3,
         [Description("已编排")] WaitingForExam = 8,
         [Description("已生成准考证")] TestCardCreated = 11,
+        [Description("已生成准考证")] Published = 11,
+        [Description("报名中")] RegOpened = 4,
+        [Description("已编排")] NotStart = 8,
+        [Description("等待创建账号")] WaitingCreateAccount = 20,
+        [Description("正在创建账号")] CreatingAccount = 21,
     }
 
     public enum Enum_DataPackageState
@@ -240,6 +248,8 @@ namespace BELDARIO.Exam.Enum
         学校 = 1,
         School = 1,
         Area = 2,
+        Company = 0,
+        ExamCenter = 3,
     }
 
     /// <summary>学籍异动</summary>

@@ -154,7 +154,7 @@ namespace Tests
             try
             {
                 var r = SiteHost.Instance.Run(teacher, new[] { "page:ScoreStatistics.aspx", "_EXAMID_HiddenField=" + exam }, new[] { "page:AbsentNames.aspx" }, new[] { "handler:Web.GetBrokenLineGraph?totalscore=100&title=t" },
-                    new[] { "handler:Web.StatisticsPieChart1?data=" + Uri.EscapeDataString("[{\"Key\":\"优秀\",\"Value\":1},{\"Key\":\"及格\",\"Value\":3}]") });
+                    new[] { "handler:Web.StatisticsPieChart1?data=" + Uri.EscapeDataString("[{\"Key\":\"优秀\",\"Value\":1},{\"Key\":\"及格\",\"Value\":3}]") }, new[] { "page:ExportScoreStaticsFile.aspx?examId=" + exam });
                 foreach (var label in new[] { "lbl_average\">72.5<", "lbl_ShouldArriveCount\">5<", "lbl_ActualArriveCount\">4<", "lbl_AbsentRate\">20.00", "lbl_MaxScore\">90分<", "lbl_Fail\">不及格:得分＜60（分）<" })
                     Assert.Contains(label, r[0]);
                 Assert.Contains("src=\"temp/" + exam + "___pie.jpg", r[0]);
@@ -162,6 +162,9 @@ namespace Tests
                 Assert.Contains("缺考的学生", r[1]);
                 Assert.Contains("JFIF", r[2]);
                 Assert.Contains("JFIF", r[3]);
+                Assert.Contains("/temp/" + exam + "_质量分析.docx", Uri.UnescapeDataString(r[4]));
+                using (var doc = new NPOI.XWPF.UserModel.XWPFDocument(File.OpenRead(Path.Combine(SiteHost.Root, "temp", exam + "_质量分析.docx"))))
+                    Assert.Contains("平均分：72.50", string.Join("|", doc.Paragraphs.Select(p => p.Text)));
             }
             finally { edition("InternatedUnregistered"); }
         }

@@ -23,7 +23,7 @@ namespace Tests
             org = Group(name + "机构", "NULL");
             school = Group(name + "一校", org);
             var schools = new[] { school, school, Group(name + "二校", org), Group(name + "外校", "NULL") };
-            var exam = Scalar("INSERT INTO \"Exams\" (\"ExamName\", \"ExamStartTime\", \"ExamEndTime\", \"PassScore\", \"ExamMode\", \"PaperType\", \"ExamState\") VALUES ('" + name + "', '2000-01-01', '2000-01-01', 60, 0, 1, "
+            var exam = Scalar("INSERT INTO \"Exams\" (\"ExamName\", \"ExamStartTime\", \"ExamEndTime\", \"PassScore\", \"ExamMode\", \"PaperType\", \"ExamState\") VALUES ('" + name + "', '1999-12-31', '2000-01-01', 60, 0, 1, "
                 + (int)BELDARIO.Exam.Enum.Enum_ExamState.Submitted + ") RETURNING \"Id\"");
             var scores = new[] { 80, 90, 50, 70 };
             for (int i = 0; i < 4; i++)
@@ -122,6 +122,8 @@ namespace Tests
             var list = Page(teacher, "ScoreQryDetail.aspx?examid=" + exam);
             Assert.Contains("成绩明细考试 考生成绩列表", list);
             foreach (var cell in new[] { "80/合格", "50/不合格", "良好", "不及格", "及格", "舞弊", "(缺考)" }) Assert.Contains(">" + cell + "</t", list);
+            // The list casts each exam's mode and paper type, as every exam made by the program has them; this exam ends last.
+            SiteHost.Scalar("UPDATE \"Exams\" SET \"ExamMode\" = coalesce(\"ExamMode\", 0), \"PaperType\" = coalesce(\"PaperType\", 1); UPDATE \"Exams\" SET \"ExamEndTime\" = now() WHERE \"Id\" = " + exam);
             Assert.Contains("ScoreQryDetail.aspx?examid=" + exam, Page(teacher, "ScoreQry.aspx"));
 
             var post = Post("ScoreQryDetail.aspx?examid=" + exam, list, "OpenScore_Students", "开放考生查询").Split('|');
@@ -152,7 +154,7 @@ namespace Tests
             try
             {
                 var r = SiteHost.Instance.Run(teacher, new[] { "page:ScoreStatistics.aspx", "_EXAMID_HiddenField=" + exam }, new[] { "page:AbsentNames.aspx" }, new[] { "handler:Web.GetBrokenLineGraph?totalscore=100&title=t" },
-                    new[] { "handler:Web.StatisticsPieChart1?data=" + Uri.EscapeDataString("[{\"Key\":\"优秀\",\"Value\":1},{\"Key\":\"及格\",\"Value\":3}]") });
+                    new[] { "handler:Web.StatisticsPieChart1?data=" + Uri.EscapeDataString("[{\"Key\":\"优秀\",\"Value\":1},{\"Key\":\"及格\",\"Value\":3}]") }, new[] { "page:ExportScoreStaticsFile.aspx?examId=" + exam });
                 foreach (var label in new[] { "lbl_average\">72.5<", "lbl_ShouldArriveCount\">5<", "lbl_ActualArriveCount\">4<", "lbl_AbsentRate\">20.00", "lbl_MaxScore\">90分<", "lbl_Fail\">不及格:得分＜60（分）<" })
                     Assert.Contains(label, r[0]);
                 Assert.Contains("src=\"temp/" + exam + "___pie.jpg", r[0]);
@@ -160,6 +162,9 @@ namespace Tests
                 Assert.Contains("缺考的学生", r[1]);
                 Assert.Contains("JFIF", r[2]);
                 Assert.Contains("JFIF", r[3]);
+                Assert.Contains("/temp/" + exam + "_质量分析.docx", Uri.UnescapeDataString(r[4]));
+                using (var doc = new NPOI.XWPF.UserModel.XWPFDocument(File.OpenRead(Path.Combine(SiteHost.Root, "temp", exam + "_质量分析.docx"))))
+                    Assert.Contains("平均分：72.50", string.Join("|", doc.Paragraphs.Select(p => p.Text)));
             }
             finally { edition("InternatedUnregistered"); }
         }

@@ -140,8 +140,9 @@ namespace BELDARIO.Exam.BLL
         public static string ToDescription(this System.Enum value)
         {
             if (value == null) return "";
-            var f = value.GetType().GetField(value.ToString());
-            var d = f == null ? null : (DescriptionAttribute)Attribute.GetCustomAttribute(f, typeof(DescriptionAttribute));
+            // 别名共用一个值：取带说明的那一个
+            var d = value.GetType().GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static).Where(f => f.GetValue(null).Equals(value))
+                .Select(f => (DescriptionAttribute)Attribute.GetCustomAttribute(f, typeof(DescriptionAttribute))).FirstOrDefault(x => x != null);
             return d == null ? value.ToString() : d.Description;
         }
 

@@ -17,7 +17,7 @@ using UserInfo = BELDARIO.Exam.Model.Entity.UserInfo;
 namespace BELDARIO.Exam.BLL
 {
     /// <summary>表格文件：读出各行（首行为表头，略过），写出 .xls</summary>
-    public static class ExportExcel
+    public static partial class ExportExcel
     {
         public static List<string[]> Read(string path, Enum_SpreadSheetExtension ext, Encoding encoding)
         {

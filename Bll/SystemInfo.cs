@@ -27,6 +27,7 @@ namespace BELDARIO.Exam.BLL
             Professional,
             General,
             Commercial,
+            专用版,
         }
 
         public enum SchoolExamMode

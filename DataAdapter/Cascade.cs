@@ -21,3 +21,27 @@ namespace DataAdapter
         public bool opened { get; set; }
     }
 }
+
+namespace DataAdapter
+{
+    /// <summary>考点页上考试包、结果包的状态与进度</summary>
+    public class PackageState
+    {
+        public string percentage { get; set; }
+        public double speed { get; set; }
+        public long leftTime { get; set; }
+        public int bufferSize { get; set; }
+        public string fileName { get; set; }
+        public long size { get; set; }
+        public string download { get; set; }
+        public string upload { get; set; }
+        public string generate { get; set; }
+        public string msg { get; set; }
+    }
+
+    public class DataToPage
+    {
+        public bool result { get; set; }
+        public string message { get; set; }
+    }
+}

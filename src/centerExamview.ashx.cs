@@ -54,7 +54,7 @@ namespace Web
                     {
                         if (string.IsNullOrEmpty(UserState.CenterServiceID) || !center.CheckAlive(UserState.CenterServiceID))
                         {
-                            UserInfo user;
+                            BELDARIO.Exam.Model.Entity.UserInfo user;
                             (new UserBLL()).Retrieve(UserState.ID, out user);
                             if (user != null)
                                 UserState.CenterServiceID = center.Login(user.UserName, user.Password, true, VersionHelper.Current);
@@ -68,7 +68,7 @@ namespace Web
                     {
                         if (actions.Contains(action))
                         {
-                            UserInfo user;
+                            BELDARIO.Exam.Model.Entity.UserInfo user;
                             (new UserBLL()).Retrieve(UserState.ID, out user);
                             if (string.IsNullOrEmpty(UserState.CenterServiceID) || !center.CheckAlive(UserState.CenterServiceID))
                             {
@@ -174,7 +174,7 @@ namespace Web
                     string[] cs = centerUrl.Split(':');
                     string iP = cs[0];
                     string port = cs.Length == 1 ? "80" : cs[1];
-                    if (iP + port != SystemInfo.CenterServerIPAddress)
+                    if ("http://" + iP + ":" + port + "/centerService.asmx" != SystemInfo.CenterServerIPAddress)
                     {
                         SystemBiz.ChangeMode(
                             SystemInfo.SchoolExamMode.级联考试服务器,
@@ -182,7 +182,7 @@ namespace Web
                     }
                     center = new centerService.CenterServiceSoapClient("CenterServiceSoap", SystemInfo.CenterServerIPAddress);
                 }
-                string serviceId = center.Login(userName, psw, local, VersionHelper.Current);
+                string serviceId = center.Login(userName, BELDARIO.Exam.BLL.Security.MD5.Encrypt(psw), local, VersionHelper.Current);
                 UserState.CenterServiceID = serviceId;
                 strResult = serviceId;
                 if (!strResult.StartsWith("-"))
@@ -262,7 +262,7 @@ namespace Web
             {
                 if (serverId[0] != '-')
                 {
-                    FileTransfer.FileTrans trans = new FileTransfer.FileTrans(serverId);
+                    FileTransfer.FileTrans trans = new FileTransfer.FileTrans(serverId, center.Endpoint.Address.Uri.ToString());
                     string path = HttpContext.Current.Server.MapPath("~/packages/exam") + "/" + examid;
                     string fileName = examid + "-" + roomID + ".beldario";
                     trans.DownLoadExamPackage(path + "/" + fileName, examid, roomID,UserState.CenterServiceID,totalSize,hashCode);
@@ -291,7 +291,7 @@ namespace Web
                 {
                     mgr.ImportExamPackage(examID, fileName, hashCode);
                     IList<BigExamAdmin> d = (new BigExamAdminBLL()).RetrieveRoomAdmin() ;
-                    UserState.Set(UserState.Name, d[0].UserID.Value, UserState.UserNo, "RandAccount", "2");
+                    UserState.Set(UserState.Name, d[0].UserID.Value, UserState.SN, "RandAccount", "2");
                     result.ok = true;
                 }
                 catch (Exception ex)
@@ -333,7 +333,7 @@ namespace Web
             state.msg = uploadState.ToDescription();
             Package package = packageBll.RetrievePackageByExamIdAndExamRoomID(examId, null);
             string resultFileName = package.ExamResultPackageName + ".beldario";
-            if (state.upload == "Uploading")
+            if (uploadState == Enum_TransState.Uploading)
             {
                 try
                 {
@@ -383,7 +383,7 @@ namespace Web
             {
                 if (serverId[0] != '-')
                 {
-                    FileTransfer.FileTrans trans = new FileTransfer.FileTrans(serverId);
+                    FileTransfer.FileTrans trans = new FileTransfer.FileTrans(serverId, center.Endpoint.Address.Uri.ToString());
                     packageBll.SetState(examid, Enum_TransState.等待传输, false, null);
                     trans.UploadExamPackage(examid, HttpContext.Current.Server.MapPath("~/packages/result") + "/" + examid + "/" + packageName, roomid, hashCode, UserState.CenterServiceID, recover);
                     data.result = true;

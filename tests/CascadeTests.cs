@@ -21,12 +21,11 @@ namespace Tests
 
         private static string Md5(byte[] b) { return BELDARIO.Exam.BLL.Security.MD5.Encrypt(new MemoryStream(b)); }
 
-        /// <summary>Runs the test with a client of the center served at a port of its own.</summary>
+        /// <summary>Runs the test with a client of the center served at the settings' address (the port site requests report).</summary>
         private static void WithCenter(Action<CenterServiceSoapClient> test)
         {
-            var port = 8090 + random.Next(50);
             var listener = new HttpListener();
-            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            listener.Prefixes.Add("http://*:8080/");
             listener.Start();
             new Thread(() =>
             {
@@ -49,7 +48,7 @@ namespace Tests
             }).Start();
             var binding = new BasicHttpBinding { MaxReceivedMessageSize = int.MaxValue };
             binding.ReaderQuotas.MaxArrayLength = int.MaxValue;
-            try { test(new CenterServiceSoapClient(binding, new EndpointAddress("http://127.0.0.1:" + port + "/centerService.asmx"))); }
+            try { test(new CenterServiceSoapClient(binding, new EndpointAddress("http://127.0.0.1:8080/centerService.asmx"))); }
             finally { listener.Stop(); }
         }
 
@@ -87,16 +86,50 @@ namespace Tests
             var exam = CenterTests.NewExam();
             var center = Scalar("INSERT INTO \"ExamCenter\" (\"ExamID\", \"Name\") VALUES (" + exam + ", '考点') RETURNING \"Id\"");
             var room = Scalar("INSERT INTO \"ExamRoom\" (\"ExamID\", \"ExamCenterID\", \"RoomName\", \"ComputerCount\") VALUES (" + exam + ", " + center + ", '一室', 2) RETURNING \"Id\"");
-            var bytes = new byte[100000];
-            random.NextBytes(bytes);
+            var zip = new MemoryStream();
+            using (var archive = new System.IO.Compression.ZipArchive(zip, System.IO.Compression.ZipArchiveMode.Create, true))
+                foreach (var t in new[] { "Exams.json|[{\"Id\":" + exam + ",\"ExamName\":\"级联考试\",\"CreaterID\":1}]", "ExamRoom.json|[{\"Id\":" + room + ",\"ExamID\":" + exam + ",\"RoomName\":\"一室\"}]" })
+                    using (var w = new StreamWriter(archive.CreateEntry(t.Split('|')[0]).Open())) w.Write(t.Split('|')[1]);
+            var bytes = zip.ToArray();
             var name = exam + "-" + room + ".beldario";
             Directory.CreateDirectory(Path.Combine(SiteHost.Root, "packages", "exam", exam.ToString()));
             File.WriteAllBytes(Path.Combine(SiteHost.Root, "packages", "exam", exam.ToString(), name), bytes);
             var hash = Md5(bytes);
             Scalar("INSERT INTO \"Package\" (\"ExamID\", \"ExamRoomID\", \"ExamPackageName\", \"ExamPackageHashCode\", \"ExamPackageSize\", \"GenerateState\") VALUES ("
-                + exam + ", " + room + ", '" + name + "', '" + hash + "', 100000, " + (int)BELDARIO.Exam.Enum.Enum_DataPackageState.已生成 + ") RETURNING \"Id\"");
-            try { FetchSendAndOpen(exam, room, bytes, hash, (string)SiteHost.Instance.InSite(AddInstance, 1)); }
+                + exam + ", " + room + ", '" + name + "', '" + hash + "', " + bytes.Length + ", " + (int)BELDARIO.Exam.Enum.Enum_DataPackageState.已生成 + ") RETURNING \"Id\"");
+            try
+            {
+                FetchSendAndOpen(exam, room, bytes, hash, (string)SiteHost.Instance.InSite(AddInstance, 1));
+                SiteHost.Scalar("UPDATE \"Package\" SET \"DownloadState\" = 0, \"UploadState\" = 0 WHERE \"ExamRoomID\" = " + room);
+                SiteHandlerFetchesImportsAndSends(exam, room, name, bytes, (string)SiteHost.Instance.InSite(AddInstance, 1));
+            }
             finally { SiteHost.Scalar("DELETE FROM \"Exams\" WHERE \"Id\" = " + exam); }
+        }
+
+        private static string Until(Func<string> f, string expected)
+        {
+            var r = f();
+            for (int i = 0; i < 100 && !r.Contains(expected); i++) { Thread.Sleep(100); r = f(); }
+            return r;
+        }
+
+        private static void SiteHandlerFetchesImportsAndSends(int exam, int room, string name, byte[] bytes, string instance)
+        {
+            var session = LoginTests.Admin.Concat(new object[] { "centerServiceID", instance }).ToArray();
+            Func<string, string> call = q => SiteHost.Instance.Run(session, LoginTests.Handler("Web.centerExamview?" + q, null))[0];
+            WithCenter(client =>
+            {
+                Assert.Equal("{\"result\":\"login\"}", SiteHost.Instance.Run(LoginTests.Admin, LoginTests.Handler("Web.centerExamview?method=getcenterinfo&examid=" + exam, null))[0]);
+                Assert.Contains(name, call("method=getcenterinfo&examid=" + exam));
+                Assert.Contains("\"result\":\"ok\"", call("method=download&examid=" + exam + "&roomid=" + room + "&totalSize=" + bytes.Length));
+                var dl = Until(() => call("method=checkDownload&examid=" + exam + "&roomid=" + room + "&totalSize=" + bytes.Length + "&keep=true"), "已传输"); Assert.True(dl.Contains("\"msg\":\"已传输\""), dl);
+                var r = SiteHost.Instance.Run(session, LoginTests.Handler("Web.centerExamview?method=import&examid=" + exam + "&filename=" + name + "&packageName=" + exam + "-" + room, null),
+                    LoginTests.Handler("Web.centerExamview?method=ExportResultPackage&examid=" + exam, null), LoginTests.Handler("Web.centerExamview?method=upload&examid=" + exam, null),
+                    LoginTests.Handler("Web.centerExamview?method=downLoadAccount&examid=" + exam + "&roomid=" + room + "&isStudent=true", null));
+                Assert.Equal(new[] { true, true, true }, new[] { r[0].StartsWith("{\"ok\":true"), r[1].StartsWith("{\"ok\":true"), r[2].StartsWith("{\"result\":true") });
+                Assert.True(File.Exists(Path.Combine(SiteHost.Root, "temp", exam + "_" + room + "_考生.xls")));
+                Assert.Equal("2", Until(() => SiteHost.Scalar("SELECT \"UploadState\" FROM \"Package\" WHERE \"ExamRoomID\" = " + room).ToString(), "2"));
+            });
         }
 
         private static void FetchSendAndOpen(int exam, int room, byte[] bytes, string hash, string instance)
@@ -108,15 +141,15 @@ namespace Tests
                 string h = null;
                 var id = client.Initialize(exam, room, true, ref h, instance);
                 var got = new MemoryStream();
-                for (byte[] chunk; (chunk = client.DownLoadChunk(id, got.Length, 30000)) != null;) got.Write(chunk, 0, chunk.Length);
+                for (byte[] chunk; (chunk = client.DownLoadChunk(id, got.Length, 100)) != null;) got.Write(chunk, 0, chunk.Length);
                 Assert.Equal(bytes, got.ToArray());
                 Assert.Equal(hash, h);
                 Assert.Equal(hash, client.GetHashCode(exam + "-" + room));
 
                 var up = client.Initialize(exam, room, false, ref h, instance);
-                Assert.Equal(60000, client.AppendChunk(up, 0, bytes.Take(60000).ToArray()));
-                Assert.Equal(60000, client.AppendChunk(up, 0, bytes.Take(10).ToArray()));
-                Assert.Equal(100000, client.AppendChunk(up, 60000, bytes.Skip(60000).ToArray()));
+                Assert.Equal(200, client.AppendChunk(up, 0, bytes.Take(200).ToArray()));
+                Assert.Equal(200, client.AppendChunk(up, 0, bytes.Take(10).ToArray()));
+                Assert.Equal(bytes.Length, client.AppendChunk(up, 200, bytes.Skip(200).ToArray()));
                 Assert.True(client.CheckUploadComplete(up, hash));
                 Assert.False(client.CheckUploadComplete(client.Initialize(exam, room, false, ref h, instance), "bad"));
 

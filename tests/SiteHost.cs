@@ -130,6 +130,7 @@ namespace Tests
             }
             public override byte[] GetPreloadedEntityBody() { return body; }
             public override bool IsEntireEntityBodyIsPreloaded() { return true; }
+            public override int GetLocalPort() { return 8080; }
         }
 
         /// <summary>

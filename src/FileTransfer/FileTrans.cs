@@ -88,7 +88,7 @@ namespace Web.FileTransfer
                     client.ReUpload(instance);
                 }
 
-                read = new FileStream(fileName, FileMode.Open);
+                read = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                 if (TransmissionInfos.ContainsKey(examPackageName))
                 {
                     TransmissionInfos.Remove(examPackageName);
@@ -516,7 +516,7 @@ namespace Web.FileTransfer
 
             // The stream is opened for reading only; the hash text is compared directly with the
             // hash given by the caller.
-            using (FileStream read = new FileStream(localFileName, FileMode.Open))
+            using (FileStream read = new FileStream(localFileName, FileMode.Open, FileAccess.Read))
             {
                 hash = BELDARIO.Exam.BLL.Security.MD5.Encrypt(read);
                 read.Close();

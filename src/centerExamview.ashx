@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="centerExamview.ashx.cs" Class="Web.centerExamview" %>

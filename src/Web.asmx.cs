@@ -389,7 +389,7 @@ namespace Web
                 login_info erro_login_info = new login_info()
                 {
                     version = version,
-                    remoteUrl = !string.IsNullOrWhiteSpace(SystemInfo.CenterServerIPAddress) ? SystemInfo.CenterServerIPAddress.Replace("http://", "").Replace("/centerservice.asmx", "") : "",
+                    remoteUrl = !string.IsNullOrWhiteSpace(SystemInfo.CenterServerIPAddress) ? SystemInfo.CenterServerIPAddress.ToLower().Replace("http://", "").Replace("/centerservice.asmx", "") : "",
                     mode = mode,
                     school = school,
                     product = product,
@@ -424,7 +424,7 @@ namespace Web
             login_info login_info_1 = new login_info()
             {
                 access = strPermissionCode,
-                remoteUrl = !string.IsNullOrWhiteSpace(SystemInfo.CenterServerIPAddress) ? SystemInfo.CenterServerIPAddress.Replace("http://", "").Replace("/centerservice.asmx", "") : "",
+                remoteUrl = !string.IsNullOrWhiteSpace(SystemInfo.CenterServerIPAddress) ? SystemInfo.CenterServerIPAddress.ToLower().Replace("http://", "").Replace("/centerservice.asmx", "") : "",
                 realname = UserState.Name,
                 id = UserState.ID,
                 version = version,

@@ -70,6 +70,7 @@ namespace Tests
         {
             var name = "site" + random.Next(100000);
             Scalar("INSERT INTO \"UserInfo\" (\"UserName\", \"Password\", \"Active_Flag\", \"LimitIP\") VALUES ('" + name + "', 'p', 0, '10.1.1.1') RETURNING \"Id\"");
+            Assert.Contains("\"remoteUrl\":\"127.0.0.1:8080\"", SiteHost.Instance.Run(LoginTests.Admin, LoginTests.Call("GetInfo"))[0]);
             WithCenter(client =>
             {
                 Assert.Equal("-加密不成功", client.Login("admin", Md5(Encoding.UTF8.GetBytes("123456")), true, "1.0"));

@@ -27,6 +27,8 @@ namespace BELDARIO.Exam.BLL
             Professional,
             General,
             Commercial,
+            Management,
+            Teacher,
         }
 
         public enum SchoolExamMode

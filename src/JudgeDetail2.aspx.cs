@@ -538,7 +538,7 @@ namespace Web
 				string fileName = aw.StudentSubjectFileName;
 				string fileType = aw.StudentSubjectFileType;
 				string ext = System.IO.Path.GetExtension(fileName);
-				fileName = ExtendMethod.GetFilename(fileName).Replace(ext, "(").AppendGUIDWithoutSpecialChar() + ")" + ext;
+				fileName = BELDARIO.Exam.BLL.ExtendMethod.GetFilename(fileName).Replace(ext, "(").AppendGUIDWithoutSpecialChar() + ")" + ext;
 				OutPutFile(fileType, fileName, aw.StudentSubjectAnswer);
 			}
 		}

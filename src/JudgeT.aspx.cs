@@ -16,7 +16,7 @@ namespace Web
         private void RenderExamList()
         {
             BLL.JudgeManageBLL bll = new BLL.JudgeManageBLL(UserState.ID);
-            IList<Model.Entity.Exams> Exams = bll.RetrieveExamsByJudger(UserState.ID, int.MaxValue, BELDARIO.Exam.Enum.Enum_ExamStatus.Judging);//获取需要老师判断卷子的考试
+            IList<BELDARIO.Exam.Model.Entity.Exams> Exams = bll.RetrieveExamsByJudger(UserState.ID, int.MaxValue, BELDARIO.Exam.Enum.Enum_ExamStatus.Judging);//获取需要老师判断卷子的考试
             GridViewExamList.DataSource = Exams;
             GridViewExamList.DataBind();
         }

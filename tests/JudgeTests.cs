@@ -10,16 +10,16 @@ namespace Tests
     /// <summary>Classic judging of answer sheets the tests write: start, mark, scores, set-up, allocation, stop.</summary>
     public class JudgeTests
     {
-        private static int Scalar(string sql) { return Convert.ToInt32(SiteHost.Scalar(sql)); }
+        internal static int Scalar(string sql) { return Convert.ToInt32(SiteHost.Scalar(sql)); }
 
         private static readonly int Submitted = (int)BELDARIO.Exam.Enum.Enum_ExamState.Submitted;
 
-        private static object[] Teacher(int id) { return new object[] { "userName", "t" + id, "userId", id, "userType", "教师" }; }
+        internal static object[] Teacher(int id) { return new object[] { "userName", "t" + id, "userId", id, "userType", "教师" }; }
 
-        private static int NewTeacher(string name) { return Scalar("INSERT INTO \"UserInfo\" (\"UserName\", \"RealName\", \"Type\", \"Active_Flag\") VALUES ('" + name + "', '" + name + "老师', 0, 0) RETURNING \"Id\""); }
+        internal static int NewTeacher(string name) { return Scalar("INSERT INTO \"UserInfo\" (\"UserName\", \"RealName\", \"Type\", \"Active_Flag\") VALUES ('" + name + "', '" + name + "老师', 0, 0) RETURNING \"Id\""); }
 
         /// <summary>An ended exam (judge mode 1 whole sheets, 2 batches) with sheets each holding one answered 10-point short-answer problem.</summary>
-        private static int Exam(string name, int mode, int sheets)
+        internal static int Exam(string name, int mode, int sheets)
         {
             SiteHost.Instance.Run(Admin, Handler("Web.probSave?type=form", "diff=0.5&probTypeId=5&kpids=&objectAnswer=" + Uri.EscapeDataString("要点") + "&probContent=" + Uri.EscapeDataString("<p>简述" + name + "</p>")));
             var problem = Scalar("SELECT max(\"Id\") FROM \"Problem\"");
@@ -33,7 +33,7 @@ namespace Tests
             return exam;
         }
 
-        private static string Page(object[] session, string page, string form = null) { return SiteHost.Instance.Run(session, new[] { "page:" + page, form })[0]; }
+        internal static string Page(object[] session, string page, string form = null) { return SiteHost.Instance.Run(session, new[] { "page:" + page, form })[0]; }
 
         /// <summary>Posts the page back with its hidden fields and the given ones.</summary>
         private static string PostBack(object[] session, string page, string prev, params string[] fields)
@@ -43,7 +43,7 @@ namespace Tests
             return Page(session, page, string.Join("&", Enumerable.Range(0, all.Length / 2).Select(i => all[2 * i] + "=" + WebUtility.UrlEncode(all[2 * i + 1]))));
         }
 
-        private static string Post(object[] session, string handler, string form) { return SiteHost.Instance.Run(session, Handler(handler, form))[0]; }
+        internal static string Post(object[] session, string handler, string form) { return SiteHost.Instance.Run(session, Handler(handler, form))[0]; }
 
         [Fact]
         public void WholeSheetsAreStartedMarkedAndStopped()

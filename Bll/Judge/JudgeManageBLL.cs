@@ -45,23 +45,34 @@ namespace BELDARIO.Exam.BLL
             if (scores.Count < totalTimesOnRound1) return;
             var rate = new EntityDAL<Exams>().Retrieve(examId).ThreSholdRate
                 ?? Convert.ToDouble(SystemSettingsBLL.GetVolatileValue(SystemSettingsBLL.Enum_Key.JUDGE_THRESHOLDRATE, true));
+            if (ambiguous.Count(new { AnswerSheetDetailID = asdId }) > 0) return;
+            var row = new AmbiguousDetails { ExamID = examId, AnswerSheetDetailID = asdId, IsInExpertPool = false, JudgeGroupID = GroupIdOf(examId, userId), AdoptedDiffSource = string.Join(",", scores) };
             if (scores.Max() - scores.Min() <= rate * (new EntityDAL<AnswerSheetDetail>().Retrieve(asdId).ProblemScore ?? 0))
+            {
                 AnswerSheetDetailsBLL.SetScore(asdId, scores.Average());
-            else if (ambiguous.Count(new { AnswerSheetDetailID = asdId }) == 0)
-                ambiguous.Create(new AmbiguousDetails { ExamID = examId, AnswerSheetDetailID = asdId, IsInExpertPool = false });
+                row.NoAmbiguous = true;
+                row.FinalScore = scores.Average();
+                row.AdoptedFinalscoreCause = Enum_AdoptedFinalscoreCause.Round1Average;
+            }
+            else
+            {
+                row.FinalScore = ExtendForException.UNDONE;
+                row.AdoptedCause = Enum_AdoptedCause.Round1Diff;
+            }
+            ambiguous.Create(row);
         }
 
         /// <summary>组长复评争议：是仲裁者时即定分，否则交专家</summary>
         public void JudgeScoreByJGroupLeader(int examId, int userId, int asdId, int ambiguousId, double score, bool iamArbiter)
         {
-            ambiguous.Update(new AmbiguousDetails { Id = ambiguousId, FirstReviewScore = score, IsInExpertPool = !iamArbiter, FinalScore = iamArbiter ? score : (double?)null, ProcessedTime = DateTime.Now });
+            ambiguous.Update(new AmbiguousDetails { Id = ambiguousId, FirstReviewScore = score, IsInExpertPool = !iamArbiter, FinalScore = iamArbiter ? score : (double?)null, ProcessedTime = DateTime.Now, ReviewerID = userId, AdoptedFinalscoreCause = iamArbiter ? Enum_AdoptedFinalscoreCause.GroupLeader : (Enum_AdoptedFinalscoreCause?)null });
             if (iamArbiter) AnswerSheetDetailsBLL.SetScore(asdId, score);
         }
 
         /// <summary>专家终评争议</summary>
         public void JudgeScoreByProficient(int examId, int userId, int ambiguousId, int asdId, double score)
         {
-            ambiguous.Update(new AmbiguousDetails { Id = ambiguousId, SpecialisticScore = score, FinalScore = score, ProcessedTime = DateTime.Now });
+            ambiguous.Update(new AmbiguousDetails { Id = ambiguousId, SpecialisticScore = score, FinalScore = score, ProcessedTime = DateTime.Now, SpecialistID = userId, AdoptedFinalscoreCause = Enum_AdoptedFinalscoreCause.Proficient });
             AnswerSheetDetailsBLL.SetScore(asdId, score);
         }
     }

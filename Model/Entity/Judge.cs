@@ -63,7 +63,7 @@ namespace BELDARIO.Exam.Model.Entity
     }
 
     /// <summary>评卷组：组长、负责的知识点与组员</summary>
-    public class JudgeGroup
+    public partial class JudgeGroup
     {
         public int? Id { get; set; }
         public string Name { get; set; }
@@ -82,7 +82,7 @@ namespace BELDARIO.Exam.Model.Entity
     }
 
     /// <summary>分组批阅中评分相差过大的答题：组长复评、专家终评</summary>
-    public class AmbiguousDetails
+    public partial class AmbiguousDetails
     {
         public int? Id { get; set; }
         public int? ExamID { get; set; }

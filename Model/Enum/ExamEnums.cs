@@ -52,6 +52,7 @@ namespace BELDARIO.Exam.Enum
         ExamSessionManager = 1,
         Monitor = 2,
         JudgeManager = 3,
+        AS = 3,
         ExamManager = 4,
         ExamCreator = 5,
     }

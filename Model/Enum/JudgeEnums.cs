@@ -27,12 +27,16 @@ namespace BELDARIO.Exam.Enum
         [Description("未开始批阅")] None = 0,
         [Description("未开始批阅")] NOT_READY_JUDGING = 0,
         [Description("准备批阅")] Start = 4,
+        [Description("准备批阅")] Judging = 4,
+        [Description("准备批阅")] 批阅中 = 4,
+        [Description("批阅中")] OpenNetAmbiguous = 5,
         [Description("批阅中")] OPEN_JUDGE_SUBJECT = 5,
         [Description("批阅中")] JudgeUnderWay = 5,
         [Description("批阅中")] Stop = 5,
         [Description("批阅结束")] CLOSE_JUDGE = 6,
         [Description("批阅结束")] JudgeFinished = 6,
         [Description("批阅结束")] End = 6,
+        [Description("批阅结束")] JudgeCompleted = 6,
     }
 
     /// <summary>阅卷教师的身份：阅卷教师、组长、专家</summary>

@@ -4,7 +4,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using BELDARIO.Exam.BLL;
 using BELDARIO.Exam.Model.Entity;
-using Newtonsoft.Json;
 
 namespace Web.JudgeManage
 {

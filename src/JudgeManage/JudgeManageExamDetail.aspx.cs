@@ -8,7 +8,6 @@ using BELDARIO.Exam.BLL;
 using BELDARIO.Exam.Enum;
 using BELDARIO.Exam.Model.Entity;
 using BELDARIO.Exam.Model.Filter;
-using Framework.QueryBuilder;
 using System.Threading.Tasks;
 
 namespace Web.JudgeManage

@@ -1,8 +1,6 @@
 using BELDARIO.Exam.BLL;
-using BELDARIO.Exam.Common;
 using BELDARIO.Exam.Enum;
 using BELDARIO.Exam.Model.Entity;
-using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 using System.Web;

@@ -1,5 +1,4 @@
 using BELDARIO.Exam.BLL;
-using BELDARIO.Exam.Common;
 using BELDARIO.Exam.Enum;
 using BELDARIO.Exam.Model.Entity;
 using BELDARIO.Exam.Model.Filter;

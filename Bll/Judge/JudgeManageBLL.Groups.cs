@@ -1,0 +1,137 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using BELDARIO.Exam.DAL;
+using BELDARIO.Exam.Enum;
+using BELDARIO.Exam.Model.Entity;
+
+namespace BELDARIO.Exam.BLL
+{
+    /// <summary>未完成的分数：争议尚未定分时 FinalScore 记作它</summary>
+    public static class ExtendForException
+    {
+        public const double UNDONE = -1;
+    }
+
+    /// <summary>
+    /// 分组批阅的任务：第一轮每道答题分给组内 LeastNumberOfJudgersPerASD 位组员，每份任务是一行未评分的 JudgeDetail
+    /// （JudgeTime 记其被抽到的时间）；组长、专家处理 AmbiguousDetails
+    /// </summary>
+    public partial class JudgeManageBLL
+    {
+        private static readonly EntityDAL<JudgeGroup> groups = new EntityDAL<JudgeGroup>();
+
+        private static List<Exams> ExamsOf(IEnumerable<int> ids, int pageSize, int pageNum)
+        {
+            int count;
+            return new EntityDAL<Exams>().Retrieve(new { Id_IN = ids.Distinct().ToArray() }, null, pageSize, pageNum, out count);
+        }
+
+        private static List<JudgeGroup> GroupsOfUser(int userId)
+        {
+            return groups.Retrieve(null).Where(g => g.UserIDs != null && g.UserIDs.Contains(userId)).ToList();
+        }
+
+        public IList<Exams> RetrieveExamsByJGroupLeader(int userId, int pageSize, int pageNum)
+        {
+            return ExamsOf(groups.Retrieve(new { GroupLeaderUserID = userId }).Select(g => g.ExamID.Value), pageSize, pageNum);
+        }
+
+        public IList<Exams> RetrieveExamsByProficietn(int userId, int pageSize, int pageNum)
+        {
+            return ExamsOf(new EntityDAL<JudgerAllocate>().Retrieve(new { UserID = userId, JudgerType = Enum_JudgerType.Expert }).Select(a => a.ExamID.Value), pageSize, pageNum);
+        }
+
+        /// <summary>用户是组员、批阅状态为 status 的考试</summary>
+        public IList<Exams> RetrieveExamsByJudger(int userId, int pageSize, Enum_ExamStatus status)
+        {
+            return ExamsOf(GroupsOfUser(userId).Select(g => g.ExamID.Value), pageSize, 1).Where(x => (int?)x.JudgeState == (int)status).ToList();
+        }
+
+        /// <summary>评卷组负责的答题：考试中知识点属于该组的主观题</summary>
+        internal static List<AnswerSheetDetail> GroupDetails(JudgeGroup g)
+        {
+            var problems = new EntityDAL<Problem>();
+            var kps = g.KpIDs ?? new List<int>();
+            return JudgeExamBLL.SubjectDetails(JudgeExamBLL.JudgeSheets(g.ExamID.Value))
+                .Where(d => ProblemBLL.KPIdsOf(problems.Retrieve(d.ProblemID.Value)).Intersect(kps).Any()).ToList();
+        }
+
+        internal static int[] ExamDetailIds(int examId)
+        {
+            return JudgeExamBLL.SubjectDetails(JudgeExamBLL.JudgeSheets(examId)).Select(d => d.Id.Value).ToArray();
+        }
+
+        private static int Rounds(int examId)
+        {
+            return new EntityDAL<Exams>().Retrieve(examId).LeastNumberOfJudgersPerASD ?? 0;
+        }
+
+        /// <summary>组员第一轮的当前答题：先取上次抽到未评的，再取分给他未评的，都没有则从组里还缺评分的答题抽一道</summary>
+        public JGroupMemberJudingASD GetJudgingASDByJudger(int userId, int examId)
+        {
+            var open = judges.Retrieve(new { JudgerID = userId, JudgeTimes = Enum_JudgeTimes.FIRSTTIME, Score_IsNull = true, AnswerSheetDetailID_IN = ExamDetailIds(examId) }, null, "\"JudgeTime\" NULLS LAST, \"Id\"");
+            var task = open.FirstOrDefault();
+            if (task == null)
+            {
+                var g = GroupsOfUser(userId).FirstOrDefault(x => x.ExamID == examId);
+                var next = g == null ? null : Unallocated(g, userId).FirstOrDefault();
+                if (next == null) return null;
+                task = new JudgeDetail { AnswerSheetDetailID = next.Id, JudgerID = userId, JudgeTimes = Enum_JudgeTimes.FIRSTTIME };
+                task.Id = judges.Create(task);
+            }
+            var seen = task.JudgeTime.HasValue;
+            if (!seen) judges.Update(new JudgeDetail { Id = task.Id, JudgeTime = DateTime.Now });
+            return new JGroupMemberJudingASD { ASDID = task.AnswerSheetDetailID.Value, GotOnLast = seen, JudgeDetailID = task.Id.Value, TotalTimesOfJudgeOnRound1 = Rounds(examId) };
+        }
+
+        /// <summary>组内第一轮评分人数未满、且不曾分给 userId 的答题</summary>
+        private static IEnumerable<AnswerSheetDetail> Unallocated(JudgeGroup g, int userId)
+        {
+            var rounds = Rounds(g.ExamID.Value);
+            var list = GroupDetails(g);
+            var given = judges.Retrieve(new { JudgeTimes = Enum_JudgeTimes.FIRSTTIME, AnswerSheetDetailID_IN = list.Select(d => d.Id.Value).ToArray() });
+            return list.Where(d => given.Count(j => j.AnswerSheetDetailID == d.Id) < rounds && !given.Any(j => j.AnswerSheetDetailID == d.Id && j.JudgerID == userId));
+        }
+
+        /// <summary>组长复评：给定的或组内下一道未复评的争议；专家是仲裁者时组长的复评不定分</summary>
+        public JGroupLeaderJudingASD GetJudingASDByJGroupLeader(int userId, int examId, int? ambiguousDetailsId)
+        {
+            var a = NextAmbiguous(ambiguousDetailsId, new { ExamID = examId, JudgeGroupID = GetJGroupIDByGLeaderID(examId, userId), NoAmbiguous_IsNull = true, FirstReviewScore_IsNull = true });
+            if (a == null) return null;
+            var arbiter = !(new EntityDAL<Exams>().Retrieve(examId).ProficientIsArbiter ?? false);
+            return new JGroupLeaderJudingASD { ASDID = a.AnswerSheetDetailID.Value, AmbiguousDetailsID = a.Id, GotOnLast = ambiguousDetailsId.HasValue, IamArbiter = arbiter };
+        }
+
+        /// <summary>专家终评：专家池里给定的或下一道未终评的争议</summary>
+        public ProficientJudingASD GetJudingASDByProficient(int userId, int examId, int? ambiguousDetailsId)
+        {
+            var a = NextAmbiguous(ambiguousDetailsId, new { ExamID = examId, IsInExpertPool = true, SpecialisticScore_IsNull = true });
+            return a == null ? null : new ProficientJudingASD { ASDID = a.AnswerSheetDetailID.Value, AmbiguousDetailsID = a.Id, GotOnLast = ambiguousDetailsId.HasValue };
+        }
+
+        private static AmbiguousDetails NextAmbiguous(int? id, object filter)
+        {
+            var list = ambiguous.Retrieve(filter);
+            return id.HasValue ? list.FirstOrDefault(x => x.Id == id) : list.FirstOrDefault();
+        }
+
+        public AnswerSheetDetail RetrieveAnswerSheetDetail(int asdId, string tempDirPhysical)
+        {
+            return new EntityDAL<AnswerSheetDetail>().Retrieve(asdId);
+        }
+
+        /// <summary>用户在考试中任组长的评卷组，没有为 0</summary>
+        public int GetJGroupIDByGLeaderID(int examId, int leaderUserId)
+        {
+            var g = groups.Retrieve(new { ExamID = examId, GroupLeaderUserID = leaderUserId }).FirstOrDefault();
+            return g == null ? 0 : g.Id.Value;
+        }
+
+        internal static int? GroupIdOf(int examId, int userId)
+        {
+            var g = GroupsOfUser(userId).FirstOrDefault(x => x.ExamID == examId);
+            return g == null ? (int?)null : g.Id;
+        }
+    }
+}

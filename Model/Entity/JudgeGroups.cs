@@ -1,0 +1,64 @@
+using System.Collections.Generic;
+using BELDARIO.Exam.Enum;
+
+namespace BELDARIO.Exam.Model.Entity
+{
+    /// <summary>分组批阅的设置：第一轮每道答题至少由几位组员评分</summary>
+    public partial class Exams
+    {
+        public int? LeastNumberOfJudgersPerASD { get; set; }
+    }
+
+    /// <summary>分组批阅的答题记录：NoAmbiguous 为初评一致；ReviewerID 组长、SpecialistID 专家</summary>
+    public partial class AmbiguousDetails
+    {
+        public int? JudgeGroupID { get; set; }
+        public bool? NoAmbiguous { get; set; }
+        public int? ReviewerID { get; set; }
+        public int? SpecialistID { get; set; }
+        public string AdoptedDiffSource { get; set; }
+        public Enum_AdoptedCause? AdoptedCause { get; set; }
+        public Enum_AdoptedFinalscoreCause? AdoptedFinalscoreCause { get; set; }
+    }
+
+    public partial class AnswerSheetDetail
+    {
+        public int? ProbId { get { return ProblemID; } }
+    }
+
+    public partial class JudgeGroup
+    {
+        public List<KPInfo_JG> KpInfos { get; set; }
+        public List<UserInfo_JG> UserInfos { get; set; }
+    }
+
+    public class UserInfo_JG
+    {
+        public int UserID { get; set; }
+        public string UserNameAndRealName { get; set; }
+    }
+
+    /// <summary>组员正在批阅的答题：GotOnLast 为上次已抽到；JudgeDetailID 为其评分行</summary>
+    public class JGroupMemberJudingASD
+    {
+        public int ASDID { get; set; }
+        public bool? GotOnLast { get; set; }
+        public int TotalTimesOfJudgeOnRound1 { get; set; }
+        public int JudgeDetailID { get; set; }
+    }
+
+    public class JGroupLeaderJudingASD
+    {
+        public int ASDID { get; set; }
+        public int? AmbiguousDetailsID { get; set; }
+        public bool? GotOnLast { get; set; }
+        public bool IamArbiter { get; set; }
+    }
+
+    public class ProficientJudingASD
+    {
+        public int ASDID { get; set; }
+        public int? AmbiguousDetailsID { get; set; }
+        public bool? GotOnLast { get; set; }
+    }
+}

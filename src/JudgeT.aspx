@@ -1,0 +1,9 @@
+<%@ Page Title="" Language="C#" MasterPageFile="~/Judge1.master" AutoEventWireup="true" CodeBehind="JudgeT.aspx.cs" Inherits="Web.JudgeT" %>
+<asp:Content ID="Content2" ContentPlaceHolderID="ContentPlaceHolder1" runat="server">
+    <asp:GridView ID="GridViewExamList" runat="server" AutoGenerateColumns="false" OnRowDataBound="GridViewExamList_RowDataBound" EmptyDataText="没有考试">
+        <Columns>
+            <asp:BoundField DataField="ExamName" HeaderText="考试" />
+            <asp:TemplateField><ItemTemplate><asp:HyperLink ID="HyperLinkJudge" runat="server" Text="批阅" /></ItemTemplate></asp:TemplateField>
+        </Columns>
+    </asp:GridView>
+</asp:Content>

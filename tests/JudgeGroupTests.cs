@@ -72,5 +72,20 @@ namespace Tests
             var detail = Page(Teacher(x[3]), "Widget/JudgedDetail.aspx?AMBIGUOUSDETAILID=" + Scalar("SELECT \"Id\" FROM \"AmbiguousDetails\" WHERE \"ExamID\" = " + exam));
             Assert.Contains("初评分数：2,9 组长复评：4 专家终评：6 最终得分：6", detail);
         }
+        [Fact]
+        public void TaskSizesChangeWithinRangeAndProgressAnswersJson()
+        {
+            var x = GroupExam("任务量");
+            var page = "Widget/UpdateTaskSizeByUser.aspx?examid=" + x[0] + "&CurrentJGroupID=" + x[6] + "&userid=" + x[1] + "&name=a&method=";
+            var add = Page(Teacher(x[3]), page + "add");
+            Assert.Contains("0 < X <= 2", add);
+            Assert.Contains("请输入提示范围内的数字", PostBack(Teacher(x[3]), page + "add", add, "TextBox1", "3", "Button1", "增加"));
+            Assert.Contains("成功增加1个任务", PostBack(Teacher(x[3]), page + "add", add, "TextBox1", "1", "Button1", "增加"));
+            var del = Page(Teacher(x[3]), page + "del");
+            Assert.Contains("0 < X <= 1", del);
+            Assert.Contains("调整成功", PostBack(Teacher(x[3]), page + "del", del, "TextBox1", "1", "Button1", "减少"));
+            Assert.Equal("{\"status\":\"fail\"}", Post(new object[0], "Web.JudgeProgressHandler2", null));
+            Assert.Contains("\"manual_total\":\"1\",\"manual_done\":\"0\"", Post(new object[0], "Web.JudgeProgressHandler2?examidKey=" + x[0], null));
+        }
     }
 }

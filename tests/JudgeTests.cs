@@ -36,7 +36,7 @@ namespace Tests
         internal static string Page(object[] session, string page, string form = null) { return SiteHost.Instance.Run(session, new[] { "page:" + page, form })[0]; }
 
         /// <summary>Posts the page back with its hidden fields and the given ones.</summary>
-        private static string PostBack(object[] session, string page, string prev, params string[] fields)
+        internal static string PostBack(object[] session, string page, string prev, params string[] fields)
         {
             var hidden = Regex.Matches(prev, "<input type=\"hidden\" name=\"([^\"]+)\" id=\"[^\"]*\" value=\"([^\"]*)\"").Cast<Match>().Where(m => !fields.Contains(m.Groups[1].Value)).SelectMany(m => new[] { m.Groups[1].Value, WebUtility.HtmlDecode(m.Groups[2].Value) });
             var all = hidden.Concat(fields).ToArray();

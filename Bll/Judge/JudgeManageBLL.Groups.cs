@@ -133,5 +133,38 @@ namespace BELDARIO.Exam.BLL
             var g = GroupsOfUser(userId).FirstOrDefault(x => x.ExamID == examId);
             return g == null ? (int?)null : g.Id;
         }
+        /// <summary>组内第一轮还没分给组员的评分次数</summary>
+        public int GetCanAllocated(int examId, int jgroupId)
+        {
+            var list = GroupDetails(groups.Retrieve(jgroupId));
+            var given = judges.Count(new { JudgeTimes = Enum_JudgeTimes.FIRSTTIME, AnswerSheetDetailID_IN = list.Select(d => d.Id.Value).ToArray() });
+            return Math.Max(list.Count * Rounds(examId) - given, 0);
+        }
+
+        private static List<JudgeDetail> Open(int jgroupId, int userId)
+        {
+            var ids = GroupDetails(groups.Retrieve(jgroupId)).Select(d => d.Id.Value).ToArray();
+            return judges.Retrieve(new { JudgerID = userId, JudgeTimes = Enum_JudgeTimes.FIRSTTIME, Score_IsNull = true, AnswerSheetDetailID_IN = ids }, null, "\"JudgeTime\" NULLS FIRST, \"Id\" DESC");
+        }
+
+        /// <summary>用户在组内分到、还没评的任务数</summary>
+        public int GetRemainder(int examId, int jgroupId, int userId)
+        {
+            return Open(jgroupId, userId).Count;
+        }
+
+        /// <summary>把至多 size 道他还没参与第一轮的答题分给用户，返回实际分到的数目</summary>
+        public int IncreaseTaskSize(int examId, int jgroupId, int userId, int size)
+        {
+            var list = Unallocated(groups.Retrieve(jgroupId), userId).Take(size).ToList();
+            foreach (var d in list) judges.Create(new JudgeDetail { AnswerSheetDetailID = d.Id, JudgerID = userId, JudgeTimes = Enum_JudgeTimes.FIRSTTIME });
+            return list.Count;
+        }
+
+        /// <summary>收回用户 size 道未评的任务，先收还没抽到的</summary>
+        public void ReduceTaskSize(int examId, int jgroupId, int userId, int size)
+        {
+            judges.Delete(Open(jgroupId, userId).Take(size).Select(j => j.Id.Value).ToArray());
+        }
     }
 }

@@ -33,6 +33,8 @@ namespace BELDARIO.Exam.BLL
             General,
             Commercial,
             专用版,
+            Management,
+            Teacher,
         }
 
         public enum SchoolExamMode

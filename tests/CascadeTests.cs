@@ -85,11 +85,13 @@ namespace Tests
         public void ASitesAdministratorFetchesThePackageSendsResultsAndOpensTheRoom()
         {
             var exam = CenterTests.NewExam();
+            var user = Scalar("INSERT INTO \"UserInfo\" (\"UserName\", \"Password\", \"Active_Flag\") VALUES ('cs" + random.Next(100000) + "', 'p', 0) RETURNING \"Id\"");
+            SiteHost.Scalar("UPDATE \"Exams\" SET \"CreaterID\" = " + user + " WHERE \"Id\" = " + exam);
             var center = Scalar("INSERT INTO \"ExamCenter\" (\"ExamID\", \"Name\") VALUES (" + exam + ", '考点') RETURNING \"Id\"");
             var room = Scalar("INSERT INTO \"ExamRoom\" (\"ExamID\", \"ExamCenterID\", \"RoomName\", \"ComputerCount\") VALUES (" + exam + ", " + center + ", '一室', 2) RETURNING \"Id\"");
             var zip = new MemoryStream();
             using (var archive = new System.IO.Compression.ZipArchive(zip, System.IO.Compression.ZipArchiveMode.Create, true))
-                foreach (var t in new[] { "Exams.json|[{\"Id\":" + exam + ",\"ExamName\":\"级联考试\",\"CreaterID\":1}]", "ExamRoom.json|[{\"Id\":" + room + ",\"ExamID\":" + exam + ",\"RoomName\":\"一室\"}]" })
+                foreach (var t in new[] { "Exams.json|[{\"Id\":" + exam + ",\"ExamName\":\"级联考试\",\"CreaterID\":" + user + "}]", "ExamRoom.json|[{\"Id\":" + room + ",\"ExamID\":" + exam + ",\"RoomName\":\"一室\"}]" })
                     using (var w = new StreamWriter(archive.CreateEntry(t.Split('|')[0]).Open())) w.Write(t.Split('|')[1]);
             var bytes = zip.ToArray();
             var name = exam + "-" + room + ".beldario";
@@ -100,11 +102,19 @@ namespace Tests
                 + exam + ", " + room + ", '" + name + "', '" + hash + "', " + bytes.Length + ", " + (int)BELDARIO.Exam.Enum.Enum_DataPackageState.已生成 + ") RETURNING \"Id\"");
             try
             {
-                FetchSendAndOpen(exam, room, bytes, hash, (string)SiteHost.Instance.InSite(AddInstance, 1));
+                FetchSendAndOpen(exam, room, bytes, hash, (string)SiteHost.Instance.InSite(AddInstance, user));
                 SiteHost.Scalar("UPDATE \"Package\" SET \"DownloadState\" = 0, \"UploadState\" = 0 WHERE \"ExamRoomID\" = " + room);
-                SiteHandlerFetchesImportsAndSends(exam, room, name, bytes, (string)SiteHost.Instance.InSite(AddInstance, 1));
+                SiteHandlerFetchesImportsAndSends(exam, room, name, bytes, (string)SiteHost.Instance.InSite(AddInstance, user));
             }
             finally { SiteHost.Scalar("DELETE FROM \"Exams\" WHERE \"Id\" = " + exam); }
+        }
+
+        /// <summary>Stores the exam mode as SystemBiz.ChangeMode does (none: Web.config's); answers the one stored before.</summary>
+        private static object Mode(object value)
+        {
+            var old = SiteHost.Scalar("SELECT \"Value\" FROM \"SystemSetting\" WHERE \"Name\" = 'ExamMode'");
+            SiteHost.Scalar("DELETE FROM \"SystemSetting\" WHERE \"Name\" = 'ExamMode'" + (value == null ? "" : "; INSERT INTO \"SystemSetting\" (\"Name\", \"Value\") VALUES ('ExamMode', '" + value + "')"));
+            return old;
         }
 
         private static string Until(Func<string> f, string expected)
@@ -176,13 +186,13 @@ namespace Tests
             Assert.Matches("machineCodeLabel\">[0-9A-F]{32}<", code);
             Assert.Equal(code, SiteHost.Instance.Get("machineCode.aspx"));
             Assert.Contains("清除密码错误", ImportTests.PostBack("ClearMachineCode.aspx", SiteHost.Instance.Browse("ClearMachineCode.aspx"), "TextBox1", "#1#", "Button1", "清除"));
-            var mode = SiteHost.Scalar("SELECT \"Value\" FROM \"SystemSetting\" WHERE \"Name\" = 'ExamMode'");
+            var mode = Mode(null);
             try
             {
                 Assert.Contains("/login.htm", ImportTests.PostBack("switchMode.aspx", SiteHost.Instance.Browse("switchMode.aspx"), "SwitchToExamMode", "x"));
                 Assert.Equal(((int)BELDARIO.Exam.BLL.SystemInfo.SchoolExamMode.Content).ToString(), SiteHost.Scalar("SELECT \"Value\" FROM \"SystemSetting\" WHERE \"Name\" = 'ExamMode'"));
             }
-            finally { SiteHost.Scalar(mode == null ? "DELETE FROM \"SystemSetting\" WHERE \"Name\" = 'ExamMode'" : "UPDATE \"SystemSetting\" SET \"Value\" = '" + mode + "' WHERE \"Name\" = 'ExamMode'"); }
+            finally { Mode(mode); }
         }
     }
 }

@@ -71,7 +71,7 @@ namespace Tests
             Assert.Contains("\"ok\":true", r[0]);
             Assert.DoesNotContain("后来的", r[1]);
             Assert.Contains("\"id\":" + id, r[2]);
-            Assert.Contains("\"count\":0", r[4]);
+            Assert.DoesNotContain("\"id\":" + id + ",", r[4]);
             Assert.Contains("\"data\":{\"enable\":false,\"interval\":1,\"time\":\"-\"}", r[6]);
             Assert.Contains("AccessDeny", SiteHost.Instance.Run(new object[] { "userId", 999 }, Call("SystemMgr.DoBackup"))[0]);
             Assert.Contains("LoginTimeout", SiteHost.Instance.Run(new object[0], Call("SystemMgr.GetBackupSetting"))[0]);

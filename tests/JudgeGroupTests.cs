@@ -81,6 +81,9 @@ namespace Tests
             Assert.Contains("0 < X <= 2", add);
             Assert.Contains("请输入提示范围内的数字", PostBack(Teacher(x[3]), page + "add", add, "TextBox1", "3", "Button1", "增加"));
             Assert.Contains("成功增加1个任务", PostBack(Teacher(x[3]), page + "add", add, "TextBox1", "1", "Button1", "增加"));
+            var progress = Page(Teacher(x[3]), "JudgeGL_progress.aspx?id=" + x[0]);
+            Assert.Contains("可再分配：1", progress);
+            Assert.Contains("任务量a老师</th><td>（未填写）</td><th scope=\"row\">0 + 1</th>", progress);
             var del = Page(Teacher(x[3]), page + "del");
             Assert.Contains("0 < X <= 1", del);
             Assert.Contains("调整成功", PostBack(Teacher(x[3]), page + "del", del, "TextBox1", "1", "Button1", "减少"));

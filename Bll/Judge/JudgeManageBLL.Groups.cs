@@ -166,5 +166,23 @@ namespace BELDARIO.Exam.BLL
         {
             judges.Delete(Open(jgroupId, userId).Take(size).Select(j => j.Id.Value).ToArray());
         }
+        /// <summary>组员与其任务进度</summary>
+        public IList<JudgeGroupAndUserBindinfos> Retrieve(int jgroupId)
+        {
+            var g = groups.Retrieve(jgroupId);
+            var ids = GroupDetails(g).Select(d => d.Id.Value).ToArray();
+            var online = new HashSet<int>(OtherComponents.ReLoginManager.OnlineUsers.Select(u => u.UserID));
+            return (g.UserIDs ?? new List<int>()).Select(id =>
+            {
+                var u = new EntityDAL<UserInfo>().Retrieve(id);
+                var org = u.Group_ID.HasValue ? new EntityDAL<ComGroup>().Retrieve(u.Group_ID.Value) : null;
+                return new JudgeGroupAndUserBindinfos
+                {
+                    UserID = id, RealName = u.RealName, UserName = u.UserName, ComGroupName = org == null ? null : org.Name, IsOnline = online.Contains(id),
+                    AllocatedTotalASD = judges.Count(new { JudgerID = id, JudgeTimes = Enum_JudgeTimes.FIRSTTIME, AnswerSheetDetailID_IN = ids }),
+                    DoneASD = judges.Count(new { JudgerID = id, JudgeTimes = Enum_JudgeTimes.FIRSTTIME, Score_IsNull = false, AnswerSheetDetailID_IN = ids }),
+                };
+            }).ToList();
+        }
     }
 }

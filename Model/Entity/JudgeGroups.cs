@@ -38,6 +38,18 @@ namespace BELDARIO.Exam.Model.Entity
         public string UserNameAndRealName { get; set; }
     }
 
+    /// <summary>组员与其第一轮完成/分到的任务数、所在单位、是否在线</summary>
+    public class JudgeGroupAndUserBindinfos
+    {
+        public int UserID { get; set; }
+        public string RealName { get; set; }
+        public string UserName { get; set; }
+        public int DoneASD { get; set; }
+        public int AllocatedTotalASD { get; set; }
+        public string ComGroupName { get; set; }
+        public bool IsOnline { get; set; }
+    }
+
     /// <summary>组员正在批阅的答题：GotOnLast 为上次已抽到；JudgeDetailID 为其评分行</summary>
     public class JGroupMemberJudingASD
     {

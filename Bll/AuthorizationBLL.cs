@@ -43,7 +43,7 @@ namespace BELDARIO.Exam.BLL
         }
 
         /// <summary>用户的角色包含操作 op 时为真；throwIfDenied 为真时没有权限则抛出说明该权限的异常</summary>
-        public bool CheckSpecialPermisionOfUser(int userId, Enum_Operations op, bool throwIfDenied)
+        public bool CheckSpecialPermisionOfUser(int userId, Enum_Operations op, bool throwIfDenied = false)
         {
             if (GetOperations(userId).Contains((int)op)) return true;
             if (throwIfDenied) throw new Model.UnauthorizedException("没有权限：" + ((Enum_AllOperaion)(int)op).ToDescription());
@@ -140,8 +140,9 @@ namespace BELDARIO.Exam.BLL
         public static string ToDescription(this System.Enum value)
         {
             if (value == null) return "";
-            var f = value.GetType().GetField(value.ToString());
-            var d = f == null ? null : (DescriptionAttribute)Attribute.GetCustomAttribute(f, typeof(DescriptionAttribute));
+            // 别名共用一个值：取带说明的那一个
+            var d = value.GetType().GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static).Where(f => f.GetValue(null).Equals(value))
+                .Select(f => (DescriptionAttribute)Attribute.GetCustomAttribute(f, typeof(DescriptionAttribute))).FirstOrDefault(x => x != null);
             return d == null ? value.ToString() : d.Description;
         }
 

@@ -8,14 +8,8 @@ using BELDARIO.Exam.Model.Entity;
 using BELDARIO.Exam.BLL;
 using BELDARIO.Exam.Model.Filter;
 using BELDARIO.Exam.Enum;
-using BELDARIO.Exam.Model.Filter.SortFilter;
 using DataAdapter;
 using Web.Utility;
-using System.Drawing.Imaging;
-using NPOI.HSSF.UserModel;
-using NPOI.SS.UserModel;
-using NPOI.SS.Util;
-using NPOI.HSSF.Util;
 
 
 namespace Web
@@ -77,7 +71,7 @@ namespace Web
             {
                 kpNames = "";
                 probBll.RetrieveDetail(paperProblem.ProblemId.Value, out problem, directory);
-                String[] tmp = problem.KPIDs.Split(',');
+                string[] tmp = problem.KPIDs.Split(',');
                 for (int i = 0; i < tmp.Length; i++)
                 {
                     string kpId = tmp[i];
@@ -98,8 +92,8 @@ namespace Web
                 probEntity.content = htmlContent;
                 probEntity.type = problem.ProbTypeName;
                 probEntity.typeId = (int)problem.ProbTypeID;
-                probEntity.difficulty = (int)problem.Difficulty;
-                probEntity.difficultyText = EnumDescription.ToDescription(SystemSettingsBLL.GetDegreeEnum((int)problem.Difficulty));
+                probEntity.difficulty = (double)problem.Difficulty;
+                probEntity.difficultyText = EnumDescription.ToDescription(SystemSettingsBLL.GetDegreeEnum((double)problem.Difficulty));
                 probEntity.kpids = (string)problem.KPIDs;
                 probEntity.kpath = kpNames;
                 problems.Add(probEntity);

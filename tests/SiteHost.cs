@@ -43,7 +43,7 @@ namespace Tests
             public readonly ManualResetEvent Done = new ManualResetEvent(false);
             public int Status = 200;
             public byte[] Body;
-            public string ContentType, Cookie;
+            public string ContentType, Cookie, Action;
             private readonly string page, pathInfo;
             public Request(string page, string query, TextWriter output) : base(page, query, output)
             {
@@ -60,6 +60,7 @@ namespace Tests
                 return base.GetKnownRequestHeader(index);
             }
             public override byte[] GetPreloadedEntityBody() { return Body; }
+            public override string GetUnknownRequestHeader(string name) { return name == "SOAPAction" ? Action : base.GetUnknownRequestHeader(name); }
             public override bool IsEntireEntityBodyIsPreloaded() { return Body != null; }
             public override void SendKnownResponseHeader(int index, string value) { if (index == HeaderSetCookie) SendUnknownResponseHeader("Set-Cookie", value); }
             public override void SendUnknownResponseHeader(string name, string value) { if (name == "Set-Cookie" && value.StartsWith("ASP.NET_SessionId=")) Cookie = value.Split(';')[0]; }
@@ -96,12 +97,26 @@ namespace Tests
 
         public void NewBrowser() { cookie = null; }
 
+        /// <summary>A SOAP 1.1 request with its SOAPAction header; answers "status\nbody".</summary>
+        public string Soap(string page, byte[] body, string action)
+        {
+            var output = new StringWriter();
+            var request = new Request(page, "", output) { Body = body, ContentType = "text/xml; charset=utf-8", Action = action };
+            HttpRuntime.ProcessRequest(request);
+            request.Done.WaitOne(TimeSpan.FromMinutes(2));
+            return request.Status + "\n" + output;
+        }
+
+        /// <summary>Runs a static method of the tests inside the site (as a table only the site holds needs).</summary>
+        public object InSite(Func<object, object> f, object arg) { return f(arg); }
+
         private class FormRequest : SimpleWorkerRequest
         {
             private readonly byte[] body;
-            private readonly string contentType;
-            public FormRequest(string page, string query, string form, string contentType, TextWriter output) : base(page, query, output)
+            private readonly string contentType, referer;
+            public FormRequest(string page, string query, string form, string contentType, TextWriter output, string referer = null) : base(page, query, output)
             {
+                this.referer = referer;
                 this.contentType = contentType ?? "application/x-www-form-urlencoded";
                 body = form == null ? null : (this.contentType.StartsWith("multipart") ? System.Text.Encoding.GetEncoding(28591) : System.Text.Encoding.UTF8).GetBytes(form);
             }
@@ -109,11 +124,13 @@ namespace Tests
             public override string GetKnownRequestHeader(int index)
             {
                 if (body != null && index == HeaderContentType) return contentType;
+                if (index == HeaderReferer && referer != null) return referer;
                 if (body != null && index == HeaderContentLength) return body.Length.ToString();
                 return base.GetKnownRequestHeader(index);
             }
             public override byte[] GetPreloadedEntityBody() { return body; }
             public override bool IsEntireEntityBodyIsPreloaded() { return true; }
+            public override int GetLocalPort() { return 8080; }
         }
 
         /// <summary>
@@ -121,7 +138,7 @@ namespace Tests
         /// given (key, value) pairs, as a login would have written them. A call is
         /// { "Method", json } for a web method of Web.User (or "Service.Method" of Web.Service; a void one answers what it writes), its arguments taken from the JSON object by name
         /// as the JSON protocol does; { "handler:Type?query", body, contentType } for a handler; or
-        /// { "control:~/x.ascx" } to render a user control on a page of its own; { "page:x.aspx?query", form } for a page. Answers the JSON of each
+        /// { "control:~/x.ascx" } to render a user control on a page of its own; { "page:x.aspx?query", form, contentType, referer } for a page. Answers the JSON of each
         /// result, or the output of the handler or control.
         /// </summary>
         public string[] Run(object[] session, params string[][] calls)
@@ -134,7 +151,7 @@ namespace Tests
                 var target = call[0].Split(new[] { '?' }, 2);
                 var output = new StringWriter();
                 var context = new HttpContext(new FormRequest(call[0].StartsWith("page:") ? target[0].Substring(5) : "Web.asmx", target.Length > 1 ? target[1] : "",
-                    (call[0].StartsWith("handler:") || call[0].StartsWith("page:")) && call.Length > 1 ? call[1] : null, call.Length > 2 ? call[2] : null, output));
+                    (call[0].StartsWith("handler:") || call[0].StartsWith("page:")) && call.Length > 1 ? call[1] : null, call.Length > 2 ? call[2] : null, output, call.Length > 3 ? call[3] : null));
                 SessionStateUtility.AddHttpSessionStateToContext(context, sessionState);
                 if (c == 0)
                     for (int i = 0; i < session.Length; i += 2) context.Session[(string)session[i]] = session[i + 1];

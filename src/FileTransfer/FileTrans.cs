@@ -1,8 +1,6 @@
 using Framework.Model;
 using BELDARIO.Exam.BLL;
-using BELDARIO.Exam.Model.Condition;
 using BELDARIO.Exam.Model.Entity;
-using BELDARIO.Exam.Model.Query;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -33,11 +31,13 @@ namespace Web.FileTransfer
 
         private string instance;
 
-        private centerService.CenterServiceSoapClient client = new centerService.CenterServiceSoapClient("CenterServiceSoap", BELDARIO.Exam.BLL.SystemInfo.CenterServerIPAddress);
-        
-        public FileTrans(string instance)
+        private centerService.CenterServiceSoapClient client;
+
+        /// <summary>centerAddress: the service that gave the instance (the loop-back one in local mode); by default the center's</summary>
+        public FileTrans(string instance, string centerAddress = null)
         {
             this.instance = instance;
+            client = new centerService.CenterServiceSoapClient("CenterServiceSoap", centerAddress ?? BELDARIO.Exam.BLL.SystemInfo.CenterServerIPAddress);
         }
 
         /// <summary>
@@ -88,7 +88,7 @@ namespace Web.FileTransfer
                     client.ReUpload(instance);
                 }
 
-                read = new FileStream(fileName, FileMode.Open);
+                read = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                 if (TransmissionInfos.ContainsKey(examPackageName))
                 {
                     TransmissionInfos.Remove(examPackageName);
@@ -461,9 +461,7 @@ namespace Web.FileTransfer
                         write.Write(buffer, 0, buffer.Length);
                         write.Close();
 
-                        // The offset grows by the requested size, not by the bytes received, so a
-                        // short chunk leaves the offset ahead of the file length.
-                        end += BufferSize;
+                        end += buffer.Length;
 
                         TransmissionInfos[examPackageName].CurrentTransmissionSize = end;
 
@@ -478,7 +476,7 @@ namespace Web.FileTransfer
                     else
                     {
                         client.MarkTransfer(examID, roomId, serviceID, true, centerService.Enum_TransState.Checking);
-                        BLL_Root<PackageBLL>.GetInstance.SetState(state: Enum_TransState.Uploading_Checking, setByRoom: true, examRoomId: roomId);
+                        BLL_Root<PackageBLL>.GetInstance.SetState(state: Enum_TransState.Downloading_Checking, setByRoom: true, examRoomId: roomId);
 
                         // The whole local file is hashed and compared to the expected hash; on a
                         // mismatch the file is deleted so the next try starts fresh.
@@ -490,7 +488,7 @@ namespace Web.FileTransfer
                         else
                         {
                             client.MarkTransfer(examID, roomId, serviceID, true, centerService.Enum_TransState.CheckFailed);
-                            BLL_Root<PackageBLL>.GetInstance.SetState(state: Enum_TransState.Uploading_Failed, setByRoom: true, examRoomId: roomId);
+                            BLL_Root<PackageBLL>.GetInstance.SetState(state: Enum_TransState.Downloading_Failed, setByRoom: true, examRoomId: roomId);
                             File.Delete(localFileName);
                         }
                     }
@@ -498,7 +496,7 @@ namespace Web.FileTransfer
                 catch
                 {
                     client.MarkTransfer(examID, roomId, serviceID, true, centerService.Enum_TransState.Failed);
-                    BLL_Root<PackageBLL>.GetInstance.SetState(state: Enum_TransState.Uploading_Exception, setByRoom: true, examRoomId: roomId);
+                    BLL_Root<PackageBLL>.GetInstance.SetState(state: Enum_TransState.Downloading_Exception, setByRoom: true, examRoomId: roomId);
                 }
                 finally
                 {
@@ -518,7 +516,7 @@ namespace Web.FileTransfer
 
             // The stream is opened for reading only; the hash text is compared directly with the
             // hash given by the caller.
-            using (FileStream read = new FileStream(localFileName, FileMode.Open))
+            using (FileStream read = new FileStream(localFileName, FileMode.Open, FileAccess.Read))
             {
                 hash = BELDARIO.Exam.BLL.Security.MD5.Encrypt(read);
                 read.Close();

@@ -99,6 +99,12 @@ namespace BELDARIO.Exam.BLL
             userIds = managers.Retrieve(new { GroupID = groupId }).Select(x => x.UserID.Value).ToArray();
         }
 
+        /// <summary>该用户管理的组织（学校）</summary>
+        public List<ComGroup> GetManagingGroupOfUserID(int userId)
+        {
+            return dal.Retrieve(new { Id_IN = managers.Retrieve(new { UserID = userId }).Select(x => x.GroupID.Value).ToArray() });
+        }
+
         private string PathOf(int? parentId)
         {
             var parent = parentId.HasValue ? dal.Retrieve(parentId.Value) : null;

@@ -59,14 +59,7 @@ namespace BELDARIO.Exam.BLL
                 VarianceOfClass = got.Count == 0 ? 0 : got.Average(x => (x - average) * (x - average)),
                 RateOfAbsent = (double)(all.Count - sheets.Count) / all.Count,
                 AbsentStudentUserID = all.Except(sheets).Where(x => x.UserID.HasValue).Select(x => x.UserID.Value).ToList(),
-                KnowledgePointOfRate = details.SelectMany(d => ProblemBLL.KPIdsOf(new EntityDAL<Problem>().Retrieve(d.ProblemID.Value) ?? new Problem()).Select(k => new { k, d }))
-                    .GroupBy(x => x.k).Select(g => new KpRate
-                    {
-                        KpName = (kps.Retrieve(g.Key) ?? new KP()).KPName,
-                        TotalScore = g.Sum(x => x.d.ProblemScore ?? 0) / sheets.Count,
-                        AverageScore = g.Sum(x => x.d.Score ?? 0) / sheets.Count,
-                        Rate = g.Sum(x => x.d.Score ?? 0) / Math.Max(g.Sum(x => x.d.ProblemScore ?? 0), 1e-9),
-                    }).ToList(),
+                KnowledgePointOfRate = KpRates(details, sheets.Count),
             };
             var problems = new ProblemBLL(CurrentUserId);
             statistics.ErrorDetails = details.GroupBy(x => x.ProblemID.Value).Select(g => new { g, wrong = g.Count(x => (x.Score ?? 0) < (x.ProblemScore ?? 0)) }).Where(x => x.wrong > 0)
@@ -96,6 +89,21 @@ namespace BELDARIO.Exam.BLL
             if ((options & GeneratePicOptions.BrokenGraph) != 0) statistics.BrokenGraphFilePath = save(GetBrokenLineGraph(800, 480, scores, full, exam.ExamName, "WenQuanYi Zen Hei", 30, 8), "broken");
             if ((options & GeneratePicOptions.StdRateGraph) != 0) statistics.StandardDistributionGraphFilePath = save(new MathX(got).GetGaussianDistributionGraph(800, 480, full, "WenQuanYi Zen Hei"), "std");
             return Enum_Result.Success;
+        }
+
+        /// <summary>各知识点的每人总分、平均得分与得分率（sheets 份答卷的各题）</summary>
+        internal static List<KpRate> KpRates(List<AnswerSheetDetail> details, int sheets)
+        {
+            var kps = new EntityDAL<KP>();
+            return details.SelectMany(d => ProblemBLL.KPIdsOf(new EntityDAL<Problem>().Retrieve(d.ProblemID.Value) ?? new Problem()).Select(k => new { k, d }))
+                .GroupBy(x => x.k).Select(g => new KpRate
+                {
+                    KpId = g.Key,
+                    KpName = (kps.Retrieve(g.Key) ?? new KP()).KPName,
+                    TotalScore = g.Sum(x => x.d.ProblemScore ?? 0) / sheets,
+                    AverageScore = g.Sum(x => x.d.Score ?? 0) / sheets,
+                    Rate = g.Sum(x => x.d.Score ?? 0) / Math.Max(g.Sum(x => x.d.ProblemScore ?? 0), 1e-9),
+                }).ToList();
         }
 
         /// <summary>各分数段人数的折线图：横轴把 0..totalScore 分为 segments 段</summary>

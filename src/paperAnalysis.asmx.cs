@@ -10,7 +10,7 @@ using System.Web.Services;
 
 
 using BLL = BELDARIO.Exam.BLL;
-using Model = BELDARIO.Exam.Model.Entity;
+using Entity = BELDARIO.Exam.Model.Entity; // "Model" would name the namespace Web.Model
 
 
 using DataAdapter;
@@ -53,9 +53,9 @@ namespace Web
         [WebMethod]
         public DataList GetPaperDifficulties(int examId)
         {
-            DataList<Model.ExamPaper> result = new DataList<Model.ExamPaper>();
+            DataList<Entity.ExamPaper> result = new DataList<Entity.ExamPaper>();
             BLL.ExamPaperBLL bll = new BLL.ExamPaperBLL();
-            result.data = new DataList<Model.ExamPaper>.DataTable() { rows = bll.RetrieveExamPapersByExamId(examId).ToList() };
+            result.data = new DataList<Entity.ExamPaper>.DataTable() { rows = bll.RetrieveExamPapersByExamId(examId).ToList() };
             result.count = result.data.rows.Count;
             return result.ToEntity();
         }
@@ -75,7 +75,7 @@ namespace Web
             DataList<SchoolStandardDeviation> result = new DataList<SchoolStandardDeviation>();
             BLL.SchoolExamScoreInfoBLL bll = new BLL.SchoolExamScoreInfoBLL();
             int adminType = GetAdminTypeByExamIdAndUserId(examId, UserState.ID);
-            var data = new List<Model.SchoolExamScoreInfo>();
+            var data = new List<Entity.SchoolExamScoreInfo>();
             if (adminType == RESULT_ADMIN)
             {
                 data = bll.RetrieveByExamId(examId, areaCode).ToList();
@@ -117,8 +117,8 @@ namespace Web
             int adminType = GetAdminTypeByExamIdAndUserId(examId, UserState.ID);
             DataList<SchoolRank> result = new DataList<SchoolRank>();
             BLL.SchoolExamScoreInfoBLL bll = new BLL.SchoolExamScoreInfoBLL();
-            int resultCount;
-            var data = new List<Model.SchoolExamScoreInfo>();
+            int resultCount = 0;
+            var data = new List<Entity.SchoolExamScoreInfo>();
             if (adminType == RESULT_ADMIN)
             {
                 data = bll.RetrieveByExamId(examId, areaCode, pageindex, pagesize, out resultCount).ToList();
@@ -137,7 +137,7 @@ namespace Web
                     MinScore = item.MinScore,
                     Rank = item.Rank
                 });
-            result.count = result.data.rows.Count;
+            result.count = adminType == RESULT_ADMIN ? resultCount : result.data.rows.Count;
             return result.ToEntity();
         }
         #endregion
@@ -185,7 +185,7 @@ namespace Web
         [WebMethod]
         public DataList GetPaperProblemDifficulty(int examId, bool hardestTopTen,int kpId)
         {
-            DataList<Model.ExamProblems> result = new DataList<Model.ExamProblems>();
+            DataList<Entity.ExamProblems> result = new DataList<Entity.ExamProblems>();
             BLL.ExamProblemsBLL bll = new BLL.ExamProblemsBLL();
             result.data.rows=bll.RetrieveExamProblems(examId, kpId, null, TOPNumber, BLL.ExamProblemsBLL.OrderBy.Score, hardestTopTen).ToList();
             result.data.rows.ForEach(item => item.ProblemContent = item.ProblemContent.Substring(0, item.ProblemContent.Length > 30 ? 30 : item.ProblemContent.Length));
@@ -205,7 +205,7 @@ namespace Web
         public DataList GetExamKp(int examId, int? schoolId)
         {
             //学校id为null时返回的是全市的考试范围统计信息
-            DataList<Model.ExamKP> result = new DataList<Model.ExamKP>();
+            DataList<Entity.ExamKP> result = new DataList<Entity.ExamKP>();
             BLL.ExamKPBLL bll = new BLL.ExamKPBLL();
             if (schoolId == -1) //兼容前台上下文菜单的iconMenu里面的不要选择学校的效果
             {
@@ -290,7 +290,7 @@ namespace Web
         {
             var path = this.Server.MapPath("~/temp/") + examId + "_score.docx";
             ExportScoreStatics.Export(examId, path);
-            return new { ok = true, path = path }.ToEntity();
+            return new { ok = true, path = VirtualPathUtility.ToAbsolute("~/temp/") + examId + "_score.docx" }.ToEntity();
         }
     }
 }

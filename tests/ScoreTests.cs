@@ -18,7 +18,7 @@ namespace Tests
         private static int Group(string name, object parent) { return Scalar("INSERT INTO \"ComGroup\" (\"Name\", \"Parent_ID\") VALUES ('" + name + "', " + parent + ") RETURNING \"Id\""); }
 
         /// <summary>An ended exam (pass line 60) of an organisation's two schools and one outside school; examinee i has ID card {name}i.</summary>
-        private static int Exam(string name, out int org, out int school)
+        internal static int Exam(string name, out int org, out int school)
         {
             org = Group(name + "机构", "NULL");
             school = Group(name + "一校", org);

@@ -7,7 +7,7 @@ using NPOI.XWPF.UserModel;
 namespace BELDARIO.Exam.BLL.OtherComponents
 {
     /// <summary>考试质量分析报告（Word .docx）：成绩概况、各分数段、知识点得分率与错得多的试题</summary>
-    public static class ExportScoreStatics_School
+    public class ExportScoreStatics
     {
         public static void Export(int examId, string docxPath)
         {
@@ -39,4 +39,7 @@ namespace BELDARIO.Exam.BLL.OtherComponents
             using (var fs = File.Create(docxPath)) doc.Write(fs);
         }
     }
+
+    /// <summary>学校一侧（ExportScoreStaticsFile.aspx）导出的同一份报告</summary>
+    public class ExportScoreStatics_School : ExportScoreStatics { }
 }

@@ -105,6 +105,7 @@ namespace BELDARIO.Exam.Model.Entity
     /// <summary>一个知识点的得分率</summary>
     public class KpRate
     {
+        public int KpId { get; set; }
         public string KpName { get; set; }
         public double TotalScore { get; set; }
         public double AverageScore { get; set; }

@@ -49,7 +49,11 @@ namespace BELDARIO.Exam.Enum
     public enum Enum_ExamIdentityType
     {
         Adviser = 0,
+        /// <summary>考试的管理员（Center.SetExamAdmins 所设）</summary>
+        教育局考试管理员 = 0,
         ExamSessionManager = 1,
+        /// <summary>管理场次时间的技术管理员</summary>
+        教育局考试技术管理员 = 1,
         Monitor = 2,
         JudgeManager = 3,
         AS = 3,

@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" CodeBehind="paperAnalysis.asmx.cs" Class="Web.paperAnalysis" %>

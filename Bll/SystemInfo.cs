@@ -47,7 +47,7 @@ namespace BELDARIO.Exam.BLL
             Correcting,
             Invigilating,
             None = 本校考试,
-            Child = 5,
+            Child = 级联考试服务器,
             Parent = 6,
             AutoCheck = 7,
             ConformityCheat = 8,

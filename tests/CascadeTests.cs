@@ -179,6 +179,34 @@ namespace Tests
             });
         }
 
+        /// <summary>Only the refresh button lists when the edition is not Standard (= Basic, which lists the local exams).</summary>
+        [Fact]
+        public void ExamMgrInChildModeListsTheCentersExams()
+        {
+            var exam = CenterTests.NewExam();
+            var name = "中心的考试" + random.Next(100000);
+            SiteHost.Scalar("UPDATE \"Exams\" SET \"ExamName\" = '" + name + "' WHERE \"Id\" = " + exam);
+            var session = LoginTests.Admin.Concat(new object[] { "centerServiceID", SiteHost.Instance.InSite(AddInstance, 1) }).ToArray();
+            var mode = Mode(null);
+            SiteHost.Instance.Setting("ExamMgr/ExamMgr.aspx", "SystemInfo.Version", "Registered", "SystemInfo.SchoolMode", "级联考试服务器");
+            try
+            {
+                WithCenter(client =>
+                {
+                    var page = SiteHost.Instance.Run(session, new[] { "page:ExamMgr/ExamMgr.aspx" })[0];
+                    Assert.DoesNotContain(name, page);
+                    page = SiteHost.Instance.Run(session, ScoreTests.Post("ExamMgr/ExamMgr.aspx", page, "PageBox", "1/1000", "RefreshButton", "刷新").Split('|'))[0];
+                    Assert.Contains("centerExamView.aspx?examid=" + exam + "\">" + name + "</a>", page);
+                });
+            }
+            finally
+            {
+                SiteHost.Instance.Setting("ExamMgr/ExamMgr.aspx", "SystemInfo.Version", "InternatedUnregistered", "SystemInfo.SchoolMode", "本校考试");
+                Mode(mode);
+                SiteHost.Scalar("DELETE FROM \"Exams\" WHERE \"Id\" = " + exam);
+            }
+        }
+
         [Fact]
         public void MachinePagesShowAStableCodeRefuseAWrongPasswordAndSwitchTheMode()
         {

@@ -76,7 +76,7 @@ namespace Tests
             Assert.StartsWith("{\"Success\":false,\"Msg\":\"", Upload(admin, "s.xlsx", Encoding.UTF8.GetBytes("not a workbook"), "exid", exam.ToString()));
         }
 
-        private static string Post(string page, string prev, params string[] fields)
+        internal static string Post(string page, string prev, params string[] fields)
         {
             var hidden = Regex.Matches(prev, "<input type=\"hidden\" name=\"([^\"]+)\" id=\"[^\"]*\" value=\"([^\"]*)\"").Cast<Match>().SelectMany(m => new[] { m.Groups[1].Value, WebUtility.HtmlDecode(m.Groups[2].Value) });
             var all = hidden.Concat(fields).ToArray();

@@ -1,7 +1,9 @@
 <%@ Page Language="C#" AutoEventWireup="true" CodeBehind="ExamMgr.aspx.cs" Inherits="Web.ExamMgr.ExamMgr1" %>
 <!DOCTYPE html>
 <html>
-<head><meta charset="utf-8" /><title>考务管理</title></head>
+<head><meta charset="utf-8" /><title>考务管理</title>
+<script>function ShowPager(maxPage, page, rows) { document.getElementById('PageBox').value = page + '/' + rows; }
+    function centerExamMode() { ['ExamModeSelect', 'ExamMgr_PaperTypeSelect'].forEach(function (id) { document.getElementById(id).style.display = 'none'; }); }</script></head>
 <body>
     <form id="form1" runat="server">
         <asp:ScriptManager ID="ScriptManager1" runat="server" />
@@ -14,12 +16,12 @@
                         <asp:ListItem Value="Current">正在考试</asp:ListItem>
                         <asp:ListItem Value="Over">已结束</asp:ListItem>
                     </asp:DropDownList>
-                    <asp:DropDownList ID="ExamModeSelect" runat="server" AutoPostBack="true" OnSelectedIndexChanged="ExamModeSelect_SelectedIndexChanged">
+                    <asp:DropDownList ID="ExamModeSelect" runat="server" ClientIDMode="Static" AutoPostBack="true" OnSelectedIndexChanged="ExamModeSelect_SelectedIndexChanged">
                         <asp:ListItem Value="">全部方式</asp:ListItem>
                         <asp:ListItem Value="考试">班级考试</asp:ListItem>
                         <asp:ListItem Value="练习">练习</asp:ListItem>
                     </asp:DropDownList>
-                    <asp:DropDownList ID="ExamMgr_PaperTypeSelect" runat="server" AutoPostBack="true" OnSelectedIndexChanged="ExamModeSelect_SelectedIndexChanged">
+                    <asp:DropDownList ID="ExamMgr_PaperTypeSelect" runat="server" ClientIDMode="Static" AutoPostBack="true" OnSelectedIndexChanged="ExamModeSelect_SelectedIndexChanged">
                         <asp:ListItem Value="">全部组卷方式</asp:ListItem>
                         <asp:ListItem Value="A">固定试卷</asp:ListItem>
                         <asp:ListItem Value="B">组卷方案</asp:ListItem>
@@ -56,7 +58,7 @@
                     <asp:LinkButton ID="PrePage" runat="server" CommandName="prePage" OnCommand="JumpToButton" Text="上一页" />
                     <asp:LinkButton ID="NextPage" runat="server" CommandName="nextPage" OnCommand="JumpToButton" Text="下一页" />
                     <asp:LinkButton ID="LastPage" runat="server" CommandName="lastPage" OnCommand="JumpToButton" Text="末页" />
-                    <asp:TextBox ID="PageBox" runat="server" />
+                    <asp:TextBox ID="PageBox" runat="server" ClientIDMode="Static" />
                     <asp:Button ID="RefreshButton" runat="server" ClientIDMode="Static" Text="刷新" OnClick="Button1_Click" />
                 </asp:Panel>
             </ContentTemplate>

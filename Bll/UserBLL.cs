@@ -113,11 +113,16 @@ namespace BELDARIO.Exam.BLL
         /// <summary>按Id取用户；fields 为要取的字段，null 为全部</summary>
         public Enum_Result Retrieve(int id, out UserInfo info, string[] fields = null)
         {
-            info = dal.Retrieve(id);
+            info = Only(dal.Retrieve(id), fields);
+            return info == null ? Enum_Result.失败 : Enum_Result.成功;
+        }
+
+        private static UserInfo Only(UserInfo info, string[] fields)
+        {
             if (info != null && fields != null)
                 foreach (var p in typeof(UserInfo).GetProperties().Where(p => p.Name != "Id" && !fields.Contains(p.Name)))
                     p.SetValue(info, null, null);
-            return info == null ? Enum_Result.失败 : Enum_Result.成功;
+            return info;
         }
 
         /// <summary>用户名、人员号不能与他人重复</summary>
@@ -176,6 +181,13 @@ namespace BELDARIO.Exam.BLL
         public void DeleteStatuByUserID(int userId)
         {
             ReLoginManager.Logout(userId);
+        }
+
+        /// <summary>未删除的用户，按单位、类型，除去 Ids_NE 中的；fields 为要取的字段</summary>
+        public void Retrieve(Filter_UserInfo filter, out List<UserInfo> list, string[] fields)
+        {
+            list = dal.Retrieve(new { filter.Group_ID, filter.Group_ID_IsNull, filter.Type, Active_Flag_NE = Enum_ActiveFlag.已删除 })
+                .Where(u => filter.Ids_NE == null || !filter.Ids_NE.Contains(u.Id.Value)).Select(u => Only(u, fields)).ToList();
         }
     }
 }

@@ -74,7 +74,7 @@ namespace BELDARIO.Exam.BLL
             return Enum_Result.SUCCESS;
         }
 
-        private void Allocate(int examId, int userId, Enum_JudgerType type, int? size)
+        internal void Allocate(int examId, int userId, Enum_JudgerType type, int? size)
         {
             var u = new EntityDAL<UserInfo>().Retrieve(userId);
             allocates.Create(new JudgerAllocate { ExamID = examId, UserID = userId, UserName = u.UserName, RealName = u.RealName, JudgerType = type, TaskSize = size });

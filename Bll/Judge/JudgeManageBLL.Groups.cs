@@ -4,6 +4,7 @@ using System.Linq;
 using BELDARIO.Exam.DAL;
 using BELDARIO.Exam.Enum;
 using BELDARIO.Exam.Model.Entity;
+using BELDARIO.Exam.Model.Filter;
 
 namespace BELDARIO.Exam.BLL
 {
@@ -183,6 +184,91 @@ namespace BELDARIO.Exam.BLL
                     DoneASD = judges.Count(new { JudgerID = id, JudgeTimes = Enum_JudgeTimes.FIRSTTIME, Score_IsNull = false, AnswerSheetDetailID_IN = ids }),
                 };
             }).ToList();
+        }
+
+        // 评卷组与专家的设置（JudgeManageTaskAllocate、SelectKP、SelectJudger）
+
+        /// <summary>考试主观题涉及的知识点与其需人工批阅的题数</summary>
+        public List<KPInfo_JG> GetKPFromExam(int examId)
+        {
+            var problems = new EntityDAL<Problem>();
+            var kps = new EntityDAL<KP>();
+            return JudgeExamBLL.SubjectDetails(JudgeExamBLL.JudgeSheets(examId)).SelectMany(d => ProblemBLL.KPIdsOf(problems.Retrieve(d.ProblemID.Value)))
+                .GroupBy(k => k).Select(g => new KPInfo_JG { ID = g.Key, Name = kps.Retrieve(g.Key).KPName, Total = g.Count() }).ToList();
+        }
+
+        /// <summary>已分给考试的评卷组的知识点</summary>
+        public List<int> GetAllocatedKP(int examId)
+        {
+            return groups.Retrieve(new { ExamID = examId }).SelectMany(x => x.KpIDs ?? new List<int>()).Distinct().ToList();
+        }
+
+        /// <summary>已在考试某评卷组中的组员与组长</summary>
+        public IEnumerable<int> GetUserIDInAllCurrentJGroup(int examId)
+        {
+            return groups.Retrieve(new { ExamID = examId }).SelectMany(g => (g.UserIDs ?? new List<int>()).Concat(new[] { g.GroupLeaderUserID.Value })).Distinct().ToList();
+        }
+
+        /// <summary>评卷组；withDetails 时带知识点（名称、题数）与组员（“用户名（姓名）”）</summary>
+        public IList<JudgeGroup> Retrieve(Filter_JudgeGroup filter, bool withDetails)
+        {
+            var list = groups.Retrieve(new { filter.ExamID });
+            if (!withDetails) return list;
+            var users = new EntityDAL<UserInfo>();
+            foreach (var g in list)
+            {
+                var all = GetKPFromExam(g.ExamID.Value);
+                g.KpInfos = (g.KpIDs ?? new List<int>()).Select(k => all.FirstOrDefault(x => x.ID == k) ?? new KPInfo_JG { ID = k, Name = new EntityDAL<KP>().Retrieve(k).KPName }).ToList();
+                g.UserInfos = (g.UserIDs ?? new List<int>()).Select(users.Retrieve).Select(u => new UserInfo_JG { UserID = u.Id.Value, UserNameAndRealName = string.Format("{0}（{1}）", u.UserName, u.RealName) }).ToList();
+            }
+            return list;
+        }
+
+        /// <summary>新的评卷组默认名：第 n 组</summary>
+        public string GetDefaultJGroupNameOnCreate(int examId)
+        {
+            var names = groups.Retrieve(new { ExamID = examId }).Select(g => g.Name).ToList();
+            int n = names.Count + 1;
+            while (names.Contains("第" + n + "组")) n++;
+            return "第" + n + "组";
+        }
+
+        /// <summary>建评卷组：知识点不能已分给别的组，组长、组员不能已在别的组（ApplicationException）；组员的任务在批阅时按组抽取</summary>
+        public void Create(JudgeGroup group)
+        {
+            var kps = GetAllocatedKP(group.ExamID.Value).Intersect(group.KpIDs).ToList();
+            if (kps.Count > 0) throw new ApplicationException("知识点已分配到其他组：" + string.Join(",", kps));
+            var users = GetUserIDInAllCurrentJGroup(group.ExamID.Value).Intersect(group.UserIDs.Concat(new[] { group.GroupLeaderUserID.Value })).ToList();
+            if (users.Count > 0) throw new ApplicationException("用户已在其他组：" + string.Join(",", users));
+            groups.Create(group);
+        }
+
+        /// <summary>删除评卷组与其组员还没评的第一轮任务</summary>
+        public void Delete(int jgroupId)
+        {
+            var ids = GroupDetails(groups.Retrieve(jgroupId)).Select(d => d.Id.Value).ToArray();
+            judges.Delete(new { JudgeTimes = Enum_JudgeTimes.FIRSTTIME, Score_IsNull = true, AnswerSheetDetailID_IN = ids });
+            groups.Delete(jgroupId);
+        }
+
+        /// <summary>设专家；已是本考试专家的不能再设（ApplicationException）</summary>
+        public void AddProficient(List<int> userIds, int examId)
+        {
+            var set = RetrieveProficientByExamID(examId).Select(a => a.UserID.Value).Intersect(userIds).ToList();
+            if (set.Count > 0) throw new ApplicationException("已是专家：" + string.Join(",", set));
+            var bll = new JudgeExamBLL(CurrentUserId);
+            foreach (var id in userIds.Distinct()) bll.Allocate(examId, id, Enum_JudgerType.Expert, null);
+        }
+
+        public IList<JudgerAllocate> RetrieveProficientByExamID(int examId)
+        {
+            return new EntityDAL<JudgerAllocate>().Retrieve(new { ExamID = examId, JudgerType = Enum_JudgerType.Expert });
+        }
+
+        /// <summary>删除一位专家（其 JudgerAllocate 行）</summary>
+        public void DeleteProficient(int id)
+        {
+            new EntityDAL<JudgerAllocate>().Delete(new { Id = id, JudgerType = Enum_JudgerType.Expert });
         }
     }
 }

@@ -23,12 +23,8 @@ namespace BELDARIO.Exam.BLL
         /// <summary>考试主观题涉及、还没有分给评卷组的知识点，带其题数</summary>
         public List<KPInfo_JG> GetUnAllocatedKP(int examId)
         {
-            var allocated = new HashSet<int>(new EntityDAL<JudgeGroup>().Retrieve(new { ExamID = examId }).SelectMany(x => x.KpIDs ?? new List<int>()));
-            var problems = new EntityDAL<Problem>();
-            var kps = new EntityDAL<KP>();
-            return JudgeExamBLL.SubjectDetails(JudgeExamBLL.JudgeSheets(examId))
-                .SelectMany(d => ProblemBLL.KPIdsOf(problems.Retrieve(d.ProblemID.Value))).Where(k => !allocated.Contains(k))
-                .GroupBy(k => k).Select(g => new KPInfo_JG { KPID = g.Key, Name = kps.Retrieve(g.Key).KPName, Total = g.Count() }).ToList();
+            var allocated = GetAllocatedKP(examId);
+            return GetKPFromExam(examId).Where(k => !allocated.Contains(k.ID)).ToList();
         }
 
         public bool HasSettedProficient(int examId)

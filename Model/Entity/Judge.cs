@@ -76,7 +76,7 @@ namespace BELDARIO.Exam.Model.Entity
     /// <summary>尚未分给评卷组的知识点与其人工批阅的题数</summary>
     public class KPInfo_JG
     {
-        public int KPID { get; set; }
+        public int ID { get; set; }
         public string Name { get; set; }
         public int Total { get; set; }
     }

@@ -10,6 +10,10 @@ namespace BELDARIO.Exam.Model.Filter
         public string RealName_MM { get; set; }
         public string UserName_NE { get; set; }
         public Enum_UserType? Type { get; set; }
+        public int? Group_ID { get; set; }
+        public bool? Group_ID_IsNull { get; set; }
+        /// <summary>不在其中的用户（按Id）</summary>
+        public System.Collections.Generic.List<int> Ids_NE { get; set; }
     }
 
     public partial class Filter_StudentUsers

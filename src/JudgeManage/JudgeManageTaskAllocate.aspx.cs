@@ -141,7 +141,7 @@ namespace Web.JudgeManage
 				string callServerFunc = "function CallServer(arg,context){" + callService + "}";
 				ClientScript.RegisterClientScriptBlock(this.GetType(), "callServerKey", callServerFunc, true);
 			}
-			HyperLinkBack.NavigateUrl = string.Format("~/JudgeManageExamDetail.aspx?id={0}&state=1", ExamID);
+			HyperLinkBack.NavigateUrl = string.Format("~/JudgeManage/JudgeManageExamDetail.aspx?id={0}&state=1", ExamID);
 
 			if (IsPostBack) {
 				RenderUnAllocatedKP();

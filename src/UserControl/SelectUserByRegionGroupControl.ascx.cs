@@ -127,7 +127,7 @@ namespace Web.UserControl
                 fil.Ids_NE = bll.GetUserIDInAllCurrentJGroup(ExamID).ToList();
             }
 
-            List<UserInfo> userList;
+            List<BELDARIO.Exam.Model.Entity.UserInfo> userList;
             string[] fields = new string[] { "Id", "UserName", "RealName" };
             new UserBLL().Retrieve(fil, out userList, fields);
             if (userList.Count > 0)

@@ -46,7 +46,7 @@ namespace Web.Widget
             }
 
 
-            LoadKpInfo();
+            if (!IsPostBack) LoadKpInfo();
         }
 
         private void LoadKpInfo()

@@ -42,12 +42,15 @@ namespace Tests
                 Assert.Contains("未分配的知识点：评卷组设置二（共1题需要手动批阅）", page);
                 Assert.Contains("JudgeManage/JudgeManageExamDetail.aspx?id=" + exam + "&amp;state=1", page);
                 Assert.Contains("value=\"第2组\"", page);
+                Assert.Contains("（至少应选2位老师）", page);
                 Assert.Contains("id=\"refresh_btn\"", page);
                 var group = "normal_组二|" + c + "|" + kp2 + "|";
                 Assert.EndsWith("normal_-2", Callback(url, page, group + d));
                 Assert.EndsWith("normal_-3", Callback(url, page, group + c + "," + d));
                 Assert.EndsWith("normal_1", Callback(url, page, group + x[1] + "," + d));
                 Assert.EndsWith("normal_1", Callback(url, page, "normal_组二|" + c + "|" + x[5] + "|" + d + "," + e));
+                Assert.EndsWith("normal_0", Callback(url, page, "normal_组二|c|" + kp2 + "|" + d + "," + e));
+                Assert.EndsWith("profic_0", Callback(url, page, "profic_q"));
                 SiteHost.Scalar("UPDATE \"Exams\" SET \"LeastNumberOfJudgersPerASD\" = NULL WHERE \"Id\" = " + exam);
                 Assert.EndsWith("normal_-1", Callback(url, page, group + d + "," + e));
                 SiteHost.Scalar("UPDATE \"Exams\" SET \"LeastNumberOfJudgersPerASD\" = 2 WHERE \"Id\" = " + exam);
@@ -65,6 +68,8 @@ namespace Tests
                 Command(url, list, "评卷组设置q老师", "lnk_del");
                 Assert.Equal(0, Scalar("SELECT count(*) FROM \"JudgerAllocate\" WHERE \"ExamID\" = " + exam + " AND \"UserID\" = " + q));
                 Assert.Equal(1, Scalar("SELECT count(*) FROM \"JudgerAllocate\" WHERE \"ExamID\" = " + exam + " AND \"UserID\" = " + x[4]));
+                SiteHost.Scalar("UPDATE \"Exams\" SET \"JudgeState\" = 6 WHERE \"Id\" = " + exam);
+                Assert.DoesNotContain("$del_LnkBtn", Page(Admin, url));
             });
         }
 

@@ -34,15 +34,15 @@ namespace Tests
         [Fact]
         public void KpTreeIsBuiltRenamedAndGuarded()
         {
-            Scalar("INSERT INTO \"SubjectInfo\" (\"SubjectName\") VALUES ('数学') RETURNING 1; SELECT setval('\"KP_Id_seq\"', 9)");
-            var r = SiteHost.Instance.Run(Admin, Call("Problib.UpdateKpNode", new { kp = new { Id = 0, ParentKPID = 0, KPCode = "A", KPName = "代数", SubjectID = 1 } }),
-                Call("Problib.UpdateKpNode", new { kp = new { Id = 0, ParentKPID = 10, KPCode = "A1", KPName = "方程" } }), Call("Problib.UpdateKpNode", new { kp = new { Id = 0, ParentKPID = 10, KPCode = "A2", KPName = "函数" } }),
-                Call("Problib.UpdateKpNode", new { kp = new { Id = 12, KPName = "方程" } }), Call("Problib.GetKpTree", new { subjectId = 1 }), Call("Problib.DeleteKpNode", new { kpid = 10 }),
-                Call("Problib.DeleteKpNode", new { kpid = 12 }), Call("Problib.GetKpNodes"), Call("Problib.GetAllSubjects"));
-            Assert.Contains("\"data\":10", r[0]);
-            Assert.Contains("\"data\":11", r[1]);
+            int s = Scalar("INSERT INTO \"SubjectInfo\" (\"SubjectName\") VALUES ('数学') RETURNING \"Id\""), k = Scalar("SELECT nextval('\"KP_Id_seq\"')");
+            var r = SiteHost.Instance.Run(Admin, Call("Problib.UpdateKpNode", new { kp = new { Id = 0, ParentKPID = 0, KPCode = "A", KPName = "代数", SubjectID = s } }),
+                Call("Problib.UpdateKpNode", new { kp = new { Id = 0, ParentKPID = k + 1, KPCode = "A1", KPName = "方程" } }), Call("Problib.UpdateKpNode", new { kp = new { Id = 0, ParentKPID = k + 1, KPCode = "A2", KPName = "函数" } }),
+                Call("Problib.UpdateKpNode", new { kp = new { Id = k + 3, KPName = "方程" } }), Call("Problib.GetKpTree", new { subjectId = s }), Call("Problib.DeleteKpNode", new { kpid = k + 1 }),
+                Call("Problib.DeleteKpNode", new { kpid = k + 3 }), Call("Problib.GetKpNodes"), Call("Problib.GetAllSubjects"));
+            Assert.Contains("\"data\":" + (k + 1), r[0]);
+            Assert.Contains("\"data\":" + (k + 2), r[1]);
             Assert.Contains("\"ok\":false,\"msg\":\"已经存在相同名称的知识点\"", r[3]);
-            Assert.Contains("\"path\":\"10,11\",\"pathtext\":\"代数,方程\"", r[4]);
+            Assert.Contains("\"path\":\"" + (k + 1) + "," + (k + 2) + "\",\"pathtext\":\"代数,方程\"", r[4]);
             Assert.Contains("\"ok\":false", r[5]);
             Assert.Contains("\"ok\":true", r[6]);
             Assert.Contains("\"text\":\"方程\"", r[7]);
@@ -136,12 +136,12 @@ namespace Tests
             Assert.Equal(c, Scalar("SELECT \"ProblemId\" FROM \"PaperDetails\" WHERE \"InnerIndex\" = 1 AND \"PaperID\" = " + paper));
             Assert.Contains("\"PaperName\":\"期末\",\"Author\":\"系统管理员\"", r[3]);
             Assert.Contains("\"PaperScore\":6", r[3]);
-            Assert.Contains("\"count\":0", r[5]);
+            Assert.DoesNotContain("期末", r[5]);
             Assert.Contains("\"name\":\"期末\"", r[6]);
             r = SiteHost.Instance.Run(Admin, Call("Problib.DeleteProblems", new { problemIds = new[] { c } }), Call("Problib.DeletePaper", new { ids = new[] { paper } }), Call("Problib.DeleteProblems", new { problemIds = new[] { c } }));
             Assert.Contains("\"ok\":false,\"msg\":\"试题已被试卷使用，不能删除\"", r[0]);
             Assert.Equal("{\"ok\":true}{\"ok\":true}", r[1] + r[2]);
-            Assert.Equal(0, Scalar("SELECT count(*) FROM \"Paper\""));
+            Assert.Equal(0, Scalar("SELECT count(*) FROM \"Paper\" WHERE \"Id\" = " + paper));
             Assert.Contains("没有权限：删除试题", SiteHost.Instance.Run(Teacher(), Call("Problib.DeleteProblems", new { problemIds = new[] { a } }))[0]);
         }
     }

@@ -14,6 +14,7 @@ namespace BELDARIO.Exam.BLL
             ChangePCTimes, LimitSessionIp, LimitLoginIp, TotalStudentCount, AbsentScore, PreSetPaperCount, ReadyTime,
             BakHisDBPath, MinControllerSupportVersion, MinJudgers, ServerIP, ServerPort, ExamMode, BackUpTime, BackUpInterval,
             MRQ_NOT_FULL_RIGHT, JUDGE_THRESHOLDRATE, 专线客户端版本强制更新, ThresholdValueForExcellent, ThresholdValueForWell, ThresholdValueForFail,
+            ObjToSubAlarmRate = JUDGE_THRESHOLDRATE, MrqMutlifyTypeAvgRate = MRQ_NOT_FULL_RIGHT,
         }
 
         /// <summary>种子：按数值读取的设置与自动备份（“-”为不备份）</summary>
@@ -32,6 +33,11 @@ namespace BELDARIO.Exam.BLL
         {
             var setting = dal.Retrieve(new { Name = key.ToString() }).FirstOrDefault();
             return setting == null ? null : setting.Value;
+        }
+
+        public static object GetStaticValue(Enum_Key key)
+        {
+            return GetVolatileValue(key, false);
         }
 
         public static string[] GetValue(Enum_Key[] keys)

@@ -33,10 +33,10 @@ namespace Web
 
 
 
-                HyperLinkWholeProgress.NavigateUrl = string.Format("~/JudgeManageExamDetail.aspx?id={0}&state=2", ExamID);
-                HyperLinkJGroupProgress.NavigateUrl = string.Format("~/JudgeManageManualProgress.aspx?id={0}&gid={1}", ExamID,gid);
+                HyperLinkWholeProgress.NavigateUrl = string.Format("~/JudgeManage/JudgeManageExamDetail.aspx?id={0}&state=2", ExamID);
+                HyperLinkJGroupProgress.NavigateUrl = string.Format("~/JudgeManage/JudgeManageManualProgress.aspx?id={0}&gid={1}", ExamID,gid);
 
-                hyperLnk_back.NavigateUrl = string.Format("~/JudgeManageExamDetail.aspx?id={0}", ExamID);
+                hyperLnk_back.NavigateUrl = string.Format("~/JudgeManage/JudgeManageExamDetail.aspx?id={0}", ExamID);
             }
             catch (Exception)
             {

@@ -88,5 +88,46 @@ namespace BELDARIO.Exam.BLL
         {
             return dal.Retrieve(id);
         }
+
+        /// <summary>要教师批阅的答题数</summary>
+        public int CountTotalOfRound1(int examId)
+        {
+            return JudgeManageBLL.ExamDetailIds(examId).Length;
+        }
+
+        /// <summary>第一轮评满的答题数</summary>
+        public int CountJudgedOnRounded1ByExamID(int examId)
+        {
+            return dal.Count(new { ExamID = examId });
+        }
+
+        /// <summary>组长复评过的争议数</summary>
+        public int CountJudgedOnRounded2ByExamID(int examId)
+        {
+            return dal.Count(new { ExamID = examId, FirstReviewScore_IsNull = false });
+        }
+
+        /// <summary>专家终评过的争议数</summary>
+        public int CountJudgedOnRounded3ByExamID(int examId)
+        {
+            return CountJudgedOfRound3(examId);
+        }
+
+        /// <summary>第一轮评分一致而定分的答题数</summary>
+        public int CountJudgedAndHasnotAmbiguousOfRound1(int examId)
+        {
+            return dal.Count(new { ExamID = examId, NoAmbiguous = true });
+        }
+
+        /// <summary>组长仲裁定分的争议数</summary>
+        public int CountJudgedAndHasnotAmbiguousOfRound2(int examId)
+        {
+            return dal.Count(new { ExamID = examId, AdoptedFinalscoreCause = Enum_AdoptedFinalscoreCause.GroupLeader });
+        }
+
+        public int CountJudgedOfRound3(int examId)
+        {
+            return dal.Count(new { ExamID = examId, SpecialisticScore_IsNull = false });
+        }
     }
 }

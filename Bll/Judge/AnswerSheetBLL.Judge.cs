@@ -70,5 +70,23 @@ namespace BELDARIO.Exam.BLL
                 dal.Update(new AnswerSheet { Id = sheet.Id, ObjectiveScore = objective, SubjectiveScore = subjective, TotalScore = objective + subjective });
             }
         }
+
+        /// <summary>分组批阅定下的分数写入答题，再算各答卷的主观题得分与总分</summary>
+        public void CopyScore(int examId)
+        {
+            foreach (var a in new EntityDAL<AmbiguousDetails>().Retrieve(new { ExamID = examId, FinalScore_IsNull = false }).Where(a => a.FinalScore != ExtendForException.UNDONE))
+                details.Update(new AnswerSheetDetail { Id = a.AnswerSheetDetailID, Score = a.FinalScore });
+            CalculateTotalScore(examId);
+        }
+    }
+
+    /// <summary>批阅结束后的成绩分析</summary>
+    public static class ScoreAnalysis
+    {
+        /// <summary>各知识点的得分统计</summary>
+        public static void Analysis(int examId)
+        {
+            new ExamBLL().ExecKpStatistics(examId);
+        }
     }
 }

@@ -49,5 +49,10 @@ namespace BELDARIO.Exam.BLL
             foreach (var kp in rows.GroupBy(x => x.KPID))
                 stats.Create(new KpStatistics { ExamID = examId, KPID = kp.Key, TotalScore = kp.Sum(x => x.Total), GotScore = kp.Sum(x => x.Got) });
         }
+
+        public void UpdateExamInfo(Exams exam)
+        {
+            dal.Update(exam);
+        }
     }
 }

@@ -297,5 +297,47 @@ namespace BELDARIO.Exam.BLL
             var judgers = new HashSet<int>(allocates.Retrieve(null).Select(x => x.UserID.Value));
             return ReLoginManager.OnlineUsers.Select(x => x.UserID).Where(judgers.Contains).ToList();
         }
+
+        /// <summary>整份批阅的进度：各阅卷教师分到、批阅中、已阅完的答卷份数与是否在线</summary>
+        public List<ManualJudgingJudger> GetManualJudgingJudger(int examId)
+        {
+            var list = sheets.Retrieve(new { ExamID = examId, JudgerID_IsNull = false });
+            var online = new HashSet<int>(ReLoginManager.OnlineUsers.Select(x => x.UserID));
+            return allocates.Retrieve(new { ExamID = examId, JudgerType = Enum_JudgerType.Judger }).ConvertAll(a => new ManualJudgingJudger
+            {
+                UserID = a.UserID.Value, UserName = a.UserName, RealName = a.RealName, TaskSize = a.TaskSize ?? 0, IsOnline = online.Contains(a.UserID.Value),
+                JudgingSize = list.Count(x => x.JudgerID == a.UserID && x.PaperJudgeState != Enum_PaperJudgeState.Judged),
+                DoneSize = list.Count(x => x.JudgerID == a.UserID && x.PaperJudgeState == Enum_PaperJudgeState.Judged),
+            });
+        }
+
+        /// <summary>要人工批阅的答卷份数</summary>
+        public int GetTotalManualJudgeTask(int examId)
+        {
+            return JudgeSheets(examId).Count;
+        }
+
+        public int GetManualJudgedTask(int examId)
+        {
+            return JudgeSheets(examId).Count(x => x.PaperJudgeState == Enum_PaperJudgeState.Judged);
+        }
+
+        /// <summary>已分给阅卷教师、还没阅完的答卷份数</summary>
+        public int GetManualJudgingTask(int examId)
+        {
+            return JudgeSheets(examId).Count(x => x.JudgerID.HasValue && x.PaperJudgeState != Enum_PaperJudgeState.Judged);
+        }
+    }
+
+    /// <summary>整份批阅中一位阅卷教师的进度</summary>
+    public class ManualJudgingJudger
+    {
+        public int UserID { get; set; }
+        public string UserName { get; set; }
+        public string RealName { get; set; }
+        public int TaskSize { get; set; }
+        public int JudgingSize { get; set; }
+        public int DoneSize { get; set; }
+        public bool IsOnline { get; set; }
     }
 }

@@ -74,3 +74,36 @@ namespace BELDARIO.Exam.Model.Entity
         public bool? GotOnLast { get; set; }
     }
 }
+
+namespace BELDARIO.Exam.Model.Entity
+{
+    /// <summary>
+    /// 分组批阅进度（一场考试或一个评卷组）：每道答题处于一种状态——已定分（初评一致、组长仲裁、专家终评）、批阅中（第一轮已分出未评满、
+    /// 待组长复评、待专家终评）或未分出（Remainder）；争议数为第一轮评分不一致的答题（其中交专家的为复评争议）。百分比相对 TotalASDByTeacher
+    /// </summary>
+    public class JudgeProgressSumaryViewModel
+    {
+        public int TotalASDByTeacher { get; set; }
+        public int CoundOfJudged { get; set; }
+        public double CoundOfJudgedPercent { get; set; }
+        public int CoundOfJudged_NomalJGroup { get; set; }
+        public int CoundOfJudged_JGroupLeader { get; set; }
+        public int CoundOfJudged_Proficient { get; set; }
+        public int CountOfAmbiguous { get; set; }
+        public double CountOfAmbiguousPercent { get; set; }
+        public int CountOfAmbiguous_FirstTrial { get; set; }
+        public int CountOfAmbiguous_ReTrial { get; set; }
+        public int CoundOfJudging { get; set; }
+        public double CoundOfJudgingPercent { get; set; }
+        public int CoundOfJudging_NomalJGroup { get; set; }
+        public int CoundOfJudging_JGroupLeader { get; set; }
+        public int CoundOfJudging_Proficient { get; set; }
+        public int Remainder { get; set; }
+        public double RemainderPercent { get; set; }
+        public List<string> KpNames { get; set; }
+        /// <summary>考试：阅卷管理员；评卷组：组长</summary>
+        public List<string> UserNames { get; set; }
+        public List<string> RealNames { get; set; }
+        public string UserNameAndRealNames { get; set; }
+    }
+}

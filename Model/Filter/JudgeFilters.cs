@@ -6,6 +6,7 @@ namespace BELDARIO.Exam.Model.Filter
     {
         public Enum_ExamJudgeState? JudgeState { get; set; }
         public System.Collections.Generic.List<int> IDs { get; set; }
+        public System.DateTime? ExamEndTimeLessThan { get { return ExamEndTime; } set { ExamEndTime = value; } }
     }
 
     public partial class Filter_TeacherUsers

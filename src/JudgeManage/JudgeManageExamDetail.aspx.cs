@@ -221,7 +221,7 @@ namespace Web.JudgeManage
 
             int EachAllRightScore = Convert.ToInt32(RoundOneFullScore);
 
-           List<string> mapList= (ExtendMethod.GetListInt(EachAllRightScore - 1).ConvertItemToString());
+           List<string> mapList= (BELDARIO.Exam.BLL.ExtendMethod.GetListInt(EachAllRightScore - 1).ConvertItemToString());
             if (mapList.Count > 0)
             {
                 mapList.Add(" ");
@@ -266,7 +266,7 @@ namespace Web.JudgeManage
 
             int EachAllRightScore = Convert.ToInt32(RoundOneFullScore);
 
-            List<string> mapList = (ExtendMethod.GetListInt(EachAllRightScore - 1).ConvertItemToString());
+            List<string> mapList = (BELDARIO.Exam.BLL.ExtendMethod.GetListInt(EachAllRightScore - 1).ConvertItemToString());
             if (mapList.Count > 0)
             {
                 mapList.Add(" ");
@@ -275,7 +275,7 @@ namespace Web.JudgeManage
             }
             else
             {
-                Panel_MRQ.Visible = false;
+                analyseNAR.Visible = false;
             }
             analyseNAR.DataBind();
             //设置选中值
@@ -301,7 +301,7 @@ namespace Web.JudgeManage
                 int groupID= new JudgeManageBLL(UserState.ID).GetDefaultGroupIDByExamID(this._examID);
                 if (groupID > 0)
                 {
-                    HyperLink1.NavigateUrl = String.Format("~/JudgeManageManualProgress.aspx?id={0}&gid={1}", this._examID,groupID);
+                    HyperLink1.NavigateUrl = String.Format("~/JudgeManage/JudgeManageManualProgress.aspx?id={0}&gid={1}", this._examID,groupID);
                 }
                 else 
                 {

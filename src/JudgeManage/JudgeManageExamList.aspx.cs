@@ -113,7 +113,7 @@ namespace Web.JudgeManage
                 var HyperLinkJM = e.Row.FindControl("HyperLinkJM") as HyperLink;
                 var HyperLinkScore = e.Row.FindControl("HyperLinkScore") as HyperLink;
                 var HyperLinkStatistics = e.Row.FindControl("HyperLinkStatistics") as HyperLink;
-                HyperLinkJM.NavigateUrl = string.Format("~/JudgeManageExamDetail.aspx?id={0}", id);
+                HyperLinkJM.NavigateUrl = string.Format("~/JudgeManage/JudgeManageExamDetail.aspx?id={0}", id);
                 HyperLinkScore.NavigateUrl = string.Format("~/ScoreQryDetail.aspx?examid={0}", id);
                 HyperLinkStatistics.NavigateUrl = String.Format("/CenterExamAnalysis.html?exid={0}", id);
 

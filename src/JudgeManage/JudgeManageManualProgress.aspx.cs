@@ -41,9 +41,9 @@ namespace Web.JudgeManage
 					ExamID = Convert.ToInt32(Request.QueryString["id"]);
 					var jgid = Convert.ToInt32(Request.QueryString["gid"]);
 					CurrentJGroupID = jgid;
-					this.HyperLinkWholeProgress.NavigateUrl = string.Format("~/JudgeManageExamDetail.aspx?id={0}&state=2", ExamID);
+					this.HyperLinkWholeProgress.NavigateUrl = string.Format("~/JudgeManage/JudgeManageExamDetail.aspx?id={0}&state=2", ExamID);
 					this.HyperLinkProficientProgress.NavigateUrl = string.Format("~/JudgeManageProficientProgress.aspx?id={0}", ExamID);
-					this.hyperLnk_back.NavigateUrl = string.Format("~/JudgeManageExamDetail.aspx?id={0}", ExamID);
+					this.hyperLnk_back.NavigateUrl = string.Format("~/JudgeManage/JudgeManageExamDetail.aspx?id={0}", ExamID);
 				}
 				if (IsPostBack) {
 					CurrentJGroupID = Convert.ToInt32(HiddenFieldCurrentJGroupID.Value);

@@ -1,0 +1,58 @@
+using System;
+using System.Threading;
+using Xunit;
+using static Tests.JudgeTests;
+using static Tests.LoginTests;
+
+namespace Tests
+{
+    /// <summary>Judging management (Management edition): one exam's settings, judge managers and closing; progress pages.</summary>
+    public class JudgeManageTests
+    {
+        /// <summary>The page's callback CallServer(arg) as the browser posts it.</summary>
+        private static string Callback(object[] session, string page, string prev, string arg)
+        {
+            return PostBack(session, page, prev, "__CALLBACKID", "__Page", "__CALLBACKPARAM", arg);
+        }
+
+        [Fact]
+        public void ManagersAreSetAndClosingCopiesTheScores()
+        {
+            var x = JudgeGroupTests.GroupExam("0阅卷管理");
+            int exam = x[0];
+            SiteHost.Scalar("UPDATE \"Exams\" SET \"ExamStartTime\" = '2000-01-01', \"ExamEndTime\" = '2000-01-02' WHERE \"Id\" = " + exam);
+            var asd = Scalar("SELECT d.\"Id\" FROM \"AnswerSheetDetail\" d JOIN \"AnswerSheet\" s ON s.\"Id\" = d.\"AnswerSheetID\" WHERE s.\"ExamID\" = " + exam);
+            // a 4-point multiple-choice answer, right: the MRQ list is offered while no analysis problem is in the exam
+            Scalar("INSERT INTO \"AnswerSheetDetail\" (\"AnswerSheetID\", \"ProblemID\", \"ProblemIndex\", \"ProblemTypeID\", \"IsObject\", \"ProblemScore\", \"Score\") SELECT \"AnswerSheetID\", \"ProblemID\", 2, 1, true, 4, 4 FROM \"AnswerSheetDetail\" WHERE \"Id\" = " + asd + " RETURNING \"Id\"");
+            var page = "JudgeManage/JudgeManageExamDetail.aspx?id=" + exam;
+            JudgeGroupTests.Management(() =>
+            {
+                Assert.Contains("您当前没有该权限!", Page(Teacher(x[1]), "JudgeManage/JudgeManageExamList.aspx"));
+                var detail = Page(Admin, page);
+                Assert.Contains("总题数1道（总任务2个，其中2个任务未分配）", detail);
+                Assert.Contains("switchPanel(1);", detail);
+                Assert.Contains("<option selected=\"selected\" value=\"2\">", detail);
+                Assert.Contains("<option selected=\"selected\" value=\"0.2\">", detail);
+                Assert.Contains("ddl_MRQ\"", detail);
+                Assert.DoesNotContain("analyseNAR", detail);
+                Assert.EndsWith("-1", Callback(Admin, page, detail, ""));
+                Assert.EndsWith("-2", Callback(Admin, page, detail, "a,b"));
+                Assert.EndsWith("100", Callback(Admin, page, detail, x[1].ToString()));
+                Assert.Contains("0阅卷管理a（0阅卷管理a老师）", Page(Admin, page));
+                Assert.Contains("0阅卷管理", Page(Teacher(x[1]), "JudgeManage/JudgeManageExamList.aspx"));
+
+                Scalar("INSERT INTO \"AmbiguousDetails\" (\"ExamID\", \"AnswerSheetDetailID\", \"NoAmbiguous\", \"FinalScore\", \"AdoptedFinalscoreCause\") VALUES (" + exam + ", " + asd + ", true, 7, 1) RETURNING \"Id\"");
+                detail = Page(Admin, page);
+                Assert.Contains("100%(1/1)", detail);
+                Assert.Contains("RenderGroupProgress(100,0,0,100);", detail);
+                Assert.Contains("reloadToState3(" + exam + ");", PostBack(Admin, page, detail, "ctl00$ContentPlaceHolder1$ImageButtonCloseJudge.x", "1", "ctl00$ContentPlaceHolder1$ImageButtonCloseJudge.y", "1"));
+                Assert.Equal(6, Scalar("SELECT \"JudgeState\" FROM \"Exams\" WHERE \"Id\" = " + exam));
+                for (int i = 0; i < 50 && SiteHost.Scalar("SELECT \"TotalScore\" FROM \"AnswerSheet\" WHERE \"ExamID\" = " + exam) is DBNull; i++) Thread.Sleep(200);
+                Assert.Equal(11, Scalar("SELECT \"TotalScore\" FROM \"AnswerSheet\" WHERE \"ExamID\" = " + exam));
+                var list = Page(Admin, "JudgeManage/JudgeManageExamList.aspx");
+                Assert.Contains("JudgeManageExamDetail.aspx?id=" + exam + "\"", list);
+                Assert.Contains("href=\"/CenterExamAnalysis.html?exid=" + exam + "\"", list);
+            });
+        }
+    }
+}

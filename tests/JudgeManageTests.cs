@@ -54,5 +54,41 @@ namespace Tests
                 Assert.Contains("href=\"/CenterExamAnalysis.html?exid=" + exam + "\"", list);
             });
         }
+
+        [Fact]
+        public void ProgressPagesShowTheComputedNumbers()
+        {
+            var x = JudgeGroupTests.GroupExam("阅卷监控");
+            int exam = x[0], leader2 = NewTeacher("阅卷监控o");
+            var g2 = Scalar("INSERT INTO \"JudgeGroup\" (\"Name\", \"ExamID\", \"GroupLeaderUserID\") VALUES ('组二', " + exam + ", " + leader2 + ") RETURNING \"Id\"");
+            var asd = Scalar("SELECT d.\"Id\" FROM \"AnswerSheetDetail\" d JOIN \"AnswerSheet\" s ON s.\"Id\" = d.\"AnswerSheetID\" WHERE s.\"ExamID\" = " + exam);
+            Scalar("INSERT INTO \"JudgeDetail\" (\"AnswerSheetDetailID\", \"JudgerID\", \"JudgeTimes\") VALUES (" + asd + ", " + x[1] + ", 1) RETURNING \"Id\"");
+            var page = "JudgeManage/JudgeManageManualProgress.aspx?id=" + exam + "&gid=" + x[6];
+            JudgeGroupTests.Management(() =>
+            {
+                var first = Page(Admin, page);
+                Assert.Contains("renderGroups([{\"name\":\"组一\",\"id\":" + x[6] + "},{\"name\":\"组二\",\"id\":" + g2 + "}]);", first);
+                Assert.Contains("总题数1道（总任务2个，其中1个任务未分配）", first);
+                Assert.Contains("阅卷监控l（阅卷监控l老师）", first);
+                Assert.Contains("ProgressSumary_LabelJudging\">1</span>（<span id=\"ctl00_ContentPlaceHolder1_ProgressSumary_LabelJudgingPercent\">100<", first);
+                var second = PostBack(Admin, page, first, "ctl00$ContentPlaceHolder1$HiddenFieldCurrentJGroupID", g2.ToString(), "ctl00$ContentPlaceHolder1$refreshBtn", "刷新");
+                Assert.Contains("阅卷监控o（阅卷监控o老师）", second);
+                Assert.Contains("总题数0道（总任务0个）", second);
+
+                Scalar("INSERT INTO \"AmbiguousDetails\" (\"ExamID\", \"AnswerSheetDetailID\", \"JudgeGroupID\", \"IsInExpertPool\", \"FirstReviewScore\", \"FinalScore\") VALUES (" + exam + ", " + asd + ", " + x[6] + ", true, 3, -1) RETURNING \"Id\"");
+                var pro = Page(Admin, "JudgeManageProficientProgress.aspx?id=" + exam);
+                Assert.Contains("复评后争议：1，其中已经处理：0", pro);
+                Assert.Contains("href=\"JudgeManage/JudgeManageManualProgress.aspx?id=" + exam + "&amp;gid=" + x[6] + "\"", pro);
+                Assert.Contains("href=\"JudgeManage/JudgeManageExamDetail.aspx?id=" + exam + "&amp;state=2\"", pro);
+            });
+
+            var whole = JudgeTests.Exam("人工批阅进度", 1, 2);
+            var judge = NewTeacher("人工批阅进度t");
+            SiteHost.Scalar("INSERT INTO \"JudgerAllocate\" (\"ExamID\", \"UserID\", \"UserName\", \"RealName\", \"JudgerType\", \"TaskSize\") VALUES (" + whole + ", " + judge + ", 'pt', '人工老师', 1, 1)");
+            SiteHost.Scalar("UPDATE \"AnswerSheet\" SET \"JudgerID\" = " + judge + ", \"PaperJudgeState\" = CASE WHEN \"PersonNumber\" = 'P000' THEN 2 ELSE 1 END WHERE \"ExamID\" = " + whole);
+            var manual = Page(Admin, "ManucalJudgeProgress.aspx?EXAMID=" + whole);
+            Assert.Contains("总数：2 批阅中：1 已批阅：1 完成：50% 未分配：1", System.Text.RegularExpressions.Regex.Replace(manual, "\\s+", " "));
+            Assert.Contains("<td>人工老师（pt）</td><td>1</td><td>1</td><td>1</td><td>离线</td>", manual);
+        }
     }
 }

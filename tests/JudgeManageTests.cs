@@ -20,7 +20,7 @@ namespace Tests
         {
             var x = JudgeGroupTests.GroupExam("0阅卷管理");
             int exam = x[0];
-            SiteHost.Scalar("UPDATE \"Exams\" SET \"ExamStartTime\" = '2000-01-01', \"ExamEndTime\" = '2000-01-02' WHERE \"Id\" = " + exam);
+            SiteHost.Scalar("UPDATE \"Exams\" SET \"ExamStartTime\" = now() - interval '2 days', \"ExamEndTime\" = now() - interval '1 day' WHERE \"Id\" = " + exam);
             var asd = Scalar("SELECT d.\"Id\" FROM \"AnswerSheetDetail\" d JOIN \"AnswerSheet\" s ON s.\"Id\" = d.\"AnswerSheetID\" WHERE s.\"ExamID\" = " + exam);
             // a 4-point multiple-choice answer, right: the MRQ list is offered while no analysis problem is in the exam
             Scalar("INSERT INTO \"AnswerSheetDetail\" (\"AnswerSheetID\", \"ProblemID\", \"ProblemIndex\", \"ProblemTypeID\", \"IsObject\", \"ProblemScore\", \"Score\") SELECT \"AnswerSheetID\", \"ProblemID\", 2, 1, true, 4, 4 FROM \"AnswerSheetDetail\" WHERE \"Id\" = " + asd + " RETURNING \"Id\"");
@@ -35,6 +35,8 @@ namespace Tests
                 Assert.Contains("<option selected=\"selected\" value=\"0.2\">", detail);
                 Assert.Contains("ddl_MRQ\"", detail);
                 Assert.DoesNotContain("analyseNAR", detail);
+                PostBack(Admin, page, detail, "__EVENTTARGET", "ctl00$ContentPlaceHolder1$DropDownListTotalTimesOnRound1", "ctl00$ContentPlaceHolder1$DropDownListTotalTimesOnRound1", "3");
+                Assert.Equal(3, Scalar("SELECT \"LeastNumberOfJudgersPerASD\" FROM \"Exams\" WHERE \"Id\" = " + exam));
                 Assert.EndsWith("-1", Callback(Admin, page, detail, ""));
                 Assert.EndsWith("-2", Callback(Admin, page, detail, "a,b"));
                 Assert.EndsWith("100", Callback(Admin, page, detail, x[1].ToString()));
@@ -50,6 +52,8 @@ namespace Tests
                 for (int i = 0; i < 50 && SiteHost.Scalar("SELECT \"TotalScore\" FROM \"AnswerSheet\" WHERE \"ExamID\" = " + exam) is DBNull; i++) Thread.Sleep(200);
                 Assert.Equal(11, Scalar("SELECT \"TotalScore\" FROM \"AnswerSheet\" WHERE \"ExamID\" = " + exam));
                 var list = Page(Admin, "JudgeManage/JudgeManageExamList.aspx");
+                Assert.Contains(">1/0</th><th scope=\"row\">1/1<", list);
+                Assert.Contains("switchPanel(3);", Page(Admin, page));
                 Assert.Contains("JudgeManageExamDetail.aspx?id=" + exam + "\"", list);
                 Assert.Contains("href=\"/CenterExamAnalysis.html?exid=" + exam + "\"", list);
             });

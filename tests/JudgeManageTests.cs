@@ -51,6 +51,8 @@ namespace Tests
                 Assert.Equal(6, Scalar("SELECT \"JudgeState\" FROM \"Exams\" WHERE \"Id\" = " + exam));
                 for (int i = 0; i < 50 && SiteHost.Scalar("SELECT \"TotalScore\" FROM \"AnswerSheet\" WHERE \"ExamID\" = " + exam) is DBNull; i++) Thread.Sleep(200);
                 Assert.Equal(11, Scalar("SELECT \"TotalScore\" FROM \"AnswerSheet\" WHERE \"ExamID\" = " + exam));
+                for (int i = 0; i < 50 && Scalar("SELECT count(*) FROM \"KpStatistics\" WHERE \"ExamID\" = " + exam) == 0; i++) Thread.Sleep(200);
+                Assert.Equal(11, Scalar("SELECT \"GotScore\" FROM \"KpStatistics\" WHERE \"KPID\" = " + x[5] + " AND \"ExamID\" = " + exam));
                 var list = Page(Admin, "JudgeManage/JudgeManageExamList.aspx");
                 Assert.Contains(">1/0</th><th scope=\"row\">1/1<", list);
                 Assert.Contains("switchPanel(3);", Page(Admin, page));

@@ -43,11 +43,9 @@ namespace BELDARIO.Exam.BLL
             var stats = new EntityDAL<KpStatistics>();
             stats.Delete(new { ExamID = examId });
             var ids = new EntityDAL<AnswerSheet>().Retrieve(new { ExamID = examId, ExamState = Enum_ExamState.Submitted }).Select(x => x.Id.Value).ToArray();
-            var problems = new EntityDAL<Problem>();
-            var rows = new EntityDAL<AnswerSheetDetail>().Retrieve(new { AnswerSheetID_IN = ids }).GroupBy(x => x.ProblemID.Value)
-                .SelectMany(g => ProblemBLL.KPIdsOf(problems.Retrieve(g.Key)).Select(k => new { KPID = k, Total = g.Sum(x => x.ProblemScore ?? 0), Got = g.Sum(x => x.Score ?? 0) }));
-            foreach (var kp in rows.GroupBy(x => x.KPID))
-                stats.Create(new KpStatistics { ExamID = examId, KPID = kp.Key, TotalScore = kp.Sum(x => x.Total), GotScore = kp.Sum(x => x.Got) });
+            // 按 1 份答卷算，“每人”的满分与平均得分即全部答卷之和
+            foreach (var kp in ScoreStaticsBLL.KpRates(new EntityDAL<AnswerSheetDetail>().Retrieve(new { AnswerSheetID_IN = ids }), 1))
+                stats.Create(new KpStatistics { ExamID = examId, KPID = kp.KpId, TotalScore = kp.TotalScore, GotScore = kp.AverageScore });
         }
 
         public void UpdateExamInfo(Exams exam)

@@ -44,16 +44,21 @@ namespace BELDARIO.Exam.BLL
                 };
                 var name = examId + "-" + roomId + ".beldario";
                 var file = Path.Combine(dir, name);
-                using (var fs = File.Create(file))
-                using (var zip = WriterFactory.Open(fs, ArchiveType.Zip, new WriterOptions(CompressionType.Deflate)))
-                    foreach (var t in tables)
-                        zip.Write(t.Key + ".json", new MemoryStream(Encoding.UTF8.GetBytes(JsonProvider.ToJsonString(t.Value))));
-                string hash;
-                using (var fs = File.OpenRead(file)) hash = Security.MD5.Encrypt(fs);
+                var hash = WriteTables(file, tables);
                 var p = new Package { ExamID = examId, ExamRoomID = roomId, ExamPackageName = name, ExamPackageHashCode = hash, ExamPackageSize = new FileInfo(file).Length, GenerateState = Enum_DataPackageState.已生成 };
                 var old = packages.Retrieve(new { ExamID = examId, ExamRoomID = roomId }).FirstOrDefault();
                 if (old == null) packages.Create(p); else { p.Id = old.Id; packages.Update(p); }
             }
+        }
+
+        /// <summary>各表的行写成 {表}.json 压进 zip 文件 file，返回文件的 MD5</summary>
+        private static string WriteTables(string file, IDictionary<string, object> tables)
+        {
+            using (var fs = File.Create(file))
+            using (var zip = WriterFactory.Open(fs, ArchiveType.Zip, new WriterOptions(CompressionType.Deflate)))
+                foreach (var t in tables)
+                    zip.Write(t.Key + ".json", new MemoryStream(Encoding.UTF8.GetBytes(JsonProvider.ToJsonString(t.Value))));
+            using (var fs = File.OpenRead(file)) return Security.MD5.Encrypt(fs);
         }
 
         /// <summary>删除包文件与记录</summary>

@@ -3,13 +3,10 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text;
 using BELDARIO.Exam.DAL;
 using BELDARIO.Exam.Enum;
 using BELDARIO.Exam.Model.Entity;
 using SharpCompress.Archives;
-using SharpCompress.Common;
-using SharpCompress.Writers;
 
 namespace BELDARIO.Exam.BLL
 {
@@ -56,11 +53,7 @@ namespace BELDARIO.Exam.BLL
             Directory.CreateDirectory(dir);
             var file = Path.Combine(dir, name + ".beldario");
             var rows = new EntityDAL<AnswerSheet>().Retrieve(new { ExamID = examId });
-            using (var fs = File.Create(file))
-            using (var zip = WriterFactory.Open(fs, ArchiveType.Zip, new WriterOptions(CompressionType.Deflate)))
-                zip.Write("AnswerSheet.json", new MemoryStream(Encoding.UTF8.GetBytes(JsonProvider.ToJsonString(rows))));
-            string hash;
-            using (var fs = File.OpenRead(file)) hash = Security.MD5.Encrypt(fs);
+            var hash = WriteTables(file, new Dictionary<string, object> { { "AnswerSheet", rows } });
             packages.Update(new Package { Id = p.Id, ExamResultPackageName = name, ExamResultPackageHashCode = hash, ResultPackageSize = new FileInfo(file).Length, GenerateState = Enum_DataPackageState.已生成 });
         }
 

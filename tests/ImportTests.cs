@@ -28,18 +28,9 @@ namespace Tests
             return body.ToArray();
         }
 
-        /// <summary>The page's hidden fields (view state ...) as a browser posts them back, with these fields.</summary>
-        private static string[] Hidden(string page, params string[] fields)
-        {
-            return Regex.Matches(page, "<input type=\"hidden\" name=\"([^\"]+)\" id=\"[^\"]*\" value=\"([^\"]*)\"").Cast<Match>()
-                .Where(m => !fields.Contains(m.Groups[1].Value)).SelectMany(m => new[] { m.Groups[1].Value, WebUtility.HtmlDecode(m.Groups[2].Value) }).Concat(fields).ToArray();
-        }
-
         internal static string PostBack(string path, string page, params string[] fields)
         {
-            var all = Hidden(page, fields);
-            var form = string.Join("&", Enumerable.Range(0, all.Length / 2).Select(i => all[2 * i] + "=" + WebUtility.UrlEncode(all[2 * i + 1])));
-            return SiteHost.Instance.Browse(path, "", Encoding.UTF8.GetBytes(form));
+            return SiteHost.Instance.Browse(path, "", Encoding.UTF8.GetBytes(SiteHost.Form(page, fields)));
         }
 
         private static string Target(string page, string id)
@@ -86,7 +77,7 @@ namespace Tests
             SiteHost.Scalar("INSERT INTO \"StudentUser\" (\"PersonNumber\", \"RealName\") VALUES ('S2001', '周八')");
             SiteHost.Instance.NewBrowser();
             var page = SiteHost.Instance.Browse("ImportUser/upload.aspx");
-            var up = Multipart("AjaxFileUpload1", "b.csv", Encoding.UTF8.GetBytes("S2001,周八,男,一班,初一\n"), Hidden(page));
+            var up = Multipart("AjaxFileUpload1", "b.csv", Encoding.UTF8.GetBytes("S2001,周八,男,一班,初一\n"), SiteHost.Hidden(page));
             var moved = SiteHost.Instance.Browse("ImportUser/upload.aspx", "", up, "multipart/form-data; boundary=B");
             var query = WebUtility.HtmlDecode(Regex.Match(moved, "preview.aspx\\?([^\"']+)").Groups[1].Value);
             Assert.Contains("fileid=", query);
@@ -112,7 +103,7 @@ namespace Tests
 
             SiteHost.Instance.NewBrowser();
             var page = SiteHost.Instance.Browse("OrgImport.aspx");
-            page = SiteHost.Instance.Browse("OrgImport.aspx", "", Multipart("FileUpload1", "org.xlsx", file.ToArray(), Hidden(page, "Button1", "导入")), "multipart/form-data; boundary=B");
+            page = SiteHost.Instance.Browse("OrgImport.aspx", "", Multipart("FileUpload1", "org.xlsx", file.ToArray(), SiteHost.Hidden(page, "Button1", "导入")), "multipart/form-data; boundary=B");
             Assert.Contains("第4行：上级代码J99不存在<br/>第5行：名称和代码不能为空<br/>第6行：代码J01已存在<br/>导入2个组织", page);
             Assert.Equal("教育局", SiteHost.Scalar("SELECT p.\"Name\" FROM \"ComGroup\" g JOIN \"ComGroup\" p ON p.\"Id\" = g.\"Parent_ID\" WHERE g.\"Code\" = 'J0101'"));
         }

@@ -9,12 +9,6 @@ namespace Tests
     /// <summary>Judging management (Management edition): one exam's settings, judge managers and closing; progress pages.</summary>
     public class JudgeManageTests
     {
-        /// <summary>The page's callback CallServer(arg) as the browser posts it.</summary>
-        private static string Callback(object[] session, string page, string prev, string arg)
-        {
-            return PostBack(session, page, prev, "__CALLBACKID", "__Page", "__CALLBACKPARAM", arg);
-        }
-
         [Fact]
         public void ManagersAreSetAndClosingCopiesTheScores()
         {

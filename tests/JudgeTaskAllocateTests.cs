@@ -19,12 +19,6 @@ namespace Tests
             return x.Concat(new[] { kp2 }).ToArray();
         }
 
-        /// <summary>A client callback of the page (CallServer), as WebForm_DoCallback posts it.</summary>
-        private static string Callback(string page, string prev, string arg)
-        {
-            return PostBack(Admin, page, prev, "__CALLBACKID", "__Page", "__CALLBACKPARAM", arg).Split('\n').Last();
-        }
-
         private static string Command(string page, string prev, string row, string button)
         {
             return PostBack(Admin, page, prev, "__EVENTTARGET", Regex.Match(prev, row + "</td>.*?__doPostBack\\(&#39;([^&]*\\$" + button + ")&#39;", RegexOptions.Singleline).Groups[1].Value);
@@ -45,20 +39,20 @@ namespace Tests
                 Assert.Contains("（至少应选2位老师）", page);
                 Assert.Contains("id=\"refresh_btn\"", page);
                 var group = "normal_组二|" + c + "|" + kp2 + "|";
-                Assert.EndsWith("normal_-2", Callback(url, page, group + d));
-                Assert.EndsWith("normal_-3", Callback(url, page, group + c + "," + d));
-                Assert.EndsWith("normal_1", Callback(url, page, group + x[1] + "," + d));
-                Assert.EndsWith("normal_1", Callback(url, page, "normal_组二|" + c + "|" + x[5] + "|" + d + "," + e));
-                Assert.EndsWith("normal_0", Callback(url, page, "normal_组二|c|" + kp2 + "|" + d + "," + e));
-                Assert.EndsWith("profic_0", Callback(url, page, "profic_q"));
+                Assert.EndsWith("normal_-2", Callback(Admin, url, page, group + d));
+                Assert.EndsWith("normal_-3", Callback(Admin, url, page, group + c + "," + d));
+                Assert.EndsWith("normal_1", Callback(Admin, url, page, group + x[1] + "," + d));
+                Assert.EndsWith("normal_1", Callback(Admin, url, page, "normal_组二|" + c + "|" + x[5] + "|" + d + "," + e));
+                Assert.EndsWith("normal_0", Callback(Admin, url, page, "normal_组二|c|" + kp2 + "|" + d + "," + e));
+                Assert.EndsWith("profic_0", Callback(Admin, url, page, "profic_q"));
                 SiteHost.Scalar("UPDATE \"Exams\" SET \"LeastNumberOfJudgersPerASD\" = NULL WHERE \"Id\" = " + exam);
-                Assert.EndsWith("normal_-1", Callback(url, page, group + d + "," + e));
+                Assert.EndsWith("normal_-1", Callback(Admin, url, page, group + d + "," + e));
                 SiteHost.Scalar("UPDATE \"Exams\" SET \"LeastNumberOfJudgersPerASD\" = 2 WHERE \"Id\" = " + exam);
-                Assert.EndsWith("normal_100", Callback(url, page, group + d + "," + e));
+                Assert.EndsWith("normal_100", Callback(Admin, url, page, group + d + "," + e));
                 var g = Scalar("SELECT \"Id\" FROM \"JudgeGroup\" WHERE \"ExamID\" = " + exam + " AND \"Name\" = '组二' AND \"GroupLeaderUserID\" = " + c
                     + " AND \"KpIDs\" = ARRAY[" + kp2 + "] AND \"UserIDs\" = ARRAY[" + d + "," + e + "]");
-                Assert.EndsWith("profic_100", Callback(url, page, "profic_" + q));
-                Assert.EndsWith("profic_1", Callback(url, page, "profic_" + q + "," + d));
+                Assert.EndsWith("profic_100", Callback(Admin, url, page, "profic_" + q));
+                Assert.EndsWith("profic_1", Callback(Admin, url, page, "profic_" + q + "," + d));
 
                 var list = Page(Admin, url);
                 Assert.DoesNotContain("未分配的知识点", list);

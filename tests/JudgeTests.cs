@@ -38,9 +38,13 @@ namespace Tests
         /// <summary>Posts the page back with its hidden fields and the given ones.</summary>
         internal static string PostBack(object[] session, string page, string prev, params string[] fields)
         {
-            var hidden = Regex.Matches(prev, "<input type=\"hidden\" name=\"([^\"]+)\" id=\"[^\"]*\" value=\"([^\"]*)\"").Cast<Match>().Where(m => !fields.Contains(m.Groups[1].Value)).SelectMany(m => new[] { m.Groups[1].Value, WebUtility.HtmlDecode(m.Groups[2].Value) });
-            var all = hidden.Concat(fields).ToArray();
-            return Page(session, page, string.Join("&", Enumerable.Range(0, all.Length / 2).Select(i => all[2 * i] + "=" + WebUtility.UrlEncode(all[2 * i + 1]))));
+            return Page(session, page, SiteHost.Form(prev, fields));
+        }
+
+        /// <summary>The page's client callback CallServer(arg), as WebForm_DoCallback posts it.</summary>
+        internal static string Callback(object[] session, string page, string prev, string arg)
+        {
+            return PostBack(session, page, prev, "__CALLBACKID", "__Page", "__CALLBACKPARAM", arg);
         }
 
         internal static string Post(object[] session, string handler, string form) { return SiteHost.Instance.Run(session, Handler(handler, form))[0]; }

@@ -144,17 +144,10 @@ namespace Tests
             Assert.Contains("\"name\":\"S" + t + "\",\"studentNum\":\"N" + t + "\",\"gender\":\"女\"", r[1]);
         }
 
-        private static string[] Hidden(string page, params string[] fields)
-        {
-            return Regex.Matches(page, "<input type=\"hidden\" name=\"([^\"]+)\" id=\"[^\"]*\" value=\"([^\"]*)\"").Cast<Match>()
-                .SelectMany(m => new[] { m.Groups[1].Value, WebUtility.HtmlDecode(m.Groups[2].Value) }).Concat(fields).ToArray();
-        }
-
         /// <summary>Opens the page in the browser's session and posts it back with these fields.</summary>
         private static string Post(string path, params string[] fields)
         {
-            var all = Hidden(SiteHost.Instance.Browse(path), fields);
-            return SiteHost.Instance.Browse(path, "", Encoding.UTF8.GetBytes(string.Join("&", Enumerable.Range(0, all.Length / 2).Select(i => all[2 * i] + "=" + WebUtility.UrlEncode(all[2 * i + 1])))));
+            return SiteHost.Instance.Browse(path, "", Encoding.UTF8.GetBytes(SiteHost.Form(SiteHost.Instance.Browse(path), fields)));
         }
 
         [Fact]

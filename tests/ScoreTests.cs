@@ -78,9 +78,7 @@ namespace Tests
 
         internal static string Post(string page, string prev, params string[] fields)
         {
-            var hidden = Regex.Matches(prev, "<input type=\"hidden\" name=\"([^\"]+)\" id=\"[^\"]*\" value=\"([^\"]*)\"").Cast<Match>().SelectMany(m => new[] { m.Groups[1].Value, WebUtility.HtmlDecode(m.Groups[2].Value) });
-            var all = hidden.Concat(fields).ToArray();
-            return "page:" + page + "|" + string.Join("&", Enumerable.Range(0, all.Length / 2).Select(i => all[2 * i] + "=" + WebUtility.UrlEncode(all[2 * i + 1])));
+            return "page:" + page + "|" + SiteHost.Form(prev, fields);
         }
 
         [Fact]

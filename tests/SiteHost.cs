@@ -1,5 +1,8 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Web;
 using System.Web.Hosting;
@@ -220,6 +223,20 @@ namespace Tests
             HttpContext.Current = null;
             typeof(System.Collections.Specialized.NameObjectCollectionBase).GetProperty("IsReadOnly", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(settings, false, null);
             for (int i = 0; i < pairs.Length; i += 2) settings[pairs[i]] = pairs[i + 1];
+        }
+
+        /// <summary>The page's hidden fields (view state ...) as a browser posts them back, with these fields.</summary>
+        public static string[] Hidden(string page, params string[] fields)
+        {
+            return Regex.Matches(page, "<input type=\"hidden\" name=\"([^\"]+)\" id=\"[^\"]*\" value=\"([^\"]*)\"").Cast<Match>()
+                .Where(m => !fields.Contains(m.Groups[1].Value)).SelectMany(m => new[] { m.Groups[1].Value, WebUtility.HtmlDecode(m.Groups[2].Value) }).Concat(fields).ToArray();
+        }
+
+        /// <summary>The same, url-encoded as the posted form.</summary>
+        public static string Form(string page, params string[] fields)
+        {
+            var all = Hidden(page, fields);
+            return string.Join("&", Enumerable.Range(0, all.Length / 2).Select(i => all[2 * i] + "=" + WebUtility.UrlEncode(all[2 * i + 1])));
         }
 
         public static object Scalar(string sql)

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Xunit;
+using static Tests.JudgeTests;
 using static Tests.LoginTests;
 
 namespace Tests
@@ -9,8 +10,6 @@ namespace Tests
     /// <summary>paperAnalysis.asmx on the sheets of ScoreTests.Exam: 一校 80 and 90, 二校 50, 外校 70, of 100.</summary>
     public class AnalysisTests
     {
-        private static int Scalar(string sql) { return Convert.ToInt32(SiteHost.Scalar(sql)); }
-
         private static string[] Run(int user, params string[][] calls) { return SiteHost.Instance.Run(new object[] { "userId", user }, calls); }
 
         private static string[] Rank(int exam, string area, int page, int size) { return Call("paperAnalysis.GetSchoolRank", new { examId = exam, areaCode = area, pageindex = page, pagesize = size }); }

@@ -10,6 +10,7 @@ using System.Threading;
 using Web.centerService;
 using Xunit;
 
+using static Tests.JudgeTests;
 namespace Tests
 {
     /// <summary>CenterService.asmx through the generated client, over HTTP: a listener passes requests to the in-process site.</summary>
@@ -17,7 +18,6 @@ namespace Tests
     {
         private static readonly Random random = new Random();
 
-        private static int Scalar(string sql) { return Convert.ToInt32(SiteHost.Scalar(sql)); }
 
         private static string Md5(byte[] b) { return BELDARIO.Exam.BLL.Security.MD5.Encrypt(new MemoryStream(b)); }
 

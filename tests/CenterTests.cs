@@ -6,6 +6,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
+using static Tests.JudgeTests;
 using static Tests.LoginTests;
 
 namespace Tests
@@ -13,8 +14,6 @@ namespace Tests
     /// <summary>A center exam set up through Center.asmx and its upload handlers.</summary>
     public class CenterTests
     {
-        private static int Scalar(string sql) { return Convert.ToInt32(SiteHost.Scalar(sql)); }
-
         private static string[] Run(params string[][] calls) { return SiteHost.Instance.Run(Admin, calls); }
 
         private static string Latin1(byte[] b) { return Encoding.GetEncoding(28591).GetString(b); }

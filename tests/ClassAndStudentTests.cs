@@ -1,6 +1,7 @@
 using System;
 using System.Text.RegularExpressions;
 using Xunit;
+using static Tests.JudgeTests;
 using static Tests.LoginTests;
 
 namespace Tests
@@ -10,7 +11,6 @@ namespace Tests
     {
         private static string[] Run(params string[][] calls) { return SiteHost.Instance.Run(Admin, calls); }
 
-        private static int Scalar(string sql) { return Convert.ToInt32(SiteHost.Scalar(sql)); }
 
         private static int Year { get { return DateTime.Now.Month >= 9 ? DateTime.Now.Year : DateTime.Now.Year - 1; } }
 

@@ -2,6 +2,7 @@ using System;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
+using static Tests.JudgeTests;
 using static Tests.LoginTests;
 
 namespace Tests
@@ -9,8 +10,6 @@ namespace Tests
     /// <summary>Exams made from a fixed paper for a class, taken by a student, watched by a monitor.</summary>
     public class ExamTests
     {
-        private static int Scalar(string sql) { return Convert.ToInt32(SiteHost.Scalar(sql)); }
-
         private static object[] Student(int id) { return new object[] { "userName", "学生" + id, "userId", id, "userNo.", "S" + id, "userType", "学生", "Sex", "男" }; }
 
         private static int Year { get { return DateTime.Now.Month >= 9 ? DateTime.Now.Year : DateTime.Now.Year - 1; } }

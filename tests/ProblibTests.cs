@@ -4,14 +4,13 @@ using System.IO;
 using System.IO.Compression;
 using System.Text;
 using Xunit;
+using static Tests.JudgeTests;
 using static Tests.LoginTests;
 
 namespace Tests
 {
     public class ProblibTests
     {
-        private static int Scalar(string sql) { return Convert.ToInt32(SiteHost.Scalar(sql)); }
-
         /// <summary>A teacher with no role, logged in.</summary>
         private static object[] Teacher()
         {

@@ -6,6 +6,7 @@ using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
 using Xunit;
+using static Tests.JudgeTests;
 using static Tests.LoginTests;
 using BELDARIO.Exam.Enum;
 
@@ -13,8 +14,6 @@ namespace Tests
 {
     public class RegistrationTests
     {
-        private static int Scalar(string sql) { return Convert.ToInt32(SiteHost.Scalar(sql)); }
-
         private static string Tag() { return Guid.NewGuid().ToString("N").Substring(0, 6); }
 
         /// <summary>A unit under parent (0: none): its id; its code is "G" + name.</summary>

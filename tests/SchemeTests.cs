@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
+using static Tests.JudgeTests;
 using static Tests.LoginTests;
 
 namespace Tests
@@ -10,8 +11,6 @@ namespace Tests
     /// <summary>Paper schemes (组卷方案), the papers generated from them and their Word download.</summary>
     public class SchemeTests
     {
-        private static int Scalar(string sql) { return Convert.ToInt32(SiteHost.Scalar(sql)); }
-
         private static int Data(string reply) { return int.Parse(Regex.Match(reply, "\"data\":(\\d+)").Groups[1].Value); }
 
         private static readonly object[] Teacher = { "userId", 999 };

@@ -6,6 +6,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using NPOI.SS.UserModel;
 using Xunit;
+using static Tests.JudgeTests;
 using static Tests.LoginTests;
 
 namespace Tests
@@ -13,8 +14,6 @@ namespace Tests
     /// <summary>Score lists, exports, imports and the public lookup, on sheets the tests write.</summary>
     public class ScoreTests
     {
-        private static int Scalar(string sql) { return Convert.ToInt32(SiteHost.Scalar(sql)); }
-
         private static int Group(string name, object parent) { return Scalar("INSERT INTO \"ComGroup\" (\"Name\", \"Parent_ID\") VALUES ('" + name + "', " + parent + ") RETURNING \"Id\""); }
 
         /// <summary>An ended exam (pass line 60) of an organisation's two schools and one outside school; examinee i has ID card {name}i.</summary>

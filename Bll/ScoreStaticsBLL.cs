@@ -95,14 +95,16 @@ namespace BELDARIO.Exam.BLL
         internal static List<KpRate> KpRates(List<AnswerSheetDetail> details, int sheets)
         {
             var kps = new EntityDAL<KP>();
-            return details.SelectMany(d => ProblemBLL.KPIdsOf(new EntityDAL<Problem>().Retrieve(d.ProblemID.Value) ?? new Problem()).Select(k => new { k, d }))
+            var problems = new EntityDAL<Problem>();
+            return details.GroupBy(d => d.ProblemID.Value)
+                .SelectMany(g => ProblemBLL.KPIdsOf(problems.Retrieve(g.Key) ?? new Problem()).Select(k => new { k, total = g.Sum(x => x.ProblemScore ?? 0), got = g.Sum(x => x.Score ?? 0) }))
                 .GroupBy(x => x.k).Select(g => new KpRate
                 {
                     KpId = g.Key,
                     KpName = (kps.Retrieve(g.Key) ?? new KP()).KPName,
-                    TotalScore = g.Sum(x => x.d.ProblemScore ?? 0) / sheets,
-                    AverageScore = g.Sum(x => x.d.Score ?? 0) / sheets,
-                    Rate = g.Sum(x => x.d.Score ?? 0) / Math.Max(g.Sum(x => x.d.ProblemScore ?? 0), 1e-9),
+                    TotalScore = g.Sum(x => x.total) / sheets,
+                    AverageScore = g.Sum(x => x.got) / sheets,
+                    Rate = g.Sum(x => x.got) / Math.Max(g.Sum(x => x.total), 1e-9),
                 }).ToList();
         }
 

@@ -24,6 +24,12 @@ namespace BELDARIO.Exam.BLL
             return x.TotalScore ?? x.ObjectiveScore ?? 0;
         }
 
+        /// <summary>答题的得分率：得分之和比满分之和</summary>
+        internal static double Rate(IEnumerable<AnswerSheetDetail> details)
+        {
+            return details.Sum(d => d.Score ?? 0) / Math.Max(details.Sum(d => d.ProblemScore ?? 0), 1e-9);
+        }
+
         /// <summary>得分占满分 0-10%、10-20% … 90-100% 的人数</summary>
         internal static List<int> Distribution(IEnumerable<AnswerSheet> sheets)
         {
@@ -130,7 +136,7 @@ namespace BELDARIO.Exam.BLL
                 .Select(x => new ExamProblems
                 {
                     ProblemID = x.g.Key, ProblemContent = x.p.ProContentText ?? "", ProblemScore = x.g.Max(d => d.ProblemScore), AnswerCount = x.g.Count(),
-                    AvarageScore = x.g.Average(d => d.Score ?? 0), ScoreRate = x.g.Sum(d => d.Score ?? 0) / Math.Max(x.g.Sum(d => d.ProblemScore ?? 0), 1e-9),
+                    AvarageScore = x.g.Average(d => d.Score ?? 0), ScoreRate = TakenSheets.Rate(x.g),
                 });
             return (hardestFirst ? list.OrderBy(x => x.ScoreRate) : list.OrderByDescending(x => x.ScoreRate)).Take(top).ToList();
         }

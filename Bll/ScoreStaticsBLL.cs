@@ -33,7 +33,7 @@ namespace BELDARIO.Exam.BLL
             if (filter.SchoolID.HasValue) all = all.Where(x => students.Any(s => s.UserID == x.UserID)).ToList();
             if (all.Count == 0) return Enum_Result.EmptyRecord;
             var sheets = all.Where(x => x.ExamState >= Enum_ExamState.OnExamination).ToList();
-            var got = sheets.Select(x => x.TotalScore ?? x.ObjectiveScore ?? 0).ToList();
+            var got = sheets.Select(TakenSheets.Score).ToList();
             scores = got.Select(x => (float)x).ToList();
             var paperScores = all.Select(x => x.PaperScore ?? 0).Distinct().ToList();
             int paperScore = paperScores.Count == 1 ? (int)paperScores[0] : -1;
@@ -67,16 +67,17 @@ namespace BELDARIO.Exam.BLL
                 {
                     Problem p;
                     problems.RetrieveDetail(x.g.Key, out p, tempDir);
-                    var rate = x.g.Sum(d => d.Score ?? 0) / Math.Max(x.g.Sum(d => d.ProblemScore ?? 0), 1e-9);
+                    var rate = TakenSheets.Rate(x.g);
                     return new ErrDetail { ProbID = x.g.Key, ProbInfo = p, KpName = string.Join(",", ProblemBLL.KPIdsOf(p).Select(k => (kps.Retrieve(k) ?? new KP()).KPName)), ErrorCount = x.wrong, CurrentDifficulty = 1 - rate, TotalDifficulty = rate, ExpectedDifficulty = p.Difficulty ?? 0 };
                 }).ToList();
             var full = paperScore > 0 ? paperScore : 100;
+            double excellent = Line(SystemSettingsBLL.Enum_Key.ThresholdValueForExcellent) * full, well = Line(SystemSettingsBLL.Enum_Key.ThresholdValueForWell) * full, fail = Line(SystemSettingsBLL.Enum_Key.ThresholdValueForFail) * full;
             var bands = new Dictionary<string, double>
             {
-                { "优秀", got.Count(x => x >= Line(SystemSettingsBLL.Enum_Key.ThresholdValueForExcellent) * full) },
-                { "良好", got.Count(x => x >= Line(SystemSettingsBLL.Enum_Key.ThresholdValueForWell) * full && x < Line(SystemSettingsBLL.Enum_Key.ThresholdValueForExcellent) * full) },
-                { "一般", got.Count(x => x >= Line(SystemSettingsBLL.Enum_Key.ThresholdValueForFail) * full && x < Line(SystemSettingsBLL.Enum_Key.ThresholdValueForWell) * full) },
-                { "不及格", got.Count(x => x < Line(SystemSettingsBLL.Enum_Key.ThresholdValueForFail) * full) },
+                { "优秀", got.Count(x => x >= excellent) },
+                { "良好", got.Count(x => x >= well && x < excellent) },
+                { "一般", got.Count(x => x >= fail && x < well) },
+                { "不及格", got.Count(x => x < fail) },
             };
             Func<Image, string, string> save = (image, name) =>
             {

@@ -51,13 +51,12 @@ namespace BELDARIO.Exam.BLL
         /// <summary>各答卷的成绩等级（统计的优秀、良好、及格分数线）与最新一次导入的单科成绩是否合格</summary>
         private static void WithLevels(List<AnswerSheet> rows)
         {
-            Func<SystemSettingsBLL.Enum_Key, double> line = k => Convert.ToDouble(SystemSettingsBLL.GetVolatileValue(k, true) ?? SystemSettingsBLL.Defaults[k]);
+            double excellent = ScoreStaticsBLL.Line(SystemSettingsBLL.Enum_Key.ThresholdValueForExcellent), well = ScoreStaticsBLL.Line(SystemSettingsBLL.Enum_Key.ThresholdValueForWell), fail = ScoreStaticsBLL.Line(SystemSettingsBLL.Enum_Key.ThresholdValueForFail);
             var subs = new SubScoreBLL().RetrieveStudentByIDCards(rows.Select(x => x.IDCardNumber).Where(x => x != null)).ToList();
             foreach (var s in rows)
             {
-                var rate = (s.TotalScore ?? s.ObjectiveScore ?? 0) / (s.PaperScore > 0 ? s.PaperScore.Value : 100);
-                s.ScoreLevel = rate >= line(SystemSettingsBLL.Enum_Key.ThresholdValueForExcellent) ? Enum_ScoreLevels.Excellent : rate >= line(SystemSettingsBLL.Enum_Key.ThresholdValueForWell) ? Enum_ScoreLevels.Good
-                    : rate >= line(SystemSettingsBLL.Enum_Key.ThresholdValueForFail) ? Enum_ScoreLevels.Pass : Enum_ScoreLevels.Fail;
+                var rate = TakenSheets.Score(s) / (s.PaperScore > 0 ? s.PaperScore.Value : 100);
+                s.ScoreLevel = rate >= excellent ? Enum_ScoreLevels.Excellent : rate >= well ? Enum_ScoreLevels.Good : rate >= fail ? Enum_ScoreLevels.Pass : Enum_ScoreLevels.Fail;
                 var sub = subs.Where(x => x.IdCardNumber == s.IDCardNumber).OrderByDescending(x => x.Id).FirstOrDefault();
                 s.SubPassed = sub == null ? s.SubPassed : sub.Passed;
             }

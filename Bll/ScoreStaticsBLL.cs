@@ -20,7 +20,8 @@ namespace BELDARIO.Exam.BLL
         public ScoreStaticsBLL(int userId) { CurrentUserId = userId; }
         public ScoreStaticsBLL(int userId, bool checkRight) : this(userId) { }
 
-        private static double Line(SystemSettingsBLL.Enum_Key key)
+        /// <summary>统计的分数线（得分率），没有设置时为默认值</summary>
+        internal static double Line(SystemSettingsBLL.Enum_Key key)
         {
             return Convert.ToDouble(SystemSettingsBLL.GetVolatileValue(key, true) ?? SystemSettingsBLL.Defaults[key]);
         }

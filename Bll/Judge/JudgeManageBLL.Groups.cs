@@ -54,8 +54,9 @@ namespace BELDARIO.Exam.BLL
         {
             var problems = new EntityDAL<Problem>();
             var kps = g.KpIDs ?? new List<int>();
-            return JudgeExamBLL.SubjectDetails(JudgeExamBLL.JudgeSheets(g.ExamID.Value))
-                .Where(d => ProblemBLL.KPIdsOf(problems.Retrieve(d.ProblemID.Value)).Intersect(kps).Any()).ToList();
+            var details = JudgeExamBLL.SubjectDetails(JudgeExamBLL.JudgeSheets(g.ExamID.Value));
+            var mine = new HashSet<int>(details.Select(d => d.ProblemID.Value).Distinct().Where(id => ProblemBLL.KPIdsOf(problems.Retrieve(id)).Intersect(kps).Any()));
+            return details.Where(d => mine.Contains(d.ProblemID.Value)).ToList();
         }
 
         internal static int[] ExamDetailIds(int examId)
@@ -193,8 +194,9 @@ namespace BELDARIO.Exam.BLL
         {
             var problems = new EntityDAL<Problem>();
             var kps = new EntityDAL<KP>();
-            return JudgeExamBLL.SubjectDetails(JudgeExamBLL.JudgeSheets(examId)).SelectMany(d => ProblemBLL.KPIdsOf(problems.Retrieve(d.ProblemID.Value)))
-                .GroupBy(k => k).Select(g => new KPInfo_JG { ID = g.Key, Name = kps.Retrieve(g.Key).KPName, Total = g.Count() }).ToList();
+            return JudgeExamBLL.SubjectDetails(JudgeExamBLL.JudgeSheets(examId)).GroupBy(d => d.ProblemID.Value)
+                .SelectMany(p => ProblemBLL.KPIdsOf(problems.Retrieve(p.Key)).Select(k => new { k, n = p.Count() }))
+                .GroupBy(x => x.k).Select(g => new KPInfo_JG { ID = g.Key, Name = kps.Retrieve(g.Key).KPName, Total = g.Sum(x => x.n) }).ToList();
         }
 
         /// <summary>已分给考试的评卷组的知识点</summary>

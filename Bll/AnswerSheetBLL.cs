@@ -206,14 +206,21 @@ namespace BELDARIO.Exam.BLL
             var problems = new EntityDAL<Problem>();
             foreach (var d in details.Retrieve(new { AnswerSheetID = asid, IsObject = true }))
             {
-                var right = Normalize(d.StudentObjectAnswer) != "" && Normalize(d.StudentObjectAnswer) == Normalize(problems.Retrieve(d.ProblemID.Value).Answer);
+                var right = Right(d, problems.Retrieve(d.ProblemID.Value));
                 details.Update(new AnswerSheetDetail { Id = d.Id, Score = right ? d.ProblemScore : 0 });
                 total += right ? d.ProblemScore ?? 0 : 0;
             }
             dal.Update(new AnswerSheet { Id = asid, ExamState = Enum_ExamState.Submitted, HandInTime = DateTime.Now, IsManulSubmit = isManual, IsOnline = false, ObjectiveScore = total });
         }
 
-        internal static string Normalize(string answer)
+        /// <summary>客观题的作答与标准答案一致（不计空白、分隔符与大小写），没作答不算</summary>
+        internal static bool Right(AnswerSheetDetail d, Problem p)
+        {
+            var answer = Normalize(d.StudentObjectAnswer);
+            return answer != "" && answer == Normalize(p.Answer);
+        }
+
+        private static string Normalize(string answer)
         {
             return new string((answer ?? "").Where(c => !char.IsWhiteSpace(c) && c != '|' && c != ',').ToArray()).ToUpperInvariant();
         }

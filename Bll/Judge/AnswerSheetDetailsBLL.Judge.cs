@@ -131,10 +131,11 @@ namespace BELDARIO.Exam.BLL
         /// <summary>评还没有分的客观题：与标准答案一致得满分</summary>
         public void JudgeObjectieves(int examId)
         {
-            var problems = new EntityDAL<Problem>();
-            foreach (var d in Objectives(examId).Where(x => !x.Score.HasValue))
+            var list = Objectives(examId).Where(x => !x.Score.HasValue).ToList();
+            var problems = new EntityDAL<Problem>().Retrieve(new { Id_IN = list.Select(x => x.ProblemID.Value).Distinct().ToArray() }).ToDictionary(p => p.Id.Value);
+            foreach (var d in list)
             {
-                var right = AnswerSheetBLL.Normalize(d.StudentObjectAnswer) != "" && AnswerSheetBLL.Normalize(d.StudentObjectAnswer) == AnswerSheetBLL.Normalize(problems.Retrieve(d.ProblemID.Value).Answer);
+                var right = AnswerSheetBLL.Right(d, problems[d.ProblemID.Value]);
                 details.Update(new AnswerSheetDetail { Id = d.Id, Score = right ? d.ProblemScore : 0 });
             }
         }

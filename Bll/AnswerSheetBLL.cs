@@ -22,14 +22,14 @@ namespace BELDARIO.Exam.BLL
             CurrentUserId = currentUserId;
         }
 
-        /// <summary>当前用户在场次中的答卷（带各题型题数），尚未生成时为 null</summary>
+        /// <summary>当前用户在场次中的答卷（带各题型题数与每题平均分值），尚未生成时为 null</summary>
         public AnswerSheet RetrieveByExamSessionId(int esid)
         {
             var sheet = dal.Retrieve(new { ExamSessionID = esid, UserID = CurrentUserId }, null, "\"Id\" DESC").FirstOrDefault();
             if (sheet == null) return null;
             var types = new EntityDAL<ProblemType>().Retrieve(null).ToDictionary(x => x.Id.Value, x => x.Name);
             sheet.ProblemTypeCountList = details.Retrieve(new { AnswerSheetID = sheet.Id }, null, "\"ProblemIndex\"").GroupBy(x => x.ProblemTypeID)
-                .Select(g => new PTC { ProblemTypeID = g.Key.Value, ProblemTypeName = types[g.Key.Value], ProblemsCount = g.Count(), ProblemScore = g.First().ProblemScore }).ToList();
+                .Select(g => new PTC { ProblemTypeID = g.Key.Value, ProblemTypeName = types[g.Key.Value], ProblemsCount = g.Count(), ProblemScore = g.Sum(x => x.ProblemScore) / g.Count() }).ToList();
             return sheet;
         }
 
@@ -46,10 +46,20 @@ namespace BELDARIO.Exam.BLL
             return context == null ? "" : context.Request.UserHostAddress;
         }
 
-        /// <summary>生成当前用户在场次中的答卷：从场次的试卷中取一份，逐题生成明细</summary>
-        internal void Generate(ExamSession es, string ip)
+        /// <summary>
+        /// 生成当前用户在场次中的答卷：从场次的试卷中取一份，逐题生成明细；state 为 Created 时是考试创建时为考生备下的答卷（未参加即缺考），
+        /// 考生进入时（OnExamination）接着用这份答卷
+        /// </summary>
+        internal void Generate(ExamSession es, string ip, Enum_ExamState state = Enum_ExamState.OnExamination)
         {
-            if (dal.Count(new { ExamSessionID = es.Id, UserID = CurrentUserId }) > 0) return;
+            var now = DateTime.Now;
+            var made = dal.Retrieve(new { ExamSessionID = es.Id, UserID = CurrentUserId }).FirstOrDefault();
+            if (made != null)
+            {
+                if (made.ExamState < state)
+                    dal.Update(new AnswerSheet { Id = made.Id, IPAddress = ip, IsOnline = true, LastActiveTime = now, ExamStartTime = now > es.StartTime ? now : es.StartTime, ExamState = state });
+                return;
+            }
             var exam = new EntityDAL<Exams>().Retrieve(es.ExamId.Value);
             var student = new EntityDAL<ExamStudent>().Retrieve(new { ExamID = exam.Id, UserID = CurrentUserId }).First();
             var paperIds = es.PapersCollection.Split(',').Select(int.Parse).ToList();
@@ -59,7 +69,7 @@ namespace BELDARIO.Exam.BLL
             new PaperBLL().RetrieveDetails(paperId, out paper);
             var problems = new EntityDAL<PaperDetails>().Retrieve(new { PaperID = paperId }, null, "\"InnerIndex\"");
             var klass = new StudentUserBLL().RetrieveByID(CurrentUserId);
-            var now = DateTime.Now;
+            var entered = state >= Enum_ExamState.OnExamination;
             var sheetId = dal.Create(new AnswerSheet
             {
                 ExamID = exam.Id,
@@ -77,10 +87,10 @@ namespace BELDARIO.Exam.BLL
                 ClassName = klass == null ? null : klass.ClassName,
                 Sex = student.Gender,
                 IPAddress = ip,
-                IsOnline = true,
-                LastActiveTime = now,
+                IsOnline = entered,
+                LastActiveTime = entered ? now : (DateTime?)null,
                 ExamStartTime = now > es.StartTime ? now : es.StartTime,
-                ExamState = Enum_ExamState.OnExamination,
+                ExamState = state,
                 StudentState = Enum_StudentState.Normal,
                 TimeDelay = 0
             });

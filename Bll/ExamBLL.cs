@@ -147,13 +147,18 @@ namespace BELDARIO.Exam.BLL
 
         private void DeleteRows(int id)
         {
-            var sheetIds = new EntityDAL<AnswerSheet>().Retrieve(new { ExamID = id }).Select(x => x.Id.Value).ToArray();
-            new EntityDAL<AnswerSheetDetail>().Delete(new { AnswerSheetID_IN = sheetIds });
-            new EntityDAL<AnswerSheet>().Delete(new { ExamID = id });
+            DeleteSheets(id);
             new EntityDAL<ExamStudent>().Delete(new { ExamID = id });
             sessions.Delete(new { ExamId = id });
             DeleteCenterRows(id);
             dal.Delete(id);
+        }
+
+        private static void DeleteSheets(int id)
+        {
+            var sheetIds = new EntityDAL<AnswerSheet>().Retrieve(new { ExamID = id }).Select(x => x.Id.Value).ToArray();
+            new EntityDAL<AnswerSheetDetail>().Delete(new { AnswerSheetID_IN = sheetIds });
+            new EntityDAL<AnswerSheet>().Delete(new { ExamID = id });
         }
 
         /// <summary>创建考试：先记下考试与场次（状态“创建中”），考生与试卷在后台生成</summary>
@@ -185,6 +190,7 @@ namespace BELDARIO.Exam.BLL
             {
                 var old = dal.Retrieve(exam.Id.Value);
                 if (old.ExamState != Enum_ExamState.Created && old.ExamState != Enum_ExamState.CreateExamError) throw new ApplicationException("只能修改未开始的考试");
+                DeleteSheets(exam.Id.Value);
                 new EntityDAL<ExamStudent>().Delete(new { ExamID = exam.Id });
                 sessions.Delete(new { ExamId = exam.Id });
                 exam.CreaterID = null;
@@ -211,7 +217,7 @@ namespace BELDARIO.Exam.BLL
             System.Threading.ThreadPool.QueueUserWorkItem(x => Generate(examId));
         }
 
-        /// <summary>生成考试：检查固定试卷或按组卷方案生成试卷（系统设置 PreSetPaperCount 套，缺省一套），作为场次的试卷；为场次中各班级的学生生成考生（准考证号、密码）</summary>
+        /// <summary>生成考试：检查固定试卷或按组卷方案生成试卷（系统设置 PreSetPaperCount 套，缺省一套），作为场次的试卷；为场次中各班级的学生生成考生（准考证号、密码、所在学校），考试方式下连同其答卷</summary>
         private static void Generate(int examId)
         {
             var dal = new EntityDAL<Exams>();
@@ -236,6 +242,7 @@ namespace BELDARIO.Exam.BLL
                     var classIds = (es.ExamClassList ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(int.Parse).ToArray();
                     var userIds = new EntityDAL<StudentUserAndClassBindinfo>().Retrieve(new { ClassID_IN = classIds, IsCurrent = true }).Select(x => x.StudentUserID.Value).Distinct().ToList();
                     if (userIds.Count == 0) throw new ApplicationException("所选班级中没有学生");
+                    es.PapersCollection = string.Join(",", paperIds);
                     foreach (var userId in userIds)
                     {
                         var student = new StudentUserBLL().RetrieveByID(userId);
@@ -248,11 +255,14 @@ namespace BELDARIO.Exam.BLL
                             StudentNum = string.IsNullOrEmpty(student.IdNumber) ? student.PersonNumber ?? student.UserName : student.IdNumber,
                             TestCardNum = examId.ToString("D4") + userId.ToString("D6"),
                             Password = new Random(userId * 7919 + examId).Next(100000, 999999).ToString(),
+                            SchoolID = student.GroupIDOfSchool,
                             SchoolName = school == null ? "" : school.Name,
                             Gender = student.Gender
                         });
+                        if (es.ExamMode != Enum_ExamMode.PaperExercise && es.ExamMode != Enum_ExamMode.CenterExercise)
+                            new AnswerSheetBLL(userId).Generate(es, "", Enum_ExamState.Created);
                     }
-                    sessions.Update(new ExamSession { Id = es.Id, StudentCount = userIds.Count, PapersCollection = string.Join(",", paperIds) });
+                    sessions.Update(new ExamSession { Id = es.Id, StudentCount = userIds.Count, PapersCollection = es.PapersCollection });
                 }
                 dal.Update(new Exams { Id = examId, ExamState = Enum_ExamState.Created, StudentCount = students.Count(new { ExamID = examId }) });
             }

@@ -31,7 +31,7 @@ namespace BELDARIO.Exam.BLL
         }
 
         /// <summary>
-        /// 考生进入场次：须是该考试的考生，考试正在进行，未过最迟进入时间、未结束；考试方式下随即生成答卷
+        /// 考生进入场次：须是该考试的考生，考试正在进行，未过最迟进入时间、未结束；考试方式下接着用考试创建时备下的答卷（没有时随即生成）
         /// </summary>
         public Enum_Result StudentEnterExamSession(int esid, string ip)
         {
@@ -42,7 +42,7 @@ namespace BELDARIO.Exam.BLL
             var now = DateTime.Now;
             if (exam.ExamState != Enum_ExamState.Current || now > es.EndTime) return Enum_Result.失败;
             if (exam.LatestEnterTime > 0 && now > es.StartTime.Value.AddMinutes(exam.LatestEnterTime.Value)
-                && new EntityDAL<AnswerSheet>().Count(new { ExamSessionID = esid, UserID = CurrentUserId }) == 0) return Enum_Result.失败;
+                && new EntityDAL<AnswerSheet>().Count(new { ExamSessionID = esid, UserID = CurrentUserId, ExamState_GE = Enum_ExamState.OnExamination }) == 0) return Enum_Result.失败;
             if (es.ExamMode != Enum_ExamMode.PaperExercise && es.ExamMode != Enum_ExamMode.CenterExercise)
                 new AnswerSheetBLL(CurrentUserId).Generate(es, ip);
             return Enum_Result.Success;

@@ -15,15 +15,15 @@ namespace Tests
         private static int Year { get { return DateTime.Now.Month >= 9 ? DateTime.Now.Year : DateTime.Now.Year - 1; } }
 
         /// <summary>A class of the current year with one student in it: [classId, studentId].</summary>
-        private static int[] ClassWithStudent(string number)
+        private static int[] ClassWithStudent(string number, int school = 301)
         {
-            var grade = Scalar("INSERT INTO \"Grade\" (\"SchoolID\", \"GradeName\") VALUES (301, '高一') RETURNING \"Id\"");
+            var grade = Scalar("INSERT INTO \"Grade\" (\"SchoolID\", \"GradeName\") VALUES (" + school + ", '高一') RETURNING \"Id\"");
             var klass = Scalar("INSERT INTO \"Classe\" (\"GradeID\", \"AcademicStartYear\", \"ClassName\") VALUES (" + grade + ", " + Year + ", '3班') RETURNING \"Id\"");
             var r = SiteHost.Instance.Run(Admin, Call("SaveUserInfo", new { user = new { id = 0, username = number, realname = "学生" + number, usertype = 3, gender = 1, klass, password = "pw" } }));
             return new[] { klass, int.Parse(Regex.Match(r[0], "\"data\":(\\d+)").Groups[1].Value) };
         }
 
-        /// <summary>A fixed paper of two single-choice problems (answers A and B) of 2.5 points each, made as the problem library makes it: [paper, problems].</summary>
+        /// <summary>A fixed paper of two single-choice problems (answers A and B) of 2 and 3 points, made as the problem library makes it: [paper, problems].</summary>
         private static int[] Paper()
         {
             var ids = new int[2];
@@ -32,7 +32,7 @@ namespace Tests
                 SiteHost.Instance.Run(Admin, Handler("Web.probSave?type=form", "diff=0.5&probTypeId=1&kpids=&objectAnswer=" + "AB"[i] + "&probContent=" + Uri.EscapeDataString("<p>选" + "AB"[i] + "</p>")));
                 ids[i] = Scalar("SELECT max(\"Id\") FROM \"Problem\"");
             }
-            SiteHost.Instance.Run(Admin, Call("Problib.CreatePaper", new { scores = ids[0] + ":2.5," + ids[1] + ":2.5", paperName = "试卷一", difficulty = 0.5, discrimination = 0.3 }));
+            SiteHost.Instance.Run(Admin, Call("Problib.CreatePaper", new { scores = ids[0] + ":2," + ids[1] + ":3", paperName = "试卷一", difficulty = 0.5, discrimination = 0.3 }));
             var paper = Scalar("SELECT max(\"Id\") FROM \"Paper\"");
             SiteHost.Instance.Run(Admin, Call("Problib.AuditPaper", new { ids = new[] { paper }, pass = true }));
             return new[] { paper, ids[0], ids[1] };
@@ -105,7 +105,7 @@ namespace Tests
             Assert.Contains("state\":\"forbidden\"", SiteHost.Instance.Run(Student(c[1]), Call("Exam.EnterExam", new { esid }), Call("Exam.StartExam"), Call("Exam.KeepState"))[2]);
 
             Assert.Contains("\"ok\":true", SiteHost.Instance.Run(Admin, Call("Watch.HandIn", new { asid }))[0]);
-            Assert.Equal(2.5, Convert.ToDouble(SiteHost.Scalar("SELECT \"ObjectiveScore\" FROM \"AnswerSheet\" WHERE \"Id\" = " + asid)));
+            Assert.Equal(2.0, Convert.ToDouble(SiteHost.Scalar("SELECT \"ObjectiveScore\" FROM \"AnswerSheet\" WHERE \"Id\" = " + asid)));
             var m = SiteHost.Instance.Run(Admin, Call("Watch.ReOpenExam", new { asid }), Call("Watch.ChangeMachine", new { asid }), Call("Watch.ClearStudentLoginState", new { studentUserId = c[1] }),
                 Call("Watch.OpenClassExam", new { examSessionId = esid, classId = -1 }), Call("Watch.GetExamSessionInfo", new { esid, classId = -1 }));
             Assert.All(new[] { m[0], m[1], m[2], m[3] }, x => Assert.Contains("\"ok\":true", x));
@@ -123,6 +123,37 @@ namespace Tests
             Assert.Contains("结束考试成功", Exam(Admin, "method=close&id=" + exam));
             Assert.Contains("删除成功", Exam(Admin, "method=delete&id=exam" + exam));
             Assert.Equal(0, Scalar("SELECT COUNT(*) FROM \"AnswerSheet\" WHERE \"ExamID\" = " + exam));
+            Remove(paper);
+        }
+
+        /// <summary>Every examinee of a class exam has his sheet from its making: one who never enters is absent in the lists and the statistics, and his school finds him.</summary>
+        [Fact]
+        public void AbsenteesKeepTheSheetMadeWithTheExam()
+        {
+            var school = Scalar("INSERT INTO \"ComGroup\" (\"Name\") VALUES ('考试一校') RETURNING \"Id\"");
+            var c = ClassWithStudent("E005", school);
+            SiteHost.Instance.Run(Admin, Call("SaveUserInfo", new { user = new { id = 0, username = "E005b", realname = "缺考E5", usertype = 3, gender = 1, klass = c[0], password = "pw" } }));
+            var paper = Paper();
+            Save(c[0], paper[0].ToString());
+            var exam = Created();
+            Exam(Admin, "method=open&id=" + exam);
+            var esid = Scalar("SELECT \"Id\" FROM \"ExamSession\" WHERE \"ExamId\" = " + exam);
+            SiteHost.Instance.Run(Student(c[1]), Call("Exam.EnterExam", new { esid }), Call("Exam.StartExam"), Call("Exam.Submit", new { index = 1, answer = new[] { "A" } }), Call("Exam.HandIn", new { isManul = false }));
+            Exam(Admin, "method=close&id=" + exam);
+            SiteHost.Scalar("INSERT INTO \"ExamRegisterConfig\" (\"ExamID\", \"ScorePublish_Students\") VALUES (" + exam + ", true)");
+
+            var teacher = new object[] { "userId", 1, "userType", "教师", "userName", "t" };
+            var r = SiteHost.Instance.Run(teacher, new[] { "page:ScoreQryDetail.aspx?examid=" + exam, null, null, "http://127.0.0.1/ScoreQry.aspx" },
+                new[] { "page:ScoreStatistics.aspx", "_EXAMID_HiddenField=" + exam }, new[] { "page:AbsentNames.aspx" });
+            Assert.Single(Regex.Matches(r[0], ">\\(缺考\\)</t"));
+            foreach (var label in new[] { "lbl_ShouldArriveCount\">2<", "lbl_ActualArriveCount\">1<", "lbl_AbsentRate\">50.00" }) Assert.Contains(label, r[1]);
+            Assert.Contains("缺考E5", r[2]);
+            Assert.Contains("\"total\":2", SiteHost.Instance.Run(new object[] { "userId", school }, Call("ScoreMgr.GetExamScores", new { examId = exam, page = 1, rows = 10 }))[0]);
+
+            var form = SiteHost.Instance.Run(new object[0], new[] { "page:userLogin.aspx" })[0];
+            var p = ScoreTests.Post("userLogin.aspx", form, "ExamSelector", exam.ToString(), "RealName", "缺考E5", "TestCardNumber", "E005b", "Button1", "查询").Split('|');
+            Assert.Contains("缺考E5", SiteHost.Instance.Run(new object[0], new[] { p[0], p[1] }, new[] { "page:ExamResult.aspx" })[1]);
+            Exam(Admin, "method=delete&id=exam" + exam);
             Remove(paper);
         }
 

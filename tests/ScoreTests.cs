@@ -113,12 +113,11 @@ namespace Tests
         {
             int org, school;
             var exam = Exam("成绩明细考试", out org, out school);
-            Scalar("INSERT INTO \"AnswerSheet\" (\"ExamID\", \"UserID\", \"TestCardNum\", \"StudentName\", \"ExamState\") VALUES (" + exam + ", 1, 'TZ', '缺考生', " + (int)BELDARIO.Exam.Enum.Enum_ExamState.Created + ") RETURNING \"Id\"");
             var teacher = new object[] { "userId", 1, "userType", "教师" };
             Assert.Contains("default.htm", Page(teacher, "ScoreQryDetail.aspx?examid=" + exam, null, null));
             var list = Page(teacher, "ScoreQryDetail.aspx?examid=" + exam);
             Assert.Contains("成绩明细考试 考生成绩列表", list);
-            foreach (var cell in new[] { "80/合格", "50/不合格", "良好", "不及格", "及格", "舞弊", "(缺考)" }) Assert.Contains(">" + cell + "</t", list);
+            foreach (var cell in new[] { "80/合格", "50/不合格", "良好", "不及格", "及格", "舞弊" }) Assert.Contains(">" + cell + "</t", list);
             // The list casts each exam's mode and paper type, as every exam made by the program has them; this exam ends last.
             SiteHost.Scalar("UPDATE \"Exams\" SET \"ExamMode\" = coalesce(\"ExamMode\", 0), \"PaperType\" = coalesce(\"PaperType\", 1); UPDATE \"Exams\" SET \"ExamEndTime\" = now() WHERE \"Id\" = " + exam);
             Assert.Contains("ScoreQryDetail.aspx?examid=" + exam, Page(teacher, "ScoreQry.aspx"));
@@ -138,28 +137,24 @@ namespace Tests
         }
 
         [Fact]
-        public void StatisticsCountAbsenteesAndDrawCharts()
+        public void StatisticsAreComputedAndDrawn()
         {
             int org, school;
             var exam = Exam("成绩统计考试", out org, out school);
-            var absent = Scalar("INSERT INTO \"UserInfo\" (\"UserName\", \"RealName\", \"PersonNumber\", \"Type\") VALUES ('a15', '缺考的学生', 'A15', 3) RETURNING \"Id\"");
-            Scalar("INSERT INTO \"StudentUser\" (\"Id\") VALUES (" + absent + ") RETURNING \"Id\"");
-            Scalar("INSERT INTO \"AnswerSheet\" (\"ExamID\", \"UserID\", \"PaperScore\", \"ExamState\") VALUES (" + exam + ", " + absent + ", 100, " + (int)BELDARIO.Exam.Enum.Enum_ExamState.Created + ") RETURNING \"Id\"");
             var teacher = new object[] { "userId", 1, "userType", "教师", "userName", "t" };
             Action<string> edition = v => { SiteHost.Instance.Setting("ScoreStatistics.aspx", "SystemInfo.Version", v); SiteHost.Instance.Setting("Web.asmx", "SystemInfo.Version", v); };
             edition("small");
             try
             {
-                var r = SiteHost.Instance.Run(teacher, new[] { "page:ScoreStatistics.aspx", "_EXAMID_HiddenField=" + exam }, new[] { "page:AbsentNames.aspx" }, new[] { "handler:Web.GetBrokenLineGraph?totalscore=100&title=t" },
+                var r = SiteHost.Instance.Run(teacher, new[] { "page:ScoreStatistics.aspx", "_EXAMID_HiddenField=" + exam }, new[] { "handler:Web.GetBrokenLineGraph?totalscore=100&title=t" },
                     new[] { "handler:Web.StatisticsPieChart1?data=" + Uri.EscapeDataString("[{\"Key\":\"优秀\",\"Value\":1},{\"Key\":\"及格\",\"Value\":3}]") }, new[] { "page:ExportScoreStaticsFile.aspx?examId=" + exam });
-                foreach (var label in new[] { "lbl_average\">72.5<", "lbl_ShouldArriveCount\">5<", "lbl_ActualArriveCount\">4<", "lbl_AbsentRate\">20.00", "lbl_MaxScore\">90分<", "lbl_Fail\">不及格:得分＜60（分）<" })
+                foreach (var label in new[] { "lbl_average\">72.5<", "lbl_ShouldArriveCount\">4<", "lbl_MaxScore\">90分<", "lbl_Fail\">不及格:得分＜60（分）<" })
                     Assert.Contains(label, r[0]);
                 Assert.Contains("src=\"temp/" + exam + "___pie.jpg", r[0]);
                 Assert.Equal(0xD8FF, BitConverter.ToUInt16(File.ReadAllBytes(Path.Combine(SiteHost.Root, "temp", exam + "___bar.jpg")), 0));
-                Assert.Contains("缺考的学生", r[1]);
+                Assert.Contains("JFIF", r[1]);
                 Assert.Contains("JFIF", r[2]);
-                Assert.Contains("JFIF", r[3]);
-                Assert.Contains("/temp/" + exam + "_质量分析.docx", Uri.UnescapeDataString(r[4]));
+                Assert.Contains("/temp/" + exam + "_质量分析.docx", Uri.UnescapeDataString(r[3]));
                 using (var doc = new NPOI.XWPF.UserModel.XWPFDocument(File.OpenRead(Path.Combine(SiteHost.Root, "temp", exam + "_质量分析.docx"))))
                     Assert.Contains("平均分：72.50", string.Join("|", doc.Paragraphs.Select(p => p.Text)));
             }

@@ -93,10 +93,10 @@ namespace BELDARIO.Exam.BLL
             else SetScore(id, (scores[0] + scores[1]) / 2);
         }
 
-        /// <summary>考试中客观题、主观题的总数与已评数</summary>
+        /// <summary>考试中客观题、主观题的总数与已评数（缺考的答卷不计）</summary>
         public Dictionary<staticsScope, int> Retrieve(int examId)
         {
-            var ids = new EntityDAL<AnswerSheet>().Retrieve(new { ExamID = examId }).Select(x => x.Id.Value).ToArray();
+            var ids = new EntityDAL<AnswerSheet>().Retrieve(new { ExamID = examId, ExamState_GE = Enum_ExamState.OnExamination }).Select(x => x.Id.Value).ToArray();
             var list = details.Retrieve(new { AnswerSheetID_IN = ids });
             return new Dictionary<staticsScope, int>
             {

@@ -92,7 +92,7 @@ namespace BELDARIO.Exam.Model.Entity
         public System.Collections.Generic.List<PTC> ProblemTypeCountList { get; set; }
     }
 
-    /// <summary>答卷中一种题型的题数与每题分值</summary>
+    /// <summary>答卷中一种题型的题数与每题平均分值（题数乘以它即题型总分）</summary>
     public class PTC
     {
         public string ProblemTypeName { get; set; }

@@ -189,13 +189,13 @@ namespace BELDARIO.Exam.BLL
             { Enum_ExamState.UnderWay, Enum_ExamState.Over },
         };
 
-        /// <summary>开放/关闭报名，编排后开考，考试中结束</summary>
+        /// <summary>开放/关闭报名，编排后开考，考试中结束（准备批阅）</summary>
         public Enum_Result ChangeExamState(int examId, ref Enum_ExamState after)
         {
             var exam = dal.Retrieve(examId);
             if (!NextState.ContainsKey(exam.ExamState.Value)) throw new ApplicationException("考试" + exam.ExamState.Value.ToDescription() + "，不能变更状态");
             after = NextState[exam.ExamState.Value];
-            dal.Update(new Exams { Id = examId, ExamState = after });
+            dal.Update(new Exams { Id = examId, ExamState = after, JudgeState = after == Enum_ExamState.Over ? Enum_ExamJudgeState.Judging : exam.JudgeState });
             return Enum_Result.成功;
         }
 

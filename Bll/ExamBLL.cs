@@ -284,13 +284,13 @@ namespace BELDARIO.Exam.BLL
             return Enum_Result.成功;
         }
 
-        /// <summary>立即结束正在进行的考试</summary>
+        /// <summary>立即结束正在进行的考试，考试准备批阅</summary>
         public Enum_Result CloseExam(int id)
         {
             var exam = dal.Retrieve(id);
             if (exam == null || exam.ExamState != Enum_ExamState.Current) return Enum_Result.失败;
             var now = DateTime.Now;
-            dal.Update(new Exams { Id = id, ExamState = Enum_ExamState.Over, ExamEndTime = now });
+            dal.Update(new Exams { Id = id, ExamState = Enum_ExamState.Over, ExamEndTime = now, JudgeState = Enum_ExamJudgeState.Judging });
             foreach (var es in sessions.Retrieve(new { ExamId = id, EndTime_GT = now }))
                 sessions.Update(new ExamSession { Id = es.Id, EndTime = now });
             return Enum_Result.成功;

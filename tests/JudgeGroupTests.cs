@@ -4,6 +4,7 @@ using System.Text.RegularExpressions;
 using BELDARIO.Exam.Enum;
 using Xunit;
 using static Tests.JudgeTests;
+using static Tests.LoginTests;
 
 namespace Tests
 {
@@ -27,16 +28,16 @@ namespace Tests
             var exam = Exam(name, 1, 1);
             var kp = Scalar("INSERT INTO \"KP\" (\"KPName\") VALUES ('" + name + "知识点') RETURNING \"Id\"");
             SiteHost.Scalar("UPDATE \"Problem\" SET \"KPIDs\" = '" + kp + "' WHERE \"Id\" = (SELECT max(\"Id\") FROM \"Problem\")");
-            SiteHost.Scalar("UPDATE \"Exams\" SET \"JudgeState\" = " + (int)Enum_ExamJudgeState.Judging + ", \"LeastNumberOfJudgersPerASD\" = 2, \"ProficientIsArbiter\" = true WHERE \"Id\" = " + exam);
+            SiteHost.Scalar("UPDATE \"Exams\" SET \"LeastNumberOfJudgersPerASD\" = 2, \"ProficientIsArbiter\" = true WHERE \"Id\" = " + exam);
             int a = NewTeacher(name + "a"), b = NewTeacher(name + "b"), l = NewTeacher(name + "l"), p = NewTeacher(name + "p");
             var g = Scalar("INSERT INTO \"JudgeGroup\" (\"Name\", \"ExamID\", \"GroupLeaderUserID\", \"KpIDs\", \"UserIDs\") VALUES ('组一', " + exam + ", " + l + ", ARRAY[" + kp + "], ARRAY[" + a + "," + b + "]) RETURNING \"Id\"");
             SiteHost.Scalar("INSERT INTO \"JudgerAllocate\" (\"ExamID\", \"UserID\", \"JudgerType\") VALUES (" + exam + ", " + p + ", " + (int)Enum_JudgerType.Expert + ")");
             return new[] { exam, a, b, l, p, kp, g };
         }
 
-        internal static void Management(Action run)
+        internal static void Management(Action run, string version = "Management")
         {
-            SiteHost.Instance.Setting("JudgeDetail2.aspx", "SystemInfo.Version", "Management");
+            SiteHost.Instance.Setting("JudgeDetail2.aspx", "SystemInfo.Version", version);
             try { run(); }
             finally { SiteHost.Instance.Setting("JudgeDetail2.aspx", "SystemInfo.Version", "InternatedUnregistered"); }
         }
@@ -48,10 +49,13 @@ namespace Tests
             int exam = x[0];
             var mark = "JudgeDetail2.aspx?id=" + exam + "&ptype=";
             Assert.Contains("请求的资源不适用当前版本", Page(Teacher(x[1]), mark + "300507"));
+            var listed = "JudgeDetail2.aspx?id=" + exam + "&amp;ptype=300507";
+            Assert.Contains(listed, Page(Teacher(x[1]), "JudgeT.aspx"));
+            Management(() => Assert.Equal("ok", Post(Admin, "Web.JudgeSetHandler?examid=" + exam + "&method=openJudgeObject", "AllowMaxDiffRate=0.2")), "General");
             Management(() =>
             {
                 Assert.Contains("请求路径缺少参数", Page(Teacher(x[1]), "JudgeDetail2.aspx"));
-                Assert.Contains("JudgeDetail2.aspx?id=" + exam + "&amp;ptype=300507", Page(Teacher(x[1]), "JudgeT.aspx"));
+                Assert.Contains(listed, Page(Teacher(x[1]), "JudgeT.aspx"));
                 var first = Page(Teacher(x[1]), mark + "300507");
                 Assert.Contains("学生答案", first);
                 Assert.Equal("succed", Score(Teacher(x[1]), first, 2));

@@ -18,7 +18,7 @@ namespace Tests
 
         internal static int NewTeacher(string name) { return Scalar("INSERT INTO \"UserInfo\" (\"UserName\", \"RealName\", \"Type\", \"Active_Flag\") VALUES ('" + name + "', '" + name + "老师', 0, 0) RETURNING \"Id\""); }
 
-        /// <summary>An ended exam (judge mode 1 whole sheets, 2 batches) with sheets each holding one answered 10-point short-answer problem.</summary>
+        /// <summary>An exam ended through the site (judge mode 1 whole sheets, 2 batches) with sheets each holding one answered 10-point short-answer problem.</summary>
         internal static int Exam(string name, int mode, int sheets)
         {
             SiteHost.Instance.Run(Admin, Handler("Web.probSave?type=form", "diff=0.5&probTypeId=5&kpids=&objectAnswer=" + Uri.EscapeDataString("要点") + "&probContent=" + Uri.EscapeDataString("<p>简述" + name + "</p>")));
@@ -26,10 +26,11 @@ namespace Tests
             // The exam lists cast each exam's paper type: exams other tests wrote bare get the one every exam made by the program has.
             SiteHost.Scalar("UPDATE \"Exams\" SET \"PaperType\" = 1 WHERE \"PaperType\" IS NULL");
             var exam = Scalar("INSERT INTO \"Exams\" (\"ExamName\", \"ExamStartTime\", \"ExamEndTime\", \"ExamMode\", \"PaperType\", \"ExamState\", \"JudgeMode\", \"ThreSholdRate\") VALUES ('"
-                + name + "', '2098-01-01', '2099-01-01', 0, 1, " + Submitted + ", " + mode + ", 0.2) RETURNING \"Id\"");
+                + name + "', '2098-01-01', '2099-01-01', 0, 1, " + (int)BELDARIO.Exam.Enum.Enum_ExamState.Current + ", " + mode + ", 0.2) RETURNING \"Id\"");
             for (int i = 0; i < sheets; i++)
                 Scalar("WITH s AS (INSERT INTO \"AnswerSheet\" (\"ExamID\", \"ExamState\", \"PersonNumber\") VALUES (" + exam + ", " + Submitted + ", 'P00" + i + "') RETURNING \"Id\") INSERT INTO \"AnswerSheetDetail\" (\"AnswerSheetID\", "
                     + "\"ProblemID\", \"ProblemIndex\", \"ProblemTypeID\", \"IsObject\", \"ProblemScore\", \"StudentObjectAnswer\") SELECT \"Id\", " + problem + ", 1, 5, false, 10, '学生答案' FROM s RETURNING \"Id\"");
+            Assert.Contains("结束考试成功", Post(Admin, "Web.ExamMgrAshx?method=close&id=" + exam, null));
             return exam;
         }
 
@@ -56,7 +57,7 @@ namespace Tests
             var sheets = new[] { Scalar("SELECT min(\"Id\") FROM \"AnswerSheet\" WHERE \"ExamID\" = " + exam), Scalar("SELECT max(\"Id\") FROM \"AnswerSheet\" WHERE \"ExamID\" = " + exam) };
             var list = Page(Admin, "JudgeExam_DetailView.aspx");
             Assert.Contains("整份批阅考试", list);
-            Assert.Contains("整份批阅考试", PostBack(Admin, "JudgeExam_DetailView.aspx", list, "__EVENTTARGET", "JudgeStateSelect", "JudgeStateSelect", "None"));
+            Assert.Contains("整份批阅考试", PostBack(Admin, "JudgeExam_DetailView.aspx", list, "__EVENTTARGET", "JudgeStateSelect", "JudgeStateSelect", "Start"));
             var button = Regex.Match(list, "整份批阅考试</b>.*?name=\"(ListView1\\$ctl\\d+\\$StartBtn)\"", RegexOptions.Singleline).Groups[1].Value;
             var start = PostBack(Admin, "JudgeExam_DetailView.aspx", list, button, "开始批阅");
             Assert.Contains("JudgeDetail.aspx?sheetid=" + sheets[0] + "&examid=" + exam, start);

@@ -43,10 +43,10 @@ namespace BELDARIO.Exam.BLL
             return ExamsOf(new EntityDAL<JudgerAllocate>().Retrieve(new { UserID = userId, JudgerType = Enum_JudgerType.Expert }).Select(a => a.ExamID.Value), pageSize, pageNum);
         }
 
-        /// <summary>用户是组员、批阅状态为 status 的考试</summary>
+        /// <summary>用户是组员、批阅状态为 status 的考试：批阅中为准备批阅（开启前）或已开启</summary>
         public IList<Exams> RetrieveExamsByJudger(int userId, int pageSize, Enum_ExamStatus status)
         {
-            return ExamsOf(GroupsOfUser(userId).Select(g => g.ExamID.Value), pageSize, 1).Where(x => (int?)x.JudgeState == (int)status).ToList();
+            return ExamsOf(GroupsOfUser(userId).Select(g => g.ExamID.Value), pageSize, 1).Where(x => (int?)x.JudgeState == (int)status || x.JudgeState == Enum_ExamJudgeState.OPEN_JUDGE_SUBJECT).ToList();
         }
 
         /// <summary>评卷组负责的答题：考试中知识点属于该组的主观题</summary>

@@ -94,9 +94,14 @@ namespace Tests
             Func<object[], string> start = session =>
             {
                 var list = Page(session, "JudgeExam.aspx");
-                return PostBack(session, "JudgeExam.aspx", list, "__EVENTTARGET", Regex.Match(list, "分题批阅考试</t[hd]>.*?__doPostBack\\(&#39;(GridView1\\$ctl\\d+\\$StartBtn)&#39;", RegexOptions.Singleline).Groups[1].Value);
+                var form = SiteHost.Form(list, "__EVENTTARGET", Regex.Match(list, "分题批阅考试</t[hd]>.*?__doPostBack\\(&#39;(GridView1\\$ctl\\d+\\$StartBtn)&#39;", RegexOptions.Singleline).Groups[1].Value);
+                return string.Join("\n", SiteHost.Instance.Run(session, new[] { "page:JudgeExam.aspx", form }, new[] { "page:JudgeDetail.aspx" }));
             };
-            Assert.Contains("JudgeDetail.aspx", start(Admin));
+            var first = start(Admin);
+            Assert.Contains("JudgeDetail.aspx", first);
+            Assert.Contains("已经完成：0", first);
+            Assert.Contains("正在批阅：1", first);
+            Assert.Contains("待批阅：0", first);
             Assert.Equal("1", Post(Admin, "Web.StopJudgeHandler?examid=examid" + exam + "&method=stop", null));
             Assert.Contains("JudgeDetail.aspx", start(Teacher(other)));
             var batch = Page(Admin.Concat(new object[] { "EXAMID_PROFESSIONAL", exam, "WILLJUDGE_IDS", "[{\"ID\":" + asd + ",\"JudgeTimes\":1}]" }).ToArray(), "JudgeDetail.aspx");

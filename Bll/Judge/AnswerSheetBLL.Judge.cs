@@ -1,4 +1,5 @@
 using System.Linq;
+using BELDARIO.Exam.BLL.Judge.Controller;
 using BELDARIO.Exam.DAL;
 using BELDARIO.Exam.Enum;
 using BELDARIO.Exam.Model.Entity;
@@ -13,7 +14,7 @@ namespace BELDARIO.Exam.BLL
         {
             /// <summary>考试要人工批阅的主观题数（专家为 -1）</summary>
             ALLCOUNTOFTHISEXAM,
-            /// <summary>其中已定分的</summary>
+            /// <summary>其中已分出的（已定分或在阅卷教师手中）</summary>
             ONEEXAMEXAMINEE_HASALREADYJUDGEDSHEET,
             /// <summary>分给当前用户的答卷份数（专家为 -1）</summary>
             Mine,
@@ -33,7 +34,7 @@ namespace BELDARIO.Exam.BLL
                     count = expert ? -1 : JudgeExamBLL.SubjectDetails(list).Count;
                     break;
                 case StaticsScope.ONEEXAMEXAMINEE_HASALREADYJUDGEDSHEET:
-                    count = JudgeExamBLL.SubjectDetails(list).Count(x => x.Score.HasValue);
+                    count = JudgeExamBLL.SubjectDetails(list).Count - Distributor.Waiting(examId);
                     break;
                 case StaticsScope.Mine:
                     var mine = new EntityDAL<JudgerAllocate>().Retrieve(new { ExamID = examId, UserID = CurrentUserId }).FirstOrDefault();

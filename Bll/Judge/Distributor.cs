@@ -25,6 +25,12 @@ namespace BELDARIO.Exam.BLL.Judge.Controller
             lock (queues) return queues.ContainsKey(examId) ? queues[examId].Count : -1;
         }
 
+        /// <summary>考试队列中还没有分出过的答题数（其第一次评分仍在队列中）</summary>
+        internal static int Waiting(int examId)
+        {
+            lock (queues) return queues.ContainsKey(examId) ? queues[examId].Count(x => x.JudgeTimes == Enum_JudgeTimes.FIRSTTIME) : 0;
+        }
+
         internal static bool HasQueue(int examId)
         {
             lock (queues) return queues.ContainsKey(examId);

@@ -82,6 +82,7 @@ namespace Tests
             Assert.Equal("0", Post(new object[0], "Web.StopJudgeHandler?examid=examid" + exam + "&method=stop", null));
             Assert.Equal("100", Post(Admin, "Web.StopJudgeHandler?examid=examid" + exam + "&method=stop", null));
             Assert.Equal(6, Scalar("SELECT \"JudgeState\" FROM \"Exams\" WHERE \"Id\" = " + exam));
+            Assert.Equal("7/7", SiteHost.Scalar("SELECT \"SubjectiveScore\" || '/' || \"TotalScore\" FROM \"AnswerSheet\" WHERE \"Id\" = " + sheets[0]));
             Assert.Contains("登录已失效", Page(new object[0], "JudgeExam.aspx"));
         }
 

@@ -64,12 +64,16 @@ namespace BELDARIO.Exam.BLL
         public void CalculateTotalScore(int examId)
         {
             foreach (var sheet in dal.Retrieve(new { ExamID = examId, ExamState = Enum_ExamState.Submitted }))
-            {
-                var list = details.Retrieve(new { AnswerSheetID = sheet.Id });
-                var objective = list.Where(x => x.IsObject == true).Sum(x => x.Score ?? 0);
-                var subjective = list.Where(x => x.IsObject != true).Sum(x => x.Score ?? 0);
-                dal.Update(new AnswerSheet { Id = sheet.Id, ObjectiveScore = objective, SubjectiveScore = subjective, TotalScore = objective + subjective });
-            }
+                CalculateSheetScore(sheet.Id.Value);
+        }
+
+        /// <summary>一份答卷的客观题、主观题得分与总分</summary>
+        internal void CalculateSheetScore(int sheetId)
+        {
+            var list = details.Retrieve(new { AnswerSheetID = sheetId });
+            var objective = list.Where(x => x.IsObject == true).Sum(x => x.Score ?? 0);
+            var subjective = list.Where(x => x.IsObject != true).Sum(x => x.Score ?? 0);
+            dal.Update(new AnswerSheet { Id = sheetId, ObjectiveScore = objective, SubjectiveScore = subjective, TotalScore = objective + subjective });
         }
 
         /// <summary>分组批阅定下的分数写入答题，再算各答卷的主观题得分与总分</summary>

@@ -66,12 +66,13 @@ namespace BELDARIO.Exam.BLL
             new EntityDAL<AnswerSheet>().Update(new AnswerSheet { Id = sheetId, PaperJudgeState = done ? Enum_PaperJudgeState.Judged : Enum_PaperJudgeState.Judging });
         }
 
-        /// <summary>整份批阅：一次评分即定分</summary>
+        /// <summary>整份批阅：一次评分即定分，答卷的得分随之更新</summary>
         public void Judge(JudgeDetail d)
         {
             d.JudgeTimes = Enum_JudgeTimes.FIRSTTIME;
             Save(d);
             SetScore(d.AnswerSheetDetailID.Value, d.Score.Value);
+            new AnswerSheetBLL(CurrentUserId).CalculateSheetScore(details.Retrieve(d.AnswerSheetDetailID.Value).AnswerSheetID.Value);
         }
 
         /// <summary>分题批阅：两次评分相差不超过考试的争议比例时取平均定分，否则等待专家终评；专家的评分即定分</summary>

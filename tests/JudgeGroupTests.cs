@@ -35,9 +35,9 @@ namespace Tests
             return new[] { exam, a, b, l, p, kp, g };
         }
 
-        internal static void Management(Action run, string version = "Management")
+        internal static void Management(Action run)
         {
-            SiteHost.Instance.Setting("JudgeDetail2.aspx", "SystemInfo.Version", version);
+            SiteHost.Instance.Setting("JudgeDetail2.aspx", "SystemInfo.Version", "Management");
             try { run(); }
             finally { SiteHost.Instance.Setting("JudgeDetail2.aspx", "SystemInfo.Version", "InternatedUnregistered"); }
         }
@@ -51,7 +51,10 @@ namespace Tests
             Assert.Contains("请求的资源不适用当前版本", Page(Teacher(x[1]), mark + "300507"));
             var listed = "JudgeDetail2.aspx?id=" + exam + "&amp;ptype=300507";
             Assert.Contains(listed, Page(Teacher(x[1]), "JudgeT.aspx"));
-            Management(() => Assert.Equal("ok", Post(Admin, "Web.JudgeSetHandler?examid=" + exam + "&method=openJudgeObject", "AllowMaxDiffRate=0.2")), "General");
+            SiteHost.Instance.Setting("Web.asmx", "SystemInfo.Version", "General");
+            try { Assert.Equal("ok", Post(Admin, "Web.JudgeSetHandler?examid=" + exam + "&method=openJudgeObject", "AllowMaxDiffRate=0.2")); }
+            finally { SiteHost.Instance.Setting("Web.asmx", "SystemInfo.Version", "InternatedUnregistered"); }
+            Assert.Equal(5, Scalar("SELECT \"JudgeState\" FROM \"Exams\" WHERE \"Id\" = " + exam));
             Management(() =>
             {
                 Assert.Contains("请求路径缺少参数", Page(Teacher(x[1]), "JudgeDetail2.aspx"));

@@ -18,7 +18,7 @@ namespace Tests
 
         internal static int NewTeacher(string name) { return Scalar("INSERT INTO \"UserInfo\" (\"UserName\", \"RealName\", \"Type\", \"Active_Flag\") VALUES ('" + name + "', '" + name + "老师', 0, 0) RETURNING \"Id\""); }
 
-        /// <summary>An ended exam (judge mode 1 whole sheets, 2 batches) with sheets each holding one answered 10-point short-answer problem.</summary>
+        /// <summary>An exam ended through the site (judge mode 1 whole sheets, 2 batches) with sheets each holding one answered 10-point short-answer problem.</summary>
         internal static int Exam(string name, int mode, int sheets)
         {
             SiteHost.Instance.Run(Admin, Handler("Web.probSave?type=form", "diff=0.5&probTypeId=5&kpids=&objectAnswer=" + Uri.EscapeDataString("要点") + "&probContent=" + Uri.EscapeDataString("<p>简述" + name + "</p>")));
@@ -26,10 +26,11 @@ namespace Tests
             // The exam lists cast each exam's paper type: exams other tests wrote bare get the one every exam made by the program has.
             SiteHost.Scalar("UPDATE \"Exams\" SET \"PaperType\" = 1 WHERE \"PaperType\" IS NULL");
             var exam = Scalar("INSERT INTO \"Exams\" (\"ExamName\", \"ExamStartTime\", \"ExamEndTime\", \"ExamMode\", \"PaperType\", \"ExamState\", \"JudgeMode\", \"ThreSholdRate\") VALUES ('"
-                + name + "', '2098-01-01', '2099-01-01', 0, 1, " + Submitted + ", " + mode + ", 0.2) RETURNING \"Id\"");
+                + name + "', '2098-01-01', '2099-01-01', 0, 1, " + (int)BELDARIO.Exam.Enum.Enum_ExamState.Current + ", " + mode + ", 0.2) RETURNING \"Id\"");
             for (int i = 0; i < sheets; i++)
                 Scalar("WITH s AS (INSERT INTO \"AnswerSheet\" (\"ExamID\", \"ExamState\", \"PersonNumber\") VALUES (" + exam + ", " + Submitted + ", 'P00" + i + "') RETURNING \"Id\") INSERT INTO \"AnswerSheetDetail\" (\"AnswerSheetID\", "
                     + "\"ProblemID\", \"ProblemIndex\", \"ProblemTypeID\", \"IsObject\", \"ProblemScore\", \"StudentObjectAnswer\") SELECT \"Id\", " + problem + ", 1, 5, false, 10, '学生答案' FROM s RETURNING \"Id\"");
+            Assert.Contains("结束考试成功", Post(Admin, "Web.ExamMgrAshx?method=close&id=" + exam, null));
             return exam;
         }
 
@@ -56,7 +57,7 @@ namespace Tests
             var sheets = new[] { Scalar("SELECT min(\"Id\") FROM \"AnswerSheet\" WHERE \"ExamID\" = " + exam), Scalar("SELECT max(\"Id\") FROM \"AnswerSheet\" WHERE \"ExamID\" = " + exam) };
             var list = Page(Admin, "JudgeExam_DetailView.aspx");
             Assert.Contains("整份批阅考试", list);
-            Assert.Contains("整份批阅考试", PostBack(Admin, "JudgeExam_DetailView.aspx", list, "__EVENTTARGET", "JudgeStateSelect", "JudgeStateSelect", "None"));
+            Assert.Contains("整份批阅考试", PostBack(Admin, "JudgeExam_DetailView.aspx", list, "__EVENTTARGET", "JudgeStateSelect", "JudgeStateSelect", "Start"));
             var button = Regex.Match(list, "整份批阅考试</b>.*?name=\"(ListView1\\$ctl\\d+\\$StartBtn)\"", RegexOptions.Singleline).Groups[1].Value;
             var start = PostBack(Admin, "JudgeExam_DetailView.aspx", list, button, "开始批阅");
             Assert.Contains("JudgeDetail.aspx?sheetid=" + sheets[0] + "&examid=" + exam, start);
@@ -81,6 +82,7 @@ namespace Tests
             Assert.Equal("0", Post(new object[0], "Web.StopJudgeHandler?examid=examid" + exam + "&method=stop", null));
             Assert.Equal("100", Post(Admin, "Web.StopJudgeHandler?examid=examid" + exam + "&method=stop", null));
             Assert.Equal(6, Scalar("SELECT \"JudgeState\" FROM \"Exams\" WHERE \"Id\" = " + exam));
+            Assert.Equal("7/7", SiteHost.Scalar("SELECT \"SubjectiveScore\" || '/' || \"TotalScore\" FROM \"AnswerSheet\" WHERE \"Id\" = " + sheets[0]));
             Assert.Contains("登录已失效", Page(new object[0], "JudgeExam.aspx"));
         }
 
@@ -93,9 +95,14 @@ namespace Tests
             Func<object[], string> start = session =>
             {
                 var list = Page(session, "JudgeExam.aspx");
-                return PostBack(session, "JudgeExam.aspx", list, "__EVENTTARGET", Regex.Match(list, "分题批阅考试</t[hd]>.*?__doPostBack\\(&#39;(GridView1\\$ctl\\d+\\$StartBtn)&#39;", RegexOptions.Singleline).Groups[1].Value);
+                var form = SiteHost.Form(list, "__EVENTTARGET", Regex.Match(list, "分题批阅考试</t[hd]>.*?__doPostBack\\(&#39;(GridView1\\$ctl\\d+\\$StartBtn)&#39;", RegexOptions.Singleline).Groups[1].Value);
+                return string.Join("\n", SiteHost.Instance.Run(session, new[] { "page:JudgeExam.aspx", form }, new[] { "page:JudgeDetail.aspx" }));
             };
-            Assert.Contains("JudgeDetail.aspx", start(Admin));
+            var first = start(Admin);
+            Assert.Contains("JudgeDetail.aspx", first);
+            Assert.Contains("已经完成：0", first);
+            Assert.Contains("正在批阅：1", first);
+            Assert.Contains("待批阅：0", first);
             Assert.Equal("1", Post(Admin, "Web.StopJudgeHandler?examid=examid" + exam + "&method=stop", null));
             Assert.Contains("JudgeDetail.aspx", start(Teacher(other)));
             var batch = Page(Admin.Concat(new object[] { "EXAMID_PROFESSIONAL", exam, "WILLJUDGE_IDS", "[{\"ID\":" + asd + ",\"JudgeTimes\":1}]" }).ToArray(), "JudgeDetail.aspx");

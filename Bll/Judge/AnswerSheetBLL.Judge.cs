@@ -1,4 +1,5 @@
 using System.Linq;
+using BELDARIO.Exam.BLL.Judge.Controller;
 using BELDARIO.Exam.DAL;
 using BELDARIO.Exam.Enum;
 using BELDARIO.Exam.Model.Entity;
@@ -13,7 +14,7 @@ namespace BELDARIO.Exam.BLL
         {
             /// <summary>考试要人工批阅的主观题数（专家为 -1）</summary>
             ALLCOUNTOFTHISEXAM,
-            /// <summary>其中已定分的</summary>
+            /// <summary>其中已分出的（已定分或在阅卷教师手中）</summary>
             ONEEXAMEXAMINEE_HASALREADYJUDGEDSHEET,
             /// <summary>分给当前用户的答卷份数（专家为 -1）</summary>
             Mine,
@@ -33,7 +34,7 @@ namespace BELDARIO.Exam.BLL
                     count = expert ? -1 : JudgeExamBLL.SubjectDetails(list).Count;
                     break;
                 case StaticsScope.ONEEXAMEXAMINEE_HASALREADYJUDGEDSHEET:
-                    count = JudgeExamBLL.SubjectDetails(list).Count(x => x.Score.HasValue);
+                    count = JudgeExamBLL.SubjectDetails(list).Count - Distributor.Waiting(examId);
                     break;
                 case StaticsScope.Mine:
                     var mine = new EntityDAL<JudgerAllocate>().Retrieve(new { ExamID = examId, UserID = CurrentUserId }).FirstOrDefault();
@@ -63,12 +64,16 @@ namespace BELDARIO.Exam.BLL
         public void CalculateTotalScore(int examId)
         {
             foreach (var sheet in dal.Retrieve(new { ExamID = examId, ExamState = Enum_ExamState.Submitted }))
-            {
-                var list = details.Retrieve(new { AnswerSheetID = sheet.Id });
-                var objective = list.Where(x => x.IsObject == true).Sum(x => x.Score ?? 0);
-                var subjective = list.Where(x => x.IsObject != true).Sum(x => x.Score ?? 0);
-                dal.Update(new AnswerSheet { Id = sheet.Id, ObjectiveScore = objective, SubjectiveScore = subjective, TotalScore = objective + subjective });
-            }
+                CalculateSheetScore(sheet.Id.Value);
+        }
+
+        /// <summary>一份答卷的客观题、主观题得分与总分</summary>
+        internal void CalculateSheetScore(int sheetId)
+        {
+            var list = details.Retrieve(new { AnswerSheetID = sheetId });
+            var objective = list.Where(x => x.IsObject == true).Sum(x => x.Score ?? 0);
+            var subjective = list.Where(x => x.IsObject != true).Sum(x => x.Score ?? 0);
+            dal.Update(new AnswerSheet { Id = sheetId, ObjectiveScore = objective, SubjectiveScore = subjective, TotalScore = objective + subjective });
         }
 
         /// <summary>分组批阅定下的分数写入答题，再算各答卷的主观题得分与总分</summary>

@@ -39,7 +39,7 @@ namespace BELDARIO.Exam.BLL
                 {
                     { "Exams", new[] { exam } }, { "ExamRoom", new[] { room } }, { "ExamCenter", new[] { new EntityDAL<ExamCenter>().Retrieve(room.ExamCenterID.GetValueOrDefault()) } },
                     { "ExamSession", new EntityDAL<ExamSession>().Retrieve(new { ExamId = examId, ExamRoomID = roomId }) }, { "ExamStudent", students },
-                    { "UniPaper", exam.PaperSolution.HasValue ? new[] { new EntityDAL<UniPaper>().Retrieve(exam.PaperSolution.Value) } : new UniPaper[0] },
+                    { "UniPaper", exam.PaperType == Enum_PaperType.UniPaper && exam.PaperSolution.HasValue ? new[] { new EntityDAL<UniPaper>().Retrieve(exam.PaperSolution.Value) } : new UniPaper[0] },
                     { "Paper", new EntityDAL<Paper>().Retrieve(new { Id_IN = paperIds }) }, { "PaperDetails", new EntityDAL<PaperDetails>().Retrieve(new { PaperID_IN = paperIds }) },
                 };
                 var name = examId + "-" + roomId + ".beldario";

@@ -159,11 +159,13 @@ namespace Tests
         public void PackagesAreGeneratedListedAndCounted()
         {
             var ids = ArrangedExam();
+            SiteHost.Scalar("UPDATE \"Exams\" SET \"PaperSolution\" = " + Scalar("INSERT INTO \"UniPaper\" (\"PapersCollection\") VALUES ('1,2') RETURNING \"Id\"") + " WHERE \"Id\" = " + ids[0]);
             var r = Run(Call("Center.GenerateExamAllPackages", new { exid = ids[0] }), Call("Center.GetDataList", new { exid = ids[0], pagesize = 10, pageindex = 1, areaCode = "0", schoolId = 0, transState = 0, openState = -1 }),
                 Call("Center.GetOverViewInfo", new { examId = ids[0] }));
             Assert.Contains("\"count\":2", r[1]);
             var file = Regex.Match(r[1], "\"fileName\":\"(" + ids[0] + "-\\d+\\.beldario)\"").Groups[1].Value;
-            Assert.True(File.Exists(Path.Combine(SiteHost.Root, "packages", "exam", ids[0].ToString(), file)));
+            using (var zip = ZipFile.OpenRead(Path.Combine(SiteHost.Root, "packages", "exam", ids[0].ToString(), file)))
+            using (var s = new StreamReader(zip.GetEntry("UniPaper.json").Open())) Assert.Equal("[]", s.ReadToEnd());
             Assert.Contains("\"examCenterCount\":2,\"sessionCount\":2,\"sessionTimeCount\":1,\"examRoomCount\":2,\"examStudentCount\":3,\"generated\":2", r[2]);
             Assert.Contains("\"absentCount\":3", r[2]);
             var dir = Path.Combine(SiteHost.Root, "packages", "result", ids[0].ToString());

@@ -21,9 +21,10 @@ namespace BELDARIO.Exam.BLL
         private static readonly EntityDAL<SessionTime> times = new EntityDAL<SessionTime>();
         private static readonly EntityDAL<ExamStudent> examStudents = new EntityDAL<ExamStudent>();
 
-        /// <summary>地区代码去掉末尾的“00”，下级地区的代码都以它开头（“000000”为全部）</summary>
+        /// <summary>地区代码去掉末尾的“00”，下级地区的代码都以它开头（“000000”及树根“0”为全部）</summary>
         internal static string AreaPrefix(string areaCode)
         {
+            if (areaCode == "0") areaCode = "000000";
             while (areaCode.EndsWith("00")) areaCode = areaCode.Substring(0, areaCode.Length - 2);
             return areaCode;
         }

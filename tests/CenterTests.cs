@@ -126,7 +126,7 @@ namespace Tests
         public void CentersAreMadeByHandAndByImport()
         {
             var ids = ExamWithCenters();
-            var r = Run(Call("Center.GetExSchoolList", new { exid = ids[0], area = "000000", pagesize = 100, pageindex = 1 }), Call("Center.GetExamCenters", new { examId = ids[0] }));
+            var r = Run(Call("Center.GetExSchoolList", new { exid = ids[0], area = "0", pagesize = 100, pageindex = 1 }), Call("Center.GetExamCenters", new { examId = ids[0] }));
             Assert.Contains("\"count\":2", r[0]);
             Assert.Contains("\"name\":\"第二考点\"", r[0]);
             Assert.Contains("\"computersCount\":2", r[0]);
@@ -140,6 +140,7 @@ namespace Tests
             var r = Run(Call("Center.GetBinderList", new { area = 0, exid = ids[0], pagesize = 10, pageindex = 1 }), Call("Center.AutoBind", new { exid = ids[0] }),
                 Call("Center.GetUnbindExaminee", new { exid = ids[0], area = 0 }), Call("Center.GetBinderList", new { area = 0, exid = ids[0], pagesize = 10, pageindex = 1 }));
             Assert.Contains("\"msg\":3", r[0]);
+            Assert.Contains("\"count\":2", r[0]);
             Assert.Contains("\"ok\":true", r[1]);
             Assert.Contains("\"count\":0", r[2]);
             Assert.Contains("\"msg\":0", r[3]);

@@ -313,7 +313,7 @@ namespace BELDARIO.Exam.BLL
                         {
                             id = p.Id.GetValueOrDefault(), roomId = r.Id.Value, room = r.RoomName, center = c.Name, fileName = p.ExamPackageName, hashCode = p.ExamPackageHashCode,
                             size = p.ExamPackageName != null && File.Exists(Path.Combine(packageDir, "exam", examId.ToString(), p.ExamPackageName)) ? new FileInfo(Path.Combine(packageDir, "exam", examId.ToString(), p.ExamPackageName)).Length : 0,
-                            generate = p.GenerateState.GetValueOrDefault().ToString(), download = p.DownloadState.GetValueOrDefault().ToString(), upload = p.UploadState.GetValueOrDefault().ToString(),
+                            generate = p.GenerateState.GetValueOrDefault().ToString(), download = p.DownloadState.GetValueOrDefault().ToDescription(), upload = p.UploadState.GetValueOrDefault().ToDescription(),
                             opened = r.Opened.GetValueOrDefault()
                         }).ToList();
             list = DataList.FromList(rows.Skip(pageSize * (pageIndex - 1)).Take(pageSize).ToList());

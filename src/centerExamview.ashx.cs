@@ -248,7 +248,7 @@ namespace Web
                 }
             }
             state.size = totalSize;
-            state.download = downLoadState.ToString();
+            state.download = downLoadState.ToDescription();
             state.msg = EnumDescription.ToDescription(downLoadState);
             return JsonProvider.ToJsonString(state);
         }
@@ -329,7 +329,7 @@ namespace Web
             PackageState state = new PackageState();
             state.generate = (packageBll.CheckResultPackage(examId, HttpContext.Current.Server.MapPath("~/packages/result")).ToString());
             Enum_TransState uploadState = packageBll.CheckUploadResultPackage(examId);
-            state.upload = (uploadState.ToString());
+            state.upload = (uploadState.ToDescription());
             state.msg = uploadState.ToDescription();
             Package package = packageBll.RetrievePackageByExamIdAndExamRoomID(examId, null);
             string resultFileName = package.ExamResultPackageName + ".beldario";

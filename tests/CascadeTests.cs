@@ -133,7 +133,7 @@ namespace Tests
                 Assert.Equal("{\"result\":\"login\"}", SiteHost.Instance.Run(LoginTests.Admin, LoginTests.Handler("Web.centerExamview?method=getcenterinfo&examid=" + exam, null))[0]);
                 Assert.Contains(name, call("method=getcenterinfo&examid=" + exam));
                 Assert.Contains("\"result\":\"ok\"", call("method=download&examid=" + exam + "&roomid=" + room + "&totalSize=" + bytes.Length));
-                var dl = Until(() => call("method=checkDownload&examid=" + exam + "&roomid=" + room + "&totalSize=" + bytes.Length + "&keep=true"), "已传输"); Assert.True(dl.Contains("\"msg\":\"已传输\""), dl);
+                var dl = Until(() => call("method=checkDownload&examid=" + exam + "&roomid=" + room + "&totalSize=" + bytes.Length + "&keep=true"), "已传输"); Assert.True(dl.Contains("\"download\":\"已传输\"") && dl.Contains("\"msg\":\"已传输\""), dl);
                 var r = SiteHost.Instance.Run(session, LoginTests.Handler("Web.centerExamview?method=import&examid=" + exam + "&filename=" + name + "&packageName=" + exam + "-" + room, null),
                     LoginTests.Handler("Web.centerExamview?method=ExportResultPackage&examid=" + exam, null), LoginTests.Handler("Web.centerExamview?method=upload&examid=" + exam, null),
                     LoginTests.Handler("Web.centerExamview?method=downLoadAccount&examid=" + exam + "&roomid=" + room + "&isStudent=true", null));

@@ -165,6 +165,7 @@ namespace Tests
                 Call("Center.GetOverViewInfo", new { examId = ids[0] }));
             Assert.Contains("\"count\":2", r[1]);
             var file = Regex.Match(r[1], "\"fileName\":\"(" + ids[0] + "-\\d+\\.beldario)\"").Groups[1].Value;
+            Assert.Contains("\"download\":\"未传输\",\"upload\":\"未传输\"", r[1]);
             using (var zip = ZipFile.OpenRead(Path.Combine(SiteHost.Root, "packages", "exam", ids[0].ToString(), file)))
             using (var s = new StreamReader(zip.GetEntry("UniPaper.json").Open())) Assert.Equal("[]", s.ReadToEnd());
             Assert.Contains("\"examCenterCount\":2,\"sessionCount\":2,\"sessionTimeCount\":1,\"examRoomCount\":2,\"examStudentCount\":3,\"generated\":2", r[2]);

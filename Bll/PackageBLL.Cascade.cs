@@ -82,7 +82,7 @@ namespace BELDARIO.Exam.BLL
             if (p == null) return "该考场没有考试包";
             var file = Path.Combine(dir, examId.ToString(), name + ".beldario");
             if (p.ExamResultPackageHashCode == hashCode && File.Exists(file)) size = new FileInfo(file).Length;
-            dal.Update(new Package { Id = p.Id, ExamResultPackageHashCode = hashCode, ExamResultPackageName = name + ".beldario" });
+            dal.Update(new Package { Id = p.Id, ExamResultPackageHashCode = hashCode, ExamResultPackageName = name });
             return "ok";
         }
 

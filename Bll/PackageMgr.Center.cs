@@ -89,7 +89,7 @@ namespace BELDARIO.Exam.BLL
         {
             var p = packages.Retrieve(new { ExamID = examId, ExamRoomID = roomId }).FirstOrDefault();
             if (p == null || p.ExamResultPackageName == null) throw new ApplicationException("该考场没有上传结果包");
-            ImportResult(examId, Path.Combine(packageDir, examId.ToString(), p.ExamResultPackageName));
+            ImportResult(examId, Path.Combine(packageDir, examId.ToString(), p.ExamResultPackageName + ".beldario"));
         }
 
         /// <summary>结果包中的答卷写入中心（同一准考证号的答卷替换），考场的包标为已导入</summary>

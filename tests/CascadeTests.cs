@@ -140,6 +140,11 @@ namespace Tests
                 Assert.Equal(new[] { true, true, true }, new[] { r[0].StartsWith("{\"ok\":true"), r[1].StartsWith("{\"ok\":true"), r[2].StartsWith("{\"result\":true") });
                 Assert.True(File.Exists(Path.Combine(SiteHost.Root, "temp", exam + "_" + room + "_考生.xls")));
                 Assert.Equal("2", Until(() => SiteHost.Scalar("SELECT \"UploadState\" FROM \"Package\" WHERE \"ExamRoomID\" = " + room).ToString(), "2"));
+                Assert.Contains("\"upload\":\"已传输\",\"generate\":\"已生成\"", call("method=checkResultPackage&examid=" + exam + "&keep=true"));
+                Assert.StartsWith("{\"result\":true", call("method=upload&examid=" + exam));
+                Assert.Equal("2", Until(() => SiteHost.Scalar("SELECT \"UploadState\" FROM \"Package\" WHERE \"ExamRoomID\" = " + room).ToString(), "2"));
+                Assert.StartsWith("{\"ok\":true", call("method=ExportResultPackage&examid=" + exam));
+                Assert.Contains("\"ok\":true", SiteHost.Instance.Run(LoginTests.Admin, LoginTests.Call("Center.ImportRoomPackage", new { exid = exam, roomid = room }))[0]);
             });
         }
 

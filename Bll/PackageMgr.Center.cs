@@ -39,7 +39,7 @@ namespace BELDARIO.Exam.BLL
                 {
                     { "Exams", new[] { exam } }, { "ExamRoom", new[] { room } }, { "ExamCenter", new[] { new EntityDAL<ExamCenter>().Retrieve(room.ExamCenterID.GetValueOrDefault()) } },
                     { "ExamSession", new EntityDAL<ExamSession>().Retrieve(new { ExamId = examId, ExamRoomID = roomId }) }, { "ExamStudent", students },
-                    { "UniPaper", exam.PaperSolution.HasValue ? new[] { new EntityDAL<UniPaper>().Retrieve(exam.PaperSolution.Value) } : new UniPaper[0] },
+                    { "UniPaper", exam.PaperType == Enum_PaperType.UniPaper && exam.PaperSolution.HasValue ? new[] { new EntityDAL<UniPaper>().Retrieve(exam.PaperSolution.Value) } : new UniPaper[0] },
                     { "Paper", new EntityDAL<Paper>().Retrieve(new { Id_IN = paperIds }) }, { "PaperDetails", new EntityDAL<PaperDetails>().Retrieve(new { PaperID_IN = paperIds }) },
                 };
                 var name = examId + "-" + roomId + ".beldario";
@@ -89,7 +89,7 @@ namespace BELDARIO.Exam.BLL
         {
             var p = packages.Retrieve(new { ExamID = examId, ExamRoomID = roomId }).FirstOrDefault();
             if (p == null || p.ExamResultPackageName == null) throw new ApplicationException("该考场没有上传结果包");
-            ImportResult(examId, Path.Combine(packageDir, examId.ToString(), p.ExamResultPackageName));
+            ImportResult(examId, Path.Combine(packageDir, examId.ToString(), p.ExamResultPackageName + ".beldario"));
         }
 
         /// <summary>结果包中的答卷写入中心（同一准考证号的答卷替换），考场的包标为已导入</summary>

@@ -133,13 +133,18 @@ namespace Tests
                 Assert.Equal("{\"result\":\"login\"}", SiteHost.Instance.Run(LoginTests.Admin, LoginTests.Handler("Web.centerExamview?method=getcenterinfo&examid=" + exam, null))[0]);
                 Assert.Contains(name, call("method=getcenterinfo&examid=" + exam));
                 Assert.Contains("\"result\":\"ok\"", call("method=download&examid=" + exam + "&roomid=" + room + "&totalSize=" + bytes.Length));
-                var dl = Until(() => call("method=checkDownload&examid=" + exam + "&roomid=" + room + "&totalSize=" + bytes.Length + "&keep=true"), "已传输"); Assert.True(dl.Contains("\"msg\":\"已传输\""), dl);
+                var dl = Until(() => call("method=checkDownload&examid=" + exam + "&roomid=" + room + "&totalSize=" + bytes.Length + "&keep=true"), "已传输"); Assert.True(dl.Contains("\"download\":\"已传输\"") && dl.Contains("\"msg\":\"已传输\""), dl);
                 var r = SiteHost.Instance.Run(session, LoginTests.Handler("Web.centerExamview?method=import&examid=" + exam + "&filename=" + name + "&packageName=" + exam + "-" + room, null),
                     LoginTests.Handler("Web.centerExamview?method=ExportResultPackage&examid=" + exam, null), LoginTests.Handler("Web.centerExamview?method=upload&examid=" + exam, null),
                     LoginTests.Handler("Web.centerExamview?method=downLoadAccount&examid=" + exam + "&roomid=" + room + "&isStudent=true", null));
                 Assert.Equal(new[] { true, true, true }, new[] { r[0].StartsWith("{\"ok\":true"), r[1].StartsWith("{\"ok\":true"), r[2].StartsWith("{\"result\":true") });
                 Assert.True(File.Exists(Path.Combine(SiteHost.Root, "temp", exam + "_" + room + "_考生.xls")));
                 Assert.Equal("2", Until(() => SiteHost.Scalar("SELECT \"UploadState\" FROM \"Package\" WHERE \"ExamRoomID\" = " + room).ToString(), "2"));
+                Assert.Contains("\"upload\":\"已传输\",\"generate\":\"已生成\"", call("method=checkResultPackage&examid=" + exam + "&keep=true"));
+                Assert.StartsWith("{\"result\":true", call("method=upload&examid=" + exam));
+                Assert.Equal("2", Until(() => SiteHost.Scalar("SELECT \"UploadState\" FROM \"Package\" WHERE \"ExamRoomID\" = " + room).ToString(), "2"));
+                Assert.StartsWith("{\"ok\":true", call("method=ExportResultPackage&examid=" + exam));
+                Assert.Contains("\"ok\":true", SiteHost.Instance.Run(LoginTests.Admin, LoginTests.Call("Center.ImportRoomPackage", new { exid = exam, roomid = room }))[0]);
             });
         }
 

@@ -126,7 +126,7 @@ namespace Tests
         public void CentersAreMadeByHandAndByImport()
         {
             var ids = ExamWithCenters();
-            var r = Run(Call("Center.GetExSchoolList", new { exid = ids[0], area = "000000", pagesize = 100, pageindex = 1 }), Call("Center.GetExamCenters", new { examId = ids[0] }));
+            var r = Run(Call("Center.GetExSchoolList", new { exid = ids[0], area = "0", pagesize = 100, pageindex = 1 }), Call("Center.GetExamCenters", new { examId = ids[0] }));
             Assert.Contains("\"count\":2", r[0]);
             Assert.Contains("\"name\":\"第二考点\"", r[0]);
             Assert.Contains("\"computersCount\":2", r[0]);
@@ -140,6 +140,7 @@ namespace Tests
             var r = Run(Call("Center.GetBinderList", new { area = 0, exid = ids[0], pagesize = 10, pageindex = 1 }), Call("Center.AutoBind", new { exid = ids[0] }),
                 Call("Center.GetUnbindExaminee", new { exid = ids[0], area = 0 }), Call("Center.GetBinderList", new { area = 0, exid = ids[0], pagesize = 10, pageindex = 1 }));
             Assert.Contains("\"msg\":3", r[0]);
+            Assert.Contains("\"count\":2", r[0]);
             Assert.Contains("\"ok\":true", r[1]);
             Assert.Contains("\"count\":0", r[2]);
             Assert.Contains("\"msg\":0", r[3]);
@@ -159,11 +160,14 @@ namespace Tests
         public void PackagesAreGeneratedListedAndCounted()
         {
             var ids = ArrangedExam();
+            SiteHost.Scalar("UPDATE \"Exams\" SET \"PaperSolution\" = " + Scalar("INSERT INTO \"UniPaper\" (\"PapersCollection\") VALUES ('1,2') RETURNING \"Id\"") + " WHERE \"Id\" = " + ids[0]);
             var r = Run(Call("Center.GenerateExamAllPackages", new { exid = ids[0] }), Call("Center.GetDataList", new { exid = ids[0], pagesize = 10, pageindex = 1, areaCode = "0", schoolId = 0, transState = 0, openState = -1 }),
                 Call("Center.GetOverViewInfo", new { examId = ids[0] }));
             Assert.Contains("\"count\":2", r[1]);
             var file = Regex.Match(r[1], "\"fileName\":\"(" + ids[0] + "-\\d+\\.beldario)\"").Groups[1].Value;
-            Assert.True(File.Exists(Path.Combine(SiteHost.Root, "packages", "exam", ids[0].ToString(), file)));
+            Assert.Contains("\"download\":\"未传输\",\"upload\":\"未传输\"", r[1]);
+            using (var zip = ZipFile.OpenRead(Path.Combine(SiteHost.Root, "packages", "exam", ids[0].ToString(), file)))
+            using (var s = new StreamReader(zip.GetEntry("UniPaper.json").Open())) Assert.Equal("[]", s.ReadToEnd());
             Assert.Contains("\"examCenterCount\":2,\"sessionCount\":2,\"sessionTimeCount\":1,\"examRoomCount\":2,\"examStudentCount\":3,\"generated\":2", r[2]);
             Assert.Contains("\"absentCount\":3", r[2]);
             var dir = Path.Combine(SiteHost.Root, "packages", "result", ids[0].ToString());

@@ -46,7 +46,7 @@ namespace Tests
             public readonly ManualResetEvent Done = new ManualResetEvent(false);
             public int Status = 200;
             public byte[] Body;
-            public string ContentType, Cookie, Action;
+            public string ContentType, Cookie, Action, Type;
             private readonly string page, pathInfo;
             public Request(string page, string query, TextWriter output) : base(page, query, output)
             {
@@ -65,7 +65,7 @@ namespace Tests
             public override byte[] GetPreloadedEntityBody() { return Body; }
             public override string GetUnknownRequestHeader(string name) { return name == "SOAPAction" ? Action : base.GetUnknownRequestHeader(name); }
             public override bool IsEntireEntityBodyIsPreloaded() { return Body != null; }
-            public override void SendKnownResponseHeader(int index, string value) { if (index == HeaderSetCookie) SendUnknownResponseHeader("Set-Cookie", value); }
+            public override void SendKnownResponseHeader(int index, string value) { if (index == HeaderSetCookie) SendUnknownResponseHeader("Set-Cookie", value); if (index == HeaderContentType) Type = value; }
             public override void SendUnknownResponseHeader(string name, string value) { if (name == "Set-Cookie" && value.StartsWith("ASP.NET_SessionId=")) Cookie = value.Split(';')[0]; }
             public override string GetUriPath() { return "/" + page + pathInfo; }
             public override string GetFilePath() { return "/" + page; }
@@ -75,14 +75,14 @@ namespace Tests
             public override void EndOfRequest() { Done.Set(); }
         }
 
-        /// <summary>Runs a request through the whole ASP.NET pipeline; answers "status\nbody".</summary>
-        public string Get(string page, string query = "")
+        /// <summary>Runs a request through the whole ASP.NET pipeline; answers "status\nbody" (with type: "status\nContent-Type\nbody").</summary>
+        public string Get(string page, string query = "", bool type = false)
         {
             var output = new StringWriter();
             var request = new Request(page, query, output);
             HttpRuntime.ProcessRequest(request);
             request.Done.WaitOne(TimeSpan.FromMinutes(2));
-            return request.Status + "\n" + output;
+            return request.Status + "\n" + (type ? request.Type + "\n" : "") + output;
         }
 
         private string cookie;

@@ -19,7 +19,7 @@ namespace Web.Handlers
             WordFormat format = (WordFormat)Convert.ToInt32(context.Request.QueryString["type"]);
             PrintStyle printStyle = (PrintStyle)Convert.ToInt32(context.Request.QueryString["printType"]);
             string tmpDir = context.Server.MapPath(ConfigurationManager.AppSettings["TempPath"]);
-            string fileName = Guid.NewGuid().ToString("N") + ".doc";
+            string fileName = Guid.NewGuid().ToString("N") + (format == WordFormat.Docx ? ".docx" : ".doc");
             try
             {
 

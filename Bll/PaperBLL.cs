@@ -224,7 +224,7 @@ namespace BELDARIO.Exam.BLL
         }
 
         /// <summary>htm 内容的 body，其中 dir 里的图片改为内嵌的 data URI（LibreOffice 只把内嵌的图片写进 Word 文件）</summary>
-        private static string Body(byte[] content, string dir)
+        internal static string Body(byte[] content, string dir)
         {
             if (content == null) return "";
             var body = Regex.Replace(Encoding.Default.GetString(content), "^.*?<body[^>]*>|</body>.*$", "", RegexOptions.Singleline | RegexOptions.IgnoreCase);
@@ -315,8 +315,7 @@ namespace BELDARIO.Exam.BLL
             {
                 Problem p;
                 bll.RetrieveDetail(id, out p, outputDir);
-                var body = Encoding.Default.GetString(p.ProContent ?? new byte[0]);
-                body = System.Text.RegularExpressions.Regex.Replace(body, "^.*?<body[^>]*>|</body>.*$", "", System.Text.RegularExpressions.RegexOptions.Singleline | System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                var body = PaperBLL.Body(p.ProContent, outputDir);
                 html.Append("<p>[试题] 编号:" + p.Id + " 题型:" + p.ProbTypeName + " 知识点:" + p.KPIDs + " 难度:" + p.Difficulty + "</p>" + body + "<p>[答案] " + p.Answer + "</p>");
             }
             var htmlFile = filePathWithoutExtension + ".html";

@@ -96,13 +96,19 @@ namespace Tests
             Assert.Contains("新增1题", SiteHost.Instance.Run(Admin, Call("Problib.GetImportLog", new { type = 1, maxLogNum = 5 }))[0]);
         }
 
+        /// <summary>A 1×1 PNG picture.</summary>
+        internal static readonly byte[] Png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNk+M9QDwADhgGAWjR9awAAAABJRU5ErkJggg==");
+
         [Fact]
         public void ProblemsExportToWordAndImportBackAsChanges()
         {
-            var id = NewProblem("<p>导出题</p>");
+            var key = SiteHost.Instance.Run(Admin, Upload("type=file", "p.png", Png))[0];
+            var id = NewProblem("<p>导出题<img src=\"/temp/" + key.Substring(key.IndexOf("\"msg\":\"") + 7, 36) + "\"></p>");
             var kp = SiteHost.Instance.Run(Admin, Call("Problib.UpdateKpNode", new { kp = new { Id = 0, ParentKPID = 0, KPCode = "E", KPName = "导出" } }))[0];
             SiteHost.Instance.Get("WebForm2.aspx", "kpids=" + kp.Substring(kp.IndexOf("\"data\":") + 7).TrimEnd('}') + "&probTypeIds=1&ids=" + id);
             File.Copy(Path.Combine(SiteHost.Root, "wordFiles", "导出", "单选题", "单选题1.docx"), Path.Combine(SiteHost.Root, "temp", "e.docx"), true);
+            using (var docx = ZipFile.OpenRead(Path.Combine(SiteHost.Root, "temp", "e.docx")))
+                Assert.Contains(docx.Entries, e => e.FullName.StartsWith("word/media/"));
             var r = SiteHost.Instance.Run(Admin, Call("Problib.AnalyzeProbFile", new { filePath = "e.docx", type = 0 }), Call("Problib.GetImportedProblems"));
             Assert.Contains("导出题", r[1]);
             Assert.Contains("\"ImprotChangeType\":2", r[1]);

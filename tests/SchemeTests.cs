@@ -90,6 +90,7 @@ namespace Tests
             var file = Regex.Match(download, "/temp/(\\w+\\.doc)").Groups[1].Value;
             Assert.Equal(new byte[] { 0xD0, 0xCF, 0x11, 0xE0 }, File.ReadAllBytes(Path.Combine(SiteHost.Root, "temp", file)).Take(4));
             Assert.Equal("200\napplication/msword\n", SiteHost.Instance.Get("Handlers/PaperDownloader.ashx", "type=1&printType=1&id=" + paper, true));
+            Assert.Equal("200\napplication/msword\n", SiteHost.Instance.Get("temp/" + file, "", true));
 
             var uni = Scalar("INSERT INTO \"UniPaper\" (\"PapersCollection\") VALUES ('" + paper + "') RETURNING \"Id\"");
             r = SiteHost.Instance.Run(Admin, Call("Scheme.DeleteItem", new { type = "paper", id = paper }), Call("Scheme.DeleteItem", new { type = "uni", id = uni }), Call("Scheme.DeleteItem", new { type = "paper", id = paper - 2 }));

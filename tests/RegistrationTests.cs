@@ -157,13 +157,14 @@ namespace Tests
             Assert.Contains("\"name\":\"E" + t + "\"", SiteHost.Instance.Run(new object[0], Call("Register1.GetExams", new { position = 0, currency = 0 }))[0]);
             SiteHost.Instance.NewBrowser();
             string[] form = { "Name", "李" + t, "Sex", "2", "IDCard", "I" + t, "ExamSelector", exam.ToString(), "CompanyCodeBox", "GU" + t, "Save", "报名" };
-            Assert.Contains("注册成功", Post("Register.aspx", form));
+            Assert.Contains("注册失败！没有照片", Post("Register.aspx", form));
+            var page = SiteHost.Instance.Browse("Register.aspx");
+            page = SiteHost.Instance.Browse("Register.aspx", "", ImportTests.Multipart("FileUpload1", "p.jpg", ProblibTests.Png, SiteHost.Hidden(page, "ImageUploadBtn", "上传照片")), "multipart/form-data; boundary=B");
+            Assert.Contains("注册成功", SiteHost.Instance.Browse("Register.aspx", "", Encoding.UTF8.GetBytes(SiteHost.Form(page, form))));
             Assert.Contains("身份证号I" + t + "已在本场考试报名", Post("Register.aspx", form));
             Assert.Contains("身份证号与姓名不匹配", Post("Signup.aspx", "TestCardNumber", "I" + t, "RealName", "X", "ExamSelector", exam.ToString(), "Button1", "x"));
             Assert.StartsWith("302", Post("Signup.aspx", "TestCardNumber", "I" + t, "RealName", "李" + t, "ExamSelector", exam.ToString(), "Button1", "x"));
-            Directory.CreateDirectory(Path.Combine(SiteHost.Root, "Register", exam.ToString()));
-            File.WriteAllText(Path.Combine(SiteHost.Root, "Register", exam.ToString(), "I" + t + ".jpg"), "x");
-            var page = SiteHost.Instance.Browse("Register.aspx");
+            page = SiteHost.Instance.Browse("Register.aspx");
             Assert.Contains("<option selected=\"selected\" value=\"" + exam + "\">", page);
             Assert.Contains("<option selected=\"selected\" value=\"2\">", page);
 

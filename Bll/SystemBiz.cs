@@ -29,7 +29,7 @@ namespace BELDARIO.Exam.BLL
             else DBHelper.ConnectionString = ConfigurationManager.ConnectionStrings[history ? "HistoryDB" : "LocalDB"].ConnectionString;
         }
 
-        /// <summary>内置的 admin 账户（密码 123456）与题型</summary>
+        /// <summary>内置的 admin 账户（密码 123456）与题型；标准版新装时的本校（学校 Id 1）</summary>
         private static void Seed()
         {
             var users = new EntityDAL<UserInfo>();
@@ -72,6 +72,10 @@ namespace BELDARIO.Exam.BLL
                     types.Create(new ProblemType { Name = name, InputType = Enum_InputType.Text, DefaultJudgeType = name == "简答题" ? Enum_JudgeType.SubjectiveQuestionJudgeType : Enum_JudgeType.ObjectiveQuestionJudgeType });
                 types.Create(new ProblemType { Name = "操作题", InputType = Enum_InputType.File, DefaultJudgeType = Enum_JudgeType.SubjectiveQuestionJudgeType });
             }
+
+            int schoolId;
+            if (SystemInfo.Version == SystemInfo.VersionType.Standard && new EntityDAL<ComGroup>().Count(null) == 0)
+                new ComGroupBLL().Create(new ComGroup<School> { Name = "本校", Group_Flag = Enum_GroupFlags.学校, Detail = new School { Name = "本校" } }, out schoolId);
         }
 
         /// <summary>让当前线程以本进程的账户身份访问文件</summary>

@@ -72,6 +72,15 @@ namespace Tests
         }
 
         [Fact]
+        public void StandardEditionGivesARowWithoutASchoolThisSitesOwnSchool()
+        {
+            SiteHost.Instance.Setting("ImportUser/preview.aspx", "SystemInfo.Version", "Standard");
+            SiteHost.Instance.NewBrowser();
+            SiteHost.Instance.Browse("ImportUser/UploadHandler.ashx", "", Multipart("file", "c.csv", Encoding.UTF8.GetBytes("学号,姓名,性别,班级,年级\nS3001,吴九,男,一班,初一\n")), "multipart/form-data; boundary=B");
+            Assert.Contains(">本校<", SiteHost.Instance.Browse("ImportUser/preview.aspx", "fileid=F90484E1-6920-4B14-9C3D-BD3E8067F8F1"));
+        }
+
+        [Fact]
         public void UploadPageHandsItsFileToThePreviewWhichRefusesRowsAlreadyInTheLibrary()
         {
             SiteHost.Scalar("INSERT INTO \"StudentUser\" (\"PersonNumber\", \"RealName\") VALUES ('S2001', '周八')");

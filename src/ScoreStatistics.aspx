@@ -1,7 +1,7 @@
 <%@ Page Language="C#" AutoEventWireup="true" CodeBehind="ScoreStatistics.aspx.cs" Inherits="Web.ScoreStatistics" %>
 <!DOCTYPE html>
 <html>
-<head><meta charset="utf-8" /><title>成绩统计</title></head>
+<head><meta charset="utf-8" /><title>成绩统计</title><script src="/Load.ashx?jquery"></script></head>
 <body>
     <form id="form1" runat="server">
         <asp:ScriptManager ID="ScriptManager1" runat="server" />

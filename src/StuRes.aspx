@@ -2,6 +2,7 @@
 <!DOCTYPE html>
 <html>
 <head><meta charset="utf-8" /><title>我的成绩</title>
+<script src="/Load.ashx"></script>
 <script>function ShowPager(maxPage, page, rows) { document.getElementById('PageBox').value = page + '/' + rows; }</script>
 </head>
 <body>

@@ -1,10 +1,10 @@
 <%@ Page Title="" Language="C#" MasterPageFile="~/JudgeManage/JudgeManage.Master" AutoEventWireup="true" CodeBehind="JudgeManageTaskAllocate.aspx.cs" Inherits="Web.JudgeManage.JudgeManageTaskAllocate" %>
 <%@ Register Src="~/ConfigJudgeGroup.ascx" TagPrefix="uc" TagName="ConfigJudgeGroup" %>
 <asp:Content ID="Content2" ContentPlaceHolderID="ContentPlaceHolder1" runat="server">
+    <script src="/Load.ashx?jquery"></script>
     <script>
-        var $ = window.$ || function (s) { return document.querySelector(s); };
         function ReceiveData(result, context) { if (/_100$/.test(result)) $('#refresh_btn').click(); else alert(result); }
-        function ReviewJudger(id, name) { alert(name + '\n' + $('.lbl' + id).innerText); }
+        function ReviewJudger(id, name) { alert(name + '\n' + $('.lbl' + id).text()); }
         function confirmDeleteGroup(name) { return confirm('删除评卷组' + name + '？'); }
         function confirmDelProficient(userName, realName) { return confirm('删除专家' + userName + '（' + realName + '）？'); }
     </script>

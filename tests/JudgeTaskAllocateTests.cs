@@ -38,6 +38,7 @@ namespace Tests
                 Assert.Contains("value=\"第2组\"", page);
                 Assert.Contains("（至少应选2位老师）", page);
                 Assert.Contains("id=\"refresh_btn\"", page);
+                Assert.Contains("<script src=\"/Load.ashx?jquery\"></script>", page);
                 var group = "normal_组二|" + c + "|" + kp2 + "|";
                 Assert.EndsWith("normal_-2", Callback(Admin, url, page, group + d));
                 Assert.EndsWith("normal_-3", Callback(Admin, url, page, group + c + "," + d));

@@ -132,7 +132,9 @@ namespace Tests
             Assert.Contains("考生2", own);
             Assert.DoesNotContain("考生0", own);
             var sheet = Scalar("SELECT \"Id\" FROM \"AnswerSheet\" WHERE \"StudentName\" = '考生2' AND \"ExamID\" = " + exam);
-            Assert.Contains("queryScores(" + sheet + ",true)", Page(student, "StuRes.aspx"));
+            var res = Page(student, "StuRes.aspx");
+            Assert.Contains("queryScores(" + sheet + ",true)", res);
+            Assert.Contains("<script src=\"/Load.ashx\"></script>", res);
             Scalar("INSERT INTO \"AnswerSheetDetail\" (\"AnswerSheetID\", \"ProblemIndex\", \"ProblemTypeID\", \"IsObject\", \"ProblemScore\", \"Score\") VALUES (" + sheet + ", 1, 1, true, 10, 5) RETURNING \"Id\"");
             Assert.Contains(">5/10</t", Page(student, "ScoreByStudent.aspx?AnswerSheetID=" + sheet));
         }

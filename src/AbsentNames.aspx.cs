@@ -85,7 +85,7 @@ namespace Web
             UpdatePanel1.Update();
             // Re-runs the client pager after each partial update with maxPage, the clamped page
             // and the page size.
-            ScriptManager.RegisterStartupScript(this.UpdatePanel1, GetType(), "click", "ShowPager(" + maxpage + "," + pageNum + "," + rowsPerPage + ",true)", true);
+            ScriptManager.RegisterStartupScript(this.UpdatePanel1, GetType(), "click", "ShowPager(" + maxpage + "," + pageNum + "," + rowsPerPage + ",true);", true);
         }
         protected void Button1_Click(object sender, EventArgs e)
         {

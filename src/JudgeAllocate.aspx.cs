@@ -78,7 +78,7 @@ namespace Web
 			int maxpage = count / rowsPerPage + (count % rowsPerPage == 0 ? 0 : 1);
 			ViewState["maxPage"] = maxpage;
 			UpdatePanel1.Update();
-			ScriptManager.RegisterStartupScript(UpdatePanel1, GetType(), "click", "ShowPager(" + maxpage + "," + pageNum + "," + rowsPerPage + ")", true);
+			ScriptManager.RegisterStartupScript(UpdatePanel1, GetType(), "click", "ShowPager(" + maxpage + "," + pageNum + "," + rowsPerPage + ");", true);
 		}
 		protected void Button1_Click(object sender, EventArgs e)
 		{

@@ -468,7 +468,7 @@ namespace Web
             this.ViewState["maxPage"] = maxPage;
 
             UpdatePanel1.Update();
-            ScriptManager.RegisterStartupScript(UpdatePanel1, GetType(), "click", "ShowPager(" + maxPage + "," + PageNumber + "," + RowsPerPage + ")", true);
+            ScriptManager.RegisterStartupScript(UpdatePanel1, GetType(), "click", "ShowPager(" + maxPage + "," + PageNumber + "," + RowsPerPage + ");", true);
         }
 
         protected void JudgeStateSelect_SelectedIndexChanged(object sender, EventArgs e)

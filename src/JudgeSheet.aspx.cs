@@ -152,7 +152,7 @@ namespace Web
                     (
                         UpdatePanel1,
                         this.GetType(), "click",
-                        "ShowPager(" + maxPage + "," + currentPageNum + "," + rowsPerPage + ")",
+                        "ShowPager(" + maxPage + "," + currentPageNum + "," + rowsPerPage + ");",
                         true
                     );
 

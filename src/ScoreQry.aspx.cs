@@ -71,7 +71,7 @@ namespace Web
             ViewState["maxPage"] = maxPage;
             UpdatePanel1.Update();
 
-            ScriptManager.RegisterStartupScript(UpdatePanel1, this.GetType(), "click", "ShowPager(" + maxPage + "," + pageNum + "," + rowsPerPage + ")", true);
+            ScriptManager.RegisterStartupScript(UpdatePanel1, this.GetType(), "click", "ShowPager(" + maxPage + "," + pageNum + "," + rowsPerPage + ");", true);
             #endregion
         }
 

@@ -283,7 +283,7 @@ namespace Web
 
             UpdatePanel1.Update();
             ScriptManager.RegisterStartupScript(UpdatePanel1, this.GetType(),
-                              "click", "ShowPager(" + Convert.ToInt32(ViewState["maxPage"]) + "," + Convert.ToInt32(ViewState["pageNum"]) + "," + Convert.ToInt32(ViewState["rowsPerPage"]) + ")", true);
+                              "click", "ShowPager(" + Convert.ToInt32(ViewState["maxPage"]) + "," + Convert.ToInt32(ViewState["pageNum"]) + "," + Convert.ToInt32(ViewState["rowsPerPage"]) + ");", true);
         }
 
         protected void ExamStateSelect_SelectedIndexChanged(object sender, EventArgs e)

@@ -98,7 +98,7 @@ namespace Web
 
             UpdatePanel1.Update();
             ScriptManager.RegisterStartupScript(UpdatePanel1, this.GetType(), "click",
-                                                        "ShowPager(" + maxPage + "," + pageNum + "," + rowsPerPage + ")", true);
+                                                        "ShowPager(" + maxPage + "," + pageNum + "," + rowsPerPage + ");", true);
             
         }
 

@@ -22,8 +22,12 @@ namespace Tests
         public void PagesLoadJQueryAndDefineWhatTheirCodeCalls()
         {
             var exam = Scalar("INSERT INTO \"Exams\" (\"ExamName\", \"ExamStartTime\", \"ExamEndTime\", \"ExamMode\", \"PaperType\", \"ExamState\", \"State\") VALUES ('页面考试', '2199-01-01', '2200-01-01', 0, 1, 0, 1) RETURNING \"Id\"");
+            var creating = Scalar("INSERT INTO \"Exams\" (\"ExamName\", \"ExamStartTime\", \"ExamEndTime\", \"ExamMode\", \"PaperType\", \"ExamState\", \"State\") VALUES ('创建中的考试', '2199-01-01', '2200-01-01', 0, 1, 1, 1) RETURNING \"Id\"");
             var page = Page(Admin, "ExamMgr/ExamMgr.aspx");
-            SiteHost.Scalar("DELETE FROM \"Exams\" WHERE \"Id\" = " + exam);
+            SiteHost.Scalar("DELETE FROM \"Exams\" WHERE \"Id\" IN (" + exam + ", " + creating + ")");
+            Assert.Contains("showExamCreateLoading();", page);
+            // Each page's registered calls end their statement, so the startup script that follows them still runs.
+            foreach (var p in new[] { "ScoreQry.aspx", "JudgeExam.aspx" }) Assert.Matches("ShowPager\\([^)]*\\);", Page(Admin, p));
             Assert.Contains("_openexam-" + exam + "_0\" href", page);
             Assert.Contains("<a id=\"exam" + exam + "\"", page);
             Assert.Contains("a[id*=\"openexam-\"], a[id*=\"closeexam-\"], a[id^=\"exam\"]", page);

@@ -35,7 +35,7 @@ namespace Web.ExamMgr
             if (SystemInfo.SchoolMode == SystemInfo.SchoolExamMode.Child && !new CenterServiceSoapClient("CenterServiceSoap", SystemInfo.CenterServerIPAddress).CheckAlive(UserState.CenterServiceID))
             {
 
-                Response.Write("<script>window.open('/centerLogin.html?old=/ExamMgr.aspx','_top');</script>");
+                Response.Write("<script>window.open('/centerLogin.html?old=/ExamMgr/ExamMgr.aspx','_top');</script>");
                 Response.End();
             }
 
@@ -233,7 +233,7 @@ namespace Web.ExamMgr
                         }
                         else if (currentState == Enum_ExamState.Creating)
                         {
-                            LinkButton delbtn = (LinkButton)row.Cells[9].FindControl("exam" + id);
+                            LinkButton delbtn = deletBtn;
                             delbtn.Visible = false;
                             row.Cells[8].ColumnSpan = 2;
                             row.Cells[8].Text = "<label style=\"color:red\">创建中</label><img class=\"creating\" src=\"/images/ajax-loader(2).gif\" />";

@@ -81,7 +81,7 @@ namespace Web.JudgeManage
             ExamList.DataBind();
             int page = (examList.count / rowsPerPage) + ((examList.count % rowsPerPage) == 0 ? 0 : 1);
             ViewState["maxPage"] = page;
-            ClientScript.RegisterStartupScript(this.GetType(), "click", String.Concat("ShowPager(", page, ",", pageNum, ",", rowsPerPage, ")"), true);
+            ClientScript.RegisterStartupScript(this.GetType(), "click", String.Concat("ShowPager(", page, ",", pageNum, ",", rowsPerPage, ");"), true);
 
         }
 

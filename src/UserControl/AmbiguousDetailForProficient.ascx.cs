@@ -104,7 +104,7 @@ namespace Web.UserControl
 
             int MaxPageIndex = TotalSize / RowsPerPage + (TotalSize % RowsPerPage == 0 ? 0 : 1);
             ViewState["maxPage"] = MaxPageIndex;
-            Page.ClientScript.RegisterStartupScript(this.GetType(), "click", "ShowPager(" + MaxPageIndex + "," + PageNum + "," + RowsPerPage + ")", true);
+            Page.ClientScript.RegisterStartupScript(this.GetType(), "click", "ShowPager(" + MaxPageIndex + "," + PageNum + "," + RowsPerPage + ");", true);
         }
 
         protected void gridViewAmbiguousDetailList_RowDataBound(object sender, GridViewRowEventArgs e)

@@ -131,11 +131,11 @@ namespace Web.UserControl
             ViewState["maxPage"] = MaxPageIndex;
             if (IamGroupLeader)
             {
-                Page.ClientScript.RegisterStartupScript(this.GetType(), "click", "ShowPager(" + MaxPageIndex + "," + PageNum + "," + RowsPerPage + ")", true);
+                Page.ClientScript.RegisterStartupScript(this.GetType(), "click", "ShowPager(" + MaxPageIndex + "," + PageNum + "," + RowsPerPage + ");", true);
             }
             else
             {
-                ScriptManager.RegisterStartupScript(this, this.GetType(), "click", "ShowPager(" + MaxPageIndex + "," + PageNum + "," + RowsPerPage + ")", true);
+                ScriptManager.RegisterStartupScript(this, this.GetType(), "click", "ShowPager(" + MaxPageIndex + "," + PageNum + "," + RowsPerPage + ");", true);
             }
         }
 

@@ -88,7 +88,7 @@ namespace BELDARIO.Exam.BLL
         public List<int> RetrieveAllCanBeExamcenterSchoolIdsByAreaCode(string areaCode)
         {
             var withRooms = new HashSet<int>(new EntityDAL<ClassRoom>().Retrieve(null).Where(x => x.SchoolID.HasValue).Select(x => x.SchoolID.Value));
-            return ExamBLL.SchoolIdsInArea(areaCode == "0" ? "000000" : areaCode).Where(withRooms.Contains).ToList();
+            return ExamBLL.SchoolIdsInArea(areaCode).Where(withRooms.Contains).ToList();
         }
 
         public void RetrieveAddedExamCenterIDs(int examId, out List<int> ids)

@@ -214,7 +214,7 @@ namespace BELDARIO.Exam.BLL
             var dir = Path.Combine(GlobleVariable.RootPath, "Register", register.ExamId.ToString());
             if (!File.Exists(photoPath)) throw new ApplicationException("没有照片");
             Directory.CreateDirectory(dir);
-            if (File.Exists(photoPath) && Path.GetFullPath(photoPath) != Path.Combine(dir, image))
+            if (Path.GetFullPath(photoPath) != Path.Combine(dir, image))
                 File.Copy(photoPath, Path.Combine(dir, image), true);
             return image;
         }

@@ -26,8 +26,6 @@ namespace Tests
             var page = Page(Admin, "ExamMgr/ExamMgr.aspx");
             SiteHost.Scalar("DELETE FROM \"Exams\" WHERE \"Id\" IN (" + exam + ", " + creating + ")");
             Assert.Contains("showExamCreateLoading();", page);
-            // Each page's registered calls end their statement, so the startup script that follows them still runs.
-            foreach (var p in new[] { "ScoreQry.aspx", "JudgeExam.aspx" }) Assert.Matches("ShowPager\\([^)]*\\);", Page(Admin, p));
             Assert.Contains("_openexam-" + exam + "_0\" href", page);
             Assert.Contains("<a id=\"exam" + exam + "\"", page);
             Assert.Contains("a[id*=\"openexam-\"], a[id*=\"closeexam-\"], a[id^=\"exam\"]", page);

@@ -120,7 +120,10 @@ namespace Tests
             foreach (var cell in new[] { "80/合格", "50/不合格", "良好", "不及格", "及格", "舞弊" }) Assert.Contains(">" + cell + "</t", list);
             // The list casts each exam's mode and paper type, as every exam made by the program has them; this exam ends last.
             SiteHost.Scalar("UPDATE \"Exams\" SET \"ExamMode\" = coalesce(\"ExamMode\", 0), \"PaperType\" = coalesce(\"PaperType\", 1); UPDATE \"Exams\" SET \"ExamEndTime\" = now() WHERE \"Id\" = " + exam);
-            Assert.Contains("ScoreQryDetail.aspx?examid=" + exam, Page(teacher, "ScoreQry.aspx"));
+            var exams = Page(teacher, "ScoreQry.aspx");
+            Assert.Contains("ScoreQryDetail.aspx?examid=" + exam, exams);
+            // The registered pager call ends its statement, so the startup script that follows it still runs.
+            Assert.Matches("ShowPager\\([^)]*\\);", exams);
 
             var post = Post("ScoreQryDetail.aspx?examid=" + exam, list, "OpenScore_Students", "开放考生查询").Split('|');
             Assert.Contains("关闭考生查询", Page(teacher, post[0].Substring(5), post[1]));

@@ -15,6 +15,7 @@ http {
     server {
         listen 127.0.0.1:8080;
         root $root/src;
+        charset utf-8;
         location / {
             fastcgi_pass 127.0.0.1:9000;
             include /etc/nginx/fastcgi_params;

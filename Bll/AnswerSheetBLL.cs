@@ -89,7 +89,7 @@ namespace BELDARIO.Exam.BLL
                 IPAddress = ip,
                 IsOnline = entered,
                 LastActiveTime = entered ? now : (DateTime?)null,
-                ExamStartTime = now > es.StartTime ? now : es.StartTime,
+                ExamStartTime = entered ? (now > es.StartTime ? now : es.StartTime) : (DateTime?)null,
                 ExamState = state,
                 StudentState = Enum_StudentState.Normal,
                 TimeDelay = 0

@@ -165,6 +165,7 @@ namespace BELDARIO.Exam.BLL
             exam.CreaterID = CurrentUserId;
             exam.ExamMode = Enum_ExamMode.CenterExam;
             exam.ExamState = Enum_ExamState.Created;
+            exam.JudgeState = Enum_ExamJudgeState.None;
             exam.State = Enum_State.Valid;
             exam.StudentCount = 0;
             if (exam.UniPaper != null) exam.PaperSolution = new EntityDAL<UniPaper>().Create(exam.UniPaper);

@@ -198,6 +198,7 @@ namespace BELDARIO.Exam.BLL
             if (exam.UniPaper != null)
                 exam.PaperSolution = new EntityDAL<UniPaper>().Create(exam.UniPaper);
             exam.ExamState = Enum_ExamState.Creating;
+            exam.JudgeState = Enum_ExamJudgeState.None;
             exam.State = Enum_State.Valid;
             if (exam.Id.HasValue) dal.Update(exam); else dal.Create(exam);
             var sessionId = sessions.Create(new ExamSession

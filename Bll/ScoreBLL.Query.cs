@@ -80,7 +80,7 @@ namespace BELDARIO.Exam.BLL
         {
             list = All(filter);
             fullFileName = ExportExcel.Write(Path.Combine(folder, examId + "_成绩.xlsx"), new[] { "准考证号", "姓名", "班级", "客观题", "主观题", "总分", "等级" },
-                list.Select(x => new[] { x.TestCardNum, x.StudentName, x.ClassName, x.ObjectiveScore.ToString(), x.SubjectiveScore.ToString(), x.TotalScore.ToString(), EnumDescription.ToDescription(x.ScoreLevel) }));
+                list.Select(x => new[] { x.TestCardNum, x.StudentName, x.ClassName, x.ObjectiveScore.ToString(), x.SubjectiveScore.ToString(), x.TotalScore.ToString(), x.ExamState < Enum_ExamState.OnExamination ? "缺考" : EnumDescription.ToDescription(x.ScoreLevel) }));
         }
 
         /// <summary>合格证名单：成绩达到考试及格线且未舞弊的考生</summary>

@@ -145,7 +145,7 @@ namespace Web
             {
                 ok = true,
                 data = new object[]{
-                    sheet.ProblemTypeCountList.ConvertAll(x => new DataAdapter.ExProbType { name = x.ProblemTypeName, count = x.ProblemsCount, id = x.ProblemTypeID, score = (int)(x.ProblemScore * x.ProblemsCount) }),
+                    sheet.ProblemTypeCountList.ConvertAll(x => new DataAdapter.ExProbType { name = x.ProblemTypeName, count = x.ProblemsCount, id = x.ProblemTypeID, score = (int)Math.Round((double)(x.ProblemScore * x.ProblemsCount)) }),
                     responsed,
                     sheet.PaperScore.Value
                 }

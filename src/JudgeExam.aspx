@@ -16,6 +16,7 @@
         <asp:DropDownList ID="JudgeStateSelect" runat="server" AutoPostBack="true" OnSelectedIndexChanged="JudgeStateSelect_SelectedIndexChanged">
             <asp:ListItem Value="">全部</asp:ListItem>
             <asp:ListItem Value="None">未开始批阅</asp:ListItem>
+            <asp:ListItem Value="Judging">准备批阅</asp:ListItem>
             <asp:ListItem Value="JudgeUnderWay">批阅中</asp:ListItem>
             <asp:ListItem Value="JudgeFinished">批阅结束</asp:ListItem>
         </asp:DropDownList>

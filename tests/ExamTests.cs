@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
@@ -23,25 +25,26 @@ namespace Tests
             return new[] { klass, int.Parse(Regex.Match(r[0], "\"data\":(\\d+)").Groups[1].Value) };
         }
 
-        /// <summary>A fixed paper of two single-choice problems (answers A and B) of 2 and 3 points, made as the problem library makes it: [paper, problems].</summary>
-        private static int[] Paper()
+        /// <summary>A fixed paper of single-choice problems (answers A, B, A, ...) of these points, 2 and 3 when none are given, made as the problem library makes it: [paper, problems].</summary>
+        private static int[] Paper(params int[] scores)
         {
-            var ids = new int[2];
-            for (int i = 0; i < 2; i++)
+            if (scores.Length == 0) scores = new[] { 2, 3 };
+            var ids = new int[scores.Length];
+            for (int i = 0; i < ids.Length; i++)
             {
-                SiteHost.Instance.Run(Admin, Handler("Web.probSave?type=form", "diff=0.5&probTypeId=1&kpids=&objectAnswer=" + "AB"[i] + "&probContent=" + Uri.EscapeDataString("<p>选" + "AB"[i] + "</p>")));
+                SiteHost.Instance.Run(Admin, Handler("Web.probSave?type=form", "diff=0.5&probTypeId=1&kpids=&objectAnswer=" + "AB"[i % 2] + "&probContent=" + Uri.EscapeDataString("<p>选" + "AB"[i % 2] + "</p>")));
                 ids[i] = Scalar("SELECT max(\"Id\") FROM \"Problem\"");
             }
-            SiteHost.Instance.Run(Admin, Call("Problib.CreatePaper", new { scores = ids[0] + ":2," + ids[1] + ":3", paperName = "试卷一", difficulty = 0.5, discrimination = 0.3 }));
+            SiteHost.Instance.Run(Admin, Call("Problib.CreatePaper", new { scores = string.Join(",", ids.Select((id, i) => id + ":" + scores[i])), paperName = "试卷一", difficulty = 0.5, discrimination = 0.3 }));
             var paper = Scalar("SELECT max(\"Id\") FROM \"Paper\"");
             SiteHost.Instance.Run(Admin, Call("Problib.AuditPaper", new { ids = new[] { paper }, pass = true }));
-            return new[] { paper, ids[0], ids[1] };
+            return new[] { paper }.Concat(ids).ToArray();
         }
 
         /// <summary>The paper and its problems go, leaving the library as it was.</summary>
         private static void Remove(int[] paper)
         {
-            SiteHost.Instance.Run(Admin, Call("Problib.DeletePaper", new { ids = new[] { paper[0] } }), Call("Problib.DeleteProblems", new { problemIds = new[] { paper[1], paper[2] } }));
+            SiteHost.Instance.Run(Admin, Call("Problib.DeletePaper", new { ids = new[] { paper[0] } }), Call("Problib.DeleteProblems", new { problemIds = paper.Skip(1).ToArray() }));
         }
 
         private static string Save(int klass, string papers, int mode = 0, object[] session = null, string examid = "", int solutionType = 1)
@@ -133,12 +136,18 @@ namespace Tests
             var school = Scalar("INSERT INTO \"ComGroup\" (\"Name\") VALUES ('考试一校') RETURNING \"Id\"");
             var c = ClassWithStudent("E005", school);
             SiteHost.Instance.Run(Admin, Call("SaveUserInfo", new { user = new { id = 0, username = "E005b", realname = "缺考E5", usertype = 3, gender = 1, klass = c[0], password = "pw" } }));
-            var paper = Paper();
+            var paper = Paper(10, 10, 10, 10, 10, 10, 1);
             Save(c[0], paper[0].ToString());
             var exam = Created();
             Exam(Admin, "method=open&id=" + exam);
             var esid = Scalar("SELECT \"Id\" FROM \"ExamSession\" WHERE \"ExamId\" = " + exam);
-            SiteHost.Instance.Run(Student(c[1]), Call("Exam.EnterExam", new { esid }), Call("Exam.StartExam"), Call("Exam.Submit", new { index = 1, answer = new[] { "A" } }), Call("Exam.HandIn", new { isManul = false }));
+            var s = SiteHost.Instance.Run(Student(c[1]), Call("Exam.EnterExam", new { esid }), Call("Exam.StartExam"), Call("Exam.Submit", new { index = 1, answer = new[] { "A" } }), Call("Exam.HandIn", new { isManul = false }));
+            // the type's score is the sum of its seven problems' unequal scores (61/7 × 7 in floating point falls just short of 61)
+            Assert.Contains("\"score\":61", s[1]);
+            Assert.Matches("\"name\":\"缺考E5\"[^}]*\"start\":\"未开始\"", SiteHost.Instance.Run(Admin, Call("Watch.GetExamSessionInfo", new { esid, classId = -1 }))[0]);
+            // an exam past its end time that nobody has closed (the shipped edition has no timer) has the judging state it was made with
+            SiteHost.Scalar("UPDATE \"Exams\" SET \"ExamEndTime\" = now() WHERE \"Id\" = " + exam);
+            Assert.Contains("未开始批阅", Page(Admin, "JudgeManage/JudgeManageExamDetail.aspx?id=" + exam));
             Exam(Admin, "method=close&id=" + exam);
             SiteHost.Scalar("INSERT INTO \"ExamRegisterConfig\" (\"ExamID\", \"ScorePublish_Students\") VALUES (" + exam + ", true)");
 
@@ -148,6 +157,10 @@ namespace Tests
             Assert.Single(Regex.Matches(r[0], ">\\(缺考\\)</t"));
             foreach (var label in new[] { "lbl_ShouldArriveCount\">2<", "lbl_ActualArriveCount\">1<", "lbl_AbsentRate\">50.00" }) Assert.Contains(label, r[1]);
             Assert.Contains("缺考E5", r[2]);
+            var export = ScoreTests.Post("ScoreQryDetail.aspx?examid=" + exam, r[0], "__EVENTTARGET", "LinkButton1").Split('|');
+            SiteHost.Instance.Run(teacher, new[] { export[0], export[1], null, "http://127.0.0.1/ScoreQry.aspx" });
+            var rows = NPOI.SS.UserModel.WorkbookFactory.Create(Path.Combine(SiteHost.Root, "temp", exam + "_成绩.xlsx")).GetSheetAt(0);
+            Assert.Equal("缺考", Enumerable.Range(1, rows.LastRowNum).Select(rows.GetRow).Single(x => x.GetCell(1).StringCellValue == "缺考E5").GetCell(6).StringCellValue);
             Assert.Contains("\"total\":2", SiteHost.Instance.Run(new object[] { "userId", school }, Call("ScoreMgr.GetExamScores", new { examId = exam, page = 1, rows = 10 }))[0]);
 
             var form = SiteHost.Instance.Run(new object[0], new[] { "page:userLogin.aspx" })[0];

@@ -6,7 +6,7 @@
         function switchPanel(state) { for (var i = 1; i <= 3; i++) document.getElementById('panel' + i).style.display = i == state ? '' : 'none'; }
         function RenderGroupProgress(total, judging, ambiguous, judged) { document.getElementById('groupProgress').innerHTML = '批阅中' + judging + '%，争议' + ambiguous + '%，已完成' + judged + '%'; }
         function reloadToState3(examid) { window.location = 'JudgeManageExamDetail.aspx?id=' + examid + '&state=3'; }
-        function ReceiveData(result, context) { if (result == '100') document.getElementById('refreshBtn').click(); else alert(result == '-1' ? '请选择阅卷管理员' : '设置失败'); }
+        function ReceiveData(result, context) { if (result == '100') setTimeout(function () { document.getElementById('refreshBtn').click(); }, 0); else alert(result == '-1' ? '请选择阅卷管理员' : '设置失败'); }
     </script>
     <asp:Label ID="lbl_ExamName" runat="server" /> <asp:Label ID="lbl_ExamJudgeState" runat="server" />
     <a href="#" onclick="switchPanel(1); return false;">设置</a> <a href="#" onclick="switchPanel(2); return false;">进度</a> <a href="#" onclick="switchPanel(3); return false;">完成</a>

@@ -3,7 +3,7 @@
 <asp:Content ID="Content2" ContentPlaceHolderID="ContentPlaceHolder1" runat="server">
     <script src="/Load.ashx?jquery"></script>
     <script>
-        function ReceiveData(result, context) { if (/_100$/.test(result)) $('#refresh_btn').click(); else alert(result); }
+        function ReceiveData(result, context) { if (/_100$/.test(result)) setTimeout(function () { $('#refresh_btn').click(); }, 0); else alert(result); }
         function ReviewJudger(id, name) { alert(name + '\n' + $('.lbl' + id).text()); }
         function confirmDeleteGroup(name) { return confirm('删除评卷组' + name + '？'); }
         function confirmDelProficient(userName, realName) { return confirm('删除专家' + userName + '（' + realName + '）？'); }

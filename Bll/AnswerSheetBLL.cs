@@ -53,11 +53,12 @@ namespace BELDARIO.Exam.BLL
         internal void Generate(ExamSession es, string ip, Enum_ExamState state = Enum_ExamState.OnExamination)
         {
             var now = DateTime.Now;
+            var start = now > es.StartTime ? now : es.StartTime;
             var made = dal.Retrieve(new { ExamSessionID = es.Id, UserID = CurrentUserId }).FirstOrDefault();
             if (made != null)
             {
                 if (made.ExamState < state)
-                    dal.Update(new AnswerSheet { Id = made.Id, IPAddress = ip, IsOnline = true, LastActiveTime = now, ExamStartTime = now > es.StartTime ? now : es.StartTime, ExamState = state });
+                    dal.Update(new AnswerSheet { Id = made.Id, IPAddress = ip, IsOnline = true, LastActiveTime = now, ExamStartTime = start, ExamState = state });
                 return;
             }
             var exam = new EntityDAL<Exams>().Retrieve(es.ExamId.Value);
@@ -89,7 +90,7 @@ namespace BELDARIO.Exam.BLL
                 IPAddress = ip,
                 IsOnline = entered,
                 LastActiveTime = entered ? now : (DateTime?)null,
-                ExamStartTime = entered ? (now > es.StartTime ? now : es.StartTime) : (DateTime?)null,
+                ExamStartTime = entered ? start : null,
                 ExamState = state,
                 StudentState = Enum_StudentState.Normal,
                 TimeDelay = 0

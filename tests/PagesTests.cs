@@ -22,7 +22,7 @@ namespace Tests
         public void PagesLoadJQueryAndDefineWhatTheirCodeCalls()
         {
             var exam = Scalar("INSERT INTO \"Exams\" (\"ExamName\", \"ExamStartTime\", \"ExamEndTime\", \"ExamMode\", \"PaperType\", \"ExamState\", \"State\") VALUES ('页面考试', '2199-01-01', '2200-01-01', 0, 1, 0, 1) RETURNING \"Id\"");
-            var creating = Scalar("INSERT INTO \"Exams\" (\"ExamName\", \"ExamStartTime\", \"ExamEndTime\", \"ExamMode\", \"PaperType\", \"ExamState\", \"State\") VALUES ('创建中的考试', '2199-01-01', '2200-01-01', 0, 1, 1, 1) RETURNING \"Id\"");
+            var creating = Scalar("INSERT INTO \"Exams\" (\"ExamName\", \"ExamStartTime\", \"ExamEndTime\", \"ExamMode\", \"PaperType\", \"ExamState\", \"State\") VALUES ('创建中的考试', '2199-01-01', '2199-06-01', 0, 1, 1, 1) RETURNING \"Id\"");
             var page = Page(Admin, "ExamMgr/ExamMgr.aspx");
             SiteHost.Scalar("DELETE FROM \"Exams\" WHERE \"Id\" IN (" + exam + ", " + creating + ")");
             Assert.Contains("showExamCreateLoading();", page);

@@ -322,6 +322,9 @@ namespace Web
             RegisterExamCenterBindBLL Bll = new RegisterExamCenterBindBLL();
             try
             {
+                var companyIds = new ComGroupBLL().Retrieve(new Filter_ComGroup() { Parent_ID = UserState.ID, Group_Flag = Enum_GroupFlags.Company }).Select(item => item.Id.Value);
+                if (!Bll.Retrieve(examId, companyIds).Any(item => item.ExamCenterId == examCenterId))
+                    throw new ApplicationException("本单位的考生没有绑定该考点");
                 Bll.UpdateSessionTime(examId, examCenterId, sessionId);
                 result.ok = true;
             }

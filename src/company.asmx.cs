@@ -79,6 +79,11 @@ namespace Web
             var examCenters = new ExamCenterBLL().RetrieveExamCenterBySchooId(id);
             try
             {
+                var center = comGroupBll.Retrieve(id);
+                if (center == null || center.Parent_ID != UserState.ID || center.Group_Flag != Enum_GroupFlags.ExamCenter)
+                {
+                    throw new ApplicationException("不是本单位的考点，不能删除");
+                }
                 if (Service<RegisterExamCenterBindBLL>.Load().RetrieveByExamCenterId(id).Count() > 0)
                 {
                     throw new ApplicationException("本考点还有未结束的考试，不能删除");
@@ -162,6 +167,11 @@ namespace Web
                 School org = null;
                 if (o.Id != null)
                 {
+                    var center = new ComGroupBLL().Retrieve(o.Id.Value);
+                    if (center == null || center.Parent_ID != UserState.ID || center.Group_Flag != Enum_GroupFlags.ExamCenter)
+                    {
+                        throw new ApplicationException("不是本单位的考点，不能修改");
+                    }
                     org = schoolBll.Retrieve(o.Id.Value);
                     if (Service<RegisterExamCenterBindBLL>.Load().RetrieveByExamCenterId(org.Id.Value).Count() > 0)
                     {
@@ -494,7 +504,7 @@ namespace Web
                 entities.Select(item =>
                 {
                     var rooms = classRoomBll.Retrieve(new Filter_ClassRoom { SchoolID = item.ExamCenterId.Value });
-                    var compCount = rooms.Sum(t => t.ComputerCount.Value);
+                    var compCount = rooms.Sum(t => t.ComputerCount ?? default(short));
                     return new
                     {
                         id = item.Id,

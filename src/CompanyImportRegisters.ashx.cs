@@ -22,7 +22,7 @@ namespace Web
 
                 string filePath = HttpContext.Current.Server.MapPath("~/temp") + @"\"
                     + DateTime.Now.ToString("yyMMddHHmmss")
-                    + postedFile.FileName.Substring(postedFile.FileName.LastIndexOf('.'));
+                    + ".tmp";
                 postedFile.SaveAs(filePath);
 
                 string destDir = HttpContext.Current.Server.MapPath("~/temp") + @"\importRegister\" + UserState.ID;

@@ -19,7 +19,7 @@ namespace Web
 
             string filePath = HttpContext.Current.Server.MapPath("~/temp") + @"\"
                 + DateTime.Now.ToString("yyMMddHHmmss")
-                + postedFile.FileName.Substring(postedFile.FileName.LastIndexOf('.'));
+                + ".tmp";
             postedFile.SaveAs(filePath);
             var result = new BasicResult();
             try

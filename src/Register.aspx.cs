@@ -76,6 +76,7 @@ namespace Web
 
         protected void ImageUploadBtn_Click(object sender, EventArgs e)
         {
+            if (!FileUpload1.HasFile) return;
             string uploadName=Guid.NewGuid().ToString("N")+".jpg";
             string name = MapPath("~/temp/") + uploadName;
             FileUpload1.SaveAs(name);
@@ -85,6 +86,7 @@ namespace Web
             {
                 Response.Write("<script>alert('图片像素必须为150*210')</script>");
             }
+            image.Dispose();
         }
 
         protected void CheckCode_Click(object sender, EventArgs e)
@@ -111,6 +113,11 @@ namespace Web
             }
 
             var school = new SchoolBLL().RetrieveByCode(CompanyCodeBox.Text);
+            if (school == null || ExamSelector.SelectedValue == string.Empty)
+            {
+                Response.Write("<script>alert('" + (school == null ? "未找到对应的单位" : "请选择考试") + "')</script>");
+                return;
+            }
 
             var register = new BELDARIO.Exam.Model.Entity.Register
                 {

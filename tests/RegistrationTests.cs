@@ -108,6 +108,7 @@ namespace Tests
             Assert.Contains("\"count\":2", r[4]);
             var center = Scalar("SELECT \"Id\" FROM \"ComGroup\" WHERE \"Name\" = 'C" + t + "'");
             var time = Scalar("INSERT INTO \"SessionTime\" (\"ExamID\", \"StartTime\") VALUES (" + exam + ", '2030-01-02 09:00') RETURNING \"Id\"");
+            Scalar("INSERT INTO \"ClassRoom\" (\"SchoolID\", \"RoomName\") VALUES (" + center + ", '102') RETURNING \"Id\"");
             r = SiteHost.Instance.Run(unit, Call("company.GetExamCenters", new { examId = exam }), Call("company.BindStudents", new { examId = exam, examCenterId = center, studentsCount = 3, sessionTimeId = time }),
                 Call("company.BindStudents", new { examId = exam, examCenterId = center, studentsCount = 2, sessionTimeId = time }), Call("company.GetBindStudents", new { examId = exam }),
                 Call("company.DeleteExamCenterOrg", new { id = center }), Call("company.SubmitToParentAudit", new { examId = exam }), Call("company.GetParentAuditState", new { examId = exam }));
@@ -158,7 +159,10 @@ namespace Tests
             SiteHost.Instance.NewBrowser();
             string[] form = { "Name", "李" + t, "Sex", "2", "IDCard", "I" + t, "ExamSelector", exam.ToString(), "CompanyCodeBox", "GU" + t, "Save", "报名" };
             Assert.Contains("注册失败！没有照片", Post("Register.aspx", form));
+            Assert.Contains("alert('未找到对应的单位')", Post("Register.aspx", form.Select(f => f == "GU" + t ? "X" : f).ToArray()));
+            Assert.Contains("alert('请选择考试')", Post("Register.aspx", form.Select((f, i) => i == 7 ? "" : f).ToArray()));
             var page = SiteHost.Instance.Browse("Register.aspx");
+            Assert.StartsWith("200", SiteHost.Instance.Browse("Register.aspx", "", ImportTests.Multipart("FileUpload1", "", new byte[0], SiteHost.Hidden(page, "ImageUploadBtn", "上传照片")), "multipart/form-data; boundary=B"));
             page = SiteHost.Instance.Browse("Register.aspx", "", ImportTests.Multipart("FileUpload1", "p.jpg", ProblibTests.Png, SiteHost.Hidden(page, "ImageUploadBtn", "上传照片")), "multipart/form-data; boundary=B");
             Assert.Contains("注册成功", SiteHost.Instance.Browse("Register.aspx", "", Encoding.UTF8.GetBytes(SiteHost.Form(page, form))));
             Assert.Contains("身份证号I" + t + "已在本场考试报名", Post("Register.aspx", form));

@@ -38,6 +38,8 @@ namespace Web
         [System.Web.Script.Services.ScriptMethod(ResponseFormat = System.Web.Script.Services.ResponseFormat.Json)]
         public BasicResult<int> ImportExaminee(int exid, Stream file, Enum_SpreadSheetExtension ext)
         {
+            if (!UserState.IsValid)
+                return new BasicResult<int> { msg = BasicResult.LoginTimeout.msg, resCode = BasicResult.LoginTimeout.resCode };
             try
             {
                 int count = 0;
@@ -79,6 +81,8 @@ namespace Web
         [System.Web.Script.Services.ScriptMethod(ResponseFormat = System.Web.Script.Services.ResponseFormat.Json)]
         public BasicResult ClearExaminee(int exid, int schoolId)
         {
+            if (!UserState.IsValid)
+                return BasicResult.LoginTimeout;
             try
             {
                 Service<ExamStudentBLL>.Load().DeleteExamStudents(exid, schoolId);
@@ -1545,6 +1549,8 @@ namespace Web
         [System.Web.Script.Services.ScriptMethod(ResponseFormat = System.Web.Script.Services.ResponseFormat.Json)]
         public object SetCenterState(int answerSheetId, bool isCheat)
         {
+            if (!UserState.IsValid)
+                return BasicResult.LoginTimeout;
             try
             {
             Service<AnswerSheetBLL>.Load().SetCenterState(answerSheetId, isCheat);
@@ -1777,6 +1783,8 @@ namespace Web
         [System.Web.Script.Services.ScriptMethod(ResponseFormat = System.Web.Script.Services.ResponseFormat.Json)]
         public object BatchPassPayedOrgs(int exid)
         {
+            if (!UserState.IsValid)
+                return BasicResult.LoginTimeout;
             var bll = new OrgSumitInfoBLL();
             var registerBll = new RegisterExamCenterBindBLL();
             var examFeeBll = new ExamFeesBLL();
@@ -1918,6 +1926,8 @@ namespace Web
         [System.Web.Script.Services.ScriptMethod(ResponseFormat = System.Web.Script.Services.ResponseFormat.Json)]
         public object CreateExamTestCard(int examId)
         {
+            if (!UserState.IsValid)
+                return BasicResult.LoginTimeout;
             var eBll = new ExamBLL();
             var exam = eBll.RetrieveExamById(examId);
             bool ok = false;
@@ -2013,7 +2023,7 @@ namespace Web
                     name = item.CityName,
                     value = item.Count
                 }),
-                max = bModal.Max(t => t.Count)
+                max = bModal.Select(t => t.Count).DefaultIfEmpty().Max()
             });
             Context.Response.ContentType = "application/json";
             Context.Response.Write(res);
@@ -2037,7 +2047,7 @@ namespace Web
             var res = JsonConvert.SerializeObject(new
             {
                 examName = examName,
-                maxCount = data.Max(item => item.OpenCount),
+                maxCount = data.Select(item => item.OpenCount).DefaultIfEmpty().Max(),
                 barRegions = barRegions,
                 barData = barData,
                 pieData = pieData

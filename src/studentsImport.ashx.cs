@@ -20,6 +20,11 @@ namespace Web
 
         public void ProcessRequest(HttpContext context)
         {
+            if (!UserState.IsValid)
+            {
+                context.Response.Write(JsonConvert.SerializeObject(BasicResult.LoginTimeout));
+                return;
+            }
             int examId = int.Parse(context.Request.Form["examId"]);
             
             var file = context.Request.Files["file"];
@@ -65,6 +70,10 @@ namespace Web
                         FileStream fs = new FileStream(excelFile, FileMode.Open);
                         new StudentUserBLL().ImportCenterStudentNew(fs, UserState.ID, Enum_SpreadSheetExtension.Xlsx, Encoding.Default, examId, "");
                         
+                    }
+                    else
+                    {
+                        throw new ApplicationException("压缩包中未找到 xlsx 文件");
                     }
                 }
                 else

@@ -85,6 +85,9 @@ namespace Tests
         public void ExamIsSavedListedChangedGivenAdminsAndDeleted()
         {
             var exam = NewExam();
+            var overview = Run(Call("Center.AllCitiesStudentsOverview", new { examId = exam }), Call("Center.ExamCentersOpenOverview", new { examId = exam }));
+            Assert.Contains("\"max\":0", overview[0]);
+            Assert.Contains("\"maxCount\":0", overview[1]);
             var teacher = Scalar("INSERT INTO \"UserInfo\" (\"UserName\", \"RealName\", \"Type\") VALUES ('t" + Tag() + "', '王老师', 0) RETURNING \"Id\"");
             var r = Run(Call("Center.GetExamList", new { pageindex = 1, pagesize = 100, exType = 0, order = 0, paperType = 0, status = -1, skey = "" }), Call("Center.ChangeExState", new { exid = exam }),
                 Call("Center.SetExamAdmins", new { userIdsString = teacher.ToString(), examId = exam }), Call("Center.GetExamAdmins", new { examId = exam }), Call("Center.GetBaseinfo", new { exid = exam }),
@@ -110,6 +113,9 @@ namespace Tests
             Assert.Contains("\"count\":0", r[1]);
             Assert.Contains("\"id\":0", r[2]);
             Assert.Contains("\"ok\":false", Upload("Web.Handlers.Examinee", "e.txt", new byte[] { 1 }, null, "exid", "1"));
+            var zip = new MemoryStream();
+            using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, true)) archive.CreateEntry("e.csv");
+            Assert.Contains("\"ok\":false", Upload("Web.studentsImport", "e.zip", zip.ToArray(), null, "examId", "1"));
         }
 
         [Fact]

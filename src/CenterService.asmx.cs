@@ -26,7 +26,7 @@ namespace Web
     [System.ComponentModel.ToolboxItem(false)]
     public class CenterService : System.Web.Services.WebService
     {
-        private static Hashtable instanceContainer = new Hashtable();
+        private static Hashtable instanceContainer = Hashtable.Synchronized(new Hashtable());
         class CenterServiceInstance
         {
             public DateTime loginTime { get; set; }
@@ -74,7 +74,7 @@ namespace Web
                     {
                         throw new ApplicationException("请先更新至" + ver + "后再试");
                     }
-                    if (string.Compare(ver, version) > 0)
+                    if (Version.Parse(ver) > Version.Parse(version))
                     {
                         throw new ApplicationException("请先更新至" + ver + "后再试");
                     }

@@ -18,7 +18,7 @@ namespace Web
 
         protected void Button1_Click(object sender, EventArgs e)
         {
-            if (this.TextBox1.Text == "#110110110#")
+            if (this.TextBox1.Text == System.Configuration.ConfigurationManager.AppSettings["ClearMachineCodePassword"])
             {
                 PackageBLL packageBll = new PackageBLL();
                 var package = packageBll.GetAllPackages().FirstOrDefault();

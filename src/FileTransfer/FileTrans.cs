@@ -89,19 +89,22 @@ namespace Web.FileTransfer
                 }
 
                 read = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-                if (TransmissionInfos.ContainsKey(examPackageName))
+                lock (TransmissionInfos)
                 {
-                    TransmissionInfos.Remove(examPackageName);
-                }
+                    if (TransmissionInfos.ContainsKey(examPackageName))
+                    {
+                        TransmissionInfos.Remove(examPackageName);
+                    }
 
-                TransmissionInfos.Add(examPackageName, new TransmissionInfo() { FileName = examPackageName, TotalSize = read.Length, IsUpload = true });
+                    TransmissionInfos.Add(examPackageName, new TransmissionInfo() { FileName = examPackageName, TotalSize = read.Length, IsUpload = true });
+                }
                 OpenRefreshSpeed();
 
                 bool marked = false;
 
                 // Loops until the offset returned by the service reaches the file length or the
                 // entry's Stop flag is set.
-                while (end < read.Length && !TransmissionInfos[examPackageName].Stop)
+                while (end < read.Length && !Info(examPackageName).Stop)
                 {
                     if (!marked)
                     {
@@ -111,7 +114,7 @@ namespace Web.FileTransfer
 
                     // Starts from 24 KB and is then resized from the measured time between chunks;
                     // the value returned is always a whole number of KB.
-                    TransmissionInfos[examPackageName].CurrentBufferSize = BufferSize = GetBufferSize(BufferSize);
+                    Info(examPackageName).CurrentBufferSize = BufferSize = GetBufferSize(BufferSize);
 
                     // Trims the last chunk to the bytes left, e.g. 100 000 bytes with end 98 304
                     // and 24 576 buffer gives 1 696.
@@ -129,7 +132,7 @@ namespace Web.FileTransfer
                     // The service returns the next offset, so a short or refused append is resent
                     // from where the service says it stands.
                     end = client.AppendChunk(instance, end, buffer);
-                    TransmissionInfos[examPackageName].CurrentTransmissionSize = end;
+                    Info(examPackageName).CurrentTransmissionSize = end;
                 }
 
                 // Leaving the loop short of the end can only come from Stop, so this counts as a
@@ -177,23 +180,37 @@ namespace Web.FileTransfer
                 {
                     read.Close();
                 }
-                // The entry is removed on every path, so progress lookups after the transfer throw
-                // KeyNotFoundException rather than return 0.
-                if (TransmissionInfos.ContainsKey(examPackageName))
+                // The entry is removed on every path, so progress lookups after the transfer return 0.
+                lock (TransmissionInfos)
                 {
-                    TransmissionInfos.Remove(examPackageName);
+                    if (TransmissionInfos.ContainsKey(examPackageName))
+                    {
+                        TransmissionInfos.Remove(examPackageName);
+                    }
                 }
 
                 GC.Collect();
             }
         }
         
+        /// <summary>
+        /// The entry of the transfer of that file, read under the lock that guards the shared
+        /// entries; null for a finished or unknown transfer.
+        /// </summary>
+        private static TransmissionInfo Info(string fileName)
+        {
+            lock (TransmissionInfos)
+            {
+                return TransmissionInfos.TryGetValue(fileName, out var info) ? info : null;
+            }
+        }
+
         public static double GetTransmissionProgress(string fileName)
         {
-            // The indexer throws for an unknown name, so the null check never gives 0 for a
-            // finished or unknown transfer.
-            if (TransmissionInfos[fileName] != null)
-                return TransmissionInfos[fileName].Progress;
+            // A finished or unknown transfer gives 0.
+            var info = Info(fileName);
+            if (info != null)
+                return info.Progress;
             return 0;
         }
 
@@ -204,30 +221,36 @@ namespace Web.FileTransfer
         /// <returns></returns>
         public static double GetTransmissionSpeed(string fileName)
         {
-            if (TransmissionInfos[fileName] != null)
-                return TransmissionInfos[fileName].Speed;
+            var info = Info(fileName);
+            if (info != null)
+                return info.Speed;
             return 0;
         }
 
         public static void Stop(string fileName)
         {
-            if (TransmissionInfos[fileName] != null)
-                TransmissionInfos[fileName].Stop = true;
+            var info = Info(fileName);
+            if (info != null)
+                info.Stop = true;
         }
 
         public static int GetCurrentBufferSize(string fileName)
         {
-            if (TransmissionInfos[fileName] != null)
-                return TransmissionInfos[fileName].CurrentBufferSize;
+            var info = Info(fileName);
+            if (info != null)
+                return info.CurrentBufferSize;
             return 0;
         }
 
         public static TimeSpan GetLeftTransmissionTime(string fileName)
         {
             var speed = GetTransmissionSpeed(fileName);
-            // Seconds left are bytes left over speed; with speed 0 the division gives infinity or
-            // NaN before the cast.
-            return new TimeSpan((long)((TransmissionInfos[fileName] == null ? 0 : TransmissionInfos[fileName].TotalSize - TransmissionInfos[fileName].CurrentTransmissionSize) / speed) * TimeSpan.TicksPerSecond);
+            var info = Info(fileName);
+            // Seconds left are bytes left over speed; with no speed yet (the first two seconds or a
+            // stall) no time is told.
+            if (speed == 0)
+                return TimeSpan.Zero;
+            return new TimeSpan((long)((info == null ? 0 : info.TotalSize - info.CurrentTransmissionSize) / speed) * TimeSpan.TicksPerSecond);
         }
 
         class TransmissionInfo
@@ -395,12 +418,15 @@ namespace Web.FileTransfer
 
             // The progress entry is replaced even when the job turns out to be a duplicate, so the
             // running job's numbers are reset.
-            if (TransmissionInfos.ContainsKey(examPackageName))
+            lock (TransmissionInfos)
             {
-                TransmissionInfos.Remove(examPackageName);
-            }
+                if (TransmissionInfos.ContainsKey(examPackageName))
+                {
+                    TransmissionInfos.Remove(examPackageName);
+                }
 
-            TransmissionInfos.Add(examPackageName, new TransmissionInfo() { FileName = examPackageName, TotalSize = size, IsUpload = false });
+                TransmissionInfos.Add(examPackageName, new TransmissionInfo() { FileName = examPackageName, TotalSize = size, IsUpload = false });
+            }
 
             var package = BLL_Root<PackageBLL>.GetInstance.RetrievePackageByExamRoomID(roomId);
             OpenRefreshSpeed();
@@ -448,7 +474,7 @@ namespace Web.FileTransfer
 
                     while (!jobStoped)
                     {
-                        TransmissionInfos[examPackageName].CurrentBufferSize = BufferSize = GetBufferSize(BufferSize);
+                        Info(examPackageName).CurrentBufferSize = BufferSize = GetBufferSize(BufferSize);
                         // A null chunk from the service means no more data and ends the loop.
                         buffer = client.DownLoadChunk(instance, end, BufferSize);
 
@@ -463,9 +489,9 @@ namespace Web.FileTransfer
 
                         end += buffer.Length;
 
-                        TransmissionInfos[examPackageName].CurrentTransmissionSize = end;
+                        Info(examPackageName).CurrentTransmissionSize = end;
 
-                        jobStoped = TransmissionInfos[examPackageName].Stop;
+                        jobStoped = Info(examPackageName).Stop;
                     }
 
                     if (jobStoped)
@@ -495,16 +521,31 @@ namespace Web.FileTransfer
                 }
                 catch
                 {
-                    client.MarkTransfer(examID, roomId, serviceID, true, centerService.Enum_TransState.Failed);
+                    // Local state is set first so it is recorded even if the service call below throws
+                    // too; that second failure is swallowed.
                     BLL_Root<PackageBLL>.GetInstance.SetState(state: Enum_TransState.Downloading_Exception, setByRoom: true, examRoomId: roomId);
+                    try
+                    {
+                        client.MarkTransfer(examID, roomId, serviceID, true, centerService.Enum_TransState.Failed);
+                    }
+                    catch
+                    {
+
+                    }
                 }
                 finally
                 {
                     // Frees the exam-room pair so the same job can be started again.
-                    downLoadingJobs.Remove(downloadJobIdentity);
-                    if (TransmissionInfos.ContainsKey(examPackageName))
+                    lock (downLoadingJobs)
                     {
-                        TransmissionInfos.Remove(examPackageName);
+                        downLoadingJobs.Remove(downloadJobIdentity);
+                    }
+                    lock (TransmissionInfos)
+                    {
+                        if (TransmissionInfos.ContainsKey(examPackageName))
+                        {
+                            TransmissionInfos.Remove(examPackageName);
+                        }
                     }
                 }
             }
@@ -532,13 +573,16 @@ namespace Web.FileTransfer
         /// </summary>
         private static void OpenRefreshSpeed()
         {
-            if (RefreshSpeed == null)
+            lock (TransmissionInfos)
             {
-                RefreshSpeed = new Thread(new ThreadStart(RefreshData));
-            }
-            if (!RefreshSpeed.IsAlive)
-            {
-                RefreshSpeed.Start();
+                if (RefreshSpeed == null)
+                {
+                    RefreshSpeed = new Thread(new ThreadStart(RefreshData));
+                }
+                if (!RefreshSpeed.IsAlive)
+                {
+                    RefreshSpeed.Start();
+                }
             }
         }
 
@@ -555,6 +599,7 @@ namespace Web.FileTransfer
             while (true)
             {
                 Thread.Sleep(SPEED_REFRESH_INTERVAL);
+                lock (TransmissionInfos)
                 try
                 {
                     if (TransmissionInfos.Count > 0)

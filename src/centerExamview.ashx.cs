@@ -165,6 +165,7 @@ namespace Web
 
             try
             {
+                string iP = null, port = null, centerAddress = SystemInfo.CenterServerIPAddress;
                 if (!local)
                 {
                     if (string.IsNullOrWhiteSpace(centerUrl))
@@ -172,21 +173,23 @@ namespace Web
                         throw new ApplicationException("请填写中心服务器地址");
                     }
                     string[] cs = centerUrl.Split(':');
-                    string iP = cs[0];
-                    string port = cs.Length == 1 ? "80" : cs[1];
-                    if ("http://" + iP + ":" + port + "/centerService.asmx" != SystemInfo.CenterServerIPAddress)
-                    {
-                        SystemBiz.ChangeMode(
-                            SystemInfo.SchoolExamMode.级联考试服务器,
-                        iP, port);
-                    }
-                    center = new centerService.CenterServiceSoapClient("CenterServiceSoap", SystemInfo.CenterServerIPAddress);
+                    iP = cs[0];
+                    port = cs.Length == 1 ? "80" : cs[1];
+                    centerAddress = "http://" + iP + ":" + port + "/centerService.asmx";
+                    center = new centerService.CenterServiceSoapClient("CenterServiceSoap", centerAddress);
                 }
                 string serviceId = center.Login(userName, BELDARIO.Exam.BLL.Security.MD5.Encrypt(psw), local, VersionHelper.Current);
                 UserState.CenterServiceID = serviceId;
                 strResult = serviceId;
                 if (!strResult.StartsWith("-"))
                 {
+                    // The address typed becomes the site's center only once that center has taken the login.
+                    if (!local && centerAddress != SystemInfo.CenterServerIPAddress)
+                    {
+                        SystemBiz.ChangeMode(
+                            SystemInfo.SchoolExamMode.级联考试服务器,
+                        iP, port);
+                    }
                     UserState.Set(userName, -1, string.Empty, "RandAccount", Enum_Sex.男, "", "", "");
                     result.result = "ok";
                 }
@@ -195,7 +198,7 @@ namespace Web
                     if (strResult.StartsWith("-locationError"))
                     {
                         result.result = "-redirect";
-                        result.msg = SystemInfo.CenterServerIPAddress.ToLower().Replace("/centerservice.asmx", "/t");
+                        result.msg = centerAddress.ToLower().Replace("/centerservice.asmx", "/t");
                     }
                     else
                         result.msg = strResult.Length > 1 ? strResult.Substring(1) : "出错";

@@ -76,7 +76,12 @@ namespace Tests
                 Assert.Equal("-加密不成功", client.Login("admin", Md5(Encoding.UTF8.GetBytes("123456")), true, "1.0"));
                 Assert.StartsWith("-locationError-", client.Login(name, "p", false, "1.0"));
                 SiteHost.Scalar("INSERT INTO \"SystemSetting\" (\"Name\", \"Value\") VALUES ('专线客户端版本强制更新', '9.9')");
-                try { Assert.Equal("-请先更新至9.9后再试", client.Login("admin", "x", true, "1.0")); }
+                try
+                {
+                    Assert.Equal("-请先更新至9.9后再试", client.Login("admin", "x", true, "1.0"));
+                    SiteHost.Scalar("UPDATE \"SystemSetting\" SET \"Value\" = '1.9' WHERE \"Name\" = '专线客户端版本强制更新'");
+                    Assert.Equal("-加密不成功", client.Login("admin", Md5(Encoding.UTF8.GetBytes("123456")), true, "1.10"));
+                }
                 finally { SiteHost.Scalar("DELETE FROM \"SystemSetting\" WHERE \"Name\" = '专线客户端版本强制更新'"); }
             });
         }
@@ -103,7 +108,7 @@ namespace Tests
             try
             {
                 FetchSendAndOpen(exam, room, bytes, hash, (string)SiteHost.Instance.InSite(AddInstance, user));
-                SiteHost.Scalar("UPDATE \"Package\" SET \"DownloadState\" = 0, \"UploadState\" = 0 WHERE \"ExamRoomID\" = " + room);
+                SiteHost.Scalar("UPDATE \"Package\" SET \"DownloadState\" = 1, \"UploadState\" = 0 WHERE \"ExamRoomID\" = " + room);
                 SiteHandlerFetchesImportsAndSends(exam, room, name, bytes, (string)SiteHost.Instance.InSite(AddInstance, user));
             }
             finally { SiteHost.Scalar("DELETE FROM \"Exams\" WHERE \"Id\" = " + exam); }
@@ -132,8 +137,11 @@ namespace Tests
             {
                 Assert.Equal("{\"result\":\"login\"}", SiteHost.Instance.Run(LoginTests.Admin, LoginTests.Handler("Web.centerExamview?method=getcenterinfo&examid=" + exam, null))[0]);
                 Assert.Contains(name, call("method=getcenterinfo&examid=" + exam));
+                // marked 传输中 with no transfer running here (as after a restart): no progress yet
+                var check = "method=checkDownload&examid=" + exam + "&roomid=" + room + "&totalSize=" + bytes.Length + "&keep=true";
+                Assert.Contains("\"percentage\":\"0\"", call(check));
                 Assert.Contains("\"result\":\"ok\"", call("method=download&examid=" + exam + "&roomid=" + room + "&totalSize=" + bytes.Length));
-                var dl = Until(() => call("method=checkDownload&examid=" + exam + "&roomid=" + room + "&totalSize=" + bytes.Length + "&keep=true"), "已传输"); Assert.True(dl.Contains("\"download\":\"已传输\"") && dl.Contains("\"msg\":\"已传输\""), dl);
+                var dl = Until(() => call(check), "已传输"); Assert.True(dl.Contains("\"download\":\"已传输\"") && dl.Contains("\"msg\":\"已传输\""), dl);
                 var r = SiteHost.Instance.Run(session, LoginTests.Handler("Web.centerExamview?method=import&examid=" + exam + "&filename=" + name + "&packageName=" + exam + "-" + room, null),
                     LoginTests.Handler("Web.centerExamview?method=ExportResultPackage&examid=" + exam, null), LoginTests.Handler("Web.centerExamview?method=upload&examid=" + exam, null),
                     LoginTests.Handler("Web.centerExamview?method=downLoadAccount&examid=" + exam + "&roomid=" + room + "&isStudent=true", null));
@@ -196,6 +204,11 @@ namespace Tests
             SiteHost.Instance.Setting("ExamMgr/ExamMgr.aspx", "SystemInfo.Version", "Registered", "SystemInfo.SchoolMode", "级联考试服务器");
             try
             {
+                // a site (in the cascade mode) whose login its center does not take keeps its center address
+                Mode((int)BELDARIO.Exam.BLL.SystemInfo.SchoolExamMode.级联考试服务器);
+                Assert.Contains("\"result\":\"no\"", SiteHost.Instance.Run(new object[0], LoginTests.Handler("Web.centerExamview?method=login&username=x&password=y&centerUrl=127.0.0.9:1", null))[0]);
+                Assert.Equal(0, Scalar("SELECT count(*) FROM \"SystemSetting\" WHERE \"Value\" = '127.0.0.9'"));
+                Mode(null);
                 WithCenter(client =>
                 {
                     Assert.Contains("/centerLogin.html?old=/ExamMgr/ExamMgr.aspx", SiteHost.Instance.Run(LoginTests.Admin, new[] { "page:ExamMgr/ExamMgr.aspx" })[0]);

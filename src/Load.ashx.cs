@@ -61,9 +61,9 @@ namespace Web
                     {
                         // The order matters: block comments are removed first, then line comments,
                         // then all whitespace is collapsed to single spaces. The line-comment rule
-                        // also cuts any "//" inside strings, such as URLs.
+                        // passes over quoted strings on one line, so a "//" inside them (a URL) stays.
                         score = new System.Text.RegularExpressions.Regex(@"/\*.*?\*/", System.Text.RegularExpressions.RegexOptions.Singleline).Replace(score, "");
-                        score = new System.Text.RegularExpressions.Regex(@"//.*$", System.Text.RegularExpressions.RegexOptions.Multiline).Replace(score, "");
+                        score = new System.Text.RegularExpressions.Regex(@"(""(?:\\.|[^""\\\r\n])*""|'(?:\\.|[^'\\\r\n])*')|//.*$", System.Text.RegularExpressions.RegexOptions.Multiline).Replace(score, "$1");
                         score = new System.Text.RegularExpressions.Regex(@"\s+").Replace(score, " ");
                     }
 

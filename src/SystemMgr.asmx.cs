@@ -136,6 +136,7 @@ namespace Web
         [ScriptMethod(ResponseFormat = ResponseFormat.Json)]
         public BasicResult DeleteRoom(int[] ids)
         {
+            if (!UserState.IsValid) return BasicResult.LoginTimeout;
             #region
             BasicResult<int> res = new BasicResult<int>();
             var result = Service<ClassRoomBLL>.Load().Delete(ids);
@@ -219,6 +220,7 @@ namespace Web
         [ScriptMethod(ResponseFormat = ResponseFormat.Json)]
         public BasicResult SaveSettings(Dictionary<string, object> settings)
         {
+            if (!UserState.IsValid) return BasicResult.LoginTimeout;
             #region
             var bc = new BasicResult<object>();
             object value;
@@ -343,6 +345,7 @@ namespace Web
         [ScriptMethod(ResponseFormat = ResponseFormat.Json)]
         public object SaveModeSetting(string server, int mode)
         {
+            if (!UserState.IsValid) return BasicResult.LoginTimeout;
             try
             {
                 string[] urlinfo = server.Split(':');
@@ -362,6 +365,7 @@ namespace Web
         [ScriptMethod(ResponseFormat = ResponseFormat.Json)]
         public object RestoreLastCenterExamMode()
         {
+            if (!UserState.IsValid) return BasicResult.LoginTimeout;
             try
             {
                 SystemBiz.RestoreLastCenterExamMode();
@@ -383,6 +387,7 @@ namespace Web
         [ScriptMethod(ResponseFormat = ResponseFormat.Json)]
         public object SwitchToSchoolMode()
         {
+            if (!UserState.IsValid) return BasicResult.LoginTimeout;
             try
             {
                 ReLoginManager.Logout(UserState.ID);
@@ -546,6 +551,7 @@ namespace Web
         [ScriptMethod(ResponseFormat = ResponseFormat.Json)]
         public object SaveNote(string content, string title)
         {
+            if (!UserState.IsValid) return BasicResult.LoginTimeout;
             try
             {
                 NoticeBLL.Save(new Notice()

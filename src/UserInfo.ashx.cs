@@ -67,7 +67,7 @@ namespace Web
             string jsonBack = "[";
             foreach (ExamStudent examStu in Service<ExamStudentBLL>.Load().RetrieveByExamIdAndClassIds(examId, classIds))
             {
-                jsonBack += "{\"name\":\"" + examStu.RealName + "\",\"stuid\":\"" + examStu.StudentNum + "\"},";
+                jsonBack += "{\"name\":\"" + HttpUtility.JavaScriptStringEncode(examStu.RealName) + "\",\"stuid\":\"" + HttpUtility.JavaScriptStringEncode(examStu.StudentNum) + "\"},";
             }
             if (jsonBack[jsonBack.Length - 1] == ',')
             {

@@ -490,6 +490,7 @@ namespace Web
             {
                 return DataAdapter.BasicResult.LoginTimeout.ToEntity();
             }
+            if (!AuthorizationBLL.Authenticate(Enum_AllOperaion.系统管理, UserState.ID)) return DataAdapter.BasicResult.AccessDeny.ToEntity();
             try
             {
                 //重置默认密码
@@ -809,7 +810,7 @@ namespace Web
                     break;
 
             }
-            return new BasicResult<int>() { ok = result == Enum_Result.成功, data = id, msg = message }.ToEntity();
+            return new BasicResult<int>() { ok = result == Enum_Result.成功 && message == null, data = id, msg = message }.ToEntity();
         }
         #endregion
 
@@ -1022,7 +1023,7 @@ namespace Web
             List<string> lst = new List<string>();
             string message = "";
             bool result = bll.ImportStudent(file, Encoding.Default, out successfulCount, out failedCount, out lst, out message);
-            return new BasicResult<int>() { ok = true, data = successfulCount };
+            return new BasicResult<int>() { ok = result, data = successfulCount, msg = message };
         }
         #endregion
 
@@ -1433,6 +1434,11 @@ namespace Web
         [ScriptMethod(ResponseFormat = ResponseFormat.Json)]
         public object DeleteStudies(int[] ids)
         {
+            if (!UserState.IsValid)
+                return DataAdapter.BasicResult.LoginTimeout.ToEntity();
+            if (!AuthorizationBLL.Authenticate(Enum_AllOperaion.系统管理, UserState.ID))
+                return DataAdapter.BasicResult.AccessDeny.ToEntity();
+
             return new BasicResult()
             {
                 ok = Service<ComStudyResumeBLL>.Load().Delete(ids) == Enum_Result.成功
@@ -2058,6 +2064,8 @@ namespace Web
         [ScriptMethod(ResponseFormat = ResponseFormat.Json)]
         public object SaveSchoolInfo(SchoolInfo school)
         {
+            if (!UserState.IsValid) return BasicResult.LoginTimeout.ToEntity();
+            if (!AuthorizationBLL.Authenticate(Enum_AllOperaion.系统管理, UserState.ID)) return BasicResult.AccessDeny.ToEntity();
             var response = new BasicResult<int>();
             try
             {
@@ -2271,6 +2279,8 @@ namespace Web
         [ScriptMethod(ResponseFormat = ResponseFormat.Json)]
         public BasicResult<int> SaveSchoolGrade(GradeInfo grade)
         {
+            if (!UserState.IsValid) return new BasicResult<int>() { msg = "登录超时" };
+            if (!AuthorizationBLL.Authenticate(Enum_AllOperaion.系统管理, UserState.ID)) return new BasicResult<int>() { msg = "无操作权限" };
             Grade info = new Grade()
             {
                 GradeName = grade.name.Trim(),
@@ -2309,6 +2319,8 @@ namespace Web
         public BasicResult DeleteSchoolGrades(
             int[] ids)
         {
+            if (!UserState.IsValid) return DataAdapter.BasicResult.LoginTimeout;
+            if (!AuthorizationBLL.Authenticate(Enum_AllOperaion.系统管理, UserState.ID)) return DataAdapter.BasicResult.AccessDeny;
             var r = Service<GradeBLL>.Load().Delete(ids);
             return new BasicResult()
             {
@@ -2734,6 +2746,8 @@ namespace Web
         [ScriptMethod(ResponseFormat = ResponseFormat.Json)]
         public object GetDefaultUserNameAndPsw()
         {
+            if (!UserState.IsValid) return DataAdapter.BasicResult.LoginTimeout.ToEntity();
+            if (!AuthorizationBLL.Authenticate(Enum_AllOperaion.系统管理, UserState.ID)) return DataAdapter.BasicResult.AccessDeny.ToEntity();
             return new
             {
                 username = System.Configuration.ConfigurationManager.AppSettings["defaultUserName"],
@@ -2900,6 +2914,8 @@ namespace Web
         [ScriptMethod(ResponseFormat = ResponseFormat.Json)]
         public BasicResult FetchStudentFromClass(int CurrentClassID, int SourceClassID)
         {
+            if (!UserState.IsValid) return DataAdapter.BasicResult.LoginTimeout;
+            if (!AuthorizationBLL.Authenticate(Enum_AllOperaion.系统管理, UserState.ID)) return DataAdapter.BasicResult.AccessDeny;
             string errormsg = string.Empty;
             int successfulCount = 0;
 
@@ -2928,6 +2944,8 @@ namespace Web
         [ScriptMethod(ResponseFormat = ResponseFormat.Json)]
         public BasicResult FetchStudentFromStudentInfoLib(int CurrentClassID, int[] StudentUserID)
         {
+            if (!UserState.IsValid) return DataAdapter.BasicResult.LoginTimeout;
+            if (!AuthorizationBLL.Authenticate(Enum_AllOperaion.系统管理, UserState.ID)) return DataAdapter.BasicResult.AccessDeny;
             string errormsg = string.Empty;
             int successfulCount = 0;
 
@@ -2955,6 +2973,8 @@ namespace Web
         [ScriptMethod(ResponseFormat = ResponseFormat.Json)]
         public BasicResult DeleteStudentFromClass(int CurrentClassID, int[] StudentUserIDs)
         {
+            if (!UserState.IsValid) return DataAdapter.BasicResult.LoginTimeout;
+            if (!AuthorizationBLL.Authenticate(Enum_AllOperaion.系统管理, UserState.ID)) return DataAdapter.BasicResult.AccessDeny;
             string errormsg = string.Empty;
 
             try

@@ -97,10 +97,10 @@ namespace Tests
         {
             var c = NewClasses(103);
             var a = NewStudent("Y001", c[0]);
-            SiteHost.Scalar("INSERT INTO \"ExamStudent\" (\"ExamID\", \"UserID\", \"RealName\", \"StudentNum\") VALUES (70, " + a + ", '学生Y001', 'Y001')");
+            SiteHost.Scalar("INSERT INTO \"ExamStudent\" (\"ExamID\", \"UserID\", \"RealName\", \"StudentNum\") VALUES (70, " + a + ", '学生\"Y001', 'Y001')");
 
             var r = SiteHost.Instance.Run(Admin, new[] { "handler:Web.UserInfo?method=showStudentByClassIds&classIds=" + c[0] + "," + c[1] + "&examId=70" });
-            Assert.Equal("{\"result\":[{\"name\":\"学生Y001\",\"stuid\":\"Y001\"}]}", r[0]);
+            Assert.Equal("{\"result\":[{\"name\":\"学生\\\"Y001\",\"stuid\":\"Y001\"}]}", r[0]);
             Assert.Equal("{\"result\":\"登录已失效\"}", SiteHost.Instance.Run(new object[0], new[] { "handler:Web.UserInfo?method=showStudentByClassIds" })[0]);
         }
     }

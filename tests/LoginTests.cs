@@ -39,15 +39,15 @@ namespace Tests
         [Fact]
         public void LoggedInUserGetsInfoUntilLogout()
         {
-            var r = SiteHost.Instance.Run(Admin, Call("GetUserState"), Call("GetInfo"), Call("Logout"), Call("GetUserState"), Call("GetDefaultUserNameAndPsw"));
+            var r = SiteHost.Instance.Run(Admin, Call("GetUserState"), Call("GetInfo"), Call("GetDefaultUserNameAndPsw"), Call("Logout"), Call("GetUserState"));
 
             Assert.Equal("true", r[0]);
             Assert.Contains("\"realname\":\"系统管理员\"", r[1]);
             Assert.Contains("\"access\":\"1", r[1]);
             Assert.Contains("\"deny\":true", r[1]);
-            Assert.Contains("\"ok\":true", r[2]);
-            Assert.Equal("false", r[3]);
-            Assert.Contains("\"userpsw\":\"123456\"", r[4]);
+            Assert.Contains("\"userpsw\":\"123456\"", r[2]);
+            Assert.Contains("\"ok\":true", r[3]);
+            Assert.Equal("false", r[4]);
         }
 
         [Fact]

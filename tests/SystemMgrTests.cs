@@ -31,9 +31,12 @@ namespace Tests
         public void SettingsAreSavedOverHttpAndABadIpLineIsRefused()
         {
             SiteHost.Instance.NewBrowser();
+            Assert.Contains("LoginTimeout", SiteHost.Instance.Browse("SystemMgr.asmx/SaveSettings", "", Encoding.UTF8.GetBytes("{\"settings\":{\"readyTime\":15}}"), "application/json; charset=utf-8"));
+            SiteHost.Scalar("INSERT INTO \"ExamStudent\" (\"ExamID\", \"UserID\", \"TestCardNum\", \"Password\") VALUES (72, 1, 'T72', 'p72')");
+            SiteHost.Instance.Browse("Web.asmx/StudentLogin", "", Encoding.UTF8.GetBytes("{\"name\":\"T72\",\"password\":\"p72\"}"), "application/json; charset=utf-8");
             var saved = SiteHost.Instance.Browse("SystemMgr.asmx/SaveSettings", "", Encoding.UTF8.GetBytes("{\"settings\":{\"multiSelectCfg\":40,\"resultLevel\":[50,70,85],\"difficultyLevel\":[3,6],\"readyTime\":15,\"ipLimits\":\"192.168.1.*\\n10.0.0.1-10.0.0.9\"}}"), "application/json; charset=utf-8");
             Assert.Contains("\"ok\":true", saved);
-            var r = SiteHost.Instance.Run(new object[0], Call("SystemMgr.GetSettings"), Call("SystemMgr.SaveSettings", new { settings = new { readyTime = 20, ipLimits = "192.168.1.300" } }), Call("SystemMgr.GetSettings"),
+            var r = SiteHost.Instance.Run(Admin, Call("SystemMgr.GetSettings"), Call("SystemMgr.SaveSettings", new { settings = new { readyTime = 20, ipLimits = "192.168.1.300" } }), Call("SystemMgr.GetSettings"),
                 Call("SystemMgr.SaveSettings", new { settings = new { multiSelectCfg = 50, resultLevel = new[] { 60, 75, 90 }, difficultyLevel = new[] { 4, 7 } } }));
             Assert.Contains("\"multiSelectCfg\":40", r[0]);
             Assert.Contains("\"resultLevel\":[50,70,85]", r[0]);

@@ -16,8 +16,10 @@ namespace Tests
         {
             var created = Run(Call("SaveUserInfo", new { user = new { id = 0, username = "teacher1", realname = "李老师", usertype = 0, status = 0, password = "pw", personNo = "P1" } }),
                 Call("SaveUserInfo", new { user = new { id = 0, username = "teacher1", realname = "重名", usertype = 0, password = "pw" } }),
-                Call("SaveUserInfo", new { user = new { id = 0, username = "teacher2", realname = "重号", usertype = 0, password = "pw", personNo = "P1" } }));
+                Call("SaveUserInfo", new { user = new { id = 0, username = "teacher2", realname = "重号", usertype = 0, password = "pw", personNo = "P1" } }),
+                Call("SaveUserInfo", new { user = new { id = 0, username = "teacher1", realname = "学生重名", usertype = 3, password = "pw" } }));
             Assert.Contains("\"ok\":true", created[0]);
+            Assert.Contains("\"ok\":false,\"msg\":\"学号[teacher1]已经存在\"", created[3]);
             Assert.Contains("\"msg\":\"用户名[teacher1]已经存在\"", created[1]);
             Assert.Contains("\"msg\":\"人员号已经存在\"", created[2]);
             var id = Id(created[0]);
@@ -59,11 +61,12 @@ namespace Tests
             var body = "--B\r\nContent-Disposition: form-data; name=\"file\"; filename=\"s.txt\"\r\nContent-Type: text/plain\r\n\r\n"
                 + "S100,学生甲,pw\r\nS101,学生乙\r\n\r\n--B--\r\n";
             var r = Run(Handler("Web.Handlers.ImportUser", body, "multipart/form-data; boundary=B"),
-                Call("GetUserList", new { page = 1, limit = 10, query = "S10", status = -1, searchtype = "", type = 3 }));
+                Call("GetUserList", new { page = 1, limit = 10, query = "S10", status = -1, searchtype = "", type = 3 }), Handler("Web.Handlers.ImportUser", body, "multipart/form-data; boundary=B"));
 
             Assert.Equal("{'success':true,'count':2}", r[0]);
             Assert.Contains("\"count\":2", r[1]);
             Assert.Contains("\"usertype\":3", r[1]);
+            Assert.Equal("{'success':false,'msg':'成功0条，失败2条'}", r[2]);
         }
 
         [Fact]

@@ -24,6 +24,12 @@ namespace Web.Handlers
         {
             SystemBiz.GetThreadPermission();
             string filename = context.Request.QueryString["filename"];
+            // only a path of this site (the exports hand out /temp/...), never another host
+            if (filename == null || !filename.StartsWith("/") || filename.StartsWith("//") || filename.StartsWith("/\\"))
+            {
+                context.Response.StatusCode = 400;
+                return;
+            }
             context.Response.Redirect(filename);
         }
 

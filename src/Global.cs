@@ -85,13 +85,13 @@ namespace Web
         {
             WriteVersion();
 
-            ChangePassword();
-
             //初始化全局参数
             InitGlobleVariables();
 
             //初始化数据库连接
             InitDBConnection();
+
+            ChangePassword();
 
             //校正当前学年
             checkAcademicYear();

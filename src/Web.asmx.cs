@@ -2713,13 +2713,13 @@ namespace Web
                     object[] { x.EnumValue, x.Description }));
                     break;
                 case "classes":
-                    ((DataList<grade_class>)GetGradeAndClassList(0, Enum_AcademicYearRange.所有, 0)).data.rows.ForEach(x =>
+                    ((GetGradeAndClassList(0, Enum_AcademicYearRange.所有, 0) as DataList<grade_class>) ?? new DataList<grade_class>()).data.rows.ForEach(x =>
                     {
                         res.Add(new object[] { x.id, x.name });
                     });
                     break;
                 case "curClasses":
-                    ((DataList<grade_class>)GetGradeAndClassList(0, Enum_AcademicYearRange.当前, 0)).data.rows.ForEach(x =>
+                    ((GetGradeAndClassList(0, Enum_AcademicYearRange.当前, 0) as DataList<grade_class>) ?? new DataList<grade_class>()).data.rows.ForEach(x =>
                     {
                         res.Add(new object[] { x.id, x.name });
                     });

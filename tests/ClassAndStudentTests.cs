@@ -53,6 +53,7 @@ namespace Tests
             Assert.Contains("\"name\":\"实验班\",\"gradeName\":\"初二\",\"canUpdate\":false", r[4]);
             Assert.Contains("\"ok\":true", r[5]);
             Assert.DoesNotContain("实验班", r[6]);
+            Assert.Equal("[]", SiteHost.Instance.Run(new object[] { "userId", 999 }, Call("GetDictionary", new { type = "curClasses" }))[0]);
         }
 
         [Fact]

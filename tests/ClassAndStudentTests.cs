@@ -53,6 +53,7 @@ namespace Tests
             Assert.Contains("\"name\":\"实验班\",\"gradeName\":\"初二\",\"canUpdate\":false", r[4]);
             Assert.Contains("\"ok\":true", r[5]);
             Assert.DoesNotContain("实验班", r[6]);
+            Assert.Equal("[]", SiteHost.Instance.Run(new object[] { "userId", 999 }, Call("GetDictionary", new { type = "curClasses" }))[0]);
         }
 
         [Fact]
@@ -97,10 +98,10 @@ namespace Tests
         {
             var c = NewClasses(103);
             var a = NewStudent("Y001", c[0]);
-            SiteHost.Scalar("INSERT INTO \"ExamStudent\" (\"ExamID\", \"UserID\", \"RealName\", \"StudentNum\") VALUES (70, " + a + ", '学生Y001', 'Y001')");
+            SiteHost.Scalar("INSERT INTO \"ExamStudent\" (\"ExamID\", \"UserID\", \"RealName\", \"StudentNum\") VALUES (70, " + a + ", '学生\"Y001', 'Y001')");
 
             var r = SiteHost.Instance.Run(Admin, new[] { "handler:Web.UserInfo?method=showStudentByClassIds&classIds=" + c[0] + "," + c[1] + "&examId=70" });
-            Assert.Equal("{\"result\":[{\"name\":\"学生Y001\",\"stuid\":\"Y001\"}]}", r[0]);
+            Assert.Equal("{\"result\":[{\"name\":\"学生\\\"Y001\",\"stuid\":\"Y001\"}]}", r[0]);
             Assert.Equal("{\"result\":\"登录已失效\"}", SiteHost.Instance.Run(new object[0], new[] { "handler:Web.UserInfo?method=showStudentByClassIds" })[0]);
         }
     }

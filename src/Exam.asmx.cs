@@ -355,6 +355,8 @@ namespace Web
         public Object SetAllowSubmitState(int exid, DateTime submitEndTime)
         {
             var result = new DataAdapter.BasicResult();
+            if (!UserState.IsValid || !Service<UserRoleRangeBindInfosBLL>.Load().CheckSpecialPermisionOfUser(Enum_Operations.EXAM_SET_ANY))
+                return result;
             try
             {
                 Service<ExamBLL>.Load().UpdateAllowSubmitTime(exid, submitEndTime);
@@ -399,7 +401,7 @@ namespace Web
         public Object SetPassScore(double score, int examId)
 		{
             var result = new DataAdapter.BasicResult<TypeProblem>() { ok = false };
-            if (UserState.IsValid)
+            if (UserState.IsValid && Service<UserRoleRangeBindInfosBLL>.Load().CheckSpecialPermisionOfUser(Enum_Operations.EXAM_SET_ANY))
             {
                 Service<ExamBLL>.Load().SetPassScore(examId,score);
                 double passRate = new ScoreBLL(0).CalculatePassRate(examId,score,false);

@@ -303,7 +303,7 @@ namespace Web
             try
             {
                 UserRoleRangeBindInfosBLL prib = new UserRoleRangeBindInfosBLL();
-
+                prib.CheckSpecialPermisionOfUser(UserState.ID, Enum_Operations.PaperManage, true);
                 Service<PaperBLL>.Load().UpdateProperty(paper);
 
                 res.ok = true;

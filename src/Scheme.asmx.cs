@@ -258,10 +258,10 @@ namespace Web
                     {
                         throw new Exception("没有管理组卷方案的权限");
                     }
-                    if (!urrbll.CheckSpecialPermisionOfUser(UserState.ID, Enum_Operations.AddPaperPlan) && !urrbll.CheckSpecialPermisionOfUser(UserState.ID, Enum_Operations.DelPaperPlan))
-                    {
-                        throw new Exception("没有创建或管理组卷方案的权限");
-                    }
+                }
+                if (!urrbll.CheckSpecialPermisionOfUser(UserState.ID, Enum_Operations.AddPaperPlan) && !urrbll.CheckSpecialPermisionOfUser(UserState.ID, Enum_Operations.DelPaperPlan))
+                {
+                    throw new Exception("没有创建或管理组卷方案的权限");
                 }
 
                 result.ok = true;
@@ -357,10 +357,10 @@ namespace Web
                     {
                         throw new Exception("没有管理组卷方案的权限");
                     }
-                    if (!urrbll.CheckSpecialPermisionOfUser(UserState.ID, Enum_Operations.AddPaperPlan) && !urrbll.CheckSpecialPermisionOfUser(UserState.ID, Enum_Operations.DelPaperPlan))
-                    {
-                        throw new Exception("没有创建或管理组卷方案的权限");
-                    }
+                }
+                if (!urrbll.CheckSpecialPermisionOfUser(UserState.ID, Enum_Operations.AddPaperPlan) && !urrbll.CheckSpecialPermisionOfUser(UserState.ID, Enum_Operations.DelPaperPlan))
+                {
+                    throw new Exception("没有创建或管理组卷方案的权限");
                 }
 
                 result.ok = true;
@@ -436,10 +436,10 @@ namespace Web
                     {
                         throw new Exception("没有管理组卷方案的权限");
                     }
-                    if (!urrbll.CheckSpecialPermisionOfUser(UserState.ID, Enum_Operations.AddPaperPlan) && !urrbll.CheckSpecialPermisionOfUser(UserState.ID, Enum_Operations.DelPaperPlan))
-                    {
-                        throw new Exception("没有创建或管理组卷方案的权限");
-                    }
+                }
+                if (!urrbll.CheckSpecialPermisionOfUser(UserState.ID, Enum_Operations.AddPaperPlan) && !urrbll.CheckSpecialPermisionOfUser(UserState.ID, Enum_Operations.DelPaperPlan))
+                {
+                    throw new Exception("没有创建或管理组卷方案的权限");
                 }
 
                 result.ok = true;
@@ -534,6 +534,12 @@ namespace Web
         {
             var blll = Service<PaperBLL>.Load();
             var finalPath = Path.Combine(path, fileName);
+            //只写在临时目录中
+            var tempDir = Path.GetFullPath(Server.MapPath(System.Configuration.ConfigurationManager.AppSettings["TempPath"])).TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
+            if (!(Path.GetFullPath(path) + Path.DirectorySeparatorChar).StartsWith(tempDir) || !Path.GetFullPath(finalPath).StartsWith(tempDir))
+            {
+                throw new Exception("路径不在临时目录中");
+            }
             try
             {
                 blll.ConvertToWord(paperId, ref finalPath, path, "", format, style);

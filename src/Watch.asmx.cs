@@ -227,8 +227,8 @@ namespace Web
                 }
                 else
                 {//分校分场配置是分校统考时，获取这个分校的最晚结束时间
-                    DateTime maxTime = asinfo.data.rows.Max(item => (item.ExamEndTime ?? DateTime.MinValue).AddMinutes(item.TimeDelay ?? 0));//结束时间(最晚)
-                    DateTime minTime = asinfo.data.rows.Min(item => item.ExamStartTime ?? DateTime.MaxValue);//开始时间(最早)
+                    DateTime maxTime = asinfo.data.rows.Select(item => (item.ExamEndTime ?? DateTime.MinValue).AddMinutes(item.TimeDelay ?? 0)).DefaultIfEmpty(DateTime.MinValue).Max();//结束时间(最晚)
+                    DateTime minTime = asinfo.data.rows.Select(item => item.ExamStartTime ?? DateTime.MaxValue).DefaultIfEmpty(DateTime.MaxValue).Min();//开始时间(最早)
                     res.data.left = (maxTime != DateTime.MinValue ? (int)(maxTime - DateTime.Now).TotalSeconds : 0);//剩余时间只指剩余考试时间
                     res.data.exend = (maxTime != DateTime.MinValue ? maxTime.ToString("MM-dd HH:mm") : "-");//结束时间
                     res.data.exstart = (minTime != DateTime.MaxValue ? minTime.ToString("MM-dd HH:mm") : "-");//开始时间

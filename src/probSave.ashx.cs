@@ -21,6 +21,8 @@ namespace Web
     {
         string tempDir;
         string webSiteDir;
+        //服务器执行的文件类型（及其配置文件）
+        static readonly string[] ServerExtensions = { ".aspx", ".asmx", ".ashx", ".soap", ".rem", ".svc", ".config" };
         public void ProcessRequest(HttpContext context)
         {
 
@@ -54,12 +56,17 @@ namespace Web
 
                 try
                 {
+                    if (!UserState.IsValid)
+                        throw new Exception("登录已失效");
                     for (int i = 0; i < hfc.Count; i++)
                     {
                         HttpPostedFile file1 = hfc[i];
                         if (hfc[i] != null && file1.ContentLength > 0)
                         {
                             string ex = file1.FileName.Substring(file1.FileName.LastIndexOf('.'));
+                            //临时目录在网站下，不存服务器会执行的文件
+                            if (ServerExtensions.Contains(ex.ToLower()))
+                                throw new Exception("不能上传" + ex + "文件");
                             string newName = Guid.NewGuid().ToString("N");
                             key = newName + ex;
                             file1.SaveAs(tempPath + "/" + key);
@@ -71,6 +78,11 @@ namespace Web
                                     int tmp_deep;
                                     Compressor.ExtractFile(tempPath + "\\" + key, tempPath + "\\" + newName);
                                     DirectoryInfo dir = new DirectoryInfo(tempPath + "\\" + newName);
+                                    if (dir.GetFiles("*", SearchOption.AllDirectories).Any(f => ServerExtensions.Contains(f.Extension.ToLower())))
+                                    {
+                                        dir.Delete(true);
+                                        throw new Exception("压缩包中有服务器会执行的文件");
+                                    }
                                     result.data = dir.GetFiles("*.doc*", SearchOption.AllDirectories).ToList().ConvertAll(fileInfo => { return fileInfo.DirectoryName.Replace(Path.DirectorySeparatorChar, '\\').Substring(fileInfo.DirectoryName.LastIndexOf(Path.DirectorySeparatorChar + newName) + 1) + "\\" + fileInfo.Name; });
 
 
@@ -132,7 +144,7 @@ namespace Web
                     }
                     string callBack = context.Request.QueryString["CKEditorFuncNum"];
                     string filePath = "/temp/" + result.msg;
-                    context.Response.Write("<script type=\"text/javascript\"> window.parent.CKEDITOR.tools.callFunction(" + callBack + ",'" + filePath + "','" + message + "')</script>");
+                    context.Response.Write("<script type=\"text/javascript\"> window.parent.CKEDITOR.tools.callFunction(" + HttpUtility.JavaScriptStringEncode(callBack, true) + ",'" + HttpUtility.JavaScriptStringEncode(filePath) + "','" + HttpUtility.JavaScriptStringEncode(message) + "')</script>");
                 }
                 else
                 {
@@ -188,6 +200,8 @@ namespace Web
             {
                 problem.Id = Convert.ToInt32(context.Request["id"]);
             }
+            //先查权限，再取内容（内容中 http:// 的图片由服务器下载）
+            new UserRoleRangeBindInfosBLL().CheckSpecialPermisionOfUser(UserState.ID, problem.Id == -1 || problem.Id == null ? BELDARIO.Exam.Enum.Enum_Operations.新建题目 : BELDARIO.Exam.Enum.Enum_Operations.编辑题目, true);
             problem.Difficulty = Convert.ToDouble(context.Request["diff"]);
             problem.ProbTypeID = Convert.ToInt32(context.Request["probTypeId"]);
             problem.KPIDs = context.Request["kpids"];

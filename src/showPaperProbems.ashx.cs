@@ -71,7 +71,7 @@ namespace Web
             {
                 kpNames = "";
                 probBll.RetrieveDetail(paperProblem.ProblemId.Value, out problem, directory);
-                string[] tmp = problem.KPIDs.Split(',');
+                string[] tmp = problem.KPIDs.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                 for (int i = 0; i < tmp.Length; i++)
                 {
                     string kpId = tmp[i];

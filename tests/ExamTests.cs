@@ -104,6 +104,10 @@ namespace Tests
             SiteHost.Instance.Setting("Web.asmx", "SystemInfo.Version", "SchoolEdition", "SystemInfo.SchoolMode", "ConformityCheat");
             try { Assert.Contains("\"state\":\"cheat\"", SiteHost.Instance.Run(Student(c[1]), Call("Exam.EnterExam", new { esid }), Call("Exam.StartExam"), Call("Exam.KeepState"))[2]); }
             finally { SiteHost.Instance.Setting("Web.asmx", "SystemInfo.Version", "InternatedUnregistered", "SystemInfo.SchoolMode", "本校考试"); }
+            // per-school sessions on shared timing: a class without sheets has no times to show
+            SiteHost.Instance.Setting("Web.asmx", "SystemInfo.SchoolMode", "EachAndEach");
+            try { Assert.Contains("\"exstart\":\"-\"", SiteHost.Instance.Run(Admin, Call("Watch.GetExamSessionInfo", new { esid, classId = 0 }))[0]); }
+            finally { SiteHost.Instance.Setting("Web.asmx", "SystemInfo.SchoolMode", "本校考试"); }
             SiteHost.Instance.Run(Admin, Call("Watch.Forbidden", new { asid }));
             Assert.Contains("state\":\"forbidden\"", SiteHost.Instance.Run(Student(c[1]), Call("Exam.EnterExam", new { esid }), Call("Exam.StartExam"), Call("Exam.KeepState"))[2]);
 

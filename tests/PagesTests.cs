@@ -23,8 +23,19 @@ namespace Tests
         {
             var exam = Scalar("INSERT INTO \"Exams\" (\"ExamName\", \"ExamStartTime\", \"ExamEndTime\", \"ExamMode\", \"PaperType\", \"ExamState\", \"State\") VALUES ('页面考试', '2199-01-01', '2200-01-01', 0, 1, 0, 1) RETURNING \"Id\"");
             var creating = Scalar("INSERT INTO \"Exams\" (\"ExamName\", \"ExamStartTime\", \"ExamEndTime\", \"ExamMode\", \"PaperType\", \"ExamState\", \"State\") VALUES ('创建中的考试', '2199-01-01', '2199-06-01', 0, 1, 1, 1) RETURNING \"Id\"");
+            // a row that cannot be formatted (no start time) between them leaves the rows after it formatted
+            var unformatted = Scalar("INSERT INTO \"Exams\" (\"ExamName\", \"ExamEndTime\", \"ExamMode\", \"PaperType\", \"ExamState\", \"State\") VALUES ('无开始时间的考试', '2199-09-01', 0, 1, 0, 1) RETURNING \"Id\"");
             var page = Page(Admin, "ExamMgr/ExamMgr.aspx");
-            SiteHost.Scalar("DELETE FROM \"Exams\" WHERE \"Id\" IN (" + exam + ", " + creating + ")");
+            // another edition lists on a filter's change before any refresh
+            SiteHost.Instance.Setting("ExamMgr/ExamMgr.aspx", "SystemInfo.Version", "Registered");
+            string filtered;
+            try { filtered = PostBack(Admin, "ExamMgr/ExamMgr.aspx", Page(Admin, "ExamMgr/ExamMgr.aspx"), "__EVENTTARGET", "ExamStateSelect", "ExamStateSelect", "Created"); }
+            finally
+            {
+                SiteHost.Instance.Setting("ExamMgr/ExamMgr.aspx", "SystemInfo.Version", "InternatedUnregistered");
+                SiteHost.Scalar("DELETE FROM \"Exams\" WHERE \"Id\" IN (" + exam + ", " + creating + ", " + unformatted + ")");
+            }
+            Assert.Contains("页面考试", filtered);
             Assert.Contains("showExamCreateLoading();", page);
             Assert.Contains("_openexam-" + exam + "_0\" href", page);
             Assert.Contains("<a id=\"exam" + exam + "\"", page);

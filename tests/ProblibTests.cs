@@ -136,13 +136,15 @@ namespace Tests
             var r = SiteHost.Instance.Run(Admin, Call("Problib.UpdatePaper", new { paper = new { Id = paper, PaperName = "期末" } }), Call("Problib.ReplacePaperProblem", new { paperId = paper, index = 2, id = c }),
                 Call("Problib.DelPaperProblem", new { paperId = paper, probId = a }), Call("Problib.GetPaperInfo", new { paperId = paper }),
                 Call("Problib.AuditPaper", new { ids = new[] { paper }, pass = true }), Call("Problib.GetUnAuditPaperList", new { pageindex = 1, pagesize = 10, sk = "" }),
-                Call("Problib.GetPaperList", new { ph = "期末", pa = "", pt = "", pe = "", pagesize = 10, pageindex = 1, pns = "" }));
+                Call("Problib.GetPaperList", new { ph = "期末", pa = "", pt = "", pe = "", pagesize = 10, pageindex = 1, pns = "" }),
+                Call("Problib.UpdateKpNode", new { kp = new { Id = 0, ParentKPID = 0, KPCode = "J", KPName = "卷" } }), Handler("Web.showPaperProbems?method=ShowAllProblems&paperId=" + paper, null));
             Assert.Contains("丙", r[1]);
             Assert.Equal(c, Scalar("SELECT \"ProblemId\" FROM \"PaperDetails\" WHERE \"InnerIndex\" = 1 AND \"PaperID\" = " + paper));
             Assert.Contains("\"PaperName\":\"期末\",\"Author\":\"系统管理员\"", r[3]);
             Assert.Contains("\"PaperScore\":6", r[3]);
             Assert.DoesNotContain("期末", r[5]);
             Assert.Contains("\"name\":\"期末\"", r[6]);
+            Assert.Contains("\"kpids\":\"\",\"kpath\":\"\"", r[8]);
             r = SiteHost.Instance.Run(Admin, Call("Problib.DeleteProblems", new { problemIds = new[] { c } }), Call("Problib.DeletePaper", new { ids = new[] { paper } }), Call("Problib.DeleteProblems", new { problemIds = new[] { c } }));
             Assert.Contains("\"ok\":false,\"msg\":\"试题已被试卷使用，不能删除\"", r[0]);
             Assert.Equal("{\"ok\":true}{\"ok\":true}", r[1] + r[2]);

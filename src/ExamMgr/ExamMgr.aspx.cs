@@ -43,11 +43,14 @@ namespace Web.ExamMgr
 
         protected void Page_Load(object sender, EventArgs e)
         {
-            if (!IsPostBack && SystemInfo.Version == SystemInfo.VersionType.Standard)
+            if (!IsPostBack)
             {
                 ViewState["pageNum"] = 1;
                 ViewState["rowsPerPage"] = 10;
-                Init_ExamsView();
+                ViewState["maxPage"] = 1;
+                //其他版本由刷新按钮列出考试
+                if (SystemInfo.Version == SystemInfo.VersionType.Standard)
+                    Init_ExamsView();
             }
         }
 
@@ -141,8 +144,6 @@ namespace Web.ExamMgr
 
         protected void ExamList_PreRender(object sender, EventArgs e)
         {
-            try
-            {
                 int rowsPerPage = (int)ViewState["rowsPerPage"];
                 int rowIndexCount = (Convert.ToInt32(ViewState["pageNum"]) - 1) * rowsPerPage + 1;
                 string id;
@@ -150,6 +151,8 @@ namespace Web.ExamMgr
                 ExamBLL exambll = new ExamBLL();
                 foreach (GridViewRow row in ExamList.Rows)
                 {
+                  try
+                  {
                     id = row.Cells[0].Text;
                     currentState = (Enum_ExamState)Enum.Parse(typeof(Enum_ExamState), row.Cells[8].Text);
                     row.Cells[3].Text = DateTime.Parse(row.Cells[3].Text).ToString("yyyy.MM.dd HH:mm");
@@ -293,12 +296,12 @@ namespace Web.ExamMgr
                             hyperLink.NavigateUrl = "/centerExamView.aspx?examid=" + id;
                         }
                     }
-                }
-            }
-            catch
-            {
+                  }
+                  catch
+                  {
 
-            }
+                  }
+                }
         }
 
         protected void ExamStateSelect_SelectedIndexChanged(object sender, EventArgs e)

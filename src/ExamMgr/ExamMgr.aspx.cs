@@ -48,7 +48,7 @@ namespace Web.ExamMgr
                 ViewState["pageNum"] = 1;
                 ViewState["rowsPerPage"] = 10;
                 ViewState["maxPage"] = 1;
-                //其他版本由刷新按钮列出考试
+                //其他版本在回发（刷新、筛选、翻页）时列出考试
                 if (SystemInfo.Version == SystemInfo.VersionType.Standard)
                     Init_ExamsView();
             }

@@ -94,6 +94,12 @@ namespace Tests
             Assert.Contains("<span id=\"relation_error\">1个</span>", page);
             page = PostBack("ImportUser/preview.aspx", page, "__EVENTTARGET", "LinkButton_Import", "DropDownList_Filter", "3");
             Assert.Contains("未导入任何数据，因为没有可用数据", page);
+
+            // The school edition fills the school and 高一 needs no adjusting: the row's only flags are its number and name in the library.
+            SiteHost.Instance.Setting("ImportUser/preview.aspx", "SystemInfo.Version", "School");
+            SiteHost.Instance.Browse("ImportUser/UploadHandler.ashx", "", Multipart("file", "b.csv", Encoding.UTF8.GetBytes("S2001,周八,男,一班,高一\n")), "multipart/form-data; boundary=B");
+            page = SiteHost.Instance.Browse("ImportUser/preview.aspx", "fileid=F90484E1-6920-4B14-9C3D-BD3E8067F8F1");
+            Assert.Contains("未导入任何数据，因为没有可用数据", PostBack("ImportUser/preview.aspx", page, "__EVENTTARGET", "LinkButton_Import", "DropDownList_Filter", "3"));
         }
 
         [Fact]

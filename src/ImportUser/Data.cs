@@ -255,9 +255,8 @@ namespace Web.ImportUser
         public static bool IsContainsExceptSpecified(this Enum_UnintentedEffect effects, Enum_UnintentedEffect effect)
         {
             bool flag = false;
-            // True when effects has a bit outside effect: for effects ⊆ effect, |effects - effect|
-            // keeps no common bit. Example: effects 6, effect 2 gives 6 & 4 = 4, true.
-            if (effects != 0 && ((int)effects & Math.Abs((int)effects - (int)effect)) != 0)
+            // True when effects has a bit outside effect. Example: effects 6, effect 2 gives 6 & ~2 = 4, true.
+            if (effects != 0 && (effects & ~effect) != 0)
             {
                 flag = true;
             }

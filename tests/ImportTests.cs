@@ -38,6 +38,15 @@ namespace Tests
             return Regex.Match(page, "__doPostBack\\(&#39;([^&]*" + id + ")&#39;").Groups[1].Value;
         }
 
+        /// <summary>Clicks the first edit link in the view filter shows and saves that row with number, name, gender, class, grade and school.</summary>
+        private static string EditRow(string page, string filter, params string[] cells)
+        {
+            page = PostBack("ImportUser/preview.aspx", page, "__EVENTTARGET", Target(page, "LinkButton_Edit"), "DropDownList_Filter", filter);
+            var row = Regex.Match(page, "name=\"([^\"]+\\$ctl\\d+\\$ctl)00\"").Groups[1].Value;
+            return PostBack("ImportUser/preview.aspx", page, "__EVENTTARGET", Target(page, "LinkButton_Update"), "DropDownList_Filter", "3",
+                row + "00", cells[0], row + "01", cells[1], row + "02", cells[2], row + "03", cells[3], row.Substring(0, row.Length - 3) + "DropDownList1", cells[4], row + "04", cells[5]);
+        }
+
         [Fact]
         public void StudentsAreUploadedCheckedCorrectedAndImported()
         {
@@ -52,10 +61,7 @@ namespace Tests
 
             page = PostBack("ImportUser/preview.aspx", page, "__EVENTTARGET", "DropDownList_Filter", "DropDownList_Filter", "1");
             Assert.Equal(3, Regex.Matches(page, "编辑").Count);
-            page = PostBack("ImportUser/preview.aspx", page, "__EVENTTARGET", Target(page, "LinkButton_Edit"), "DropDownList_Filter", "1");
-            var row = Regex.Match(page, "name=\"([^\"]+\\$ctl\\d+\\$ctl)00\"").Groups[1].Value;
-            page = PostBack("ImportUser/preview.aspx", page, "__EVENTTARGET", Target(page, "LinkButton_Update"), "DropDownList_Filter", "3",
-                row + "00", "S1002", row + "01", "孙七", row + "02", "女", row + "03", "一班", row.Substring(0, row.Length - 3) + "DropDownList1", "初二", row + "04", "");
+            page = EditRow(page, "1", "S1002", "孙七", "女", "一班", "初二", "");
             Assert.Contains("<span id=\"nonrelation_error\">：)</span>", page);
 
             page = PostBack("ImportUser/preview.aspx", page, "__EVENTTARGET", "LinkButton_Import", "DropDownList_Filter", "3");
@@ -77,7 +83,14 @@ namespace Tests
             SiteHost.Instance.Setting("ImportUser/preview.aspx", "SystemInfo.Version", "Standard");
             SiteHost.Instance.NewBrowser();
             SiteHost.Instance.Browse("ImportUser/UploadHandler.ashx", "", Multipart("file", "c.csv", Encoding.UTF8.GetBytes("学号,姓名,性别,班级,年级\nS3001,吴九,男,一班,初一\n")), "multipart/form-data; boundary=B");
-            Assert.Contains(">本校<", SiteHost.Instance.Browse("ImportUser/preview.aspx", "fileid=F90484E1-6920-4B14-9C3D-BD3E8067F8F1"));
+            var page = SiteHost.Instance.Browse("ImportUser/preview.aspx", "fileid=F90484E1-6920-4B14-9C3D-BD3E8067F8F1");
+            Assert.Contains(">本校<", page);
+
+            // A school typed by its code shows its name, and keeps it when another cell of the row is edited later.
+            SiteHost.Scalar("INSERT INTO \"ComGroup\" (\"Name\", \"Code\", \"Group_Flag\") VALUES ('四六中', 'X46', 1) RETURNING \"Id\"");
+            page = EditRow(page, "3", "S3001", "吴九", "男", "一班", "初一", "X46");
+            Assert.Contains(">四六中<", page);
+            Assert.Contains(">四六中<", EditRow(page, "3", "S3001", "吴十", "男", "一班", "初一", "四六中"));
         }
 
         [Fact]

@@ -380,9 +380,9 @@ namespace Web.ImportUser
             {
                 case SystemInfo.VersionType.Standard:
                     // school_code holds (id, code, name); the cell is matched by code and then
-                    // replaced by the display name. SingleOrDefault throws if two schools share a
-                    // code.
-                    var c1 = school_code.SingleOrDefault(x => x.Item2 == u.schoolName);
+                    // replaced by the display name, which a later check matches by the row's school
+                    // id. SingleOrDefault throws if two schools share a code.
+                    var c1 = school_code.SingleOrDefault(x => x.Item2 == u.schoolName || (x.Item1 == u.schoolId && x.Item3 == u.schoolName));
                     if (c1 != null)
                     {
                         u.schoolId = c1.Item1;
@@ -424,7 +424,7 @@ namespace Web.ImportUser
                     }
                     break;
                 case SystemInfo.VersionType.Company:
-                    var c = school_code.SingleOrDefault(x => x.Item2 == u.schoolName);
+                    var c = school_code.SingleOrDefault(x => x.Item2 == u.schoolName || (x.Item1 == u.schoolId && x.Item3 == u.schoolName));
                     if (c != null)
                     {
                         u.schoolId = c.Item1;

@@ -75,6 +75,7 @@ namespace Tests
             page = PostBack("ImportUser/preview.aspx", page, "__EVENTTARGET", Target(page, "LinkButton_Delete"), "DropDownList_Filter", "3");
             Assert.DoesNotContain("王五", page);
             Assert.Contains("赵六", page);
+            Assert.Contains("成功导入1条数据", PostBack("ImportUser/preview.aspx", page, "__EVENTTARGET", "LinkButton_Import", "DropDownList_Filter", "3"));
         }
 
         [Fact]

@@ -528,7 +528,9 @@ namespace Web.ImportUser
                 if (String.Compare(one.stuNum, stuNum, true) != 0)
                 {
                     old_tuple.RemoveAll(x => x.Item1 == 0);
+                    string old_stuNum = one.stuNum;
                     one.stuNum = stuNum;
+                    ValidateRowsWithNumber(all, old_stuNum);
                 }
                 if (String.Compare(one.name, name, true) != 0)
                 {
@@ -657,7 +659,22 @@ namespace Web.ImportUser
             // mapped to an Id and then removed from the full list.
             User user_deleting = data.ElementAt(e.RowIndex);
             all.RemoveAll(x => x.Id == user_deleting.Id);
+            ValidateRowsWithNumber(all, user_deleting.stuNum);
             Session["all_data"] = all;
+        }
+
+        /// <summary>
+        /// Checks again, in the file and in the library, the rows with the student number that a
+        /// deleted or renumbered row had, so that none keeps a duplicate that is gone.
+        /// </summary>
+        private void ValidateRowsWithNumber(List<User> all, string stuNum)
+        {
+            all.Where(x => x.stuNum == stuNum).ToList().ForEach(x =>
+            {
+                ClearSpecifiedUnEffect(x, Data.Enum_ErrorType.RelationError);
+                ValidateDependentDataInSameFile(all, x);
+                ValidateDependentDataInDataBase((List<StudentUser>)Session["ALL_STUDENT_USER_INDATABASE"], x);
+            });
         }
 
         #region 编辑模式行和单元格样式

@@ -33,9 +33,9 @@ namespace Tests
             return SiteHost.Instance.Browse(path, "", Encoding.UTF8.GetBytes(SiteHost.Form(page, fields)));
         }
 
-        private static string Target(string page, string id)
+        private static string Target(string page, string id, int n = 0)
         {
-            return Regex.Match(page, "__doPostBack\\(&#39;([^&]*" + id + ")&#39;").Groups[1].Value;
+            return Regex.Matches(page, "__doPostBack\\(&#39;([^&]*" + id + ")&#39;")[n].Groups[1].Value;
         }
 
         /// <summary>Clicks the first edit link in the view filter shows and saves that row with number, name, gender, class, grade and school.</summary>
@@ -63,6 +63,10 @@ namespace Tests
             Assert.Equal(3, Regex.Matches(page, "编辑").Count);
             page = EditRow(page, "1", "S1002", "孙七", "女", "一班", "初二", "");
             Assert.Contains("<span id=\"nonrelation_error\">：)</span>", page);
+            // The last row is in edit mode when the view shows only the two error rows.
+            page = PostBack("ImportUser/preview.aspx", page, "__EVENTTARGET", Target(page, "LinkButton_Edit", 4), "DropDownList_Filter", "3");
+            page = PostBack("ImportUser/preview.aspx", page, "__EVENTTARGET", "DropDownList_Filter", "DropDownList_Filter", "1");
+            Assert.Equal(2, Regex.Matches(page, "编辑").Count);
 
             page = PostBack("ImportUser/preview.aspx", page, "__EVENTTARGET", "LinkButton_Import", "DropDownList_Filter", "3");
             Assert.Contains("成功导入3条数据", page);
@@ -72,7 +76,9 @@ namespace Tests
             page = PostBack("ImportUser/preview.aspx", page, "__EVENTTARGET", "LinkButton_Import", "DropDownList_Filter", "3");
             Assert.Contains("未导入任何数据，因为没有可用数据", page);
 
+            page = PostBack("ImportUser/preview.aspx", page, "__EVENTTARGET", Target(page, "LinkButton_Edit", 1), "DropDownList_Filter", "3");
             page = PostBack("ImportUser/preview.aspx", page, "__EVENTTARGET", Target(page, "LinkButton_Delete"), "DropDownList_Filter", "3");
+            Assert.DoesNotContain("type=\"text\"", page);
             Assert.DoesNotContain("王五", page);
             Assert.Contains("赵六", page);
             Assert.Contains("成功导入1条数据", PostBack("ImportUser/preview.aspx", page, "__EVENTTARGET", "LinkButton_Import", "DropDownList_Filter", "3"));

@@ -661,6 +661,8 @@ namespace Web.ImportUser
             all.RemoveAll(x => x.Id == user_deleting.Id);
             ValidateRowsWithNumber(all, user_deleting.stuNum);
             Session["all_data"] = all;
+            // A row in edit mode would move up or past the end.
+            GridView1.EditIndex = -1;
         }
 
         /// <summary>
@@ -766,7 +768,8 @@ namespace Web.ImportUser
 
         protected void DropDownListFilter_SelectedIndexChanged(object sender, EventArgs e)
         {
-
+            // The edited row's index is one in the view being left.
+            GridView1.EditIndex = -1;
         }
 
         //导入所有信息

@@ -380,9 +380,9 @@ namespace Web.ImportUser
             {
                 case SystemInfo.VersionType.Standard:
                     // school_code holds (id, code, name); the cell is matched by code and then
-                    // replaced by the display name. SingleOrDefault throws if two schools share a
-                    // code.
-                    var c1 = school_code.SingleOrDefault(x => x.Item2 == u.schoolName);
+                    // replaced by the display name, which a later check matches by the row's school
+                    // id. SingleOrDefault throws if two schools share a code.
+                    var c1 = school_code.SingleOrDefault(x => x.Item2 == u.schoolName || (x.Item1 == u.schoolId && x.Item3 == u.schoolName));
                     if (c1 != null)
                     {
                         u.schoolId = c1.Item1;
@@ -424,7 +424,7 @@ namespace Web.ImportUser
                     }
                     break;
                 case SystemInfo.VersionType.Company:
-                    var c = school_code.SingleOrDefault(x => x.Item2 == u.schoolName);
+                    var c = school_code.SingleOrDefault(x => x.Item2 == u.schoolName || (x.Item1 == u.schoolId && x.Item3 == u.schoolName));
                     if (c != null)
                     {
                         u.schoolId = c.Item1;
@@ -528,7 +528,9 @@ namespace Web.ImportUser
                 if (String.Compare(one.stuNum, stuNum, true) != 0)
                 {
                     old_tuple.RemoveAll(x => x.Item1 == 0);
+                    string old_stuNum = one.stuNum;
                     one.stuNum = stuNum;
+                    ValidateRowsWithNumber(all, old_stuNum);
                 }
                 if (String.Compare(one.name, name, true) != 0)
                 {
@@ -657,7 +659,24 @@ namespace Web.ImportUser
             // mapped to an Id and then removed from the full list.
             User user_deleting = data.ElementAt(e.RowIndex);
             all.RemoveAll(x => x.Id == user_deleting.Id);
+            ValidateRowsWithNumber(all, user_deleting.stuNum);
             Session["all_data"] = all;
+            // A row in edit mode would move up or past the end.
+            GridView1.EditIndex = -1;
+        }
+
+        /// <summary>
+        /// Checks again, in the file and in the library, the rows with the student number that a
+        /// deleted or renumbered row had, so that none keeps a duplicate that is gone.
+        /// </summary>
+        private void ValidateRowsWithNumber(List<User> all, string stuNum)
+        {
+            all.Where(x => x.stuNum == stuNum).ToList().ForEach(x =>
+            {
+                ClearSpecifiedUnEffect(x, Data.Enum_ErrorType.RelationError);
+                ValidateDependentDataInSameFile(all, x);
+                ValidateDependentDataInDataBase((List<StudentUser>)Session["ALL_STUDENT_USER_INDATABASE"], x);
+            });
         }
 
         #region 编辑模式行和单元格样式
@@ -749,7 +768,8 @@ namespace Web.ImportUser
 
         protected void DropDownListFilter_SelectedIndexChanged(object sender, EventArgs e)
         {
-
+            // The edited row's index is one in the view being left.
+            GridView1.EditIndex = -1;
         }
 
         //导入所有信息

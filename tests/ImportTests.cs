@@ -43,6 +43,7 @@ namespace Tests
         {
             page = PostBack("ImportUser/preview.aspx", page, "__EVENTTARGET", Target(page, "LinkButton_Edit"), "DropDownList_Filter", filter);
             var row = Regex.Match(page, "name=\"([^\"]+\\$ctl\\d+\\$ctl)00\"").Groups[1].Value;
+            Assert.Contains("<option selected=\"selected\" value=\"" + cells[4] + "\">", page);
             return PostBack("ImportUser/preview.aspx", page, "__EVENTTARGET", Target(page, "LinkButton_Update"), "DropDownList_Filter", "3",
                 row + "00", cells[0], row + "01", cells[1], row + "02", cells[2], row + "03", cells[3], row.Substring(0, row.Length - 3) + "DropDownList1", cells[4], row + "04", cells[5]);
         }

@@ -628,6 +628,9 @@ namespace Web.ImportUser
         {
             if (e.Row.RowType == DataControlRowType.DataRow)
             {
+                // The row in edit mode opens its grade list on the row's grade, so saving keeps it.
+                var grade = e.Row.FindControl("DropDownList1") as DropDownList;
+                if (grade != null) grade.SelectedIndex = grade.Items.IndexOf(grade.Items.FindByText((string)DataBinder.Eval(e.Row.DataItem, "gradeName")));
                 Tuple<int, Enum_UnintentedEffect>[] details = (Tuple<int, Enum_UnintentedEffect>[])DataBinder.Eval(e.Row.DataItem, "UnintentedEffectInfo");
                 if (details != null && details.Count() > 0)
                 {

@@ -55,7 +55,8 @@ namespace Web
                 }
                
             }
-            // image is null when neither version matches, so Save fails in that case too.
+            // image is null when neither version matches or the curve could not be drawn: no image is returned then.
+            if (image == null) return;
             image.Save(ms, ImageFormat.Jpeg);
             context.Response.ContentType = "image/jpeg";
             context.Response.BinaryWrite(ms.ToArray());

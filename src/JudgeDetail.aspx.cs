@@ -53,7 +53,7 @@ namespace Web
         {
             if (!IsPostBack)
             {
-                if (!BELDARIO.Exam.BLL.ExtendMethod.IsNullOrEmpty(Request.QueryString["examid"]) && this.Session["EXAMID_PROFESSIONAL"] == null)
+                if (!BELDARIO.Exam.BLL.ExtendMethod.IsNullOrEmpty(Request.QueryString["examid"]))
                 {
                     examid = Request.QueryString["examid"];
                 }
@@ -380,7 +380,7 @@ namespace Web
                     {
                         if (studentObjAnswer != null)
                         {
-                            tempLiteral.Text = studentObjAnswer.Replace((byte)31, ',').GetStringList().ToArray().Replace("", "<font color='#ff5555'>（此空未答）</font>").ToList().GetString();
+                            tempLiteral.Text = HttpUtility.HtmlEncode(studentObjAnswer.Replace((byte)31, ',')).GetStringList().ToArray().Replace("", "<font color='#ff5555'>（此空未答）</font>").ToList().GetString();
                         }
                         else
                         {
@@ -441,7 +441,7 @@ namespace Web
                 string fileNameTemp = DetailModel.StudentSubjectFileName;
                 string filetype = DetailModel.StudentSubjectFileType;
                 string ext = Path.GetExtension(fileNameTemp);
-                fileNameTemp = BELDARIO.Exam.BLL.ExtendMethod.GetFilename(fileNameTemp).Replace(ext, "(").AppendGUIDWithoutSpecialChar() + ")" + ext;
+                fileNameTemp = (Path.GetFileNameWithoutExtension(fileNameTemp) + "(").AppendGUIDWithoutSpecialChar() + ")" + ext;
 
                 this.OutPutFile(filetype, fileNameTemp, DetailModel.StudentSubjectAnswer);
             }

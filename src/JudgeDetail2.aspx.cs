@@ -488,7 +488,7 @@ namespace Web
 					{
 						if (strAnswer != null)
 						{
-							List<string> strList = strAnswer.Replace((byte)31, ',').GetStringList().ToArray().Replace("", "<font color='#ff5555'>（此空未答）</font>").ToList<string>();
+							List<string> strList = HttpUtility.HtmlEncode(strAnswer.Replace((byte)31, ',')).GetStringList().ToArray().Replace("", "<font color='#ff5555'>（此空未答）</font>").ToList<string>();
 							string answStr = strList.GetString();
 							literal_ans.Text = answStr;
 						}
@@ -538,7 +538,7 @@ namespace Web
 				string fileName = aw.StudentSubjectFileName;
 				string fileType = aw.StudentSubjectFileType;
 				string ext = System.IO.Path.GetExtension(fileName);
-				fileName = BELDARIO.Exam.BLL.ExtendMethod.GetFilename(fileName).Replace(ext, "(").AppendGUIDWithoutSpecialChar() + ")" + ext;
+				fileName = (System.IO.Path.GetFileNameWithoutExtension(fileName) + "(").AppendGUIDWithoutSpecialChar() + ")" + ext;
 				OutPutFile(fileType, fileName, aw.StudentSubjectAnswer);
 			}
 		}

@@ -279,7 +279,7 @@ namespace Web
                     Panel_myTotal.Visible = false;
                 }
 
-                if (detailJudged == 0)
+                if (detailTotal == 0)
                 {
                     lv_TotalDetailCount.Text = "<font color='red'>（没有任何答题）</font>";
                     if (judgemode == Enum_JudgeMode.Proficient)

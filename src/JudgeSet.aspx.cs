@@ -294,8 +294,11 @@ namespace Web
                 judgeAnswerSheetDetailBLL.JudgeObjectieves(examid);
                 judgeAnswerSheetDetailBLL.SetZeroScoreOnNoAnswer(examid);
             }
-            catch (Exception)
+            catch (Exception error)
             {
+                judgeAnswerSheetDetailBLL.Update(new Exams { Id = examid, ObjecttiveIsJudging = false });
+                lbl_tip.Text = "开启失败：" + HttpUtility.HtmlEncode(error.Message);
+                PanelTips.Visible = true;
             }
         }
 

@@ -66,7 +66,7 @@ namespace Web
 
             if (!string.IsNullOrEmpty(studentAnswer))
             {
-                Literal1.Text = studentAnswer;
+                Literal1.Text = HttpUtility.HtmlEncode(studentAnswer);
                 LinkButton1.Visible = false;
                 Literal1.Visible = true;
             }

@@ -58,6 +58,7 @@ namespace Web
                         else
                         {
                             String method = context.Request["method"];
+                            result = "100"; //全体批卷完成
                             if (method == "stop")
                             {
                                 using (TransactionScope scope = new TransactionScope())
@@ -98,12 +99,10 @@ namespace Web
                                     }
                                     catch (Exception)
                                     {
-                                        
+                                        result = "-1"; //结束批阅失败
                                     }
                                 }
                             }
-
-                            result = "100"; //全体批卷完成
                         }
                     }
                 }

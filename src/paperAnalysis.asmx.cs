@@ -288,6 +288,10 @@ namespace Web
         [ScriptMethod(ResponseFormat = ResponseFormat.Json)]
         public object ExportExamAnalysis(int examId)
         {
+            if (GetAdminTypeByExamIdAndUserId(examId, UserState.ID) == NOTADMIN)
+            {
+                return new { ok = false }.ToEntity();
+            }
             var path = this.Server.MapPath("~/temp/") + examId + "_score.docx";
             ExportScoreStatics.Export(examId, path);
             return new { ok = true, path = VirtualPathUtility.ToAbsolute("~/temp/") + examId + "_score.docx" }.ToEntity();

@@ -56,7 +56,8 @@ namespace Tests
                 for (int p = 0; p < 2; p++)
                     Scalar("INSERT INTO \"AnswerSheetDetail\" (\"AnswerSheetID\", \"ProblemID\", \"ProblemScore\", \"Score\") VALUES (" + sheet + ", " + problem[p] + ", 10, " + got[p][i] + ") RETURNING \"Id\"");
             }
-            var r = Run(0, Call("paperAnalysis.GetScoreDistribution", new { examId = exam, schoolId = "-1" }), Call("paperAnalysis.GetScoreDistribution", new { examId = exam, schoolId = school.ToString() }),
+            Scalar("INSERT INTO \"ExamIdentityUserBindInfos\" (\"ExamID\", \"UserID\", \"Type\") VALUES (" + exam + ", 700000, 0) RETURNING \"Id\""); // the export is the exam administrator's
+            var r = Run(700000, Call("paperAnalysis.GetScoreDistribution", new { examId = exam, schoolId = "-1" }), Call("paperAnalysis.GetScoreDistribution", new { examId = exam, schoolId = school.ToString() }),
                 Call("paperAnalysis.GetPaperDifficulties", new { examId = exam }), Call("paperAnalysis.GetPaperProblemDifficulty", new { examId = exam, hardestTopTen = true, kpId = 0 }),
                 Call("paperAnalysis.GetPaperProblemDifficulty", new { examId = exam, hardestTopTen = false, kpId = kp[1] }), Call("paperAnalysis.GetExamKp", new { examId = exam, schoolId = -1 }),
                 Call("paperAnalysis.GetExamKp", new { examId = exam, schoolId = school }), Call("paperAnalysis.ExportExamAnalysis", new { examId = exam }));

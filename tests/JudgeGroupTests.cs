@@ -58,6 +58,8 @@ namespace Tests
             Management(() =>
             {
                 Assert.Contains("请求路径缺少参数", Page(Teacher(x[1]), "JudgeDetail2.aspx"));
+                var asd = Scalar("UPDATE \"AnswerSheetDetail\" d SET \"StudentSubjectAnswer\" = 'file-bytes', \"StudentSubjectFileName\" = 'a', \"StudentSubjectFileType\" = 'text/plain' FROM \"AnswerSheet\" s WHERE s.\"Id\" = d.\"AnswerSheetID\" AND s.\"ExamID\" = " + exam + " RETURNING d.\"Id\"");
+                Assert.Contains("file-bytes", Page(Teacher(x[1]), "JudgeDetail2.aspx?CommandName=GETACTUALANSWER&CommandArgument=" + asd));
                 Assert.Contains(listed, Page(Teacher(x[1]), "JudgeT.aspx"));
                 var first = Page(Teacher(x[1]), mark + "300507");
                 Assert.Contains("学生答案", first);
@@ -90,6 +92,7 @@ namespace Tests
             Assert.Contains("成功增加1个任务", PostBack(Teacher(x[3]), page + "add", add, "TextBox1", "1", "Button1", "增加"));
             var progress = Page(Teacher(x[3]), "JudgeGL_progress.aspx?id=" + x[0]);
             Assert.Contains("可再分配：1", progress);
+            Assert.Contains("可再分配：", Page(Teacher(x[1]), "JudgeGL_progress.aspx?id=" + x[0]));
             Assert.Contains("任务量a老师</th><td>（未填写）</td><th scope=\"row\">0 + 1</th>", progress);
             var del = Page(Teacher(x[3]), page + "del");
             Assert.Contains("0 < X <= 1", del);

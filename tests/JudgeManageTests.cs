@@ -22,6 +22,7 @@ namespace Tests
             JudgeGroupTests.Management(() =>
             {
                 Assert.Contains("您当前没有该权限!", Page(Teacher(x[1]), "JudgeManage/JudgeManageExamList.aspx"));
+                Assert.Contains("EXAMID_HIDDENFIELD", Page(Admin, "JudgeManage/JudgeManageExamDetail.aspx"));
                 var detail = Page(Admin, page);
                 Assert.Contains("总题数1道（总任务2个，其中2个任务未分配）", detail);
                 Assert.Contains("switchPanel(1);", detail);

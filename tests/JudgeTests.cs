@@ -57,6 +57,8 @@ namespace Tests
             var sheets = new[] { Scalar("SELECT min(\"Id\") FROM \"AnswerSheet\" WHERE \"ExamID\" = " + exam), Scalar("SELECT max(\"Id\") FROM \"AnswerSheet\" WHERE \"ExamID\" = " + exam) };
             var list = Page(Admin, "JudgeExam_DetailView.aspx");
             Assert.Contains("整份批阅考试", list);
+            var row = Regex.Match(list, "整份批阅考试</b>.*?StartBtn", RegexOptions.Singleline).Value;
+            Assert.Contains("我的任务：", row);
             Assert.Contains("整份批阅考试", PostBack(Admin, "JudgeExam_DetailView.aspx", list, "__EVENTTARGET", "JudgeStateSelect", "JudgeStateSelect", "Start"));
             var button = Regex.Match(list, "整份批阅考试</b>.*?name=\"(ListView1\\$ctl\\d+\\$StartBtn)\"", RegexOptions.Singleline).Groups[1].Value;
             var start = PostBack(Admin, "JudgeExam_DetailView.aspx", list, button, "开始批阅");
@@ -65,6 +67,7 @@ namespace Tests
             var detail = Page(Admin, "JudgeDetail.aspx?sheetid=" + sheets[0] + "&examid=" + exam);
             Assert.Contains("简述整份批阅考试", detail);
             Assert.Contains("学生答案", detail);
+            Assert.Contains("lbl_ExamName\">整份批阅考试<", Page(Admin.Concat(new object[] { "EXAMID_PROFESSIONAL", 0 }).ToArray(), "JudgeDetail.aspx?sheetid=" + sheets[0] + "&examid=" + exam));
             var marked = PostBack(Admin, "JudgeDetail.aspx?sheetid=" + sheets[0] + "&examid=" + exam, detail, "__EVENTTARGET", "DataList1$ctl00$ddlJudge", "DataList1$ctl00$ddlJudge", "7");
             Assert.Contains("本次打了7分", marked);
             Assert.Equal(7, Scalar("SELECT \"Score\" FROM \"AnswerSheetDetail\" WHERE \"AnswerSheetID\" = " + sheets[0]));
@@ -78,6 +81,8 @@ namespace Tests
             SiteHost.Scalar("UPDATE \"AnswerSheetDetail\" SET \"StudentSubjectAnswer\" = 'file-bytes', \"StudentSubjectFileName\" = 'a.txt', \"StudentSubjectFileType\" = 'text/plain' WHERE \"AnswerSheetID\" = " + sheets[1]);
             var file = Page(Admin, "JudgeDetail.aspx?CommandName=GETACTUALANSWER&CommandArgument=" + Scalar("SELECT \"Id\" FROM \"AnswerSheetDetail\" WHERE \"AnswerSheetID\" = " + sheets[1]));
             Assert.Contains("file-bytes", file);
+            SiteHost.Scalar("UPDATE \"AnswerSheetDetail\" SET \"StudentSubjectFileName\" = 'a' WHERE \"AnswerSheetID\" = " + sheets[1]);
+            Assert.Contains("file-bytes", Page(Admin, "JudgeDetail.aspx?CommandName=GETACTUALANSWER&CommandArgument=" + Scalar("SELECT \"Id\" FROM \"AnswerSheetDetail\" WHERE \"AnswerSheetID\" = " + sheets[1])));
 
             Assert.Equal("0", Post(new object[0], "Web.StopJudgeHandler?examid=examid" + exam + "&method=stop", null));
             Assert.Equal("100", Post(Admin, "Web.StopJudgeHandler?examid=examid" + exam + "&method=stop", null));

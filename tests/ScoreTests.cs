@@ -164,6 +164,7 @@ namespace Tests
                     Assert.Contains("平均分：72.50", string.Join("|", doc.Paragraphs.Select(p => p.Text)));
             }
             finally { edition("InternatedUnregistered"); }
+            Assert.Equal("", SiteHost.Instance.Run(teacher.Concat(new object[] { "GetBrokenLineGraph", "[50,70]" }).ToArray(), new[] { "handler:Web.GetBrokenLineGraph?totalscore=100&title=t" })[0]); // no chart in this edition
         }
     }
 }

@@ -24,7 +24,12 @@ namespace Web.Handlers
             int exid = Int32.Parse(context.Request["exid"]);
             HttpPostedFile file = context.Request.Files["file"];
             string extension = file.FileName.ToLower().Split('.').Last();
-
+            BELDARIO.Exam.Enum.Enum_SpreadSheetExtension spreadSheetExtension;
+            if (!Enum.TryParse(extension, true, out spreadSheetExtension)) // 只存成导入能读的表格文件
+            {
+                context.Response.Write(JsonConvert.SerializeObject(new { Success = false, Msg = "不支持该文件类型（" + extension + "）" }));
+                return;
+            }
 
             string tempFilePath = HttpContext.Current.Server.MapPath("~/temp") + "\\" + DateTime.Now.ToString("yyMMddHHmmss.") + extension;
             file.SaveAs(tempFilePath);

@@ -91,6 +91,7 @@ namespace Web.JudgeManage
 
         protected void Page_PreRender(object sender, EventArgs e)
         {
+            if (currentExam == null) return; // 缺少考试 id 或查不到这场考试
             RenderJudgerManger();
             LeastJudgersIsSetted(currentExam);
             ProficientIsArbitrateHasSetted(currentExam);
@@ -447,7 +448,8 @@ namespace Web.JudgeManage
 
             bllExam.UpdateExamInfo(exams);
 
-            Task.Factory.StartNew(this.Analysis);
+            // 成绩没有复制成功时，考试回到关闭前的批阅状态
+            Task.Factory.StartNew(this.Analysis).ContinueWith(t => bllExam.UpdateExamInfo(new Exams { Id = this.ExamID, JudgeState = currentExam.JudgeState }), TaskContinuationOptions.OnlyOnFaulted);
 
             ClientScript.RegisterStartupScript(this.GetType(), "k3", String.Concat("reloadToState3(", this.ExamID.ToString(), ");"), true);
 

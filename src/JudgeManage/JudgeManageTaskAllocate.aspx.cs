@@ -163,7 +163,7 @@ namespace Web.JudgeManage
 				PlaceHolder1.Visible = true;
 				this.Literal1.Visible = true;
 				StringBuilder sb = new StringBuilder();
-				kpinfos.ForEach(x => sb.Append(string.Format("{0}（共{1}题需要手动批阅）<br />", x.Name, x.Total)));
+				kpinfos.ForEach(x => sb.Append(string.Format("{0}（共{1}题需要手动批阅）<br />", HttpUtility.HtmlEncode(x.Name), x.Total)));
 				Literal1.Text = sb.ToString();
 			}
 			else {

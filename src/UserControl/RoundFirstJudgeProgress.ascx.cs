@@ -76,6 +76,7 @@ namespace Web.UserControl
             // The grid and count are bound again here, after click handlers have run, so changes
             // made by add or remove actions show up in this response. On a normal load the data is
             // therefore fetched twice.
+            if (CurrentJGroupID == 0) return;
             this.RenderGridViewJGroupDetailList();
             this.GetCanAllocated();
         }

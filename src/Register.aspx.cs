@@ -81,7 +81,18 @@ namespace Web
             string name = MapPath("~/temp/") + uploadName;
             FileUpload1.SaveAs(name);
             Image1.ImageUrl = "/temp/"+uploadName;
-            var image = System.Drawing.Image.FromFile(name);
+            System.Drawing.Image image;
+            try
+            {
+                image = System.Drawing.Image.FromFile(name);
+            }
+            catch (OutOfMemoryException)
+            {
+                // GDI+ answers a file that is not a picture so
+                Image1.ImageUrl = "";
+                Response.Write("<script>alert('请上传图片')</script>");
+                return;
+            }
             if (image.Width > 150 || image.Height > 210)
             {
                 Response.Write("<script>alert('图片像素必须为150*210')</script>");

@@ -163,6 +163,7 @@ namespace Tests
             Assert.Contains("alert('请选择考试')", Post("Register.aspx", form.Select((f, i) => i == 7 ? "" : f).ToArray()));
             var page = SiteHost.Instance.Browse("Register.aspx");
             Assert.StartsWith("200", SiteHost.Instance.Browse("Register.aspx", "", ImportTests.Multipart("FileUpload1", "", new byte[0], SiteHost.Hidden(page, "ImageUploadBtn", "上传照片")), "multipart/form-data; boundary=B"));
+            Assert.Contains("alert('请上传图片')", SiteHost.Instance.Browse("Register.aspx", "", ImportTests.Multipart("FileUpload1", "p.jpg", Encoding.UTF8.GetBytes("text"), SiteHost.Hidden(page, "ImageUploadBtn", "上传照片")), "multipart/form-data; boundary=B"));
             page = SiteHost.Instance.Browse("Register.aspx", "", ImportTests.Multipart("FileUpload1", "p.jpg", ProblibTests.Png, SiteHost.Hidden(page, "ImageUploadBtn", "上传照片")), "multipart/form-data; boundary=B");
             Assert.Contains("注册成功", SiteHost.Instance.Browse("Register.aspx", "", Encoding.UTF8.GetBytes(SiteHost.Form(page, form))));
             Assert.Contains("身份证号I" + t + "已在本场考试报名", Post("Register.aspx", form));

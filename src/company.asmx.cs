@@ -67,6 +67,15 @@ namespace Web
         }
 
         /// <summary>
+        /// 是否本单位（当前用户）的考点
+        /// </summary>
+        private static bool IsOwnExamCenter(int id)
+        {
+            var center = new ComGroupBLL().Retrieve(id);
+            return center != null && center.Parent_ID == UserState.ID && center.Group_Flag == Enum_GroupFlags.ExamCenter;
+        }
+
+        /// <summary>
         /// 删除考点
         /// </summary>
         /// <param name="id"></param>
@@ -79,8 +88,7 @@ namespace Web
             var examCenters = new ExamCenterBLL().RetrieveExamCenterBySchooId(id);
             try
             {
-                var center = comGroupBll.Retrieve(id);
-                if (center == null || center.Parent_ID != UserState.ID || center.Group_Flag != Enum_GroupFlags.ExamCenter)
+                if (!IsOwnExamCenter(id))
                 {
                     throw new ApplicationException("不是本单位的考点，不能删除");
                 }
@@ -167,8 +175,7 @@ namespace Web
                 School org = null;
                 if (o.Id != null)
                 {
-                    var center = new ComGroupBLL().Retrieve(o.Id.Value);
-                    if (center == null || center.Parent_ID != UserState.ID || center.Group_Flag != Enum_GroupFlags.ExamCenter)
+                    if (!IsOwnExamCenter(o.Id.Value))
                     {
                         throw new ApplicationException("不是本单位的考点，不能修改");
                     }

@@ -428,9 +428,9 @@ namespace Web
                 return BasicResult.LoginTimeout;
             try
             {
-                var znlt = Service<ExamCenterBLL>.Load();
+                var ecBll = Service<ExamCenterBLL>.Load();
                 int eccId;
-                var res = znlt.CreateExamCenter(entity, out eccId);
+                var res = ecBll.CreateExamCenter(entity, out eccId);
                 return new BasicResult<int>()
                 {
                     ok = res == Enum_Result.Success,
@@ -454,8 +454,8 @@ namespace Web
             var res = new BasicResult();
             try
             {
-                var znlt = Service<ExamCenterBLL>.Load();
-                res.ok = znlt.Update(entity) == Enum_Result.Success;
+                var ecBll = Service<ExamCenterBLL>.Load();
+                res.ok = ecBll.Update(entity) == Enum_Result.Success;
             }
             catch (Exception ex)
             {
@@ -470,10 +470,10 @@ namespace Web
         {
             if (!UserState.IsValid)
                 return BasicResult.LoginTimeout;
-            var znlt = Service<ExamCenterBLL>.Load();
+            var ecBll = Service<ExamCenterBLL>.Load();
             foreach (int id in ids)
             {
-                znlt.DeleteExamCenter(id);
+                ecBll.DeleteExamCenter(id);
             }
             return new BasicResult<int>()
             {
@@ -506,9 +506,9 @@ namespace Web
             if (!UserState.IsValid)
                 return (DataList<object>)DataList.EmptyList;
 
-            var znlt = Service<ExamBLL>.Load();
+            var examBll = Service<ExamBLL>.Load();
 
-            var examcenters = znlt.GetExamCenters(exid, area + "", null);
+            var examcenters = examBll.GetExamCenters(exid, area + "", null);
             DataList<ExSchool> res = new DataList<ExSchool>();
             res.count = examcenters.Count;
             examcenters.ForEach(x =>
@@ -539,7 +539,7 @@ namespace Web
                     computersCount = x.ExamRooms.Sum(room => room.ComputerCount.Value)
                 });
             });
-            int unBindStuCount = znlt.RetrieveSchoolUnBindStudentsCount(exid);
+            int unBindStuCount = examBll.RetrieveSchoolUnBindStudentsCount(exid);
 
             res.msg = unBindStuCount;
 
@@ -1044,29 +1044,29 @@ namespace Web
 
 
 
-            int? item;
-            item = schoolId;
+            int? schoolIdFilter;
+            schoolIdFilter = schoolId;
             if (schoolId == 0)
             {
-                item = null;
+                schoolIdFilter = null;
             }
 
-            Enum_TransState? item2;
-            item2 = null;
+            Enum_TransState? stateFilter;
+            stateFilter = null;
             if (transState > 0)
             {
-                item2 = (Enum_TransState)transState;
+                stateFilter = (Enum_TransState)transState;
             }
 
-            bool? item3;
-            item3 = null;
+            bool? openedFilter;
+            openedFilter = null;
             if (openState == 0)
             {
-                item3 = false;
+                openedFilter = false;
             }
             else if (openState == 1)
             {
-                item3 = true;
+                openedFilter = true;
             }
 
             var packageDir = Server.MapPath("~/packages");
@@ -1074,7 +1074,7 @@ namespace Web
             DataList<ExamPackageList> list;
 
             Service<ExamBLL>.Load().RetrieveExamPackInfoWithRooms(exid, pagesize, pageindex, out list,
-                                                                 packageDir, areaCode, item, item2, item3);
+                                                                 packageDir, areaCode, schoolIdFilter, stateFilter, openedFilter);
             return list.ToEntity<ExamPackageList>();
         }
 
@@ -1464,16 +1464,16 @@ namespace Web
             if (!UserState.IsValid)
                 return BasicResult.LoginTimeout;
             var answerSheetBll = new AnswerSheetBLL(UserState.ID);
-            var orgSubmitBll = new PackageBLL();
+            var packageBll = new PackageBLL();
             var examCenterCount = Service<ExamCenterBLL>.Load().RetrieveExamCenterCount(examId);
             var sessionCount = Service<ExamSessionBLL>.Load().RetrieveExamSessionCount(examId);
             var sessionTimeCount = Service<SessionTimeBLL>.Load().RetrieveSessionTimeCount(examId);
             var examRoomCount = Service<ExamRoomBLL>.Load().RetrieveExamRoomCount(examId);
             var examStudentCount = Service<ExamStudentBLL>.Load().RetrieveExamStudentCount(examId);
-            var generated = orgSubmitBll.RetrieveGeneratedCount(examId);
-            var downloadedCount = orgSubmitBll.RetrieveDownloadedCount(examId);
-            var uploadedCount = orgSubmitBll.RetrieveUploadedCount(examId);
-            var importedCount = orgSubmitBll.RetrieveImportedCount(examId);
+            var generated = packageBll.RetrieveGeneratedCount(examId);
+            var downloadedCount = packageBll.RetrieveDownloadedCount(examId);
+            var uploadedCount = packageBll.RetrieveUploadedCount(examId);
+            var importedCount = packageBll.RetrieveImportedCount(examId);
             var absentCount = answerSheetBll.RetrieveAbsentCount(examId);
             var cheatCount = answerSheetBll.RetrieveCheatCount(examId);
             var manualCount = answerSheetBll.RetrieveManualSubmitCount(examId);
@@ -1569,30 +1569,30 @@ namespace Web
             if (!UserState.IsValid)
                 return (DataList<object>)DataList.EmptyList;
 
-            var res1 = new DataList<ExamLog>();
+            var res = new DataList<ExamLog>();
             try
             {
                 var bll = Service<CenterExamLogBLL>.Load();
-                var res2 = bll.RetrieveStudentCenterExamLog(examId, userId);
+                var centerLogs = bll.RetrieveStudentCenterExamLog(examId, userId);
                 var loggs = new List<ExamLog>();
-                foreach (var item in res2)
+                foreach (var item in centerLogs)
                 {
-                    var log1 = new ExamLog()
+                    var log = new ExamLog()
                     {
                         time = item.OperateTime.Value.ToString("yyyy-MM-dd HH:mm:ss"),
                         content = item.OperationInfo,
                         type = item.OperationType.ToDescription(),
                     };
-                    loggs.Add(log1);
+                    loggs.Add(log);
                 }
-                res1.data.rows = loggs;
-                res1.count = loggs.Count;
+                res.data.rows = loggs;
+                res.count = loggs.Count;
             }
             catch(Exception ex)
             {
-                res1.msg = ex.Message;
+                res.msg = ex.Message;
             }
-            return res1.ToEntity<ExamLog>();
+            return res.ToEntity<ExamLog>();
         }
 
         [WebMethod(true)]
@@ -1657,13 +1657,13 @@ namespace Web
             var res = new BasicResult();
             try
             {
-                var bllbll = new ExamIdentityUserBindInfosBLL(UserState.ID);
+                var identityBinder = new ExamIdentityUserBindInfosBLL(UserState.ID);
                 var userIds = userIdsString.Split(',').ToList().ConvertAll(item => int.Parse(item));
                 var examBll = new ExamBLL();
                 var exam = examBll.Retrieve(examId, null);
                 if (!userIds.Contains(exam.CreaterID.Value))
                     userIds.Add(exam.CreaterID.Value);
-                bllbll.Reset(userIds, examId, Enum_ExamIdentityType.Adviser);
+                identityBinder.Reset(userIds, examId, Enum_ExamIdentityType.Adviser);
                 res.ok = true;
             }
             catch (Exception ex)
@@ -1843,24 +1843,24 @@ namespace Web
                 rows = orgIds.Select(item =>
                         {
                             examBll.RetrieveSubScoreImport(examId, item, ref importedCount, ref total);
-                            var state1 = string.Empty;
+                            var importState = string.Empty;
                             if (importedCount == 0)
                             {
-                                state1 = "未导入";
+                                importState = "未导入";
                             }
                             else if (importedCount != total)
                             {
-                                state1 = "部分导入";
+                                importState = "部分导入";
                             }
                             else
                             {
-                                state1 = "已导入";
+                                importState = "已导入";
                             }
                             return new OrgSubmit
                             {
                                 orgId = item,
                                 orgName = comgroupBll.Retrieve(item).Name,
-                                importState = state1,
+                                importState = importState,
                                 studentsCount = total,
                                 importedCount = importedCount
                             };

@@ -401,7 +401,7 @@ namespace Web
         public DataList GetExRoomList(int schoolId)
         {
             if (!UserState.IsValid)
-                return (DataList<object>)DataList.EmptyList;
+                return DataList.EmptyList;
             return new SystemMgr().GetRoomList(1, 9999, schoolId);
         }
 
@@ -410,7 +410,7 @@ namespace Web
         public DataList GetExSchoolList(int exid, string area, int? pagesize, int? pageindex)
         {
             if (!UserState.IsValid)
-                return (DataList<object>)DataList.EmptyList;
+                return DataList.EmptyList;
             if (pagesize == null)
                 pagesize = int.MaxValue;
             if (pageindex == null)
@@ -504,7 +504,7 @@ namespace Web
         public DataList GetBinderList(int area, int exid, int pagesize, int pageindex)
         {
             if (!UserState.IsValid)
-                return (DataList<object>)DataList.EmptyList;
+                return DataList.EmptyList;
 
             var examBll = Service<ExamBLL>.Load();
 
@@ -590,7 +590,7 @@ namespace Web
         public DataList GetUnbindExaminee(int exid, int area)
         {
             if (!UserState.IsValid)
-                return (DataList<object>)DataList.EmptyList;
+                return DataList.EmptyList;
 
             var cebs = Service<ExamBLL>.Load();
 
@@ -605,7 +605,7 @@ namespace Web
         public DataList GetExamList(int pageindex, int pagesize, int exType, int order, int paperType, int status, string skey)
         {
             if (!UserState.IsValid)
-                return (DataList<object>)DataList.EmptyList;
+                return DataList.EmptyList;
 
             var isForceLoginAccount = false;
             var isExamAdmin = false;
@@ -617,7 +617,7 @@ namespace Web
                 if (UserState.Type != Enum_UserType.ForceTeacher.ToString())
                 {
                     //没有维护设备和编辑删除任意考试的权限
-                    return (DataList<object>)DataList.EmptyList;
+                    return DataList.EmptyList;
                 }
             }
             if (userRangeBindInfoBLL.CheckSpecialPermisionOfUser(UserState.ID, Enum_Operations.EXAM_EDIT_ANY, false))
@@ -713,9 +713,9 @@ namespace Web
         public object GetBaseinfo(int exid)
         {
             if (!UserState.IsValid)
-                return ((BasicResult)BasicResult.LoginTimeout).ToEntity();
+                return BasicResult.LoginTimeout.ToEntity();
             if (!AuthorizationBLL.Authenticate(Enum_AllOperaion.EXAM_STUDENT, UserState.ID, Enum_PurviewScope.None))
-                return ((BasicResult)BasicResult.AccessDeny).ToEntity();
+                return BasicResult.AccessDeny.ToEntity();
 
             var bll = Service<ExamBLL>.Load();
             Exams exam;
@@ -765,9 +765,9 @@ namespace Web
         public object SaveBaseinfo(ExBaseinfo entity)
         {
             if (!UserState.IsValid)
-                return ((BasicResult)BasicResult.LoginTimeout).ToEntity();
+                return BasicResult.LoginTimeout.ToEntity();
             if (!Service<UserRoleRangeBindInfosBLL>.Load().CheckSpecialPermisionOfUser(Enum_Operations.EXAM_SET_ANY))
-                return ((BasicResult)BasicResult.AccessDeny).ToEntity();
+                return BasicResult.AccessDeny.ToEntity();
             var item = new Exams
             {
                 ExamName = entity.name,
@@ -814,7 +814,7 @@ namespace Web
         public DataList GetPaperParamList(int type, int pageindex, int pagesize)
         {
             if (!UserState.IsValid)
-                return (DataList<object>)DataList.EmptyList;
+                return DataList.EmptyList;
             var res = new DataList<object>();
             if (type == 2)
             {
@@ -856,7 +856,7 @@ namespace Web
         public DataList GetExTimeset(int exid)
         {
             if (!UserState.IsValid)
-                return (DataList<object>)DataList.EmptyList;
+                return DataList.EmptyList;
 
             var bll = Service<ExamBLL>.Load();
 
@@ -950,7 +950,7 @@ namespace Web
         public DataList GetExRoomset(int exid, int schoolId, int pagesize, int pageindex)
         {
             if (!UserState.IsValid)
-                return (DataList<object>)DataList.EmptyList;
+                return DataList.EmptyList;
 
             DataList<ExRoomset> list;
             Service<ExamBLL>.Load().RetrieveStudentInfoByExamCenterID(exid, schoolId, pagesize, pageindex, out list);
@@ -963,7 +963,7 @@ namespace Web
         public DataList GetSchoolset(int exid, int schoolId, int pagesize, int pageindex)
         {
             if (!UserState.IsValid)
-                return (DataList<object>)DataList.EmptyList;
+                return DataList.EmptyList;
 
             DataList<ExRoomset> list;
             Service<ExamBLL>.Load().RetrieveStudentInfoByBigExamIDAndSchoolID(exid, schoolId, pagesize, pageindex, out list);
@@ -976,7 +976,7 @@ namespace Web
         public DataList GetScheduleList(int schoolId, int pagesize, int pageindex)
         {
             if (!UserState.IsValid)
-                return (DataList<object>)DataList.EmptyList;
+                return DataList.EmptyList;
             DataList<ExamSession> list;
             Service<ExamBLL>.Load().RetrieveExamSessionsByExamCenterID(schoolId, pagesize, pageindex, out list);
             return list.ConvertTo(x => new ExSchedule()
@@ -1040,7 +1040,7 @@ namespace Web
         public DataList GetDataList(int exid, int pagesize, int pageindex, string areaCode, int schoolId, int transState, int openState)
         {
             if (!UserState.IsValid)
-                return (DataList<object>)DataList.EmptyList;
+                return DataList.EmptyList;
 
 
 
@@ -1453,8 +1453,8 @@ namespace Web
         public DataList GetResultList(int pageindex, int pagesize)
         {
             if (!UserState.IsValid)
-                return (DataList<object>)DataList.EmptyList;
-            return (DataList<object>)DataList.EmptyList;
+                return DataList.EmptyList;
+            return DataList.EmptyList;
         }
         
         [WebMethod(true)]
@@ -1504,7 +1504,7 @@ namespace Web
         public DataList GetStuExamInfo(int examId, int? examCenterId, int pagesize, int pageindex, string keyWords, int examState, int handInState)
         {
             if (!UserState.IsValid)
-                return (DataList<object>)DataList.EmptyList;
+                return DataList.EmptyList;
             if (examCenterId == -1)
                 examCenterId = null;
             bool expiredAnswer = false;
@@ -1567,7 +1567,7 @@ namespace Web
         public object GetExamLog(int examId, int userId)
         {
             if (!UserState.IsValid)
-                return (DataList<object>)DataList.EmptyList;
+                return DataList.EmptyList;
 
             var res = new DataList<ExamLog>();
             try
@@ -1600,7 +1600,7 @@ namespace Web
         public object GetExamAdmins(int examId)
         {
             if (!UserState.IsValid)
-                return (DataList<object>)DataList.EmptyList;
+                return DataList.EmptyList;
             var result = new BasicResult<List<UserBrief>>();
             try
             {
@@ -1653,7 +1653,7 @@ namespace Web
         public object SetExamAdmins(string userIdsString, int examId)
         {
             if (!UserState.IsValid)
-                return (DataList<object>)DataList.EmptyList;
+                return DataList.EmptyList;
             var res = new BasicResult();
             try
             {
@@ -1678,7 +1678,7 @@ namespace Web
         public object ExportStuExamInfo(int examId, int? examCenterId, bool onlyAbsent, string keyWords, int examState, int handInState)
         {
             if (!UserState.IsValid)
-                return (DataList<object>)DataList.EmptyList;
+                return DataList.EmptyList;
             var res = new BasicResult<string>();
             try
             {

@@ -785,7 +785,7 @@ namespace Web
                 Position = (Enum_Position)entity.position,
                 RandomArrange = entity.randomArrange
             };
-            if (entity.schemeType == 1)
+            if ((Enum_PaperType)entity.schemeType == Enum_PaperType.UniPaper)
             {
                 item.UniPaper = new UniPaper { IsRandomOrder = entity.disorder, PapersCollection = entity.schemeId };
             }

@@ -71,7 +71,7 @@ namespace Web.FileTransfer
             var centerServiceInstance = fn.CenterServiceInstance;
             var reUpload = fn.ReUpload;
             int roomid = fn.RoomId;
-            int BufferSize = 1024 * 24; //24KB
+            int BufferSize = KB * 24; //24KB
             // This first buffer is never used; each pass allocates one of the current chunk size.
             byte[] buffer = new byte[BufferSize / 2]; //12KB
             FileStream read = null;
@@ -319,7 +319,7 @@ namespace Web.FileTransfer
 
             // times is only wrapped when lastTime is set, so the check fires once per five calls;
             // the first call counts without a sample.
-            if (++times == 5)
+            if (++times == SAMPLE_Size)
             {
                 double average = delays.Average();
                 if (lastAverage == null)
@@ -406,7 +406,7 @@ namespace Web.FileTransfer
             string hashCode = downLoad.HashCode;
             bool redown = downLoad.ReDownload;
 
-            int BufferSize = 1024 * 12;
+            int BufferSize = KB * 12;
             byte[] buffer;
             long end = 0;
             // Exam and room together identify a job; a second request for the same pair while one

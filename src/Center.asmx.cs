@@ -1539,10 +1539,7 @@ namespace Web
             if (!UserState.IsValid)
                 return BasicResult.LoginTimeout;
 
-            var examCenters =
-                Service<ExamCenterBLL>.Load().RetrieveExamCentersByExamID(examId).ConvertAll(item => new KeyValuePair<int, string>(item.Id.Value, item.Name));
-
-            return examCenters;
+            return Service<ExamCenterBLL>.Load().RetrieveExamCentersByExamID(examId).ConvertAll(item => new KeyValuePair<int, string>(item.Id.Value, item.Name));
         }
 
         [WebMethod(true)]

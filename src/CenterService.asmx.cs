@@ -176,8 +176,7 @@ namespace Web
         public string GetHashCode(string packageName)
         {
 
-            var hash = PackageBLL.GetInstance.RetrieveHashCode(packageName, true);
-            return hash;
+            return PackageBLL.GetInstance.RetrieveHashCode(packageName, true);
         }
 
 

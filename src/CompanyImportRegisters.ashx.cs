@@ -43,8 +43,7 @@ namespace Web
                     throw new ApplicationException("未找到 照片 目录");
                 }
 
-                var svc = Service<RegisterBLL>.Load();
-                svc.CompanyImportRegisters(examId, UserState.ID, excelPath, picDir);
+                Service<RegisterBLL>.Load().CompanyImportRegisters(examId, UserState.ID, excelPath, picDir);
                 result.ok = true;
                 result.msg = "导入成功";
             }

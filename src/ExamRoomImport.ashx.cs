@@ -41,8 +41,7 @@ namespace Web
             {
                 responseResult.msg = excep.Message;
             }
-            string jsonString = Newtonsoft.Json.JsonConvert.SerializeObject(responseResult);
-            context.Response.Write(jsonString);
+            context.Response.Write(Newtonsoft.Json.JsonConvert.SerializeObject(responseResult));
         }
 
         public bool IsReusable

@@ -328,7 +328,7 @@ namespace Web.FileTransfer
                 }
                 else if (average > (THRESHOLD + 1) * lastAverage)
                 {
-                    result = (int)(currentBufferSize / 2);
+                    result = currentBufferSize / 2;
                     if (result < 1) result = 1;
                 }
                 else if (!(maxBufferSize != null && currentBufferSize >= maxBufferSize / KB))

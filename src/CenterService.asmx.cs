@@ -286,7 +286,7 @@ namespace Web
         [WebMethod(EnableSession = true)]
         public long   AppendChunk(string InstanceId, long offset, byte[] buffer)
         {
-            long i = 0;
+            long nextOffset = 0;
 
 
             BufferedFileTranInstance bx = BufferedFileTranInstance.GetInstanceById(InstanceId); ;
@@ -295,18 +295,18 @@ namespace Web
                 if (offset == bx.NextOffset)
                 {
                     bx.AppendChunk(buffer);
-                    i = bx.NextOffset;
+                    nextOffset = bx.NextOffset;
                 }
                 else
                 {
-                    i = bx.NextOffset;
+                    nextOffset = bx.NextOffset;
                 }
             }
             else
             {
                 BufferedFileTranInstance.CustomSoapException("Instance Not Found", InstanceId);
             }
-            return i;
+            return nextOffset;
         }
         /// <summary>
         /// 下载数据

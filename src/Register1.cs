@@ -23,9 +23,9 @@ namespace Web
         [ScriptMethod(ResponseFormat = ResponseFormat.Json)]
         public void GetExams(int position,int currency)
         {
-            Enum_Currency cy = (Enum_Currency)currency;
-            Enum_Position op = (Enum_Position)position;
-            string json = JsonConvert.SerializeObject(Service<ExamBLL>.Load().Retrieve(cy, op).Select(item => new { value = item.Id.Value, name = item.ExamName }).ToList());
+            Enum_Currency currencyValue = (Enum_Currency)currency;
+            Enum_Position positionValue = (Enum_Position)position;
+            string json = JsonConvert.SerializeObject(Service<ExamBLL>.Load().Retrieve(currencyValue, positionValue).Select(item => new { value = item.Id.Value, name = item.ExamName }).ToList());
             this.Context.Response.ContentType = "application/json";
             this.Context.Response.Write(json);
         }

@@ -22,10 +22,10 @@ namespace Web
                 TestCardNumber.Text = RealName.Text = "";
 
                 ExamBLL examBLL = new ExamBLL();
-                var exam = examBLL.RetrieveExamsByState(new Enum_ExamState[] { Enum_ExamState.NotStart, Enum_ExamState.RegOpened, Enum_ExamState.Published }).Where(item => item.ExamStartTime.Value >= DateTime.Now.AddMonths(-2)).OrderByDescending(item => item.ExamStartTime.Value);
+                var exams = examBLL.RetrieveExamsByState(new Enum_ExamState[] { Enum_ExamState.NotStart, Enum_ExamState.RegOpened, Enum_ExamState.Published }).Where(item => item.ExamStartTime.Value >= DateTime.Now.AddMonths(-2)).OrderByDescending(item => item.ExamStartTime.Value);
                 ExamSelector.Items.Clear();
                 ExamSelector.Items.Add(new ListItem("请选择考试", ""));
-                foreach (var item in exam)
+                foreach (var item in exams)
                 {
                     ExamSelector.Items.Add(new ListItem(item.ExamName, item.Id.ToString()));
                 }

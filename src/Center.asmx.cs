@@ -1977,14 +1977,14 @@ namespace Web
             }
             var answerSheetBll = Service<AnswerSheetBLL>.Load();
             var comgroupBll = Service<ComGroupBLL>.Load();
-            var allCitys = schools.Select(item => comgroupBll.Retrieve(item)).Count();
-            var citys = schools.Select(item => comgroupBll.Retrieve(item)).OrderBy(item => item.Parent_ID.Value).Skip(pageSize * (page - 1)).Take(pageSize);
+            var companyCount = schools.Select(item => comgroupBll.Retrieve(item)).Count();
+            var companies = schools.Select(item => comgroupBll.Retrieve(item)).OrderBy(item => item.Parent_ID.Value).Skip(pageSize * (page - 1)).Take(pageSize);
 
             var examStudentBll = Service<ExamStudentBLL>.Load();
             var registerBlll = Service<RegisterBLL>.Load();
             var examStudents = examStudentBll.RetrieveStudentsByExamID(exid);
             var examStudentIdcardNos = examStudents.Select(t => t.StudentNum);
-            var data = citys.Select(item =>
+            var data = companies.Select(item =>
                 {
                     var answersheets = answerSheetBll.RetrieveByExamIdAndCompanyId(exid, item.Id.Value, 1, int.MaxValue,
                                                                                    out total);
@@ -2000,7 +2000,7 @@ namespace Web
                         realFraction = answersheets.Count(t => t.TotalScore.GetValueOrDefault() >= 60 && t.SubPassed.GetValueOrDefault())
                     };
                 });
-            var res = JsonConvert.SerializeObject(new { total = allCitys, list = data });
+            var res = JsonConvert.SerializeObject(new { total = companyCount, list = data });
             Context.Response.ContentType = "application/json";
             Context.Response.Write(res);
         }
@@ -2010,17 +2010,17 @@ namespace Web
         public void AllCitiesStudentsOverview(int examId)
         {
             var examname = Service<ExamBLL>.Load().Retrieve(examId).ExamName;
-            var bModal = Service<ExamBLL>.Load().GetAllCityStudents(examId).OrderByDescending(item => item.Count);
+            var cityStudents = Service<ExamBLL>.Load().GetAllCityStudents(examId).OrderByDescending(item => item.Count);
 
             var res = JsonConvert.SerializeObject(new
             {
                 name = examname,
-                data = bModal.Select(item => new
+                data = cityStudents.Select(item => new
                 {
                     name = item.CityName,
                     value = item.Count
                 }),
-                max = bModal.Select(t => t.Count).DefaultIfEmpty().Max()
+                max = cityStudents.Select(t => t.Count).DefaultIfEmpty().Max()
             });
             Context.Response.ContentType = "application/json";
             Context.Response.Write(res);

@@ -89,10 +89,10 @@ namespace Web
         public void GetCompanyStudentsInfo(int examId, int auditState)
         {
             var auditEnum = (Enum_StudentAudit?)auditState;
-            var passedSchoolIds = from item in Service<OrgStudentsAuditBLL>.Load().Retrieve(examId, UserState.ID, auditEnum)
+            var schoolIds = from item in Service<OrgStudentsAuditBLL>.Load().Retrieve(examId, UserState.ID, auditEnum)
                                   select item.SchoolId.Value;
 
-            var groups = Service<ComGroupBLL>.Load().Retrieve(new Filter_ComGroup() { Ids = passedSchoolIds.ToList() });
+            var groups = Service<ComGroupBLL>.Load().Retrieve(new Filter_ComGroup() { Ids = schoolIds.ToList() });
 
             var registerBll = new RegisterBLL();
 

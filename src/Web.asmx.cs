@@ -82,14 +82,14 @@ namespace Web
                         else
                         {
                             ComGroup org = Service<ComGroupBLL>.Load().Retrieve(name);
-                            int orgID = org.Parent_ID.GetValueOrDefault();
-                            ComGroup school = Service<ComGroupBLL>.Load().Retrieve(orgID);
-                            string the_org_name = string.Empty;
-                            if (school != null)
+                            int parentId = org.Parent_ID.GetValueOrDefault();
+                            ComGroup parent = Service<ComGroupBLL>.Load().Retrieve(parentId);
+                            string parentOrgName = string.Empty;
+                            if (parent != null)
                             {
-                                the_org_name = school.Name;
+                                parentOrgName = parent.Name;
                             }
-                            UserState.Set(userInfo.RealName, userInfo.Group_ID.Value, userInfo.PersonNumber, userInfo.Type.Value.ToString(), Enum_Sex.男, org.Name, the_org_name, name);
+                            UserState.Set(userInfo.RealName, userInfo.Group_ID.Value, userInfo.PersonNumber, userInfo.Type.Value.ToString(), Enum_Sex.男, org.Name, parentOrgName, name);
                         }
                         }
                         UserState.RandomType = userInfo.RandomType;
@@ -337,8 +337,7 @@ namespace Web
             //获取版本,如果是重庆版则查询模式
             if (SystemInfo.Version == SystemInfo.VersionType.重庆)
             {
-                SystemInfo.SchoolExamMode m = SystemInfo.SchoolMode;
-                mode = m.ToString();
+                mode = SystemInfo.SchoolMode.ToString();
                 //查询登陆中心
                 if (SystemInfo.SchoolMode == SystemInfo.SchoolExamMode.外校异地考试)//中心对接模式，显示中心名称
                 {
@@ -386,7 +385,7 @@ namespace Web
             //没登录，为了初始化模块，给个空信息
             if (!UserState.IsValid)
             {
-                login_info erro_login_info = new login_info()
+                return new login_info()
                 {
                     version = version,
                     remoteUrl = !string.IsNullOrWhiteSpace(SystemInfo.CenterServerIPAddress) ? SystemInfo.CenterServerIPAddress.ToLower().Replace("http://", "").Replace("/centerservice.asmx", "") : "",
@@ -396,8 +395,7 @@ namespace Web
                     userType = null,
                     examName = examName,
                     code = UserState.Code
-                };
-                return erro_login_info.ToEntity();
+                }.ToEntity();
             }
 
             //登陆成功，正常的初始化信息
@@ -421,7 +419,7 @@ namespace Web
                     (SystemInfo.Version == SystemInfo.VersionType.重庆 && SystemInfo.SchoolMode == SystemInfo.SchoolExamMode.外校联合考试 && UserState.RandomType == "2");
             }
 
-            login_info login_info_1 = new login_info()
+            return new login_info()
             {
                 access = strPermissionCode,
                 remoteUrl = !string.IsNullOrWhiteSpace(SystemInfo.CenterServerIPAddress) ? SystemInfo.CenterServerIPAddress.ToLower().Replace("http://", "").Replace("/centerservice.asmx", "") : "",
@@ -437,7 +435,6 @@ namespace Web
                 randomType = UserState.RandomType,
                 code = UserState.Code
             };
-            return login_info_1;
         }
         #endregion
 
@@ -578,7 +575,7 @@ namespace Web
                         klassName = student.ClassName,
                         id = student.Id.Value,
                         username = x.UserName,
-                        usertype=3,
+                        usertype=(int)Enum_UserType.学生,
                         realname = student.RealName,
                         status = (int)x.Active_Flag.GetValueOrDefault(Enum_ActiveFlag.正常)  
                     });
@@ -730,7 +727,7 @@ namespace Web
         {
             if (!UserState.IsValid) return DataAdapter.BasicResult.LoginTimeout.ToEntity();
             if (!AuthorizationBLL.Authenticate(Enum_AllOperaion.系统管理, UserState.ID)) return DataAdapter.BasicResult.AccessDeny.ToEntity();
-            StudentUser u = new StudentUser()
+            StudentUser info = new StudentUser()
             {
                 RealName = user.realname,
                 Gender = (Enum_Sex)user.gender,
@@ -740,7 +737,6 @@ namespace Web
                 Active_Flag = (Enum_ActiveFlag)user.status,
                 ClassID_Cur=user.klass
             };
-            StudentUser info = u;
             if (!string.IsNullOrEmpty(user.identity)) info.IdNumber = user.identity;
             if (!string.IsNullOrEmpty(user.password)) info.Password = FormsAuthentication.HashPasswordForStoringInConfigFile(user.password, "MD5").ToLower();
             if (!string.IsNullOrEmpty(user.birthday)) info.BirthDate = System.DateTime.Parse(user.birthday);
@@ -797,7 +793,7 @@ namespace Web
             switch (result)
             {
                 case BELDARIO.Exam.Enum.Enum_Result.用户名冲突:
-                    message= user.usertype == 3 ? "学号[" + user.username + "]已经存在" : "用户名[" + user.username + "]已经存在";
+                    message= user.usertype == (int)Enum_UserType.学生 ? "学号[" + user.username + "]已经存在" : "用户名[" + user.username + "]已经存在";
                     break;
                 case BELDARIO.Exam.Enum.Enum_Result.人员号冲突:
                     message="人员号已经存在";
@@ -1191,12 +1187,12 @@ namespace Web
             if (!AuthorizationBLL.Authenticate(Enum_AllOperaion.系统管理, UserState.ID)) return DataList<object>.EmptyList.ToEntity();
 
             var list = Service<RoleInfosBLL>.Load().Retrieve(new Filter_RoleInfos(), int.MaxValue, 1).data.rows;
-            var rres = new DataList<RoleInfo>();
+            var roles = new DataList<RoleInfo>();
     
-            rres.count = list.Count;
+            roles.count = list.Count;
             list.OrderByDescending(x => x.RoleType.Value).ToList().ForEach(x =>
             {
-                rres.data.rows.Add(new RoleInfo()
+                roles.data.rows.Add(new RoleInfo()
                 {
                     id = x.Id.Value,
                     name = x.RoleName
@@ -1207,7 +1203,7 @@ namespace Web
 
             BasicResult<object[]> r = new BasicResult<object[]>();
             r.ok = true;
-            r.data = new object[] { checkedRoleId, rres.ToEntity() };
+            r.data = new object[] { checkedRoleId, roles.ToEntity() };
 
             return r.ToEntity();
         }
@@ -1865,7 +1861,7 @@ namespace Web
                 {
                     msg = "没有找到这个单位的详细信息"
                 }.ToEntity();
-            var res = new BasicResult<object>()
+            return new BasicResult<object>()
             {
                 ok = true,
                 data = new OrganizationInfo()
@@ -1883,8 +1879,6 @@ namespace Web
                     adminArea = "".Equals(info.GovernAreaCode) ? "" : info.GovernAreaCode + ":" + GetAreaName(info.GovernAreaCode)
                 }.ToEntity()
             };
-
-            return res;
         }
         #endregion
 
@@ -2010,7 +2004,7 @@ namespace Web
                     msg = "未获取到数据"
                 }.ToEntity();
             }
-            var res = new BasicResult<object>()
+            return new BasicResult<object>()
             {
                 ok = true,
                 data = new SchoolInfo()
@@ -2028,8 +2022,6 @@ namespace Web
                     code = data.Code
                 }.ToEntity()
             };
-
-            return res;
         }
 
 

@@ -118,18 +118,18 @@ namespace Web.ImportUser
                 //如果是Excel
                 else if (ext == Enum_SpreadSheetExtension.XLS || ext == Enum_SpreadSheetExtension.XLSX)
                 {
-                    NPOI.SS.UserModel.IWorkbook xTemplet = null;
+                    NPOI.SS.UserModel.IWorkbook workbook = null;
                     if (ext == Enum_SpreadSheetExtension.XLS)
                     {
-                        xTemplet = new HSSFWorkbook(ContentStream, false);
+                        workbook = new HSSFWorkbook(ContentStream, false);
                     }
                     else if (ext == Enum_SpreadSheetExtension.XLSX)
                     {
-                        xTemplet = new XSSFWorkbook(ContentStream);
+                        workbook = new XSSFWorkbook(ContentStream);
                     }
 
                     // 读取页
-                    System.Collections.IEnumerator rows = xTemplet.GetSheetAt(0).GetRowEnumerator();
+                    System.Collections.IEnumerator rows = workbook.GetSheetAt(0).GetRowEnumerator();
                     int index = 0;
                     List<string> cellValues = new List<string>();
                     while (rows.MoveNext())
@@ -240,8 +240,7 @@ namespace Web.ImportUser
             bool flag = false;
             if (effects != 0)
             {
-                Enum_UnintentedEffect source2 = GetErrorDetail(errorType);
-                flag = IsContainsExceptSpecified(effects, source2);
+                flag = IsContainsExceptSpecified(effects, GetErrorDetail(errorType));
             }
             return flag;
         }
@@ -291,8 +290,7 @@ namespace Web.ImportUser
             bool flag = false;
             if (effects != 0)
             {
-                Enum_UnintentedEffect source2 = GetErrorDetail(errorType);
-                flag = IsContainsSpecified(effects, source2);
+                flag = IsContainsSpecified(effects, GetErrorDetail(errorType));
             }
             return flag;
         }

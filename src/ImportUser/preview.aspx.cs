@@ -88,10 +88,10 @@ namespace Web.ImportUser
         /// </summary>
         private void LoadStudentUserFromDB()
         {
-            List<StudentUser> list2 = new List<StudentUser>();
+            List<StudentUser> studentUsers = new List<StudentUser>();
             Filter_StudentUsers stuFiter = new Filter_StudentUsers();
-            new BELDARIO.Exam.BLL.StudentUserBLL(0).Retrieve(stuFiter, ref list2);
-            Session["ALL_STUDENT_USER_INDATABASE"] = list2;
+            new BELDARIO.Exam.BLL.StudentUserBLL(0).Retrieve(stuFiter, ref studentUsers);
+            Session["ALL_STUDENT_USER_INDATABASE"] = studentUsers;
         }
         /// <summary>
         /// 从session中初步找出成功或者失败数据
@@ -103,13 +103,13 @@ namespace Web.ImportUser
             // ORs every column's flags into a single row-wide value. An empty array yields OK.
             Func<Tuple<int, Enum_UnintentedEffect>[], Enum_UnintentedEffect> getLogicalOr = (x) =>
             {
-                Enum_UnintentedEffect ok = Enum_UnintentedEffect.OK;
+                Enum_UnintentedEffect effects = Enum_UnintentedEffect.OK;
                 if (x.Count() > 0)
                 {
                     foreach (Tuple<int, Enum_UnintentedEffect> temp in x)
-                        ok |= temp.Item2;
+                        effects |= temp.Item2;
                 }
-                return ok;
+                return effects;
             };
 
             /************* 得到错误数据，由此与“得到导入数据”分离*************/
@@ -129,11 +129,11 @@ namespace Web.ImportUser
             {
                 bool flag = false;
                 Tuple<int, Enum_UnintentedEffect>[] details = x.UnintentedEffectInfo;
-                Enum_UnintentedEffect temp1 = getLogicalOr(details);
+                Enum_UnintentedEffect effects = getLogicalOr(details);
                 // A row can be imported when it has no flags or when every flag it has is a
                 // warning. This is the exact complement of GetErrorData, so each row appears in
                 // exactly one of the two filtered views.
-                if (details.Count() == 0 || (details.Count() > 0 && !Data.IsContainsExceptSpecified(temp1, Data.Enum_ErrorType.Warn)))
+                if (details.Count() == 0 || (details.Count() > 0 && !Data.IsContainsExceptSpecified(effects, Data.Enum_ErrorType.Warn)))
                 {
                     flag = true;
                 }
@@ -161,11 +161,11 @@ namespace Web.ImportUser
         private int Count(Enum_UnintentedEffect enum_unintentedeffect)
         {
             int count = 0;
-            foreach (User temp in (List<User>)Session["all_data"])
+            foreach (User user in (List<User>)Session["all_data"])
             {
-                foreach (Tuple<int, Enum_UnintentedEffect> temp1 in temp.UnintentedEffectInfo)
+                foreach (Tuple<int, Enum_UnintentedEffect> tuple in user.UnintentedEffectInfo)
                 {
-                    if (temp1.Item2 == enum_unintentedeffect)
+                    if (tuple.Item2 == enum_unintentedeffect)
                         count++;
                 }
             }
@@ -175,22 +175,22 @@ namespace Web.ImportUser
         //计算所有类型错误数目
         private Tuple<int, int, int, int> Count()
         {
-            int c1 = 0, c2 = 0, c3 = 0, c4 = 0;
+            int rowErrors = 0, unRelationErrors = 0, relationErrors = 0, warns = 0;
             foreach (User userex in (List<User>)Session["all_data"])
             {
                 foreach (Tuple<int, Enum_UnintentedEffect> tuple in userex.UnintentedEffectInfo)
                 {
                     if (Data.IsContainsSpecified(tuple.Item2, Data.Enum_ErrorType.RowError))
-                        c1++;
+                        rowErrors++;
                     if (Data.IsContainsSpecified(tuple.Item2, Data.Enum_ErrorType.UnRelationError))
-                        c2++;
+                        unRelationErrors++;
                     if (Data.IsContainsSpecified(tuple.Item2, Data.Enum_ErrorType.RelationError))
-                        c3++;
+                        relationErrors++;
                     if (Data.IsContainsSpecified(tuple.Item2, Data.Enum_ErrorType.Warn))
-                        c4++;
+                        warns++;
                 }
             }
-            return Tuple.Create(c1, c2, c3, c4);
+            return Tuple.Create(rowErrors, unRelationErrors, relationErrors, warns);
         }
 
         private void ValidateIdependentData(User user)
@@ -281,12 +281,12 @@ namespace Web.ImportUser
             var group = from x in list1.Union<Tuple<int, Enum_UnintentedEffect>>(list2) group x by x.Item1;
             foreach (var g in group)
             {
-                Enum_UnintentedEffect ooo = Enum_UnintentedEffect.OK;
+                Enum_UnintentedEffect effects = Enum_UnintentedEffect.OK;
                 foreach (Tuple<int, Enum_UnintentedEffect> t_tuple in g)
                 {
-                    ooo |= t_tuple.Item2;
+                    effects |= t_tuple.Item2;
                 }
-                list.Add(Tuple.Create(g.Key, ooo));
+                list.Add(Tuple.Create(g.Key, effects));
             }
             return list.ToArray();
         }
@@ -295,10 +295,10 @@ namespace Web.ImportUser
         {
             //文件中数据间依赖关系验证
             List<User> user_oploaded = (List<User>)Session["all_data"];
-            int _c = user_oploaded.Count();
-            if (_c > 0)
+            int count = user_oploaded.Count();
+            if (count > 0)
             {
-                for (int i = 0; i < _c; i++)
+                for (int i = 0; i < count; i++)
                 {
                     ValidateDependentDataInSameFile(user_oploaded, user_oploaded.ElementAt(i));
                 }
@@ -477,15 +477,15 @@ namespace Web.ImportUser
         /// </summary>
         private bool HasErrorInTheCell(Tuple<int, Enum_UnintentedEffect>[] details, int item_index)
         {
-            bool ok = false;
+            bool hasError = false;
             if (details.Where(x => x.Item1 == item_index).Count() > 0)
             {
                 if (Data.IsContainsExceptSpecified(details.SingleOrDefault(x => x.Item1 == item_index).Item2, Data.Enum_ErrorType.Warn))
                 {
-                    ok = true;
+                    hasError = true;
                 }
             }
-            return ok;
+            return hasError;
         }
 
         void BindData()
@@ -857,8 +857,7 @@ namespace Web.ImportUser
                     if ((_temp.Item2 & ~enum_unintentedeffect) != 0)
                     {
                         old_tuple.Remove(_temp);
-                        Tuple<int, Enum_UnintentedEffect> new_tuple = Tuple.Create(_temp.Item1, _temp.Item2 & ~enum_unintentedeffect);
-                        old_tuple.Add(new_tuple);
+                        old_tuple.Add(Tuple.Create(_temp.Item1, _temp.Item2 & ~enum_unintentedeffect));
                     }
                     else
                     {

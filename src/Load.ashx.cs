@@ -14,7 +14,7 @@ namespace Web
         {
             // The "..\common" entry is always loaded first; the query string lists further script
             // names separated by commas, each resolved under scripts/lib with ".js" appended.
-            string span = System.Web.HttpUtility.UrlDecode("..\\common," + context.Request.QueryString).TrimEnd(',');
+            string scriptNames = System.Web.HttpUtility.UrlDecode("..\\common," + context.Request.QueryString).TrimEnd(',');
             context.Response.ContentType = "text/javascript";
             context.Response.CacheControl = "private";
 
@@ -27,7 +27,7 @@ namespace Web
             if (!isIIS)
             {
                 context.Response.Write("document.write('");
-                foreach (var item in span.Split(','))
+                foreach (var item in scriptNames.Split(','))
                 {
                     context.Response.Write("<script type=\"text/javascript\" src=\"" + System.IO.Path.Combine(sPath, item + ".js").Replace(context.Server.MapPath("~/"), "/").Replace("\\", "/") + "\"></script>");
                 }
@@ -42,7 +42,7 @@ namespace Web
                 scriptRoot += System.IO.Path.DirectorySeparatorChar;
             }
 
-            foreach (var item in span.Split(','))
+            foreach (var item in scriptNames.Split(','))
             {
 
                 try
@@ -55,19 +55,19 @@ namespace Web
                         continue;
                     }
                     System.IO.StreamReader sr = System.IO.File.OpenText(scriptFile);
-                    String score = sr.ReadToEnd();
+                    String script = sr.ReadToEnd();
                     sr.Close();
                     if (isIIS)
                     {
                         // The order matters: block comments are removed first, then line comments,
                         // then all whitespace is collapsed to single spaces. The line-comment rule
                         // passes over quoted strings on one line, so a "//" inside them (a URL) stays.
-                        score = new System.Text.RegularExpressions.Regex(@"/\*.*?\*/", System.Text.RegularExpressions.RegexOptions.Singleline).Replace(score, "");
-                        score = new System.Text.RegularExpressions.Regex(@"(""(?:\\.|[^""\\\r\n])*""|'(?:\\.|[^'\\\r\n])*')|//.*$", System.Text.RegularExpressions.RegexOptions.Multiline).Replace(score, "$1");
-                        score = new System.Text.RegularExpressions.Regex(@"\s+").Replace(score, " ");
+                        script = new System.Text.RegularExpressions.Regex(@"/\*.*?\*/", System.Text.RegularExpressions.RegexOptions.Singleline).Replace(script, "");
+                        script = new System.Text.RegularExpressions.Regex(@"(""(?:\\.|[^""\\\r\n])*""|'(?:\\.|[^'\\\r\n])*')|//.*$", System.Text.RegularExpressions.RegexOptions.Multiline).Replace(script, "$1");
+                        script = new System.Text.RegularExpressions.Regex(@"\s+").Replace(script, " ");
                     }
 
-                    context.Response.Write(score);
+                    context.Response.Write(script);
                     context.Response.Flush();
                 }
                 catch (Exception)

@@ -19,7 +19,7 @@ namespace Web.Utility
 
         public static string[] GetHtmlImageUrlList(string htmlText)
         {
-            return BELDARIO.Exam.BLL.ProblemContentHtmlHelper.GetHtmlImageUrlList(htmlText) as string[];
+            return BELDARIO.Exam.BLL.ProblemContentHtmlHelper.GetHtmlImageUrlList(htmlText);
         }
     }
 }

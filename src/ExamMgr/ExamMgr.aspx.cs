@@ -236,8 +236,7 @@ namespace Web.ExamMgr
                         }
                         else if (currentState == Enum_ExamState.Creating)
                         {
-                            LinkButton delbtn = deletBtn;
-                            delbtn.Visible = false;
+                            deletBtn.Visible = false;
                             row.Cells[8].ColumnSpan = 2;
                             row.Cells[8].Text = "<label style=\"color:red\">创建中</label><img class=\"creating\" src=\"/images/ajax-loader(2).gif\" />";
                             ScriptManager.RegisterStartupScript(UpdatePanel1, GetType(), "refreshState", "showExamCreateLoading();", true);

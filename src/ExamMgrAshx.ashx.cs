@@ -72,8 +72,7 @@ namespace Web
                         string[] classesids = context.Request["classids"].Remove(context.Request["classids"].Length - 1).Split('/');
                         for (int i = 0; i < classesids.Length; i++)
                         {
-                            string item = classesids[i];
-                            examClassesIds.Add(Convert.ToInt32(item));
+                            examClassesIds.Add(Convert.ToInt32(classesids[i]));
                         }
                         // Any mode other than 考试 is saved as an exercise.
                         if (exam.ExamMode == BELDARIO.Exam.Enum.Enum_ExamMode.考试)
@@ -120,10 +119,10 @@ namespace Web
             var exambll = new BELDARIO.Exam.BLL.ExamBLL(UserState.ID);
             Exams exam;
             exambll.RetrieveExamById(examId, out exam);
-           var examStudentASDlogbll = new BELDARIO.Exam.BLL.UserLogBLL();
+           var userLogBll = new BELDARIO.Exam.BLL.UserLogBLL();
             // This expects the exam to carry an error log id. With ErrorLogId empty, .Value throws
             // InvalidOperationException.
-            Log log = examStudentASDlogbll.RetrieveLogById(exam.ErrorLogId.Value);
+            Log log = userLogBll.RetrieveLogById(exam.ErrorLogId.Value);
             return BELDARIO.Exam.BLL.JsonProvider.ToJsonString(new DataAdapter.BasicResult
             {
                 msg = log.LogInfo

@@ -288,10 +288,9 @@ namespace Web
 
 
             PaperParamBasic paramInfo;
-            int sid = id;
             PaperParamBLL ppBLL = new PaperParamBLL(UserState.ID);
 
-            ppBLL.RetrieveBrief(sid, out paramInfo);
+            ppBLL.RetrieveBrief(id, out paramInfo);
 
             result += "\"Id\":\"" + paramInfo.Id + "\",";
 
@@ -444,12 +443,12 @@ namespace Web
 
             string result = "\"paramList\":[";
             // This BLL is created without the user id, unlike the per-user BLLs elsewhere.
-            PaperParamBLL paperBLL = new PaperParamBLL();
+            PaperParamBLL paperParamBLL = new PaperParamBLL();
 
             Filter_PaperParam filter = new Filter_PaperParam();
             filter.State = Enum_State.Normal;
             DataList<PaperParamBasic> dataList;
-            paperBLL.RetrieveBrief(filter, rowsPerPage, pageNum, PaperParamBLL.SortOrder.CreatedTimeDesc, out dataList);
+            paperParamBLL.RetrieveBrief(filter, rowsPerPage, pageNum, PaperParamBLL.SortOrder.CreatedTimeDesc, out dataList);
             dataList.data.rows.ForEach(param =>
             {
                 result += "{\"id\":\"" + param.Id + "\",";
@@ -464,7 +463,7 @@ namespace Web
             {
                 // The page count uses the same rounding-up rule as ShowPapers, with the same
                 // divide-by-zero risk when rowsPerPage is 0.
-                result = result = result.Remove(result.Length - 1) + "]";
+                result = result.Remove(result.Length - 1) + "]";
             }
             else
             {

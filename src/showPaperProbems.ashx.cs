@@ -94,7 +94,7 @@ namespace Web
                 probEntity.typeId = (int)problem.ProbTypeID;
                 probEntity.difficulty = (double)problem.Difficulty;
                 probEntity.difficultyText = EnumDescription.ToDescription(SystemSettingsBLL.GetDegreeEnum((double)problem.Difficulty));
-                probEntity.kpids = (string)problem.KPIDs;
+                probEntity.kpids = problem.KPIDs;
                 probEntity.kpath = kpNames;
                 problems.Add(probEntity);
             });

@@ -88,13 +88,13 @@ namespace Web
             var result = new DataAdapter.BasicResult<DataAdapter.ExClientInfo>() { ok = false };
             if (UserState.IsValid)
             {
-                ExamSession temp = null;
-                Service<ExamSessionBLL>.Load().RetrieveExamSession(ESID, out temp);
-                Session["ExamMode"] = EM = temp.ExamMode.Value;
+                ExamSession examSession = null;
+                Service<ExamSessionBLL>.Load().RetrieveExamSession(ESID, out examSession);
+                Session["ExamMode"] = EM = examSession.ExamMode.Value;
                 Exams myExam = null;
-                Service<ExamBLL>.Load().RetrieveDetails(temp.ExamId.Value, out myExam);
-                var answerSheet = Service<AnswerSheetBLL>.Load().RetrieveByExamSessionId(temp.Id.Value);
-                ExamStudent examStudent = new ExamStudentBLL().RetrieveStudentByExamIdAndUserId(temp.ExamId.Value, UserState.ID);
+                Service<ExamBLL>.Load().RetrieveDetails(examSession.ExamId.Value, out myExam);
+                var answerSheet = Service<AnswerSheetBLL>.Load().RetrieveByExamSessionId(examSession.Id.Value);
+                ExamStudent examStudent = new ExamStudentBLL().RetrieveStudentByExamIdAndUserId(examSession.ExamId.Value, UserState.ID);
                 if (answerSheet != null)
                 {
                     result.ok = true;
@@ -107,7 +107,7 @@ namespace Web
                         exType = (myExam.ExamMode == Enum_ExamMode.PaperExercise ? 0 : 1),
                         totalTime = myExam.ExamTime.Value,
                         minTime = myExam.MinTime.Value,
-                        wait = ((int)(temp.StartTime.Value - DateTime.Now).TotalSeconds),
+                        wait = ((int)(examSession.StartTime.Value - DateTime.Now).TotalSeconds),
                         exName = myExam.ExamName,
                         isCenterMode = (myExam.ExamMode == Enum_ExamMode.CenterExercise || myExam.ExamMode == Enum_ExamMode.CenterExam),
                         studentSex = UserState.Sex == Enum_Sex.NoChoice ? "" : UserState.Sex.ToDescription()
@@ -124,8 +124,8 @@ namespace Web
 
 
             AnswerSheet sheet = null;
-            var l = Service<AnswerSheetBLL>.Load();
-            l.RetrieveByExamSessionId(ESID, ref sheet);
+            var answerSheetBLL = Service<AnswerSheetBLL>.Load();
+            answerSheetBLL.RetrieveByExamSessionId(ESID, ref sheet);
             if ((EM == Enum_ExamMode.CenterExercise || EM == Enum_ExamMode.PaperExercise) && sheet != null)
             {
                 return new DataAdapter.BasicResult<string> { ok = false, data = "你已经交卷了" };
@@ -133,11 +133,11 @@ namespace Web
             while (sheet == null)
             {
                 System.Threading.Thread.Sleep(100);
-                l.RetrieveByExamSessionId(ESID, ref sheet);
+                answerSheetBLL.RetrieveByExamSessionId(ESID, ref sheet);
             }
             Session["ASID"] = ASID = sheet.Id.Value;
             var responsed = new List<int>();
-            l.RetrieveCurrentStudentPaperProblems(sheet.Id.Value, out DataAdapter.DataList<AnswerSheetDetail> paper);
+            answerSheetBLL.RetrieveCurrentStudentPaperProblems(sheet.Id.Value, out DataAdapter.DataList<AnswerSheetDetail> paper);
             paper.data.rows.ForEach(x => responsed.Add(string.IsNullOrEmpty(x.StudentObjectAnswer) && x.StudentSubjectAnswer == null ? 0 : 1));
 
             new CenterExamLogBLL(UserState.ID).WriteExamSessionLog(ESID, Enum_CenterExamLogType.StudentClickExam, "获取试题，进入答题界面");
@@ -311,8 +311,8 @@ namespace Web
             bool ok;
             try
             {
-                var l = Service<AnswerSheetBLL>.Load();
-                l.HandIn(ASID, isManul);
+                var answerSheetBLL = Service<AnswerSheetBLL>.Load();
+                answerSheetBLL.HandIn(ASID, isManul);
                 //考场模式全部收卷后学生自动登出
                 if (SystemInfo.SchoolMode == SystemInfo.SchoolExamMode.AutoCheck)
                 {

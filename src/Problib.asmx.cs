@@ -103,7 +103,7 @@ namespace Web
         {
             BasicResult<int> res = new BasicResult<int>() { ok = true };
 
-            int too;
+            int newKpId;
             UserRoleRangeBindInfosBLL prib = new UserRoleRangeBindInfosBLL();
             //新增知识点
             if (kp.Id == 0)
@@ -111,8 +111,8 @@ namespace Web
                 try
                 {
                     prib.CheckSpecialPermisionOfUser(UserState.ID, Enum_Operations.ModifyProblemProperties, true);
-                    Service<KPBLL>.Load().Create(kp, out too);
-                    res.data = too;
+                    Service<KPBLL>.Load().Create(kp, out newKpId);
+                    res.data = newKpId;
                 }
                 catch (Exception ex)
                 {
@@ -766,22 +766,22 @@ namespace Web
             DataList<Logs> logs = new DataList<Logs>();
             try
             {
-                DataList<Log> g;
+                DataList<Log> importHistory;
                 if (type == 1)
                 {
-                    g = Service<ProblemBLL>.Load().RetrieveImportHistory(maxLogNum);
+                    importHistory = Service<ProblemBLL>.Load().RetrieveImportHistory(maxLogNum);
                 }
                 else
                 {
-                    g = Service<PaperBLL>.Load().RetrieveImportHistory(maxLogNum);
+                    importHistory = Service<PaperBLL>.Load().RetrieveImportHistory(maxLogNum);
                 }
 
                 logs.data.rows = new List<Logs>();
-                g.data.rows.ForEach(log => {
+                importHistory.data.rows.ForEach(log => {
                     logs.data.rows.Add(new Logs(log));
                 });
 
-                logs.count = g.count;
+                logs.count = importHistory.count;
             }
             catch (Exception ex) {
                 logs.msg = ex.Message;
@@ -816,8 +816,8 @@ namespace Web
 
         private ProblemEntity GetProblemEntityFromProblem(Problem problem, bool clean)
         {
-            StringBuilder p1 = new StringBuilder(",");
-            StringBuilder p2 = new StringBuilder(",");
+            StringBuilder kpIdPaths = new StringBuilder(",");
+            StringBuilder kpNamePaths = new StringBuilder(",");
             var kpBll = Service<KPBLL>.Load();
 
             //用，分割的知识点Id组成的字符串转为用，分割的知识点路径
@@ -829,23 +829,23 @@ namespace Web
                  if (kp != null)
                  {
                     //路径中，去掉[0,]
-                    p1.Append(kp.FullPath.Substring(2) + ",");
+                    kpIdPaths.Append(kp.FullPath.Substring(2) + ",");
                     //路径名称中，去掉[根知识点,]
-                    p2.Append(kp.FullPathWithName.Replace("根知识点,","") + ",");
+                    kpNamePaths.Append(kp.FullPathWithName.Replace("根知识点,","") + ",");
                  }
                  else
                  {
-                     p1.Append("知识点未知");
-                     p2.Append("知识点未知");
+                     kpIdPaths.Append("知识点未知");
+                     kpNamePaths.Append("知识点未知");
                  }
              });
             ProblemEntity e = new ProblemEntity(problem)
             {
                 //试题的知识点Id转为知识点路径
-                kpath = p1.ToString().Trim(','),
+                kpath = kpIdPaths.ToString().Trim(','),
 
                 //试题知识点路径名称
-                kfullpath = p2.ToString().Trim(','),
+                kfullpath = kpNamePaths.ToString().Trim(','),
 
                 content = HTMLHelper.FixImageSrc(Web.Utility.String.Clean(Encoding.Default.GetString(problem.ProContent), clean)),
 

@@ -226,10 +226,8 @@ namespace Web
             DataList<Paper> list;
             Service<PaperBLL>.Load().RetrieveFixedPaper(fp, pagesize, pageindex, out list, PaperBLL.SortOrder.CreateTimeDesc);
 
-            var list2 = list.ConvertTo(x =>
-                new { id = x.Id.Value, name = x.PaperName, author = x.Author, time = x.CreatedTime.Value.ToShortDateString() });
-
-           return list2.ToEntity();
+            return list.ConvertTo(x =>
+                new { id = x.Id.Value, name = x.PaperName, author = x.Author, time = x.CreatedTime.Value.ToShortDateString() }).ToEntity();
         }
 
         [WebMethod(EnableSession = true)]
@@ -506,13 +504,12 @@ namespace Web
 
            
 
-            List<int> tt = Utility.List.ToList(ids.Split(','),x=>int.Parse(x));
+            List<int> problemIds = Utility.List.ToList(ids.Split(','),x=>int.Parse(x));
 
 
 
             DataList<Problem> list ;
-            var tmpids = tt.ToArray();
-            Service<ProblemBLL>.Load().RetrieveDetail(tmpids, out list);
+            Service<ProblemBLL>.Load().RetrieveDetail(problemIds.ToArray(), out list);
 
             //排序
             list.data.rows = list.data.rows.OrderBy(tmp => tmp.ProbTypeID).ThenBy(tmp => tmp.Id).ToList();
@@ -891,9 +888,7 @@ namespace Web
                 .Load()
                 .RetrieveProblemCountInType(out counters);
 
-            var arr = counters.ConvertTo(x => new ProblemTypeAndCount(x)).ToEntity();
-
-            return arr;
+            return counters.ConvertTo(x => new ProblemTypeAndCount(x)).ToEntity();
         }
 
         /// <summary>
@@ -910,9 +905,7 @@ namespace Web
                 .Load()
                 .RetrieveProblemCountInType(out counters,kpIds);
 
-            var arr = counters.ConvertTo(x => new ProblemTypeAndCount(x)).ToEntity();
-
-            return arr;
+            return counters.ConvertTo(x => new ProblemTypeAndCount(x)).ToEntity();
         }
 
         [WebMethod(EnableSession = true)]
@@ -967,7 +960,7 @@ namespace Web
                 ProblemBLL.GetProbCountWithProbTypeAndDiffByKPIds
                 (kpids.ToList()));
 
-            var dataList = list.ConvertTo(x =>
+            return list.ConvertTo(x =>
             new object[]{
                 x.ProblemTypeID,
                 x.ProblemTypeName,
@@ -975,8 +968,6 @@ namespace Web
                 x.GeneralProblemsCount,
                 x.HardProblemsCount
             });
-
-            return dataList;
         }
 
         /// <summary>
@@ -1205,7 +1196,7 @@ namespace Web
                     && Service<PaperBLL>.Load().GetCreaterID(paperId) != UserState.ID)
                     throw new ApplicationException("您没有修改该套试卷的权限");
             
-                var s = Service<PaperBLL>.Load().ChangeProb(ref paperId, new PaperBLL.ProblemChangeContainer { ProblemIndex = index, NewProblemId = id });
+                Service<PaperBLL>.Load().ChangeProb(ref paperId, new PaperBLL.ProblemChangeContainer { ProblemIndex = index, NewProblemId = id });
                 var ret= GetProblemDetail(id, true);
                 ret.msg = paperId.ToString();
                 return ret;

@@ -154,9 +154,9 @@ namespace Web
         [WebMethod(EnableSession = true), ScriptMethod(ResponseFormat = ResponseFormat.Json)]
         public object GetScheme(int id)
         {
-            var paramblll = Service<PaperParamBLL>.Load();
+            var paperParamBLL = Service<PaperParamBLL>.Load();
             PaperParamBasic baseinfo;
-            paramblll.RetrieveBrief(id, out baseinfo);
+            paperParamBLL.RetrieveBrief(id, out baseinfo);
             var typecode = -1;//1:Professional,2:Normal,3:Quick
             SchemeData data = null;
             switch (baseinfo.ParamType.Value)
@@ -166,7 +166,7 @@ namespace Web
 
                     #region//试卷快速生成
                     DataList<PaperParam<PaperParam_Quick>> rlist_q;
-                    paramblll.RetrieveDetail(id, out rlist_q);
+                    paperParamBLL.RetrieveDetail(id, out rlist_q);
                     var param_q = rlist_q.data.rows.First();
                     var demo_q = param_q.PaperParamConfigObj;
                     var o_q = new List<int[]>();//题型数量分值
@@ -185,7 +185,7 @@ namespace Web
                     typecode = 1;
                     #region//试卷专家模式
                     DataList<PaperParam<PaperParam_Professional>> rlist_p;
-                    paramblll.RetrieveDetail(id, out rlist_p);
+                    paperParamBLL.RetrieveDetail(id, out rlist_p);
                     var param_p = rlist_p.data.rows.First();
                     var demo_p = param_p.PaperParamConfigObj;
                     var diff_p = new[] { demo_p.DifficultyProportion.Easy, demo_p.DifficultyProportion.General, demo_p.DifficultyProportion.Hard };
@@ -210,7 +210,7 @@ namespace Web
 
                     #region//试卷正常模式
                     DataList<PaperParam<PaperParam_Normal>> rlist_n;
-                    paramblll.RetrieveDetail(id, out rlist_n);
+                    paperParamBLL.RetrieveDetail(id, out rlist_n);
                     var param_n = rlist_n.data.rows.First();
                     var demo_n = param_n.PaperParamConfigObj;
                     var typeRange_n = new List<int[]>();
@@ -273,7 +273,7 @@ namespace Web
             }
             if (result.ok)
             {
-                var blll = Service<PaperParamBLL>.Load();
+                var paperParamBLL = Service<PaperParamBLL>.Load();
                 var m = new PaperParam<PaperParam_Professional>();
                 m.Name = param.name;
                 m.PaperParamConfigObj.Accuracy = data.accuracy;
@@ -307,7 +307,7 @@ namespace Web
                 {
                     try
                     {
-                        if (blll.Update(m, out out_id) == Enum_Result.Success)
+                        if (paperParamBLL.Update(m, out out_id) == Enum_Result.Success)
                         {
                             result.data = out_id;
                             result.ok = true;
@@ -324,7 +324,7 @@ namespace Web
                 {
                     try
                     {
-                        if (blll.Create(m, out out_id) == Enum_Result.Success)
+                        if (paperParamBLL.Create(m, out out_id) == Enum_Result.Success)
                         {
                             result.data = out_id;
                             result.ok = true;
@@ -372,7 +372,7 @@ namespace Web
             }
             if (result.ok)
             {
-                var blll = Service<PaperParamBLL>.Load();
+                var paperParamBLL = Service<PaperParamBLL>.Load();
                 var m = new PaperParam<PaperParam_Normal>();
                 m.Name = param.name;
                 m.Id = param.id;
@@ -386,7 +386,7 @@ namespace Web
                 {
                     try
                     {
-                        if (blll.Update(m, out out_id) == Enum_Result.Success)
+                        if (paperParamBLL.Update(m, out out_id) == Enum_Result.Success)
                         {
                             result.data = out_id;
                             result.ok = true;
@@ -403,7 +403,7 @@ namespace Web
                 {
                     try
                     {
-                        if (blll.Create(m, out out_id) == Enum_Result.Success)
+                        if (paperParamBLL.Create(m, out out_id) == Enum_Result.Success)
                         {
                             result.data = out_id;
                             result.ok = true;
@@ -451,7 +451,7 @@ namespace Web
             }
             if (result.ok)
             {
-                var blll = Service<PaperParamBLL>.Load();
+                var paperParamBLL = Service<PaperParamBLL>.Load();
                 var m = new PaperParam<PaperParam_Quick>();
                 m.Name = param.name;
                 m.Id = param.id;
@@ -468,7 +468,7 @@ namespace Web
                 {
                     try
                     {
-                        if (blll.Update(m, out out_id) == Enum_Result.Success)
+                        if (paperParamBLL.Update(m, out out_id) == Enum_Result.Success)
                         {
                             result.data = out_id;
                             result.ok = true;
@@ -485,7 +485,7 @@ namespace Web
                 {
                     try
                     {
-                        if (blll.Create(m, out out_id) == Enum_Result.Success)
+                        if (paperParamBLL.Create(m, out out_id) == Enum_Result.Success)
                         {
                             result.data = out_id;
                             result.ok = true;
@@ -532,7 +532,7 @@ namespace Web
         [ScriptMethod(ResponseFormat = ResponseFormat.Json)]
         public void DownloadPaper(int paperId, WordFormat format, PrintStyle style, string path, string fileName)
         {
-            var blll = Service<PaperBLL>.Load();
+            var paperBLL = Service<PaperBLL>.Load();
             var finalPath = Path.Combine(path, fileName);
             //只写在临时目录中
             var tempDir = Path.GetFullPath(Server.MapPath(System.Configuration.ConfigurationManager.AppSettings["TempPath"])).TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
@@ -542,7 +542,7 @@ namespace Web
             }
             try
             {
-                blll.ConvertToWord(paperId, ref finalPath, path, "", format, style);
+                paperBLL.ConvertToWord(paperId, ref finalPath, path, "", format, style);
             }
             catch (Exception ex)
             {

@@ -63,17 +63,17 @@ namespace Web
                         HttpPostedFile file1 = hfc[i];
                         if (hfc[i] != null && file1.ContentLength > 0)
                         {
-                            string ex = file1.FileName.Substring(file1.FileName.LastIndexOf('.'));
+                            string ext = file1.FileName.Substring(file1.FileName.LastIndexOf('.'));
                             //临时目录在网站下，不存服务器会执行的文件
-                            if (ServerExtensions.Contains(ex.ToLower()))
-                                throw new Exception("不能上传" + ex + "文件");
+                            if (ServerExtensions.Contains(ext.ToLower()))
+                                throw new Exception("不能上传" + ext + "文件");
                             string newName = Guid.NewGuid().ToString("N");
-                            key = newName + ex;
+                            key = newName + ext;
                             file1.SaveAs(tempPath + "/" + key);
                             if (context.Request.QueryString["extract"] != null && Convert.ToBoolean(context.Request.QueryString["extract"]))
                             {
-                                ex = ex.ToLower();
-                                if (ex == ".rar" || ex == ".zip" || ex == ".7z")
+                                ext = ext.ToLower();
+                                if (ext == ".rar" || ext == ".zip" || ext == ".7z")
                                 {
                                     int tmp_deep;
                                     Compressor.ExtractFile(tempPath + "\\" + key, tempPath + "\\" + newName);
@@ -279,11 +279,11 @@ namespace Web
         {
             int i = 0;
 
-            var enumerable = HTMLHelper.GetHtmlImageUrlList(probContent).ToList().FindAll(imgurl => { return !imgurl.StartsWith("data:"); });
+            var imageUrls = HTMLHelper.GetHtmlImageUrlList(probContent).ToList().FindAll(imgurl => { return !imgurl.StartsWith("data:"); });
             WebClient webclient = new WebClient();
-            fileInfos = new FileInfo[enumerable.Count];
+            fileInfos = new FileInfo[imageUrls.Count];
             string destFileName, destFilePath, ext;
-            foreach (var item in enumerable)
+            foreach (var item in imageUrls)
             {
                 var strs = item.Split('.');
                 ext = strs[strs.Length - 1];

@@ -168,16 +168,16 @@ namespace Web
                     DataList<PaperParam<PaperParam_Quick>> rlist_q;
                     paperParamBLL.RetrieveDetail(id, out rlist_q);
                     var param_q = rlist_q.data.rows.First();
-                    var demo_q = param_q.PaperParamConfigObj;
+                    var config_q = param_q.PaperParamConfigObj;
                     var o_q = new List<int[]>();//题型数量分值
-                    demo_q.ProblemTypeAndValue.ForEach(x => o_q.Add(new[] { x.ProblemTypeID, x.ProblemsCount, x.Value }));
+                    config_q.ProblemTypeAndValue.ForEach(x => o_q.Add(new[] { x.ProblemTypeID, x.ProblemsCount, x.Value }));
                     data = new SchemeData_QUICK()
                     {
                         wrong = param_q.UseWrongRatePriority,
                         vague = param_q.IsVague.GetValueOrDefault(false),
                         score = param_q.PaperScore.GetValueOrDefault(0),
-                        difficulty = new[] { demo_q.DifficultyProportion.Easy, demo_q.DifficultyProportion.General, demo_q.DifficultyProportion.Hard },
-                        kpids = demo_q.KPs.ToArray(), typeRange = o_q.ToArray()
+                        difficulty = new[] { config_q.DifficultyProportion.Easy, config_q.DifficultyProportion.General, config_q.DifficultyProportion.Hard },
+                        kpids = config_q.KPs.ToArray(), typeRange = o_q.ToArray()
                     };
                     break;
                     #endregion
@@ -187,16 +187,16 @@ namespace Web
                     DataList<PaperParam<PaperParam_Professional>> rlist_p;
                     paperParamBLL.RetrieveDetail(id, out rlist_p);
                     var param_p = rlist_p.data.rows.First();
-                    var demo_p = param_p.PaperParamConfigObj;
-                    var diff_p = new[] { demo_p.DifficultyProportion.Easy, demo_p.DifficultyProportion.General, demo_p.DifficultyProportion.Hard };
+                    var config_p = param_p.PaperParamConfigObj;
+                    var diff_p = new[] { config_p.DifficultyProportion.Easy, config_p.DifficultyProportion.General, config_p.DifficultyProportion.Hard };
                     var kpRange = new List<object>();
                     var typeRange = new List<object>();
-                    demo_p.ProblemTypeAndValue.ForEach(x => typeRange.Add(new object[] { x.ProblemTypeID, x.ProblemsCount, x.Value }));
-                    demo_p.KPAndProblemTypeRange.ForEach(x => kpRange.Add(new object[] { x.KPId, x.ProblemTypeId, x.Percentage }));
+                    config_p.ProblemTypeAndValue.ForEach(x => typeRange.Add(new object[] { x.ProblemTypeID, x.ProblemsCount, x.Value }));
+                    config_p.KPAndProblemTypeRange.ForEach(x => kpRange.Add(new object[] { x.KPId, x.ProblemTypeId, x.Percentage }));
                     data = new SchemeData_PRO()
                     {
-                        accuracy = demo_p.Accuracy,
-                        kppriority = demo_p.IsKPPriority,
+                        accuracy = config_p.Accuracy,
+                        kppriority = config_p.IsKPPriority,
                         difficulty = diff_p,
                         kpRange = kpRange.ToArray(),
                         typeRange = typeRange.ToArray(),
@@ -212,14 +212,14 @@ namespace Web
                     DataList<PaperParam<PaperParam_Normal>> rlist_n;
                     paperParamBLL.RetrieveDetail(id, out rlist_n);
                     var param_n = rlist_n.data.rows.First();
-                    var demo_n = param_n.PaperParamConfigObj;
+                    var config_n = param_n.PaperParamConfigObj;
                     var typeRange_n = new List<int[]>();
-                    demo_n.ProblemTypeAndDifficulty.ForEach(x =>
+                    config_n.ProblemTypeAndDifficulty.ForEach(x =>
                         typeRange_n.Add(new[]
                         {x.ProblemTypeId, x.EasyProblemCount, x.GeneralProblemCount, x.HardProblemsCount, x.Value}));
                      data = new SchemeData_NORMAL ()
                     {
-                        kpids = demo_n.KPs.ToArray(),
+                        kpids = config_n.KPs.ToArray(),
                         typeRange = typeRange_n.ToArray(),
                         wrong = param_n.UseWrongRatePriority
 

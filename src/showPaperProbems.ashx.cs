@@ -71,10 +71,10 @@ namespace Web
             {
                 kpNames = "";
                 probBll.RetrieveDetail(paperProblem.ProblemId.Value, out problem, directory);
-                string[] tmp = problem.KPIDs.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
-                for (int i = 0; i < tmp.Length; i++)
+                string[] kpIds = problem.KPIDs.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                for (int i = 0; i < kpIds.Length; i++)
                 {
-                    string kpId = tmp[i];
+                    string kpId = kpIds[i];
                     kp = kps.data.rows.Find(node => node.Id == Convert.ToInt32(kpId));
                     if (kp != null)
                     {

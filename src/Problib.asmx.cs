@@ -1158,9 +1158,9 @@ namespace Web
                 count = list.count,
             };
 
-            foreach (var l in list.data.rows)
+            foreach (var problemType in list.data.rows)
             {
-                res.data.rows.Add(new ProbType(l));
+                res.data.rows.Add(new ProbType(problemType));
             }
 
             return res.ToEntity();

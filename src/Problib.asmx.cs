@@ -1483,7 +1483,7 @@ namespace Web
             try
             {
                 Enum_PersonalProblemLibCategory newCat;
-                if (category == 1)
+                if (category == (int)Enum_PersonalProblemLibCategory.CommonProblem)
                     newCat = Enum_PersonalProblemLibCategory.CommonProblem;
                 else
                     newCat = Enum_PersonalProblemLibCategory.DonedProblem;

@@ -103,7 +103,7 @@ namespace Web
         {
             BasicResult<int> res = new BasicResult<int>() { ok = true };
 
-            int too;
+            int newKpId;
             UserRoleRangeBindInfosBLL prib = new UserRoleRangeBindInfosBLL();
             //新增知识点
             if (kp.Id == 0)
@@ -111,8 +111,8 @@ namespace Web
                 try
                 {
                     prib.CheckSpecialPermisionOfUser(UserState.ID, Enum_Operations.ModifyProblemProperties, true);
-                    Service<KPBLL>.Load().Create(kp, out too);
-                    res.data = too;
+                    Service<KPBLL>.Load().Create(kp, out newKpId);
+                    res.data = newKpId;
                 }
                 catch (Exception ex)
                 {
@@ -226,10 +226,8 @@ namespace Web
             DataList<Paper> list;
             Service<PaperBLL>.Load().RetrieveFixedPaper(fp, pagesize, pageindex, out list, PaperBLL.SortOrder.CreateTimeDesc);
 
-            var list2 = list.ConvertTo(x =>
-                new { id = x.Id.Value, name = x.PaperName, author = x.Author, time = x.CreatedTime.Value.ToShortDateString() });
-
-           return list2.ToEntity();
+            return list.ConvertTo(x =>
+                new { id = x.Id.Value, name = x.PaperName, author = x.Author, time = x.CreatedTime.Value.ToShortDateString() }).ToEntity();
         }
 
         [WebMethod(EnableSession = true)]
@@ -506,13 +504,12 @@ namespace Web
 
            
 
-            List<int> tt = Utility.List.ToList(ids.Split(','),x=>int.Parse(x));
+            List<int> problemIds = Utility.List.ToList(ids.Split(','),x=>int.Parse(x));
 
 
 
             DataList<Problem> list ;
-            var tmpids = tt.ToArray();
-            Service<ProblemBLL>.Load().RetrieveDetail(tmpids, out list);
+            Service<ProblemBLL>.Load().RetrieveDetail(problemIds.ToArray(), out list);
 
             //排序
             list.data.rows = list.data.rows.OrderBy(tmp => tmp.ProbTypeID).ThenBy(tmp => tmp.Id).ToList();
@@ -766,22 +763,22 @@ namespace Web
             DataList<Logs> logs = new DataList<Logs>();
             try
             {
-                DataList<Log> g;
+                DataList<Log> importHistory;
                 if (type == 1)
                 {
-                    g = Service<ProblemBLL>.Load().RetrieveImportHistory(maxLogNum);
+                    importHistory = Service<ProblemBLL>.Load().RetrieveImportHistory(maxLogNum);
                 }
                 else
                 {
-                    g = Service<PaperBLL>.Load().RetrieveImportHistory(maxLogNum);
+                    importHistory = Service<PaperBLL>.Load().RetrieveImportHistory(maxLogNum);
                 }
 
                 logs.data.rows = new List<Logs>();
-                g.data.rows.ForEach(log => {
+                importHistory.data.rows.ForEach(log => {
                     logs.data.rows.Add(new Logs(log));
                 });
 
-                logs.count = g.count;
+                logs.count = importHistory.count;
             }
             catch (Exception ex) {
                 logs.msg = ex.Message;
@@ -816,8 +813,8 @@ namespace Web
 
         private ProblemEntity GetProblemEntityFromProblem(Problem problem, bool clean)
         {
-            StringBuilder p1 = new StringBuilder(",");
-            StringBuilder p2 = new StringBuilder(",");
+            StringBuilder kpIdPaths = new StringBuilder(",");
+            StringBuilder kpNamePaths = new StringBuilder(",");
             var kpBll = Service<KPBLL>.Load();
 
             //用，分割的知识点Id组成的字符串转为用，分割的知识点路径
@@ -829,23 +826,23 @@ namespace Web
                  if (kp != null)
                  {
                     //路径中，去掉[0,]
-                    p1.Append(kp.FullPath.Substring(2) + ",");
+                    kpIdPaths.Append(kp.FullPath.Substring(2) + ",");
                     //路径名称中，去掉[根知识点,]
-                    p2.Append(kp.FullPathWithName.Replace("根知识点,","") + ",");
+                    kpNamePaths.Append(kp.FullPathWithName.Replace("根知识点,","") + ",");
                  }
                  else
                  {
-                     p1.Append("知识点未知");
-                     p2.Append("知识点未知");
+                     kpIdPaths.Append("知识点未知");
+                     kpNamePaths.Append("知识点未知");
                  }
              });
             ProblemEntity e = new ProblemEntity(problem)
             {
                 //试题的知识点Id转为知识点路径
-                kpath = p1.ToString().Trim(','),
+                kpath = kpIdPaths.ToString().Trim(','),
 
                 //试题知识点路径名称
-                kfullpath = p2.ToString().Trim(','),
+                kfullpath = kpNamePaths.ToString().Trim(','),
 
                 content = HTMLHelper.FixImageSrc(Web.Utility.String.Clean(Encoding.Default.GetString(problem.ProContent), clean)),
 
@@ -891,9 +888,7 @@ namespace Web
                 .Load()
                 .RetrieveProblemCountInType(out counters);
 
-            var arr = counters.ConvertTo(x => new ProblemTypeAndCount(x)).ToEntity();
-
-            return arr;
+            return counters.ConvertTo(x => new ProblemTypeAndCount(x)).ToEntity();
         }
 
         /// <summary>
@@ -910,9 +905,7 @@ namespace Web
                 .Load()
                 .RetrieveProblemCountInType(out counters,kpIds);
 
-            var arr = counters.ConvertTo(x => new ProblemTypeAndCount(x)).ToEntity();
-
-            return arr;
+            return counters.ConvertTo(x => new ProblemTypeAndCount(x)).ToEntity();
         }
 
         [WebMethod(EnableSession = true)]
@@ -967,7 +960,7 @@ namespace Web
                 ProblemBLL.GetProbCountWithProbTypeAndDiffByKPIds
                 (kpids.ToList()));
 
-            var dataList = list.ConvertTo(x =>
+            return list.ConvertTo(x =>
             new object[]{
                 x.ProblemTypeID,
                 x.ProblemTypeName,
@@ -975,8 +968,6 @@ namespace Web
                 x.GeneralProblemsCount,
                 x.HardProblemsCount
             });
-
-            return dataList;
         }
 
         /// <summary>
@@ -1167,9 +1158,9 @@ namespace Web
                 count = list.count,
             };
 
-            foreach (var l in list.data.rows)
+            foreach (var problemType in list.data.rows)
             {
-                res.data.rows.Add(new ProbType(l));
+                res.data.rows.Add(new ProbType(problemType));
             }
 
             return res.ToEntity();
@@ -1205,7 +1196,7 @@ namespace Web
                     && Service<PaperBLL>.Load().GetCreaterID(paperId) != UserState.ID)
                     throw new ApplicationException("您没有修改该套试卷的权限");
             
-                var s = Service<PaperBLL>.Load().ChangeProb(ref paperId, new PaperBLL.ProblemChangeContainer { ProblemIndex = index, NewProblemId = id });
+                Service<PaperBLL>.Load().ChangeProb(ref paperId, new PaperBLL.ProblemChangeContainer { ProblemIndex = index, NewProblemId = id });
                 var ret= GetProblemDetail(id, true);
                 ret.msg = paperId.ToString();
                 return ret;
@@ -1492,7 +1483,7 @@ namespace Web
             try
             {
                 Enum_PersonalProblemLibCategory newCat;
-                if (category == 1)
+                if (category == (int)Enum_PersonalProblemLibCategory.CommonProblem)
                     newCat = Enum_PersonalProblemLibCategory.CommonProblem;
                 else
                     newCat = Enum_PersonalProblemLibCategory.DonedProblem;

@@ -46,7 +46,7 @@ namespace BELDARIO.Exam.BLL
         public bool CheckSpecialPermisionOfUser(int userId, Enum_Operations op, bool throwIfDenied = false)
         {
             if (GetOperations(userId).Contains((int)op)) return true;
-            if (throwIfDenied) throw new Model.UnauthorizedException("没有权限：" + ((Enum_AllOperaion)(int)op).ToDescription());
+            if (throwIfDenied) throw new Model.UnauthorizedException("没有权限：" + ((Enum_AllOperaion)op).ToDescription());
             return false;
         }
 

@@ -235,7 +235,7 @@ namespace BELDARIO.Exam.BLL
                 if (exam.PaperType == Enum_PaperType.B)
                 {
                     var count = SystemSettingsBLL.GetVolatileValue(SystemSettingsBLL.Enum_Key.PreSetPaperCount, true);
-                    new PaperBLL(exam.CreaterID ?? 0).CreatePaper(exam.PaperSolution.Value, exam.ExamName, count == null ? 1 : int.Parse((string)count), out paperIds);
+                    new PaperBLL(exam.CreaterID ?? 0).CreatePaper(exam.PaperSolution.Value, exam.ExamName, count == null ? 1 : int.Parse(count), out paperIds);
                 }
                 var students = new EntityDAL<ExamStudent>();
                 foreach (var es in sessions.Retrieve(new { ExamId = examId }))

@@ -66,7 +66,7 @@ namespace BELDARIO.Exam.BLL
             get
             {
                 var stored = SystemSettingsBLL.GetVolatileValue(SystemSettingsBLL.Enum_Key.ExamMode, true);
-                if (stored != null) return (SchoolExamMode)int.Parse((string)stored);
+                if (stored != null) return (SchoolExamMode)int.Parse(stored);
                 return (SchoolExamMode)System.Enum.Parse(typeof(SchoolExamMode), ConfigurationManager.AppSettings["SystemInfo.SchoolMode"]);
             }
             set { SystemSettingsBLL.SetValue(SystemSettingsBLL.Enum_Key.ExamMode, ((int)value).ToString()); }

@@ -42,7 +42,7 @@ namespace BELDARIO.Exam.BLL
 
         public static string[] GetValue(Enum_Key[] keys)
         {
-            return keys.Select(k => (string)GetVolatileValue(k, true)).ToArray();
+            return keys.Select(k => GetVolatileValue(k, true)).ToArray();
         }
 
         public static void SetValue(Enum_Key key, string value)

@@ -30,13 +30,13 @@ namespace BELDARIO.Exam.BLL
                     string json;
                     using (var reader = new StreamReader(entry.OpenEntryStream())) json = reader.ReadToEnd();
                     var rows = (IList)typeof(JsonProvider).GetMethod("GetObjectFromJson").MakeGenericMethod(typeof(List<>).MakeGenericType(type)).Invoke(null, new object[] { json });
-                    var dal = typeof(EntityDAL<>).MakeGenericType(type);
-                    var dao = Activator.CreateInstance(dal);
+                    var dalType = typeof(EntityDAL<>).MakeGenericType(type);
+                    var dal = Activator.CreateInstance(dalType);
                     foreach (var row in rows.Cast<object>().Where(x => x != null))
                     {
                         var id = (int)type.GetProperty("Id").GetValue(row, null);
-                        dal.GetMethod("Delete", new[] { typeof(int[]) }).Invoke(dao, new object[] { new[] { id } });
-                        dal.GetMethod("Create", new[] { type, typeof(int) }).Invoke(dao, new[] { row, id });
+                        dalType.GetMethod("Delete", new[] { typeof(int[]) }).Invoke(dal, new object[] { new[] { id } });
+                        dalType.GetMethod("Create", new[] { type, typeof(int) }).Invoke(dal, new[] { row, id });
                         if (row is Exams) exam = (Exams)row;
                         if (row is ExamRoom) roomId = id;
                     }

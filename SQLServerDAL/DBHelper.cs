@@ -77,10 +77,10 @@ namespace BELDARIO.Exam.DAL
             {
                 var items = ((IEnumerable)value).Cast<object>().ToArray();
                 var type = value.GetType();
-                var et = type.IsArray ? type.GetElementType() : type.GetGenericArguments().FirstOrDefault() ?? typeof(object);
-                et = Nullable.GetUnderlyingType(et) ?? et;
-                if (et.IsEnum) return items.Select(Convert.ToInt32).ToArray();
-                var array = Array.CreateInstance(et, items.Length);
+                var elementType = type.IsArray ? type.GetElementType() : type.GetGenericArguments().FirstOrDefault() ?? typeof(object);
+                elementType = Nullable.GetUnderlyingType(elementType) ?? elementType;
+                if (elementType.IsEnum) return items.Select(Convert.ToInt32).ToArray();
+                var array = Array.CreateInstance(elementType, items.Length);
                 Array.Copy(items, array, items.Length);
                 return array;
             }

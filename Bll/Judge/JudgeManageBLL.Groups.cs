@@ -64,7 +64,7 @@ namespace BELDARIO.Exam.BLL
             return JudgeExamBLL.SubjectDetails(JudgeExamBLL.JudgeSheets(examId)).Select(d => d.Id.Value).ToArray();
         }
 
-        private static int Rounds(int examId)
+        private static int TimesOnRound1(int examId)
         {
             return new EntityDAL<Exams>().Retrieve(examId).LeastNumberOfJudgersPerASD ?? 0;
         }
@@ -84,16 +84,16 @@ namespace BELDARIO.Exam.BLL
             }
             var seen = task.JudgeTime.HasValue;
             if (!seen) judges.Update(new JudgeDetail { Id = task.Id, JudgeTime = DateTime.Now });
-            return new JGroupMemberJudingASD { ASDID = task.AnswerSheetDetailID.Value, GotOnLast = seen, JudgeDetailID = task.Id.Value, TotalTimesOfJudgeOnRound1 = Rounds(examId) };
+            return new JGroupMemberJudingASD { ASDID = task.AnswerSheetDetailID.Value, GotOnLast = seen, JudgeDetailID = task.Id.Value, TotalTimesOfJudgeOnRound1 = TimesOnRound1(examId) };
         }
 
         /// <summary>组内第一轮评分人数未满、且不曾分给 userId 的答题</summary>
         private static IEnumerable<AnswerSheetDetail> Unallocated(JudgeGroup g, int userId)
         {
-            var rounds = Rounds(g.ExamID.Value);
+            var times = TimesOnRound1(g.ExamID.Value);
             var list = GroupDetails(g);
             var given = judges.Retrieve(new { JudgeTimes = Enum_JudgeTimes.FIRSTTIME, AnswerSheetDetailID_IN = list.Select(d => d.Id.Value).ToArray() });
-            return list.Where(d => given.Count(j => j.AnswerSheetDetailID == d.Id) < rounds && !given.Any(j => j.AnswerSheetDetailID == d.Id && j.JudgerID == userId));
+            return list.Where(d => given.Count(j => j.AnswerSheetDetailID == d.Id) < times && !given.Any(j => j.AnswerSheetDetailID == d.Id && j.JudgerID == userId));
         }
 
         /// <summary>组长复评：给定的或组内下一道未复评的争议；专家是仲裁者时组长的复评不定分</summary>
@@ -140,7 +140,7 @@ namespace BELDARIO.Exam.BLL
         {
             var list = GroupDetails(groups.Retrieve(jgroupId));
             var given = judges.Count(new { JudgeTimes = Enum_JudgeTimes.FIRSTTIME, AnswerSheetDetailID_IN = list.Select(d => d.Id.Value).ToArray() });
-            return Math.Max(list.Count * Rounds(examId) - given, 0);
+            return Math.Max(list.Count * TimesOnRound1(examId) - given, 0);
         }
 
         private static List<JudgeDetail> Open(int jgroupId, int userId)

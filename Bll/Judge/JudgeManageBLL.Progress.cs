@@ -27,7 +27,7 @@ namespace BELDARIO.Exam.BLL
         /// <summary>第一轮每道答题的评分人数（考试设置）</summary>
         public int GetCountOfJudgerOnRounded1(int examId)
         {
-            return Rounds(examId);
+            return TimesOnRound1(examId);
         }
 
         /// <summary>各评卷组第一轮还没分给组员的评分次数之和</summary>

@@ -69,7 +69,7 @@ namespace BELDARIO.Exam.BLL
             Paper paper;
             new PaperBLL().RetrieveDetails(paperId, out paper);
             var problems = new EntityDAL<PaperDetails>().Retrieve(new { PaperID = paperId }, null, "\"InnerIndex\"");
-            var klass = new StudentUserBLL().RetrieveByID(CurrentUserId);
+            var studentUser = new StudentUserBLL().RetrieveByID(CurrentUserId);
             var entered = state >= Enum_ExamState.OnExamination;
             var sheetId = dal.Create(new AnswerSheet
             {
@@ -84,8 +84,8 @@ namespace BELDARIO.Exam.BLL
                 TestCardNum = student.TestCardNum,
                 IDCardNumber = student.StudentNum,
                 SchoolName = student.SchoolName,
-                ClassID = klass == null ? null : klass.ClassID_Cur,
-                ClassName = klass == null ? null : klass.ClassName,
+                ClassID = studentUser == null ? null : studentUser.ClassID_Cur,
+                ClassName = studentUser == null ? null : studentUser.ClassName,
                 Sex = student.Gender,
                 IPAddress = ip,
                 IsOnline = entered,

@@ -214,7 +214,7 @@ namespace Tests
                     Assert.Contains("/centerLogin.html?old=/ExamMgr/ExamMgr.aspx", SiteHost.Instance.Run(LoginTests.Admin, new[] { "page:ExamMgr/ExamMgr.aspx" })[0]);
                     var page = SiteHost.Instance.Run(session, new[] { "page:ExamMgr/ExamMgr.aspx" })[0];
                     Assert.DoesNotContain(name, page);
-                    page = SiteHost.Instance.Run(session, ScoreTests.Post("ExamMgr/ExamMgr.aspx", page, "PageBox", "1/1000", "RefreshButton", "刷新").Split('|'))[0];
+                    page = SiteHost.Instance.Run(session, ScoreTests.PostBackCall("ExamMgr/ExamMgr.aspx", page, "PageBox", "1/1000", "RefreshButton", "刷新").Split('|'))[0];
                     Assert.Contains("centerExamView.aspx?examid=" + exam + "\">" + name + "</a>", page);
                 });
             }

@@ -161,14 +161,14 @@ namespace Tests
             Assert.Single(Regex.Matches(r[0], ">\\(缺考\\)</t"));
             foreach (var label in new[] { "lbl_ShouldArriveCount\">2<", "lbl_ActualArriveCount\">1<", "lbl_AbsentRate\">50.00" }) Assert.Contains(label, r[1]);
             Assert.Contains("缺考E5", r[2]);
-            var export = ScoreTests.Post("ScoreQryDetail.aspx?examid=" + exam, r[0], "__EVENTTARGET", "LinkButton1").Split('|');
+            var export = ScoreTests.PostBackCall("ScoreQryDetail.aspx?examid=" + exam, r[0], "__EVENTTARGET", "LinkButton1").Split('|');
             SiteHost.Instance.Run(teacher, new[] { export[0], export[1], null, "http://127.0.0.1/ScoreQry.aspx" });
             var rows = NPOI.SS.UserModel.WorkbookFactory.Create(Path.Combine(SiteHost.Root, "temp", exam + "_成绩.xlsx")).GetSheetAt(0);
             Assert.Equal("缺考", Enumerable.Range(1, rows.LastRowNum).Select(rows.GetRow).Single(x => x.GetCell(1).StringCellValue == "缺考E5").GetCell(6).StringCellValue);
             Assert.Contains("\"total\":2", SiteHost.Instance.Run(new object[] { "userId", school }, Call("ScoreMgr.GetExamScores", new { examId = exam, page = 1, rows = 10 }))[0]);
 
             var form = SiteHost.Instance.Run(new object[0], new[] { "page:userLogin.aspx" })[0];
-            var p = ScoreTests.Post("userLogin.aspx", form, "ExamSelector", exam.ToString(), "RealName", "缺考E5", "TestCardNumber", "E005b", "Button1", "查询").Split('|');
+            var p = ScoreTests.PostBackCall("userLogin.aspx", form, "ExamSelector", exam.ToString(), "RealName", "缺考E5", "TestCardNumber", "E005b", "Button1", "查询").Split('|');
             Assert.Contains("缺考E5", SiteHost.Instance.Run(new object[0], new[] { p[0], p[1] }, new[] { "page:ExamResult.aspx" })[1]);
             Exam(Admin, "method=delete&id=exam" + exam);
             Remove(paper);

@@ -75,7 +75,7 @@ namespace Tests
             Assert.StartsWith("{\"Success\":false,\"Msg\":\"", Upload(admin, "s.xlsx", Encoding.UTF8.GetBytes("not a workbook"), "exid", exam.ToString()));
         }
 
-        internal static string Post(string page, string prev, params string[] fields)
+        internal static string PostBackCall(string page, string prev, params string[] fields)
         {
             return "page:" + page + "|" + SiteHost.Form(prev, fields);
         }
@@ -90,7 +90,7 @@ namespace Tests
             Assert.Contains("<option value=\"" + exam + "\">公开查询考试</option>", form);
             Func<string, string, string[]> ask = (name, card) =>
             {
-                var p = Post("userLogin.aspx", form, "ExamSelector", exam.ToString(), "RealName", name, "TestCardNumber", card, "Button1", "查询").Split('|');
+                var p = PostBackCall("userLogin.aspx", form, "ExamSelector", exam.ToString(), "RealName", name, "TestCardNumber", card, "Button1", "查询").Split('|');
                 return SiteHost.Instance.Run(new object[0], new[] { p[0], p[1] }, new[] { "page:ExamResult.aspx" });
             };
             Assert.Contains("alert('姓名不能为空')", ask("", "公开查询考试0")[0]);
@@ -125,7 +125,7 @@ namespace Tests
             // The registered pager call ends its statement, so the startup script that follows it still runs.
             Assert.Matches("ShowPager\\([^)]*\\);", exams);
 
-            var post = Post("ScoreQryDetail.aspx?examid=" + exam, list, "OpenScore_Students", "开放考生查询").Split('|');
+            var post = PostBackCall("ScoreQryDetail.aspx?examid=" + exam, list, "OpenScore_Students", "开放考生查询").Split('|');
             Assert.Contains("关闭考生查询", Page(teacher, post[0].Substring(5), post[1]));
             Assert.Equal(1, Scalar("SELECT count(*) FROM \"ExamRegisterConfig\" WHERE \"ScorePublish_Students\" AND \"ExamID\" = " + exam));
 

@@ -61,7 +61,7 @@ namespace Tests
             return Scalar("SELECT \"Id\" FROM \"Exams\" ORDER BY \"Id\" DESC LIMIT 1");
         }
 
-        private static string Exam(object[] session, string handler) { return SiteHost.Instance.Run(session, Handler("Web.ExamMgrAshx?" + handler, null))[0]; }
+        private static string Exam(object[] session, string query) { return SiteHost.Instance.Run(session, Handler("Web.ExamMgrAshx?" + query, null))[0]; }
 
         [Fact]
         public void ExamIsMadeTakenWatchedAndScored()

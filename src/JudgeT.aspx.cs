@@ -26,7 +26,7 @@ namespace Web
             {
                 HyperLink judge = e.Row.FindControl("HyperLinkJudge") as HyperLink;
                 int examId = (int)System.Web.UI.DataBinder.Eval(e.Row.DataItem, "Id");
-                judge.NavigateUrl = string.Format("~/JudgeDetail2.aspx?id={0}&ptype={1}", examId,300507);
+                judge.NavigateUrl = string.Format("~/JudgeDetail2.aspx?id={0}&ptype={1}", examId,(int)OrginalPageType.Normal);
             }
         }
     }

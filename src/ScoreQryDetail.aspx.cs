@@ -441,7 +441,7 @@ namespace Web
                 Enum_StudentState? studentState = (Enum_StudentState?)DataBinder.Eval(e.Row.DataItem, "StudentState");
                 if (examState != null)
                 {
-                    if ((int)examState < 3)
+                    if (examState < Enum_ExamState.OnExamination)
                     {
                         e.Row.Cells[5].Text = "(缺考)";
                     }

@@ -58,7 +58,7 @@ namespace Web
 			int pageNum = (int)ViewState["pageNum"];
 			if (pageNum <= 1)
 			{
-				ViewState["pageNum"] = (int)1;
+				ViewState["pageNum"] = 1;
 			}
 			else if (ViewState["maxPage"] != null & pageNum > (int)ViewState["maxPage"])
 			{

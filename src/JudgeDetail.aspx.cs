@@ -473,7 +473,7 @@ namespace Web
                 if (nextSheet != null)
                 {
                     int sheetId = nextSheet.Id.Value;
-                    Response.Redirect("JudgeDetail.aspx?sheetid=" + sheetId.ToString() + "&examid=" + this.examid.ToString());
+                    Response.Redirect("JudgeDetail.aspx?sheetid=" + sheetId.ToString() + "&examid=" + this.examid);
                 }
                 else
                 {
@@ -506,7 +506,7 @@ namespace Web
             judgeExamBLL.StartJudgeExamOnNormal(int.Parse(this.examid), out mySheetIDList, out count);
             if (mySheetIDList != null)
             {
-                Response.Redirect("JudgeSheet.aspx?mySheetIds=" + mySheetIDList.GetString() + "&examid=" + this.examid.ToString());
+                Response.Redirect("JudgeSheet.aspx?mySheetIds=" + mySheetIDList.GetString() + "&examid=" + this.examid);
             }
         }
 

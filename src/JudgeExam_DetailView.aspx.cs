@@ -310,11 +310,11 @@ namespace Web
             MyJudgedCount = 0;
             expertTaskCount = 0;
             AnswerSheetBLL answerSheetBLL = new AnswerSheetBLL(UserState.ID);
-            answerSheetBLL.CountPerson(Convert.ToInt32(examid), AnswerSheetBLL.StaticsScope.Mine, ref MyTotal);
-            answerSheetBLL.CountPerson(Convert.ToInt32(examid), AnswerSheetBLL.StaticsScope.MineJudged, ref MyJudgedCount);
+            answerSheetBLL.CountPerson(examid, AnswerSheetBLL.StaticsScope.Mine, ref MyTotal);
+            answerSheetBLL.CountPerson(examid, AnswerSheetBLL.StaticsScope.MineJudged, ref MyJudgedCount);
             if (MyTotal == -1)//专家
             {
-                var t = ProfessionalTaskData.ExpertTask.Where(x => x.ExamID == Convert.ToInt32(examid));
+                var t = ProfessionalTaskData.ExpertTask.Where(x => x.ExamID == examid);
                 if (t.Count() == 1)
                 {
                     var queue = t.Single().DetailIDs;

@@ -184,7 +184,7 @@ namespace Web
                 {
                     if (pn.Length > 2)
                     {
-                        e.Row.Cells[1].Text = pn.ToString().Substring(0, pn.ToString().Length - 2) + "**";
+                        e.Row.Cells[1].Text = pn.Substring(0, pn.Length - 2) + "**";
                     }
                     else
                     {

@@ -212,9 +212,9 @@ namespace Web
             {
                 filter.ExamState_GE = Enum_ExamState.Submitted;
             }
-            if (SearchKeywords.Text.ToString() != "")
+            if (SearchKeywords.Text != "")
             {
-                filter.StudentName = SearchKeywords.Text.ToString();
+                filter.StudentName = SearchKeywords.Text;
             }
             if (ClassSelect.SelectedIndex != 0 && ClassSelect.SelectedIndex != -1)
             {
@@ -324,9 +324,9 @@ namespace Web
             ScoreBLL bll = new ScoreBLL(0);
             Filter_AnswerSheet filter = new Filter_AnswerSheet();
             filter.ExamID = int.Parse(this.ViewState["_EXAMID"].ToString());
-            if (SearchKeywords.Text.ToString() != "")
+            if (SearchKeywords.Text != "")
             {
-                filter.StudentName = SearchKeywords.Text.ToString();
+                filter.StudentName = SearchKeywords.Text;
             }
             if (ClassSelect.SelectedIndex != 0 && ClassSelect.SelectedIndex != -1)
             {
@@ -362,9 +362,9 @@ namespace Web
             ScoreBLL bll = new ScoreBLL(0);
             Filter_AnswerSheet filter = new Filter_AnswerSheet();
             filter.ExamID = int.Parse(this.ViewState["_EXAMID"].ToString());
-            if (SearchKeywords.Text.ToString() != "")
+            if (SearchKeywords.Text != "")
             {
-                filter.StudentName = SearchKeywords.Text.ToString();
+                filter.StudentName = SearchKeywords.Text;
             }
             if (ClassSelect.SelectedIndex != 0 && ClassSelect.SelectedIndex != -1)
             {

@@ -24,7 +24,7 @@ namespace Web
 
             if (UserState.IsValid)
             {
-                ExamBLL examBLL = new ExamBLL((int)UserState.ID);
+                ExamBLL examBLL = new ExamBLL(UserState.ID);
                 _userid = UserState.ID;
                 Int32 examId = int.Parse(context.Request["examid"].Replace("examid", ""));
                 Exams exam = null;

@@ -69,7 +69,7 @@ namespace Web
             int rowsPerPage = (int)ViewState["rowsPerPage"];
             ExamsList_ContentPanel.Visible = true;
 
-            ScoreBLL scoreBLL = new ScoreBLL((int)0);
+            ScoreBLL scoreBLL = new ScoreBLL(0);
             DataList<AnswerSheet> answerSheetList;
 
             Filter_AnswerSheet filterExam = new Filter_AnswerSheet();

@@ -409,8 +409,7 @@ namespace Web
                 try
                 {
                     ss = new StreamReader(path, System.Text.Encoding.Default);
-                    string s = ss.ReadToEnd().Clean(filepath);
-                    div.InnerHtml = s;
+                    div.InnerHtml = ss.ReadToEnd().Clean(filepath);
                 }
                 finally
                 {

@@ -403,8 +403,7 @@ namespace Web
 				var probID = (int)(DataBinder.Eval(e.Item.DataItem, "ProbId"));
 
 				Problem prob;
-				string s = Server.MapPath(ConfigurationManager.AppSettings["TempPath"]);
-				problemBLL.RetrieveDetail(probID, out prob, s);
+				problemBLL.RetrieveDetail(probID, out prob, Server.MapPath(ConfigurationManager.AppSettings["TempPath"]));
 
 				if (prob.JudgeStandard != null)
 				{
@@ -489,8 +488,7 @@ namespace Web
 						if (strAnswer != null)
 						{
 							List<string> strList = HttpUtility.HtmlEncode(strAnswer.Replace((byte)31, ',')).GetStringList().ToArray().Replace("", "<font color='#ff5555'>（此空未答）</font>").ToList<string>();
-							string answStr = strList.GetString();
-							literal_ans.Text = answStr;
+							literal_ans.Text = strList.GetString();
 						}
 						else
 						{

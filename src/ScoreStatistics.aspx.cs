@@ -161,13 +161,11 @@ namespace Web
             // Index 0 is the "all" entry, so a filter is set only for a real class or school.
             if (ddlClasses.SelectedIndex > 0)
             {
-                int clssID = Convert.ToInt32(ddlClasses.SelectedValue);
-                filter.ClassID = clssID;
+                filter.ClassID = Convert.ToInt32(ddlClasses.SelectedValue);
             }
             if (ddlSchools.SelectedIndex > 0)
             {
-                int schoolID = Convert.ToInt32(ddlSchools.SelectedValue);
-                filter.SchoolID = schoolID;
+                filter.SchoolID = Convert.ToInt32(ddlSchools.SelectedValue);
             }
 
             BELDARIO.Exam.Model.Entity.ScoreStatistics statistics = null;

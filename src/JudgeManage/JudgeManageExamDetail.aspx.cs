@@ -351,8 +351,7 @@ namespace Web.JudgeManage
                     SelectedPanel(requestPanel);
                     break;
                 default:
-                    int defaultV = ((int)exam.JudgeState) - 3;
-                    SelectedPanel(defaultV);
+                    SelectedPanel(((int)exam.JudgeState) - 3);
                     break;
             }
         }

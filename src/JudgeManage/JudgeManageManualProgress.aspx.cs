@@ -39,8 +39,7 @@ namespace Web.JudgeManage
 			try {
 				if (!IsPostBack && !IsCallback) {
 					ExamID = Convert.ToInt32(Request.QueryString["id"]);
-					var jgid = Convert.ToInt32(Request.QueryString["gid"]);
-					CurrentJGroupID = jgid;
+					CurrentJGroupID = Convert.ToInt32(Request.QueryString["gid"]);
 					this.HyperLinkWholeProgress.NavigateUrl = string.Format("~/JudgeManage/JudgeManageExamDetail.aspx?id={0}&state=2", ExamID);
 					this.HyperLinkProficientProgress.NavigateUrl = string.Format("~/JudgeManageProficientProgress.aspx?id={0}", ExamID);
 					this.hyperLnk_back.NavigateUrl = string.Format("~/JudgeManage/JudgeManageExamDetail.aspx?id={0}", ExamID);
@@ -111,8 +110,7 @@ namespace Web.JudgeManage
 		#region ICallbackEventHandler implementation
 		public void RaiseCallbackEvent(string args)
 		{
-			var d = args;
-			CurrentJGroupID = Convert.ToInt32(d);
+			CurrentJGroupID = Convert.ToInt32(args);
 		}
 
 		public string GetCallbackResult()

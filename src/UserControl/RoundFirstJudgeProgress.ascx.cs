@@ -32,8 +32,7 @@ namespace Web.UserControl
 
         private void GetCanAllocated()
         {
-            int intKeShengShengYu = new JudgeManageBLL(UserState.ID).GetCanAllocated(ExamID, CurrentJGroupID);
-            Literal1.Text = intKeShengShengYu.ToString();
+            Literal1.Text = new JudgeManageBLL(UserState.ID).GetCanAllocated(ExamID, CurrentJGroupID).ToString();
         }
 
         protected void gridViewJGroupDetailList_RowDataBound(object sender, GridViewRowEventArgs e)

@@ -385,28 +385,28 @@ namespace Web
         private void findControlInThisRow(ListViewItemEventArgs e, ref Button SetBtn, ref Button StartBtn, ref Literal tips, ref Button Stop)
         {
             //按钮关联设置
-            Control b = e.Item.FindControl("SetBtn");
-            if (b != null)
+            Control setBtnControl = e.Item.FindControl("SetBtn");
+            if (setBtnControl != null)
             {
-                SetBtn = b as Button;
+                SetBtn = setBtnControl as Button;
             }
 
-            Control c = e.Item.FindControl("StartBtn");
-            if (c != null)
+            Control startBtnControl = e.Item.FindControl("StartBtn");
+            if (startBtnControl != null)
             {
-                StartBtn = c as Button;
+                StartBtn = startBtnControl as Button;
             }
 
-            Control d = e.Item.FindControl("tips");
-            if (d != null)
+            Control tipsControl = e.Item.FindControl("tips");
+            if (tipsControl != null)
             {
-                tips = d as Literal;
+                tips = tipsControl as Literal;
             }
 
-            Control s = e.Item.FindControl("StopBtn");
-            if (s != null)
+            Control stopBtn = e.Item.FindControl("StopBtn");
+            if (stopBtn != null)
             {
-                Stop = s as Button;
+                Stop = stopBtn as Button;
             }
         }
 

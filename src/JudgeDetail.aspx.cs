@@ -355,15 +355,15 @@ namespace Web
                 }
                 if (enum_InputType.Value == Enum_InputType.File)
                 {
-                    LinkButton tempLiteral = ctr_answer as LinkButton;
-                    if (tempLiteral != null)
+                    LinkButton answerLink = ctr_answer as LinkButton;
+                    if (answerLink != null)
                     {
                         if (studentSubAnswer != null)
                         {
-                            tempLiteral.Visible = true;
+                            answerLink.Visible = true;
                             if (studentSubjectFileName != string.Empty)
                             {
-                                tempLiteral.Text = "下载:学生答案" + BELDARIO.Exam.BLL.ExtendMethod.GetFileExtensionName(studentSubjectFileName);
+                                answerLink.Text = "下载:学生答案" + BELDARIO.Exam.BLL.ExtendMethod.GetFileExtensionName(studentSubjectFileName);
                             }
                         }
                         else
@@ -401,9 +401,9 @@ namespace Web
             if (ctr_box != null)
             {
                 HtmlGenericControl div = ctr_box as HtmlGenericControl;
-                string prolequestion = (string)DataBinder.Eval(e.Item.DataItem, "ProblemInfo.ProblemFileName");//获取题干
+                string problemFileName = (string)DataBinder.Eval(e.Item.DataItem, "ProblemInfo.ProblemFileName");//获取题干
 
-                string path = Server.MapPath(WebConfigurationManager.AppSettings["TempPath"] + "/" + prolequestion);
+                string path = Server.MapPath(WebConfigurationManager.AppSettings["TempPath"] + "/" + problemFileName);
                 string filepath = WebConfigurationManager.AppSettings["TempPath"].Replace("~", "");
                 StreamReader ss = null;
                 try
@@ -501,8 +501,8 @@ namespace Web
         protected void BackBtn_Command(object sender, CommandEventArgs e)
         {
             List<int> mySheetIDList;
-            int count;
-            judgeExamBLL.StartJudgeExamOnNormal(int.Parse(this.examid), out mySheetIDList, out count);
+            int mySheetID;
+            judgeExamBLL.StartJudgeExamOnNormal(int.Parse(this.examid), out mySheetIDList, out mySheetID);
             if (mySheetIDList != null)
             {
                 Response.Redirect("JudgeSheet.aspx?mySheetIds=" + mySheetIDList.GetString() + "&examid=" + this.examid);
@@ -525,17 +525,17 @@ namespace Web
             {
                 tempHF = (HiddenField)hfTemp;
             }
-            int probID = 0;
+            int detailID = 0;
             if (tempHF != null && tempHF.Value != null)
             {
-                probID = int.Parse(tempHF.Value);
+                detailID = int.Parse(tempHF.Value);
             }
             if (ddlClicked != null && ddlClicked.SelectedValue != " ")
             {
                 dScore = int.Parse(ddlClicked.SelectedValue);
 
                 BELDARIO.Exam.Model.Entity.JudgeDetail judgeDetailModel = new BELDARIO.Exam.Model.Entity.JudgeDetail();
-                judgeDetailModel.AnswerSheetDetailID = probID;
+                judgeDetailModel.AnswerSheetDetailID = detailID;
                 judgeDetailModel.Score = dScore;
                 judgeDetailModel.Comments = "（暂无评论）";
                 judgeDetailModel.ProbID = Convert.ToInt32(this.ViewState["PROBID"]);
@@ -549,7 +549,7 @@ namespace Web
                 {
                     List<AnswerDetail> curDetailIdList = Convert.ToString(this.ViewState["WILLJUDGE_IDS"]).TransferToObject<List<AnswerDetail>>();
 
-                    judgeDetailModel.JudgeTimes = curDetailIdList.Where(x => x.ID == probID).Single().JudgeTimes;
+                    judgeDetailModel.JudgeTimes = curDetailIdList.Where(x => x.ID == detailID).Single().JudgeTimes;
                     answerSheetDetailsBLL.JudgeOnProfessional_New0830(judgeDetailModel);
                 }
             }

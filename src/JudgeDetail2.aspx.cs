@@ -207,9 +207,9 @@ namespace Web
 				}
 				else if (CurrentOrginalPageType == OrginalPageType.Pro)
 				{
-					var proficigJuding = (ProficientJudingASD)CurrentJudgingASD;
-					ASDID = proficigJuding.ASDID;
-					var ambigudiousIDPro = proficigJuding.AmbiguousDetailsID.Value;
+					var proficientJudging = (ProficientJudingASD)CurrentJudgingASD;
+					ASDID = proficientJudging.ASDID;
+					var ambigudiousIDPro = proficientJudging.AmbiguousDetailsID.Value;
 				}
 				else
 				{
@@ -321,7 +321,7 @@ namespace Web
 					break;
 
 				case OrginalPageType.Pro:
-					var proficigJuding = (ProficientJudingASD)CurrentJudgingASD;
+					var proficientJudging = (ProficientJudingASD)CurrentJudgingASD;
 					int totalCount4 = ambiguousDetailBLL.CountTotalForProficient(examid);
 					int isJudgedCount4 = ambiguousDetailBLL.CountJudgedForProficient(examid, null, UserState.ID);
 					int remain4 = ambiguousDetailBLL.CountRemainderForProficient(examid, null, null);
@@ -430,24 +430,24 @@ namespace Web
 
 				var studentSubjectFileName = Convert.ToString(DataBinder.Eval(e.Item.DataItem, "StudentSubjectFileName"));
 
-				DataAdapter.DataList<ProblemType> prt;
-				BLL_Root<ProblemTypeBLL>.GetInstance.RetrieveAll(out prt);
+				DataAdapter.DataList<ProblemType> problemTypes;
+				BLL_Root<ProblemTypeBLL>.GetInstance.RetrieveAll(out problemTypes);
 
-				var t = (from p in prt.data.rows
+				var inputType = (from p in problemTypes.data.rows
 						 where p.Id == problemTypeID
 						 select p).Single<ProblemType>().InputType;
 
 				int probID = (int)(DataBinder.Eval(e.Item.DataItem, "ProbId"));
 				problemBLL = new ProblemBLL();
-				Problem pepro;
-				problemBLL.RetrieveDetail(probID, out pepro, Server.MapPath(@"~/temp"));
+				Problem problem;
+				problemBLL.RetrieveDetail(probID, out problem, Server.MapPath(@"~/temp"));
 
-				if (t == null)
+				if (inputType == null)
 				{
 					throw new ApplicationException("数据库数据错误");
 				}
 
-				if (t == Enum_InputType.File)
+				if (inputType == Enum_InputType.File)
 				{
 					LinkButton link_stuAns = ctr_answer as LinkButton;
 					HyperLink link_attach = ct_attachment as HyperLink;
@@ -461,11 +461,11 @@ namespace Web
 							if (studentSubjectFileName != string.Empty)
 							{
 								link_stuAns.Text = "下载:学生答案" + studentSubjectFileName.GetFileExtensionName();
-								if (!string.IsNullOrEmpty(pepro.AttachFileName))
+								if (!string.IsNullOrEmpty(problem.AttachFileName))
 								{
 									link_attach.Visible = true;
 									link_attach.Text = "下载";
-									link_attach.NavigateUrl = @"/temp/" + pepro.AttachFileName;
+									link_attach.NavigateUrl = @"/temp/" + problem.AttachFileName;
 								}
 								else
 								{
@@ -518,8 +518,8 @@ namespace Web
 		{
 			if (e.CommandName == "GETACTUALANSWER")
 			{
-				int sctReplyId = int.Parse(e.CommandArgument.ToString());
-				ExecOutputFile(sctReplyId);
+				int answerSheetDetailID = int.Parse(e.CommandArgument.ToString());
+				ExecOutputFile(answerSheetDetailID);
 			}
 		}
 
@@ -527,17 +527,17 @@ namespace Web
 
 		private void ExecOutputFile(int answersheetdetailID)
 		{
-			AnswerSheetDetail aw;
-			var da = new AnswerSheetDetailsBLL(UserState.ID);
-			da.Retrive(answersheetdetailID, out aw);
+			AnswerSheetDetail detail;
+			var detailBLL = new AnswerSheetDetailsBLL(UserState.ID);
+			detailBLL.Retrive(answersheetdetailID, out detail);
 
-			if (aw != null)
+			if (detail != null)
 			{
-				string fileName = aw.StudentSubjectFileName;
-				string fileType = aw.StudentSubjectFileType;
+				string fileName = detail.StudentSubjectFileName;
+				string fileType = detail.StudentSubjectFileType;
 				string ext = System.IO.Path.GetExtension(fileName);
 				fileName = (System.IO.Path.GetFileNameWithoutExtension(fileName) + "(").AppendGUIDWithoutSpecialChar() + ")" + ext;
-				OutPutFile(fileType, fileName, aw.StudentSubjectAnswer);
+				OutPutFile(fileType, fileName, detail.StudentSubjectAnswer);
 			}
 		}
 

@@ -68,13 +68,13 @@ namespace Web
                         }
                         int perUserSize = unallocatedSize / judgers.Count;
                         Dictionary<int, int> user_size = new Dictionary<int, int>();
-                        int reminder = unallocatedSize % judgers.Count;
-                        if (reminder != 0)
+                        int remainder = unallocatedSize % judgers.Count;
+                        if (remainder != 0)
                         {
                             for (int i = 0; i < judgers.Count; i++)
                             {
                                 int tmp = perUserSize;
-                                if (i + 1 <= reminder)
+                                if (i + 1 <= remainder)
                                 {
                                     tmp += 1;
                                 }

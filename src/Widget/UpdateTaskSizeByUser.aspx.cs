@@ -103,8 +103,8 @@ namespace Web.Widget
             }
             else if (Method == "del")
             {
-                int reminder = bll.GetRemainder(ExamID, JgroupID, Userid);
-                if (changeValue <= reminder && changeValue > 0)
+                int remainder = bll.GetRemainder(ExamID, JgroupID, Userid);
+                if (changeValue <= remainder && changeValue > 0)
                 {
                     bll.ReduceTaskSize(ExamID, JgroupID, Userid, changeValue);
                     result = "调整成功";

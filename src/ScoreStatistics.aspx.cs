@@ -218,8 +218,7 @@ namespace Web
             }
         }
         /// <summary>
-        /// Fills one row of the most-missed questions list; the control ids do not match the
-        /// variable names, for example ltr_totalDifficulty is assigned to ltr_fitness.
+        /// Fills one row of the most-missed questions list.
         /// </summary>
         protected void ErrorDetailList_ItemDataBound(object sender, ListViewItemEventArgs e)
         {
@@ -230,8 +229,8 @@ namespace Web
                 Literal ltr_kpname = e.Item.FindControl("ltr_kpname") as Literal;
                 Literal ltr_errorcount = e.Item.FindControl("ltr_errorcount") as Literal;
                 Literal ltr_errorrate = e.Item.FindControl("ltr_errorrate") as Literal;
-                Literal ltr_fitness = e.Item.FindControl("ltr_totalDifficulty") as Literal;
-                Literal ltr_percentagecorrect = e.Item.FindControl("ltr_expectedDifficulty") as Literal;
+                Literal ltr_totalDifficulty = e.Item.FindControl("ltr_totalDifficulty") as Literal;
+                Literal ltr_expectedDifficulty = e.Item.FindControl("ltr_expectedDifficulty") as Literal;
 
                 string id = ((int)DataBinder.Eval(e.Item.DataItem, "ProbID")).ToString();
                 string fileName = (string)DataBinder.Eval(e.Item.DataItem, "ProbInfo.ProblemFileName");
@@ -257,8 +256,8 @@ namespace Web
                 ltr_kpname.Text = kpName;
                 ltr_errorcount.Text = errorcount;
                 ltr_errorrate.Text = errorrate;
-                ltr_fitness.Text = Math.Round((double)DataBinder.Eval(e.Item.DataItem, "TotalDifficulty"), 2).ToString("F2");
-                ltr_percentagecorrect.Text = Math.Round((double)DataBinder.Eval(e.Item.DataItem, "ExpectedDifficulty"), 2).ToString("F2");
+                ltr_totalDifficulty.Text = Math.Round((double)DataBinder.Eval(e.Item.DataItem, "TotalDifficulty"), 2).ToString("F2");
+                ltr_expectedDifficulty.Text = Math.Round((double)DataBinder.Eval(e.Item.DataItem, "ExpectedDifficulty"), 2).ToString("F2");
             }
         }
         #endregion

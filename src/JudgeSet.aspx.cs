@@ -156,9 +156,9 @@ namespace Web
             SelectJudgerPanel.Visible = true;
         }
 
-        private void RenderButtonAllocate(int p)
+        private void RenderButtonAllocate(int examId)
         {
-            if(judgeExamBLL.Allocated(p))
+            if(judgeExamBLL.Allocated(examId))
             {
                 this.btnAllocate.Text = "重新分配";
             }

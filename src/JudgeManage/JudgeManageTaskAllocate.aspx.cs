@@ -71,8 +71,8 @@ namespace Web.JudgeManage
 			if (arg.StartsWith(__prefix_proficient)) {
 				try {
 					arg = arg.Replace(__prefix_proficient, "");
-					List<int> ali = arg.GetIntList();
-					new JudgeManageBLL(UserState.ID).AddProficient(ali, ExamID);
+					List<int> userIds = arg.GetIntList();
+					new JudgeManageBLL(UserState.ID).AddProficient(userIds, ExamID);
 				}
 				catch (System.ApplicationException) {
 					resultState = "1";

@@ -16,7 +16,7 @@ namespace Web
             string result = "fail";
             string isNewVerion = string.Empty;
             //判定是在新版阅卷流程阅卷还是老版阅卷流程
-            if (TryGetQueryString(context, "isNewVersion", out isNewVerion) && isNewVerion == "true")
+            if (TryGetFormValue(context, "isNewVersion", out isNewVerion) && isNewVerion == "true")
             {
                 if (UserState.IsValid)
                 {
@@ -86,13 +86,13 @@ namespace Web
         }
 
         /// <summary>
-        /// get查询字符串
+        /// get表单字段
         /// </summary>
         /// <param name="context"></param>
         /// <param name="keyName"></param>
         /// <param name="value"></param>
         /// <returns></returns>
-        private bool TryGetQueryString(HttpContext context, string keyName, out string value)
+        private bool TryGetFormValue(HttpContext context, string keyName, out string value)
         {
             bool result = false;
             value = string.Empty;

@@ -314,11 +314,10 @@ namespace Web
             answerSheetBLL.CountPerson(examid, AnswerSheetBLL.StaticsScope.MineJudged, ref MyJudgedCount);
             if (MyTotal == -1)//专家
             {
-                var t = ProfessionalTaskData.ExpertTask.Where(x => x.ExamID == examid);
-                if (t.Count() == 1)
+                var currExpertTask = ProfessionalTaskData.ExpertTask.Where(x => x.ExamID == examid);
+                if (currExpertTask.Count() == 1)
                 {
-                    var queue = t.Single().DetailIDs;
-                    expertTaskCount = queue.Count;
+                    expertTaskCount = currExpertTask.Single().DetailIDs.Count;
                 }
                 if (expertTaskCount > 0)
                 {

@@ -310,15 +310,14 @@ namespace Web
             MyJudgedCount = 0;
             expertTaskCount = 0;
             AnswerSheetBLL answerSheetBLL = new AnswerSheetBLL(UserState.ID);
-            answerSheetBLL.CountPerson(Convert.ToInt32(examid), AnswerSheetBLL.StaticsScope.Mine, ref MyTotal);
-            answerSheetBLL.CountPerson(Convert.ToInt32(examid), AnswerSheetBLL.StaticsScope.MineJudged, ref MyJudgedCount);
+            answerSheetBLL.CountPerson(examid, AnswerSheetBLL.StaticsScope.Mine, ref MyTotal);
+            answerSheetBLL.CountPerson(examid, AnswerSheetBLL.StaticsScope.MineJudged, ref MyJudgedCount);
             if (MyTotal == -1)//专家
             {
-                var t = ProfessionalTaskData.ExpertTask.Where(x => x.ExamID == Convert.ToInt32(examid));
-                if (t.Count() == 1)
+                var currExpertTask = ProfessionalTaskData.ExpertTask.Where(x => x.ExamID == examid);
+                if (currExpertTask.Count() == 1)
                 {
-                    var queue = t.Single().DetailIDs;
-                    expertTaskCount = queue.Count;
+                    expertTaskCount = currExpertTask.Single().DetailIDs.Count;
                 }
                 if (expertTaskCount > 0)
                 {
@@ -385,28 +384,28 @@ namespace Web
         private void findControlInThisRow(ListViewItemEventArgs e, ref Button SetBtn, ref Button StartBtn, ref Literal tips, ref Button Stop)
         {
             //按钮关联设置
-            Control b = e.Item.FindControl("SetBtn");
-            if (b != null)
+            Control setBtnControl = e.Item.FindControl("SetBtn");
+            if (setBtnControl != null)
             {
-                SetBtn = b as Button;
+                SetBtn = setBtnControl as Button;
             }
 
-            Control c = e.Item.FindControl("StartBtn");
-            if (c != null)
+            Control startBtnControl = e.Item.FindControl("StartBtn");
+            if (startBtnControl != null)
             {
-                StartBtn = c as Button;
+                StartBtn = startBtnControl as Button;
             }
 
-            Control d = e.Item.FindControl("tips");
-            if (d != null)
+            Control tipsControl = e.Item.FindControl("tips");
+            if (tipsControl != null)
             {
-                tips = d as Literal;
+                tips = tipsControl as Literal;
             }
 
-            Control s = e.Item.FindControl("StopBtn");
-            if (s != null)
+            Control stopBtn = e.Item.FindControl("StopBtn");
+            if (stopBtn != null)
             {
-                Stop = s as Button;
+                Stop = stopBtn as Button;
             }
         }
 

@@ -212,9 +212,9 @@ namespace Web
             {
                 filter.ExamState_GE = Enum_ExamState.Submitted;
             }
-            if (SearchKeywords.Text.ToString() != "")
+            if (SearchKeywords.Text != "")
             {
-                filter.StudentName = SearchKeywords.Text.ToString();
+                filter.StudentName = SearchKeywords.Text;
             }
             if (ClassSelect.SelectedIndex != 0 && ClassSelect.SelectedIndex != -1)
             {
@@ -324,9 +324,9 @@ namespace Web
             ScoreBLL bll = new ScoreBLL(0);
             Filter_AnswerSheet filter = new Filter_AnswerSheet();
             filter.ExamID = int.Parse(this.ViewState["_EXAMID"].ToString());
-            if (SearchKeywords.Text.ToString() != "")
+            if (SearchKeywords.Text != "")
             {
-                filter.StudentName = SearchKeywords.Text.ToString();
+                filter.StudentName = SearchKeywords.Text;
             }
             if (ClassSelect.SelectedIndex != 0 && ClassSelect.SelectedIndex != -1)
             {
@@ -362,9 +362,9 @@ namespace Web
             ScoreBLL bll = new ScoreBLL(0);
             Filter_AnswerSheet filter = new Filter_AnswerSheet();
             filter.ExamID = int.Parse(this.ViewState["_EXAMID"].ToString());
-            if (SearchKeywords.Text.ToString() != "")
+            if (SearchKeywords.Text != "")
             {
-                filter.StudentName = SearchKeywords.Text.ToString();
+                filter.StudentName = SearchKeywords.Text;
             }
             if (ClassSelect.SelectedIndex != 0 && ClassSelect.SelectedIndex != -1)
             {
@@ -441,7 +441,7 @@ namespace Web
                 Enum_StudentState? studentState = (Enum_StudentState?)DataBinder.Eval(e.Row.DataItem, "StudentState");
                 if (examState != null)
                 {
-                    if ((int)examState < 3)
+                    if (examState < Enum_ExamState.OnExamination)
                     {
                         e.Row.Cells[5].Text = "(缺考)";
                     }

@@ -161,13 +161,11 @@ namespace Web
             // Index 0 is the "all" entry, so a filter is set only for a real class or school.
             if (ddlClasses.SelectedIndex > 0)
             {
-                int clssID = Convert.ToInt32(ddlClasses.SelectedValue);
-                filter.ClassID = clssID;
+                filter.ClassID = Convert.ToInt32(ddlClasses.SelectedValue);
             }
             if (ddlSchools.SelectedIndex > 0)
             {
-                int schoolID = Convert.ToInt32(ddlSchools.SelectedValue);
-                filter.SchoolID = schoolID;
+                filter.SchoolID = Convert.ToInt32(ddlSchools.SelectedValue);
             }
 
             BELDARIO.Exam.Model.Entity.ScoreStatistics statistics = null;
@@ -220,8 +218,7 @@ namespace Web
             }
         }
         /// <summary>
-        /// Fills one row of the most-missed questions list; the control ids do not match the
-        /// variable names, for example ltr_totalDifficulty is assigned to ltr_fitness.
+        /// Fills one row of the most-missed questions list.
         /// </summary>
         protected void ErrorDetailList_ItemDataBound(object sender, ListViewItemEventArgs e)
         {
@@ -232,8 +229,8 @@ namespace Web
                 Literal ltr_kpname = e.Item.FindControl("ltr_kpname") as Literal;
                 Literal ltr_errorcount = e.Item.FindControl("ltr_errorcount") as Literal;
                 Literal ltr_errorrate = e.Item.FindControl("ltr_errorrate") as Literal;
-                Literal ltr_fitness = e.Item.FindControl("ltr_totalDifficulty") as Literal;
-                Literal ltr_percentagecorrect = e.Item.FindControl("ltr_expectedDifficulty") as Literal;
+                Literal ltr_totalDifficulty = e.Item.FindControl("ltr_totalDifficulty") as Literal;
+                Literal ltr_expectedDifficulty = e.Item.FindControl("ltr_expectedDifficulty") as Literal;
 
                 string id = ((int)DataBinder.Eval(e.Item.DataItem, "ProbID")).ToString();
                 string fileName = (string)DataBinder.Eval(e.Item.DataItem, "ProbInfo.ProblemFileName");
@@ -259,8 +256,8 @@ namespace Web
                 ltr_kpname.Text = kpName;
                 ltr_errorcount.Text = errorcount;
                 ltr_errorrate.Text = errorrate;
-                ltr_fitness.Text = Math.Round((double)DataBinder.Eval(e.Item.DataItem, "TotalDifficulty"), 2).ToString("F2");
-                ltr_percentagecorrect.Text = Math.Round((double)DataBinder.Eval(e.Item.DataItem, "ExpectedDifficulty"), 2).ToString("F2");
+                ltr_totalDifficulty.Text = Math.Round((double)DataBinder.Eval(e.Item.DataItem, "TotalDifficulty"), 2).ToString("F2");
+                ltr_expectedDifficulty.Text = Math.Round((double)DataBinder.Eval(e.Item.DataItem, "ExpectedDifficulty"), 2).ToString("F2");
             }
         }
         #endregion

@@ -65,9 +65,10 @@ namespace BELDARIO.Exam.BLL
             var cfg = (System.Net.Configuration.SmtpSection)System.Configuration.ConfigurationManager.GetSection("system.net/mailSettings/smtp");
             using (var msg = new System.Net.Mail.MailMessage(cfg.From, to, subject, body))
             using (var smtp = new System.Net.Mail.SmtpClient { DeliveryMethod = cfg.DeliveryMethod, PickupDirectoryLocation = cfg.SpecifiedPickupDirectory.PickupDirectoryLocation })
+            using (var file = attachment != null ? new System.Net.Mail.Attachment(attachment) : null)
             {
                 if (smtp.PickupDirectoryLocation != null) Directory.CreateDirectory(smtp.PickupDirectoryLocation);
-                if (attachment != null) msg.Attachments.Add(new System.Net.Mail.Attachment(attachment));
+                if (file != null) msg.Attachments.Add(file);
                 smtp.Send(msg);
             }
         }

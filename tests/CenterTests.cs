@@ -197,6 +197,7 @@ namespace Tests
             SiteHost.Scalar("UPDATE \"ClassRoom\" SET \"Email\" = 'room@example.org' WHERE \"SchoolID\" = " + ids[1]);
             Assert.Contains("\"ok\":true", Run(Call("Center.SendExamInfo", new { exid = ids[0] }))[0]);
             Assert.Contains(Directory.GetFiles("/tmp/exam-mail"), f => File.ReadAllText(f).Contains("room@example.org") && File.GetLastWriteTime(f) > DateTime.Now.AddMinutes(-1));
+            Assert.Contains("\"ok\":true", Run(Call("Center.exportAllExamInfo", new { exid = ids[0] }))[0]);
         }
 
         [Fact]
